@@ -1,0 +1,21 @@
+using ZENREREX.Core;
+
+namespace ZENREREX.Mobile
+{
+  /// <summary>
+  /// Lookup entry whose text form is its trimmed name.
+  /// </summary>
+  public class Country : ObjectBase
+	{
+		public string Name { get; set; }
+
+		public string ISOCode { get; set; }
+
+		public bool? Print { get; set; }
+
+		public override string ToString()
+		{
+			return Text.Trim(Name);
+		}
+	}
+}
