@@ -1174,7 +1174,7 @@ namespace ZENREREX.Core.UI
 			/// </summary>
 			internal void UpdateImageLabelWithTextEditElementTextWidths()
 			{
-				var effectiveTextWidth = Width.Zero;
+				var effectiveTextWidth = ZENREREX.Core.UI.Width.Zero;
 				foreach (var group in elements.Keys)
 				{
 					foreach (var element in elements[group])

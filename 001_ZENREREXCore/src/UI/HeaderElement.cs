@@ -209,7 +209,8 @@ namespace ZENREREX.Core.UI
 
     public enum SpecialIndexes
     {
-      Dot
+      Dot,
+      OnlyLabel
     }
     #endregion
     #region Variables

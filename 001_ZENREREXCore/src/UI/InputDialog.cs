@@ -106,13 +106,17 @@ namespace ZENREREX.Core.UI
         public enum DialogButtons
         {
             Ok,
-            OkCancel
+            OkCancel,
+            OK = Ok,
+            YesNo = OkCancel
         }
 
         public enum DialogResult
         {
             Ok,
-            Cancel
+            Cancel,
+            OK = Ok,
+            Yes = Ok
         }
 
         public class Result

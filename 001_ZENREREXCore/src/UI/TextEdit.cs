@@ -274,7 +274,8 @@ namespace ZENREREX.Core.UI
 			Password,
 			EmailAddress,
 			Url,
-			Number
+			Number,
+			Default = Normal, Text = Normal, SingleLine = Normal, MultiLine = Normal, Email = EmailAddress
 		}
 
 		/// <summary>

@@ -53,7 +53,7 @@ namespace ZENREREX.Core.UI
 		/// </summary>
 		/// <param name="text">Text.</param>
 		/// <param name="placeHolderText">Place holder text. An example placeholder text would provide a hint what the text is used for. This is usually shown in a different color so that the user can tell the difference between what text is the placeholder text or text that the user inputted. </param>
-		public TextEditElement (string text, string placeHolderText) : this(text, ZENREREX.Core.Color.Foreground, placeHolderText)
+		public TextEditElement (string text, string placeHolderText) : this(text, ZENREREX.Core.UI.Color.Foreground, placeHolderText)
 		{
 		}
 
@@ -72,7 +72,7 @@ namespace ZENREREX.Core.UI
 		/// <param name="text">Text.</param>
 		/// <param name="allowLineBreaks">If set to <c>true</c> allow line breaks.</param>
 		/// <param name="placeHolderText">Place holder text. An example placeholder text would provide a hint what the text is used for. This is usually shown in a different color so that the user can tell the difference between what text is the placeholder text or text that the user inputted. </param>
-		public TextEditElement (string text, bool allowLineBreaks, string placeHolderText) : this(text, ZENREREX.Core.Color.Foreground, allowLineBreaks, placeHolderText)
+		public TextEditElement (string text, bool allowLineBreaks, string placeHolderText) : this(text, ZENREREX.Core.UI.Color.Foreground, allowLineBreaks, placeHolderText)
 		{
 		}
 
@@ -115,8 +115,8 @@ namespace ZENREREX.Core.UI
 			// These flags make the TextColor getter return Color.Foreground or
 			// Color.ForegroundGray itself rather than the stored copy, so reads follow whatever
 			// those colors yield at that time.
-			this.textColorIsForeground = this.textColor == ZENREREX.Core.Color.Foreground;
-			this.textColorIsForegroundGray = this.textColor == ZENREREX.Core.Color.ForegroundGray;
+			this.textColorIsForeground = this.textColor == ZENREREX.Core.UI.Color.Foreground;
+			this.textColorIsForegroundGray = this.textColor == ZENREREX.Core.UI.Color.ForegroundGray;
 			this.placeHolderText = placeHolderText;
 		}
 		#endregion
@@ -153,17 +153,17 @@ namespace ZENREREX.Core.UI
 			}
 		}
 
-		public ZENREREX.Core.Color TextColor
+		public ZENREREX.Core.UI.Color TextColor
 		{
 			get
 			{
 				if (textColorIsForeground)
 				{
-					return ZENREREX.Core.Color.Foreground;
+					return ZENREREX.Core.UI.Color.Foreground;
 				}
 				else if (textColorIsForegroundGray)
 				{
-					return ZENREREX.Core.Color.ForegroundGray;
+					return ZENREREX.Core.UI.Color.ForegroundGray;
 				}
 				else
 				{
@@ -175,8 +175,8 @@ namespace ZENREREX.Core.UI
 				if (textColor != value)
 				{
 					textColor = value;
-					this.textColorIsForeground = this.textColor == ZENREREX.Core.Color.Foreground;
-					this.textColorIsForegroundGray = this.textColor == ZENREREX.Core.Color.ForegroundGray;
+					this.textColorIsForeground = this.textColor == ZENREREX.Core.UI.Color.Foreground;
+					this.textColorIsForegroundGray = this.textColor == ZENREREX.Core.UI.Color.ForegroundGray;
 
 					if (elementList != null && !populating)
 					{
@@ -416,7 +416,7 @@ namespace ZENREREX.Core.UI
 					tempView.Ellipsize = Android.Text.TextUtils.TruncateAt.End;
 					tempView.AutoLinkMask = 0;
 
-					tempView.VerticalAlignment = Core.VerticalAlignments.Center;
+					tempView.VerticalAlignment = Core.UI.VerticalAlignments.Center;
 
 					// AtMost lets the text wrap at the available width, and Unspecified lets it
 					// take as many lines as it needs.

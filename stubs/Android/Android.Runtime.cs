@@ -1,0 +1,34 @@
+// Stand-in for Android.Runtime of Xamarin.Android: handle ownership, the Java object interface, JavaCast and the binding attributes.
+using System;
+
+namespace Android.Runtime
+{
+	public enum JniHandleOwnership
+	{
+		DoNotTransfer = 0,
+		TransferLocalRef = 1,
+		TransferGlobalRef = 2,
+	}
+
+	public interface IJavaObject : IDisposable
+	{
+		IntPtr Handle { get; }
+	}
+
+	public static class Extensions
+	{
+		/// <summary>No Java peers here: the object already is of the wanted type.</summary>
+		public static TResult JavaCast<TResult>(this IJavaObject instance) where TResult : class, IJavaObject
+		{
+			return (TResult)instance;
+		}
+	}
+
+	/// <summary>The Java name of a bound type (Java.Lang.Class.ForName finds types by it).</summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Constructor, AllowMultiple = false)]
+	public sealed class RegisterAttribute : Attribute
+	{
+		public RegisterAttribute(string name) { Name = name; }
+		public string Name { get; private set; }
+	}
+}

@@ -1,0 +1,282 @@
+// Stand-in for the Android system side (activity manager, window manager): keeps the activity stack, the open dialogs and menus and the intents sent to other apps; its public members are the host hook for the device program and tests.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Android.Content;
+using Android.OS;
+
+namespace Android.App
+{
+	/// <summary>
+	/// HOST HOOK: not Android API. The device program and the tests drive the app through these
+	/// members; the stand-in's own classes use the internal ones.
+	/// </summary>
+	public static class AndroidHost
+	{
+		static readonly object sync = new object();
+		static Application application;
+		static readonly List<Activity> activities = new List<Activity>();
+		static readonly List<Java.Lang.Object> openWindows = new List<Java.Lang.Object>();
+		static readonly List<Intent> sentIntents = new List<Intent>();
+		static readonly List<Exception> errors = new List<Exception>();
+		static string filesDirectory = Path.Combine(Path.GetTempPath(), "android-stub", "files");
+
+		/// <summary>The app's package name.</summary>
+		public static string PackageName { get; set; } = "com.zenrerex.android";
+
+		/// <summary>Where Context.FilesDir points; created on first use.</summary>
+		public static string FilesDirectory
+		{
+			get { Directory.CreateDirectory(filesDirectory); return filesDirectory; }
+			set { filesDirectory = value; }
+		}
+
+		/// <summary>The running Application; a plain one is made when none was started.</summary>
+		public static Application Application
+		{
+			get
+			{
+				lock (sync)
+				{
+					if (application == null)
+						application = new Application();
+					return application;
+				}
+			}
+		}
+
+		/// <summary>Creates the app's Application subclass and runs its OnCreate on the main thread.</summary>
+		public static void StartApplication(Type applicationType)
+		{
+			RunOnMainThread(() =>
+			{
+				var ctor = applicationType.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }, null);
+				var app = ctor != null ? (Application)ctor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }) : (Application)Activator.CreateInstance(applicationType, true);
+				lock (sync)
+					application = app;
+				app.OnCreate();
+			});
+		}
+
+		/// <summary>Starts the activity as the launcher does (the lifecycle runs on the main thread; wait with WaitIdle).</summary>
+		public static void Launch(Type activityType)
+		{
+			StartActivity(new Intent(Application, activityType));
+		}
+
+		/// <summary>Runs the action on the main thread and waits for it; its exception is thrown here.</summary>
+		public static void RunOnMainThread(Action action)
+		{
+			var looper = Looper.MainLooper;
+			if (looper.IsCurrentThread)
+			{
+				action();
+				return;
+			}
+			ExceptionDispatchInfo error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				looper.Enqueue(() =>
+				{
+					try { action(); }
+					catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+					finally { done.Set(); }
+				}, 0, null);
+				done.Wait();
+			}
+			if (error != null)
+				error.Throw();
+		}
+
+		public static T RunOnMainThread<T>(Func<T> func)
+		{
+			T result = default(T);
+			RunOnMainThread(() => { result = func(); });
+			return result;
+		}
+
+		/// <summary>
+		/// Waits until the main queue has had nothing to run for quietMillis. Delayed posts falling
+		/// due before the timeout are waited for (or, with skipDelays, run at once by moving the
+		/// main thread's clock on). False when the timeout came first.
+		/// </summary>
+		public static bool WaitIdle(int timeoutMillis = 10000, int quietMillis = 50, bool skipDelays = false)
+		{
+			var looper = Looper.MainLooper;
+			var watch = Stopwatch.StartNew();
+			long quietSince = -1;
+			while (watch.ElapsedMilliseconds < timeoutMillis)
+			{
+				long next = looper.NextDueIn();
+				long remaining = timeoutMillis - watch.ElapsedMilliseconds;
+				if (next == 0 || (next > 0 && (skipDelays || next <= remaining)))
+				{
+					if (next > 0 && skipDelays)
+						looper.Skip(next);
+					quietSince = -1;
+				}
+				else if (quietSince < 0)
+					quietSince = watch.ElapsedMilliseconds;
+				else if (watch.ElapsedMilliseconds - quietSince >= quietMillis)
+					return true;
+				Thread.Sleep(1);
+			}
+			return false;
+		}
+
+		/// <summary>The activity in front, or null.</summary>
+		public static Activity TopActivity
+		{
+			get { lock (sync) return activities.Count > 0 ? activities[activities.Count - 1] : null; }
+		}
+
+		/// <summary>The activity stack, bottom first.</summary>
+		public static IList<Activity> Activities
+		{
+			get { lock (sync) return activities.ToArray(); }
+		}
+
+		/// <summary>Dialogs (Android.App.Dialog) and popup menus (Android.Widget.PopupMenu) now open, the last on top.</summary>
+		public static IList<Java.Lang.Object> OpenWindows
+		{
+			get { lock (sync) return openWindows.ToArray(); }
+		}
+
+		/// <summary>Intents the app sent to other apps (dialer, browser, ...), in order.</summary>
+		public static IList<Intent> SentIntents
+		{
+			get { lock (sync) return sentIntents.ToArray(); }
+		}
+
+		/// <summary>Exceptions that escaped a callback on the main thread (on a device the app would crash).</summary>
+		public static IList<Exception> Errors
+		{
+			get { lock (sync) return errors.ToArray(); }
+		}
+
+		/// <summary>The back key: cancels the top dialog or closes the top menu, else goes to the top activity.</summary>
+		public static void PressBack()
+		{
+			RunOnMainThread(() =>
+			{
+				Java.Lang.Object window = null;
+				lock (sync)
+					if (openWindows.Count > 0)
+						window = openWindows[openWindows.Count - 1];
+				var dialog = window as Dialog;
+				if (dialog != null)
+				{
+					if (dialog.Cancelable)
+						dialog.Cancel();
+					return;
+				}
+				var menu = window as Android.Widget.PopupMenu;
+				if (menu != null)
+				{
+					menu.Dismiss();
+					return;
+				}
+				var activity = TopActivity;
+				if (activity != null)
+					activity.OnBackPressed();
+			});
+		}
+
+		internal static void AddOpen(Java.Lang.Object window)
+		{
+			lock (sync)
+				if (!openWindows.Contains(window))
+					openWindows.Add(window);
+		}
+
+		internal static bool RemoveOpen(Java.Lang.Object window)
+		{
+			lock (sync)
+				return openWindows.Remove(window);
+		}
+
+		internal static void ReportError(Exception e)
+		{
+			lock (sync)
+				errors.Add(e);
+			Console.Error.WriteLine("Uncaught exception on the main thread: " + e);
+		}
+
+		static void Post(Action action) { Looper.MainLooper.Enqueue(action, 0, null); }
+
+		/// <summary>An activity of the app is created on the main thread; another app's intent is recorded, or refused when nothing handles it.</summary>
+		internal static void StartActivity(Intent intent)
+		{
+			Type type = intent.ActivityType;
+			if (type == null)
+			{
+				if (PackageManager().QueryIntentActivities(intent, 0).Count == 0)
+					throw new ActivityNotFoundException("No Activity found to handle " + intent);
+				lock (sync)
+					sentIntents.Add(intent);
+				return;
+			}
+			Post(() => LaunchActivity(type, intent));
+		}
+
+		static Android.Content.PM.PackageManager PackageManager() { return Android.Content.PM.PackageManager.Instance; }
+
+		static void LaunchActivity(Type type, Intent intent)
+		{
+			var activity = (Activity)Activator.CreateInstance(type, true);
+			activity.Intent = intent;
+			activity.AttachBaseContext(Application);
+			Activity previous = TopActivity;
+			if (previous != null)
+				previous.PerformPause();
+			lock (sync)
+				activities.Add(activity);
+			activity.PerformCreate(null);
+			if (activity.IsFinishing)
+				return;
+			activity.PerformStart(false);
+			activity.PerformResume();
+			Post(() =>
+			{
+				if (!activity.destroyed)
+				{
+					activity.Window.DecorView.DispatchAttachedToWindow();
+					if (activity.Window.DecorView.FindFocus() == null)
+						activity.Window.DecorView.RequestFocus();
+				}
+				if (previous != null && !activity.IsTranslucent && !previous.resumed)
+					previous.PerformStop();
+			});
+		}
+
+		internal static void FinishActivity(Activity activity)
+		{
+			if (activity.IsFinishing)
+				return;
+			activity.IsFinishing = true;
+			Post(() =>
+			{
+				bool wasTop = TopActivity == activity;
+				activity.PerformPause();
+				lock (sync)
+				{
+					activities.Remove(activity);
+					openWindows.RemoveAll(w => w is Dialog && ((Dialog)w).Context == activity);
+				}
+				Activity next = TopActivity;
+				if (wasTop && next != null && !next.resumed)
+				{
+					if (!next.started)
+						next.PerformStart(true);
+					next.PerformResume();
+				}
+				activity.PerformStop();
+				activity.Window.DecorView.DispatchDetachedFromWindow();
+				activity.PerformDestroy();
+			});
+		}
+	}
+}
