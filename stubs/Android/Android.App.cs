@@ -10,7 +10,6 @@ namespace Android.App
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
 	{
-		public string Label { get; set; }
 		public string Theme { get; set; }
 	}
 
@@ -113,17 +112,14 @@ namespace Android.App
 		public event EventHandler ShowEvent;
 		public event EventHandler DismissEvent;
 
-		public virtual void SetTitle(string title) { Title = title; }
+		public void SetTitle(string title) { Title = title; }
 		public void SetCancelable(bool flag) { cancelable = flag; }
 		public void SetCanceledOnTouchOutside(bool cancel) { }
 
 		public void Show()
 		{
 			if (IsShowing)
-			{
-				AndroidHost.AddOpen(this);
 				return;
-			}
 			IsShowing = true;
 			AndroidHost.AddOpen(this);
 			decor.DispatchAttachedToWindow();
@@ -133,9 +129,6 @@ namespace Android.App
 			if (handler != null)
 				new Handler(Looper.MainLooper).Post(() => handler(this, EventArgs.Empty));
 		}
-
-		/// <summary>Hides the window; the dialog stays showing until dismissed.</summary>
-		public void Hide() { AndroidHost.RemoveOpen(this); }
 
 		public void Dismiss()
 		{
@@ -164,7 +157,7 @@ namespace Android.App
 
 		protected AlertDialog(Context context) : base(context) { }
 
-		public virtual void SetMessage(string message) { Message = message; }
+		public void SetMessage(string message) { Message = message; }
 
 		public void SetView(View view)
 		{

@@ -25,6 +25,7 @@ namespace Android.Content
 		public virtual Resources.Theme Theme { get { return Resources.System.AppTheme; } }
 		public virtual PackageManager PackageManager { get { return PackageManager.Instance; } }
 		public virtual ContentResolver ContentResolver { get { return ContentResolver.Instance; } }
+		public virtual string PackageName { get { return AndroidHost.PackageName; } }
 		public virtual Java.IO.File FilesDir { get { return new Java.IO.File(AndroidHost.FilesDirectory); } }
 
 		/// <summary>The system services the project asks for; null for any other name, as on a device without it.</summary>
@@ -178,6 +179,16 @@ namespace Android.Content.PM
 
 	public sealed class PackageInfo : Java.Lang.Object
 	{
+		/// <summary>The version of the app's assembly (the one holding its Application class, else the entry assembly).</summary>
+		public string VersionName
+		{
+			get
+			{
+				var type = AndroidHost.Application.GetType();
+				var assembly = type == typeof(Application) ? Assembly.GetEntryAssembly() ?? type.Assembly : type.Assembly;
+				return assembly.GetName().Version.ToString();
+			}
+		}
 	}
 
 	/// <summary>

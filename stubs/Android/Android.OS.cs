@@ -15,9 +15,7 @@ namespace Android.OS
 		class Message
 		{
 			public long Due;
-			public long Seq;
 			public Action Callback;
-			public Handler Owner;
 		}
 
 		static readonly object startLock = new object();
@@ -26,11 +24,9 @@ namespace Android.OS
 
 		readonly List<Message> queue = new List<Message>();
 		readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-		long seq;
 		long skipped;
 		bool running;
-		internal Thread thread;
-		internal long lastActivity;
+		Thread thread;
 
 		public static Looper MainLooper
 		{
@@ -56,23 +52,17 @@ namespace Android.OS
 		/// <summary>Milliseconds since the looper started, plus any time skipped by the host.</summary>
 		internal long Now { get { return clock.ElapsedMilliseconds + Interlocked.Read(ref skipped); } }
 
-		internal void Enqueue(Action callback, long delayMillis, Handler owner)
+		internal void Enqueue(Action callback, long delayMillis)
 		{
 			lock (queue)
 			{
-				var message = new Message { Due = Now + Math.Max(0, delayMillis), Seq = seq++, Callback = callback, Owner = owner };
+				var message = new Message { Due = Now + Math.Max(0, delayMillis), Callback = callback };
 				int i = queue.Count;
 				while (i > 0 && queue[i - 1].Due > message.Due)
 					i--;
 				queue.Insert(i, message);
 				Monitor.PulseAll(queue);
 			}
-		}
-
-		internal void Remove(Handler owner)
-		{
-			lock (queue)
-				queue.RemoveAll(m => m.Owner == owner);
 		}
 
 		/// <summary>Milliseconds until the next message is due (0 if one is due or running), or -1 when the queue is empty.</summary>
@@ -125,7 +115,6 @@ namespace Android.OS
 				{
 					Android.App.AndroidHost.ReportError(e);
 				}
-				lastActivity = Now;
 			}
 		}
 
@@ -133,7 +122,7 @@ namespace Android.OS
 		{
 			readonly Looper looper;
 			public MainSynchronizationContext(Looper looper) { this.looper = looper; }
-			public override void Post(SendOrPostCallback d, object state) { looper.Enqueue(() => d(state), 0, null); }
+			public override void Post(SendOrPostCallback d, object state) { looper.Enqueue(() => d(state), 0); }
 			public override void Send(SendOrPostCallback d, object state) { Android.App.AndroidHost.RunOnMainThread(() => d(state)); }
 			public override SynchronizationContext CreateCopy() { return this; }
 		}
@@ -151,13 +140,13 @@ namespace Android.OS
 
 		public bool Post(Action action)
 		{
-			looper.Enqueue(action, 0, this);
+			looper.Enqueue(action, 0);
 			return true;
 		}
 
 		public bool PostDelayed(Action action, long delayMillis)
 		{
-			looper.Enqueue(action, delayMillis, this);
+			looper.Enqueue(action, delayMillis);
 			return true;
 		}
 	}

@@ -242,7 +242,7 @@ namespace Android.Views
 
 		public event EventHandler Click
 		{
-			add { EventListener.For(ref onClickListener, this).Click += value; Clickable = true; }
+			add { EventListener.For(ref onClickListener).Click += value; Clickable = true; }
 			remove { var l = onClickListener as EventListener; if (l != null) l.Click -= value; }
 		}
 
@@ -439,7 +439,7 @@ namespace Android.Views
 			public EventHandler Click;
 			public EventHandler<FocusChangeEventArgs> FocusChange;
 
-			public static EventListener For<T>(ref T slot, View view) where T : class
+			public static EventListener For<T>(ref T slot) where T : class
 			{
 				var listener = slot as EventListener;
 				if (listener == null)

@@ -84,7 +84,7 @@ namespace Android.App
 					try { action(); }
 					catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
 					finally { done.Set(); }
-				}, 0, null);
+				}, 0);
 				done.Wait();
 			}
 			if (error != null)
@@ -205,7 +205,7 @@ namespace Android.App
 			Console.Error.WriteLine("Uncaught exception on the main thread: " + e);
 		}
 
-		static void Post(Action action) { Looper.MainLooper.Enqueue(action, 0, null); }
+		static void Post(Action action) { Looper.MainLooper.Enqueue(action, 0); }
 
 		/// <summary>An activity of the app is created on the main thread; another app's intent is recorded, or refused when nothing handles it.</summary>
 		internal static void StartActivity(Intent intent)
