@@ -60,7 +60,7 @@ namespace ZENREREX.Mobile
             {
                 options.Add(Core.Localization.GetString("NewTask") + "...", async () =>
                 {
-                    await Task.New(campaign);
+                    await Complete.Task.New(campaign);
                 });
             }
 

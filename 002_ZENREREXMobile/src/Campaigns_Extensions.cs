@@ -46,7 +46,7 @@ namespace ZENREREX.Mobile
                         iTaskLinkedObjects.Add((ITaskLinkedObject)campaign);
                     }
 
-                    await Task.New(iTaskLinkedObjects);
+                    await Complete.Task.New(iTaskLinkedObjects);
                 });
             }
 

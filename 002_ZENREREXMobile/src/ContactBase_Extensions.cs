@@ -118,7 +118,7 @@ namespace ZENREREX.Mobile
             {
                 options.Add(Core.Localization.GetString("NewTask") + "...", async () =>
                 {
-                    await Task.New(contact);
+                    await Complete.Task.New(contact);
                 });
             }
 

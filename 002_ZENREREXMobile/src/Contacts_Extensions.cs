@@ -135,7 +135,7 @@ namespace ZENREREX.Mobile
                         iTaskLinkedObjects.Add(contact);
                     }
 
-                    await Task.New(iTaskLinkedObjects);
+                    await Complete.Task.New(iTaskLinkedObjects);
                 });
             }
 

@@ -186,7 +186,7 @@ namespace ZENREREX.Mobile
             {
                 options.Add(Core.Localization.GetString("NewTask") + "...", async () =>
                 {
-                    await Task.New(document);
+                    await Complete.Task.New(document);
                 });
             }
 

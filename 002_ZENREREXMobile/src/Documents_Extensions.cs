@@ -73,7 +73,7 @@ namespace ZENREREX.Mobile
                     var linkedObjects = new List<ITaskLinkedObject>();
                     foreach (var item in documents)
                         linkedObjects.Add(item);
-                    await Task.New(linkedObjects);
+                    await Complete.Task.New(linkedObjects);
                 });
             if (Features.MoveDocuments)
             {

@@ -124,7 +124,7 @@ namespace ZENREREX.Mobile
             if (Features.AddReminders == true)
                 options.Add(Localization.GetString("NewReminder") + "...", async () => { await Reminder.New(appointment); });
             if (Features.AddTasks == true)
-                options.Add(Localization.GetString("NewTask") + "...", async () => { await Task.New(appointment); });
+                options.Add(Localization.GetString("NewTask") + "...", async () => { await Complete.Task.New(appointment); });
             if (Features.AddToProjects == true)
                 options.Add(Localization.GetString("AssociateProject") + "...", async () => { await Project.Add(appointment); });
 

@@ -8,7 +8,7 @@ using Firebase.Iid;
 using Firebase.Messaging;
 
 using ZENREREX.Core;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 
 namespace ZENREREX.Mobile
 {

@@ -43,62 +43,62 @@ namespace ZENREREX.Mobile
 
         static Global()
         {
-            ZENREREX.Mobile.Complete.Reminder.NewReminder += Handle_NewReminder;
-            ZENREREX.Mobile.Complete.ReminderBase.ShowReminder += Handle_ShowReminder;
-            ZENREREX.Mobile.Complete.ReminderBase.EditReminder += Handle_EditReminder;
+            ZENREREX.Mobile.Reminder.NewReminder += Handle_NewReminder;
+            ZENREREX.Mobile.ReminderBase.ShowReminder += Handle_ShowReminder;
+            ZENREREX.Mobile.ReminderBase.EditReminder += Handle_EditReminder;
 
-            ZENREREX.Mobile.Complete.Appointment.NewAppointment += Handle_NewAppointment;
-            ZENREREX.Mobile.Complete.AppointmentBase.ShowAppointment += Handle_ShowAppointment;
-            ZENREREX.Mobile.Complete.AppointmentBase.EditAppointment += Handle_EditAppointment;
+            ZENREREX.Mobile.Appointment.NewAppointment += Handle_NewAppointment;
+            ZENREREX.Mobile.AppointmentBase.ShowAppointment += Handle_ShowAppointment;
+            ZENREREX.Mobile.AppointmentBase.EditAppointment += Handle_EditAppointment;
 
-            ZENREREX.Mobile.Complete.Contact.NewContact += Handle_NewContact;
-            ZENREREX.Mobile.Complete.ContactBase.ShowContact += Handle_ShowContact;
-            ZENREREX.Mobile.Complete.ContactBase.EditContact += Handle_EditContact;
+            ZENREREX.Mobile.Contact.NewContact += Handle_NewContact;
+            ZENREREX.Mobile.ContactBase.ShowContact += Handle_ShowContact;
+            ZENREREX.Mobile.ContactBase.EditContact += Handle_EditContact;
 
-            ZENREREX.Mobile.Complete.HistoryMember.ShowHistoryMember += Handle_ShowHistoryMember;
-            ZENREREX.Mobile.Complete.HistoryEntry.NewHistoryEntry += Handle_NewHistoryEntry;
-            ZENREREX.Mobile.Complete.HistoryEntryBase.ShowHistoryEntry += Handle_ShowHistoryEntry;
-            ZENREREX.Mobile.Complete.HistoryEntryBase.EditHistoryEntry += Handle_EditHistoryEntry;
+            ZENREREX.Mobile.HistoryMember.ShowHistoryMember += Handle_ShowHistoryMember;
+            ZENREREX.Mobile.HistoryEntry.NewHistoryEntry += Handle_NewHistoryEntry;
+            ZENREREX.Mobile.HistoryEntryBase.ShowHistoryEntry += Handle_ShowHistoryEntry;
+            ZENREREX.Mobile.HistoryEntryBase.EditHistoryEntry += Handle_EditHistoryEntry;
 
-            ZENREREX.Mobile.Complete.Message.NewEmail += Handle_NewEmail;
-            ZENREREX.Mobile.Complete.MessageBase.ShowMessage += Handle_ShowMessage;
-            ZENREREX.Mobile.Complete.MessageBase.EditMessage += Handle_EditMessage;
+            ZENREREX.Mobile.Message.NewEmail += Handle_NewEmail;
+            ZENREREX.Mobile.MessageBase.ShowMessage += Handle_ShowMessage;
+            ZENREREX.Mobile.MessageBase.EditMessage += Handle_EditMessage;
 
-            ZENREREX.Mobile.Complete.MessageAttachment.ShowAttachment += Handle_ShowAttachment;
-            ZENREREX.Mobile.Complete.MessageAttachment.SendAttachmentByEmail += Handle_SendAttachmentByEmail;
+            ZENREREX.Mobile.MessageAttachment.ShowAttachment += Handle_ShowAttachment;
+            ZENREREX.Mobile.MessageAttachment.SendAttachmentByEmail += Handle_SendAttachmentByEmail;
 
-            ZENREREX.Mobile.Complete.DocumentBase.ShowDocument += Handle_ShowDocument;
-			ZENREREX.Mobile.Complete.DocumentBase.ShowDocumentProperties += Handle_ShowDocumentProperties;
-            ZENREREX.Mobile.Complete.DocumentBase.EditDocument += Handle_EditDocument;
-            ZENREREX.Mobile.Complete.Documents.SendDocumentsByEmail += Handle_SendDocumentsByEmail;
+            ZENREREX.Mobile.DocumentBase.ShowDocument += Handle_ShowDocument;
+			ZENREREX.Mobile.DocumentBase.ShowDocumentProperties += Handle_ShowDocumentProperties;
+            ZENREREX.Mobile.DocumentBase.EditDocument += Handle_EditDocument;
+            ZENREREX.Mobile.Documents.SendDocumentsByEmail += Handle_SendDocumentsByEmail;
 
             ZENREREX.Mobile.Complete.Task.NewTask += Handle_NewTask;
-			ZENREREX.Mobile.Complete.TaskBase.ShowTask += Handle_ShowTask;
-            ZENREREX.Mobile.Complete.TaskBase.EditTask += Handle_EditTask;
+			ZENREREX.Mobile.TaskBase.ShowTask += Handle_ShowTask;
+            ZENREREX.Mobile.TaskBase.EditTask += Handle_EditTask;
 
-            ZENREREX.Mobile.Complete.Opportunity.NewOpportunity += Handle_NewOpportunity;
-            ZENREREX.Mobile.Complete.OpportunityBase.ShowOpportunity += Handle_ShowOpportunity;
-            ZENREREX.Mobile.Complete.OpportunityBase.EditOpportunity += Handle_EditOpportunity;
-            ZENREREX.Mobile.Complete.Offer.NewOffer += Handle_NewOffer;
-            ZENREREX.Mobile.Complete.OfferBase.ShowOffer += Handle_ShowOffer;
-            ZENREREX.Mobile.Complete.OfferBase.EditOffer += Handle_EditOffer;
-            ZENREREX.Mobile.Complete.Order.NewOrder += Handle_NewOrder;
-            ZENREREX.Mobile.Complete.OrderBase.ShowOrder += Handle_ShowOrder;
-            ZENREREX.Mobile.Complete.OrderBase.EditOrder += Handle_EditOrder;
-            ZENREREX.Mobile.Complete.Project.NewProject += Handle_NewProject;
-            ZENREREX.Mobile.Complete.ProjectBase.ShowProject += Handle_ShowProject;
-            ZENREREX.Mobile.Complete.ProjectBase.EditProject += Handle_EditProject;
-            ZENREREX.Mobile.Complete.Project.AddToProject += Handle_AddToProject;
+            ZENREREX.Mobile.Opportunity.NewOpportunity += Handle_NewOpportunity;
+            ZENREREX.Mobile.OpportunityBase.ShowOpportunity += Handle_ShowOpportunity;
+            ZENREREX.Mobile.OpportunityBase.EditOpportunity += Handle_EditOpportunity;
+            ZENREREX.Mobile.Offer.NewOffer += Handle_NewOffer;
+            ZENREREX.Mobile.OfferBase.ShowOffer += Handle_ShowOffer;
+            ZENREREX.Mobile.OfferBase.EditOffer += Handle_EditOffer;
+            ZENREREX.Mobile.Order.NewOrder += Handle_NewOrder;
+            ZENREREX.Mobile.OrderBase.ShowOrder += Handle_ShowOrder;
+            ZENREREX.Mobile.OrderBase.EditOrder += Handle_EditOrder;
+            ZENREREX.Mobile.Project.NewProject += Handle_NewProject;
+            ZENREREX.Mobile.ProjectBase.ShowProject += Handle_ShowProject;
+            ZENREREX.Mobile.ProjectBase.EditProject += Handle_EditProject;
+            ZENREREX.Mobile.Project.AddToProject += Handle_AddToProject;
 
-			ZENREREX.Mobile.Complete.Ticket.NewTicket += Handle_NewTicket;
-            ZENREREX.Mobile.Complete.TicketBase.ShowTicket += Handle_ShowTicket;
-            ZENREREX.Mobile.Complete.TicketBase.EditTicket += Handle_EditTicket;
+			ZENREREX.Mobile.Ticket.NewTicket += Handle_NewTicket;
+            ZENREREX.Mobile.TicketBase.ShowTicket += Handle_ShowTicket;
+            ZENREREX.Mobile.TicketBase.EditTicket += Handle_EditTicket;
 
-            ZENREREX.Mobile.Complete.Campaign.NewCampaign += Handle_NewCampaign;
-            ZENREREX.Mobile.Complete.CampaignBase.ShowCampaign += Handle_ShowCampaign;
-            ZENREREX.Mobile.Complete.CampaignBase.EditCampaign += Handle_EditCampaign;
+            ZENREREX.Mobile.Campaign.NewCampaign += Handle_NewCampaign;
+            ZENREREX.Mobile.CampaignBase.ShowCampaign += Handle_ShowCampaign;
+            ZENREREX.Mobile.CampaignBase.EditCampaign += Handle_EditCampaign;
 
-            ZENREREX.Mobile.Complete.UserBase.ShowUserOrGroup += Handle_ShowUserOrGroup;
+            ZENREREX.Mobile.UserBase.ShowUserOrGroup += Handle_ShowUserOrGroup;
         }
 
 		public static string DateToString(System.DateTime dateTime)
@@ -476,7 +476,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowReminder(ZENREREX.Mobile.Complete.ReminderBase reminder, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowReminder(ZENREREX.Mobile.ReminderBase reminder, ZENREREX.Core.UI.IElement showForElement)
         {
             if (reminder.IsBirthday.GetValueOrDefault())
             {
@@ -485,7 +485,7 @@ namespace ZENREREX.Mobile
                     return;
                 }
 
-                 ZENREREX.Mobile.Complete.ContactBase contact = new Complete.ContactBase();
+                 ZENREREX.Mobile.ContactBase contact = new ContactBase();
                  contact.Guid = reminder.BirthdayContactGuid;
                  ZENREREX.Mobile.Containers.ContactContainer container = new ZENREREX.Mobile.Containers.ContactContainer(contact);
                  await container.Show(showForElement);                
@@ -502,7 +502,7 @@ namespace ZENREREX.Mobile
             }
         }
 
-        private static async Task Handle_EditReminder(Complete.ReminderBase reminder)
+        private static async Task Handle_EditReminder(ReminderBase reminder)
         {
             if (!ZENREREX.Mobile.Features.ModifyReminders)
             {
@@ -514,7 +514,7 @@ namespace ZENREREX.Mobile
         }
 
 
-        private static async Task Handle_NewAppointment(DateTime dateTime, Complete.UserBase assignedTo, string description, List<IAppointmentParticipant> participants, List<IAppointmentLinkedObject> linkedObjects)
+        private static async Task Handle_NewAppointment(DateTime dateTime, UserBase assignedTo, string description, List<IAppointmentParticipant> participants, List<IAppointmentLinkedObject> linkedObjects)
         {
             if (!ZENREREX.Mobile.Features.AddAppointments)
             {
@@ -525,7 +525,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowAppointment(ZENREREX.Mobile.Complete.AppointmentBase appointment, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowAppointment(ZENREREX.Mobile.AppointmentBase appointment, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowAppointments)
             {
@@ -542,7 +542,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditAppointment(Complete.AppointmentBase appointment)
+        private static async Task Handle_EditAppointment(AppointmentBase appointment)
         {
             if (!ZENREREX.Mobile.Features.ModifyAppointments)
             {
@@ -559,7 +559,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_NewContact(Complete.ContactsCategory category)
+        private static async Task Handle_NewContact(ContactsCategory category)
         {
             if (!ZENREREX.Mobile.Features.AddContactsOrContactPersons)
             {
@@ -571,7 +571,7 @@ namespace ZENREREX.Mobile
                 ZENREREX.Mobile.Containers.SelectCategoryContainer container = new ZENREREX.Mobile.Containers.SelectCategoryContainer(ZENREREX.Mobile.Containers.SelectCategoryContainer.Kinds.Contacts, ZENREREX.Mobile.Containers.SelectCategoryContainer.Types.Add);
                 container.CategorySelected += async delegate (ICategory c)
                 {
-                    if (c is ZENREREX.Mobile.Complete.ContactsCategory)
+                    if (c is ZENREREX.Mobile.ContactsCategory)
                     {
                         if (c.Guid.HasValue && (c.Guid != System.Guid.Empty))
                         {
@@ -579,7 +579,7 @@ namespace ZENREREX.Mobile
                             {
                                 ZENREREX.Core.App.RunOnUIThreadDelayed(async delegate
                                 {
-                                    ZENREREX.Mobile.Containers.EditContactContainer editContainer = new ZENREREX.Mobile.Containers.EditContactContainer((ZENREREX.Mobile.Complete.ContactsCategory)c);
+                                    ZENREREX.Mobile.Containers.EditContactContainer editContainer = new ZENREREX.Mobile.Containers.EditContactContainer((ZENREREX.Mobile.ContactsCategory)c);
                                     await editContainer.ShowModal();
                                 });
                             }
@@ -595,7 +595,7 @@ namespace ZENREREX.Mobile
             }
         }
 
-        private static async Task Handle_ShowContact(ZENREREX.Mobile.Complete.ContactBase contact, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowContact(ZENREREX.Mobile.ContactBase contact, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowContactsOrContactPersons)
             {
@@ -611,7 +611,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditContact(ZENREREX.Mobile.Complete.ContactBase contact)
+        private static async Task Handle_EditContact(ZENREREX.Mobile.ContactBase contact)
         {
             if (!ZENREREX.Mobile.Features.ModifyContactsOrContactPersons)
             {
@@ -622,7 +622,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_NewHistoryEntry(Complete.ContactBase contactOrContactPerson)
+        private static async Task Handle_NewHistoryEntry(ContactBase contactOrContactPerson)
         {
             if (!ZENREREX.Mobile.Features.AddHistoryEntries)
             {
@@ -633,7 +633,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowHistoryMember(ZENREREX.Mobile.Complete.HistoryMember historyMember, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowHistoryMember(ZENREREX.Mobile.HistoryMember historyMember, ZENREREX.Core.UI.IElement showForElement)
         {
             if (historyMember.Appointment != null)
             {
@@ -725,7 +725,7 @@ namespace ZENREREX.Mobile
             }
         }
 
-        private static async Task Handle_ShowHistoryEntry(Complete.HistoryEntryBase historyEntry, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowHistoryEntry(HistoryEntryBase historyEntry, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowHistoryEntries)
             {
@@ -736,7 +736,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditHistoryEntry(Complete.HistoryEntryBase historyEntry)
+        private static async Task Handle_EditHistoryEntry(HistoryEntryBase historyEntry)
         {
             if (!ZENREREX.Mobile.Features.ModifyHistoryEntries)
             {
@@ -747,7 +747,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_NewEmail(List<ZENREREX.Mobile.Recipient> recipients, List<ZENREREX.Mobile.Recipient> ccRecipients, string description, string text, List<ZENREREX.Mobile.Complete.MessageAttachment> attachments)
+        private static async Task Handle_NewEmail(List<ZENREREX.Mobile.Recipient> recipients, List<ZENREREX.Mobile.Recipient> ccRecipients, string description, string text, List<ZENREREX.Mobile.MessageAttachment> attachments)
         {
             if (!ZENREREX.Mobile.Features.NewEmails)
             {
@@ -758,7 +758,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowMessage(ZENREREX.Mobile.Complete.MessageBase message, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowMessage(ZENREREX.Mobile.MessageBase message, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowMessages)
             {
@@ -771,7 +771,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditMessage(ZENREREX.Mobile.Complete.MessageBase message)
+        private static async Task Handle_EditMessage(ZENREREX.Mobile.MessageBase message)
         {
             if (!ZENREREX.Mobile.Features.NewEmails)
             {
@@ -783,17 +783,17 @@ namespace ZENREREX.Mobile
         }
 
 
-        private static async Task Handle_ShowAttachment(Complete.MessageAttachment attachment, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowAttachment(MessageAttachment attachment, ZENREREX.Core.UI.IElement showForElement)
         {
             await ShowISavable(attachment);
         }
-        private static async Task Handle_SendAttachmentByEmail(Complete.MessageAttachment attachment)
+        private static async Task Handle_SendAttachmentByEmail(MessageAttachment attachment)
         {
-            List<ZENREREX.Mobile.Complete.MessageAttachment> l = new List<ZENREREX.Mobile.Complete.MessageAttachment>();
+            List<ZENREREX.Mobile.MessageAttachment> l = new List<ZENREREX.Mobile.MessageAttachment>();
             if ((attachment.Guid.HasValue) && (attachment.Guid.Value != System.Guid.Empty))
             {
                 // create attachment with referential guid
-                ZENREREX.Mobile.Complete.MessageAttachment a = new ZENREREX.Mobile.Complete.MessageAttachment();
+                ZENREREX.Mobile.MessageAttachment a = new ZENREREX.Mobile.MessageAttachment();
                 a.IconHash = attachment.IconHash;
                 a.FileName = attachment.FileName;
                 a.SourceObject = attachment;
@@ -808,15 +808,15 @@ namespace ZENREREX.Mobile
 
                 l.Add(a);
             }
-             await ZENREREX.Mobile.Complete.Message.New(l);
+             await ZENREREX.Mobile.Message.New(l);
         }
 
-        private static async Task Handle_ShowDocument(ZENREREX.Mobile.Complete.DocumentBase document, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowDocument(ZENREREX.Mobile.DocumentBase document, ZENREREX.Core.UI.IElement showForElement)
         {
             await ShowISavable(document);
         }
 
-        private static async Task Handle_ShowDocumentProperties(ZENREREX.Mobile.Complete.DocumentBase document, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowDocumentProperties(ZENREREX.Mobile.DocumentBase document, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowDocuments)
             {
@@ -829,7 +829,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditDocument(ZENREREX.Mobile.Complete.DocumentBase document)
+        private static async Task Handle_EditDocument(ZENREREX.Mobile.DocumentBase document)
         {
             if (!ZENREREX.Mobile.Features.ModifyDocuments)
             {
@@ -840,20 +840,20 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_SendDocumentsByEmail(ZENREREX.Mobile.Complete.Documents documents)
+        private static async Task Handle_SendDocumentsByEmail(ZENREREX.Mobile.Documents documents)
         {
             if (!ZENREREX.Mobile.Features.NewEmails)
             {
                 return;
             }
 
-            List<ZENREREX.Mobile.Complete.MessageAttachment> l = new List<ZENREREX.Mobile.Complete.MessageAttachment>();
-            foreach (ZENREREX.Mobile.Complete.DocumentBase d in documents)
+            List<ZENREREX.Mobile.MessageAttachment> l = new List<ZENREREX.Mobile.MessageAttachment>();
+            foreach (ZENREREX.Mobile.DocumentBase d in documents)
             {
                 if ((d.Guid.HasValue) && (d.Guid.Value != System.Guid.Empty))
                 {
                     // create reference attachment
-                    ZENREREX.Mobile.Complete.MessageAttachment a = new ZENREREX.Mobile.Complete.MessageAttachment();
+                    ZENREREX.Mobile.MessageAttachment a = new ZENREREX.Mobile.MessageAttachment();
                     a.IconHash = d.IconHash;
                     a.FileName = d.FileName;
                     a.SourceObject = d;
@@ -869,10 +869,10 @@ namespace ZENREREX.Mobile
                     l.Add(a);
                 }
             }
-             await ZENREREX.Mobile.Complete.Message.New(l);
+             await ZENREREX.Mobile.Message.New(l);
         }
 
-        private static async Task Handle_NewTask(Complete.TasksCategory category, string text, List<ZENREREX.Mobile.ITaskLinkedObject> linkedObjects)
+        private static async Task Handle_NewTask(TasksCategory category, string text, List<ZENREREX.Mobile.ITaskLinkedObject> linkedObjects)
         {
             if (!ZENREREX.Mobile.Features.AddTasks)
             {
@@ -884,7 +884,7 @@ namespace ZENREREX.Mobile
                 ZENREREX.Mobile.Containers.SelectCategoryContainer container = new ZENREREX.Mobile.Containers.SelectCategoryContainer(ZENREREX.Mobile.Containers.SelectCategoryContainer.Kinds.Tasks, ZENREREX.Mobile.Containers.SelectCategoryContainer.Types.Add);
                 container.CategorySelected += async delegate (ICategory c)
                 {
-                    if (c is ZENREREX.Mobile.Complete.TasksCategory)
+                    if (c is ZENREREX.Mobile.TasksCategory)
                     {
                         if (c.Guid.HasValue && (c.Guid != System.Guid.Empty))
                         {
@@ -892,7 +892,7 @@ namespace ZENREREX.Mobile
                             {
                                 ZENREREX.Core.App.RunOnUIThreadDelayed(async delegate
                                 {
-                                    ZENREREX.Mobile.Containers.EditTaskContainer editContainer = new ZENREREX.Mobile.Containers.EditTaskContainer((ZENREREX.Mobile.Complete.TasksCategory)c, text, linkedObjects);
+                                    ZENREREX.Mobile.Containers.EditTaskContainer editContainer = new ZENREREX.Mobile.Containers.EditTaskContainer((ZENREREX.Mobile.TasksCategory)c, text, linkedObjects);
                                     await editContainer.ShowModal();
                                 });
                             }
@@ -908,7 +908,7 @@ namespace ZENREREX.Mobile
             }
         }
 
-        private static async Task Handle_ShowTask(Complete.TaskBase task, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowTask(TaskBase task, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowTasks)
             {
@@ -921,7 +921,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditTask(Complete.TaskBase task)
+        private static async Task Handle_EditTask(TaskBase task)
         {
             if (!ZENREREX.Mobile.Features.ModifyTasks)
             {
@@ -932,7 +932,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_NewOpportunity(Complete.ContactBase contactOrContactPerson)
+        private static async Task Handle_NewOpportunity(ContactBase contactOrContactPerson)
         {
             if (!ZENREREX.Mobile.Features.AddOpportunities)
             {
@@ -943,7 +943,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowOpportunity(Complete.OpportunityBase opportunity, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowOpportunity(OpportunityBase opportunity, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowOpportunities)
             {
@@ -954,7 +954,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditOpportunity(Complete.OpportunityBase opportunity)
+        private static async Task Handle_EditOpportunity(OpportunityBase opportunity)
         {
             if (!ZENREREX.Mobile.Features.ModifyOpportunities)
             {
@@ -965,7 +965,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_NewOffer(Complete.ContactBase contactOrContactPerson)
+        private static async Task Handle_NewOffer(ContactBase contactOrContactPerson)
         {
             if (!ZENREREX.Mobile.Features.AddOffers)
             {
@@ -976,7 +976,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowOffer(Complete.OfferBase offer, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowOffer(OfferBase offer, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowOffers)
             {
@@ -987,7 +987,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditOffer(Complete.OfferBase offer)
+        private static async Task Handle_EditOffer(OfferBase offer)
         {
             if (!ZENREREX.Mobile.Features.ModifyOffers)
             {
@@ -998,7 +998,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_NewOrder(Complete.ContactBase contactOrContactPerson)
+        private static async Task Handle_NewOrder(ContactBase contactOrContactPerson)
         {
             if (!ZENREREX.Mobile.Features.AddOrders)
             {
@@ -1009,7 +1009,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowOrder(Complete.OrderBase order, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowOrder(OrderBase order, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowOrders)
             {
@@ -1020,7 +1020,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditOrder(Complete.OrderBase order)
+        private static async Task Handle_EditOrder(OrderBase order)
         {
             if (!ZENREREX.Mobile.Features.ModifyOrders)
             {
@@ -1031,7 +1031,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_NewProject(Complete.ContactBase contactOrContactPerson)
+        private static async Task Handle_NewProject(ContactBase contactOrContactPerson)
         {
             if (!ZENREREX.Mobile.Features.AddProjects)
             {
@@ -1042,7 +1042,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowProject(Complete.ProjectBase project, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowProject(ProjectBase project, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowProjects)
             {
@@ -1053,7 +1053,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditProject(Complete.ProjectBase project)
+        private static async Task Handle_EditProject(ProjectBase project)
         {
             if (!ZENREREX.Mobile.Features.ModifyProjects)
             {
@@ -1072,9 +1072,9 @@ namespace ZENREREX.Mobile
             }
 
             ZENREREX.Mobile.Containers.SelectProjectContainer container = new Containers.SelectProjectContainer();
-            container.ProjectSelected += async delegate (ZENREREX.Mobile.Complete.ProjectBase project)
+            container.ProjectSelected += async delegate (ZENREREX.Mobile.ProjectBase project)
             {
-                ZENREREX.Mobile.Complete.ProjectLink link = new Complete.ProjectLink();
+                ZENREREX.Mobile.ProjectLink link = new ProjectLink();
                 link.Guid = System.Guid.NewGuid();
                 link.LinkedObjectGuid = objectToAdd.Guid;
                 link.LinkedObjectType = objectToAdd.Type;
@@ -1089,7 +1089,7 @@ namespace ZENREREX.Mobile
             await container.ShowInPopupOrModal();
         }
 
-        private static async Task Handle_NewTicket(Complete.ContactBase contactOrContactPerson)
+        private static async Task Handle_NewTicket(ContactBase contactOrContactPerson)
         {
             if (!ZENREREX.Mobile.Features.AddTickets)
             {
@@ -1100,7 +1100,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowTicket(Complete.TicketBase ticket, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowTicket(TicketBase ticket, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowTickets)
             {
@@ -1111,7 +1111,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditTicket(Complete.TicketBase ticket)
+        private static async Task Handle_EditTicket(TicketBase ticket)
         {
             if (!ZENREREX.Mobile.Features.ModifyTickets)
             {
@@ -1133,7 +1133,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowCampaign(Complete.CampaignBase campaign, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowCampaign(CampaignBase campaign, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowCampaigns)
             {
@@ -1144,7 +1144,7 @@ namespace ZENREREX.Mobile
             await container.Show(showForElement);
         }
 
-        private static async Task Handle_EditCampaign(Complete.CampaignBase campaign)
+        private static async Task Handle_EditCampaign(CampaignBase campaign)
         {
             if (!ZENREREX.Mobile.Features.ModifyCampaigns)
             {
@@ -1155,7 +1155,7 @@ namespace ZENREREX.Mobile
             await container.ShowModal();
         }
 
-        private static async Task Handle_ShowUserOrGroup(ZENREREX.Mobile.Complete.UserBase userOrGroup, ZENREREX.Core.UI.IElement showForElement)
+        private static async Task Handle_ShowUserOrGroup(ZENREREX.Mobile.UserBase userOrGroup, ZENREREX.Core.UI.IElement showForElement)
         {
             if (!ZENREREX.Mobile.Features.ShowUsersOrGroups)
             {
@@ -1177,33 +1177,33 @@ namespace ZENREREX.Mobile
         #endregion
 
 
-        public static async Task NewShortMessage(Complete.UserBase userOrGroup)
+        public static async Task NewShortMessage(UserBase userOrGroup)
         {
-            Complete.Users users = new Complete.Users();
+            Users users = new Users();
             users.Add(userOrGroup);
             await NewShortMessage(users, null);
         }
 
-        public static async Task NewShortMessage(Complete.UserBase userOrGroup, Complete.MessageBase replyToMessage)
+        public static async Task NewShortMessage(UserBase userOrGroup, MessageBase replyToMessage)
         {
-            Complete.Users users = new Complete.Users();
+            Users users = new Users();
             users.Add(userOrGroup);
             await NewShortMessage(users, replyToMessage);
         }
 
-        public static async Task NewShortMessage(Complete.Users usersAndGroups)
+        public static async Task NewShortMessage(Users usersAndGroups)
         {
             await NewShortMessage(usersAndGroups, null);
         }
 
-        public static async Task NewShortMessage(Complete.Users usersAndGroups, Complete.MessageBase replyToMessage)
+        public static async Task NewShortMessage(Users usersAndGroups, MessageBase replyToMessage)
         {
             if ((usersAndGroups == null) || (usersAndGroups.Count == 0))
             {
                 return;
             }
 
-            if ((replyToMessage != null) && (replyToMessage.Kind != ZENREREX.Mobile.Complete.MessageKinds.ShortMessage))
+            if ((replyToMessage != null) && (replyToMessage.Kind != ZENREREX.Mobile.MessageKinds.ShortMessage))
             {
                 replyToMessage = null;
             }
@@ -1232,7 +1232,7 @@ namespace ZENREREX.Mobile
             if (result.DialogResult == Core.UI.InputDialog.DialogResult.OK)
             {
                 List<System.Guid> l = new List<System.Guid>();
-                foreach (ZENREREX.Mobile.Complete.UserBase s in usersAndGroups)
+                foreach (ZENREREX.Mobile.UserBase s in usersAndGroups)
                 {
                     l.Add(s.Guid.Value);
                 }
@@ -1269,7 +1269,7 @@ namespace ZENREREX.Mobile
 					try
 					{
 						System.Guid guid = new System.Guid(url.Substring(2));
-						Complete.ContactBase contact = new Complete.ContactBase();
+						ContactBase contact = new ContactBase();
 						contact.Guid = guid;
 						await contact.Show();
 
@@ -1308,7 +1308,7 @@ namespace ZENREREX.Mobile
 					try
 					{
 						System.Guid guid = new System.Guid(url.Substring(2));
-						Complete.UserBase userOrGroup = new Complete.UserBase();
+						UserBase userOrGroup = new UserBase();
 						userOrGroup.Guid = guid;
 						await userOrGroup.Show();
 
@@ -1350,7 +1350,7 @@ namespace ZENREREX.Mobile
 					try
 					{
 						System.Guid guid = new System.Guid(url.Substring(2));
-						Complete.AppointmentBase appointment = new Complete.AppointmentBase();
+						AppointmentBase appointment = new AppointmentBase();
 						appointment.Guid = guid;
 						await appointment.Show();
 					}
@@ -1365,7 +1365,7 @@ namespace ZENREREX.Mobile
 					try
 					{
 						System.Guid guid = new System.Guid(url.Substring(2));
-						Complete.ReminderBase reminder = new Complete.ReminderBase();
+						ReminderBase reminder = new ReminderBase();
 						reminder.Guid = guid;
 						await reminder.Show();
 					}
@@ -1380,7 +1380,7 @@ namespace ZENREREX.Mobile
 					try
 					{
 						System.Guid guid = new System.Guid(url.Substring(2));
-						Complete.TaskBase task = new Complete.TaskBase();
+						TaskBase task = new TaskBase();
 						task.Guid = guid;
 						await task.Show();
 					}
@@ -1399,7 +1399,7 @@ namespace ZENREREX.Mobile
 					ZENREREX.Mobile.Containers.SelectCategoryContainer container = new ZENREREX.Mobile.Containers.SelectCategoryContainer(ZENREREX.Mobile.Containers.SelectCategoryContainer.Kinds.Documents, ZENREREX.Mobile.Containers.SelectCategoryContainer.Types.Add);
 					container.CategorySelected += async delegate (ICategory c)
 					{
-                    if (c is ZENREREX.Mobile.Complete.DocumentsCategory)
+                    if (c is ZENREREX.Mobile.DocumentsCategory)
                     {
                         if (c.Guid.HasValue && (c.Guid != System.Guid.Empty) && (c.CanAdd.GetValueOrDefault()))
                             {

@@ -59,7 +59,7 @@ namespace ZENREREX.Mobile
             if (Features.AddTasks)
                 options.Add(GetString("NewTask") + "...", async () =>
                 {
-                    await Task.New(historyEntry);
+                    await Complete.Task.New(historyEntry);
                 });
             if (Features.AddToProjects)
                 options.Add(GetString("AssociateProject") + "...", async () =>

@@ -308,7 +308,7 @@ namespace ZENREREX.Mobile
             });
             if (Features.AddTasks) options.Add(Localization.GetString("NewTask") + "...", async () =>
             {
-                await Task.New(message);
+                await Complete.Task.New(message);
             });
             if (Features.AddToProjects) options.Add(Localization.GetString("AssociateProject") + "...", async () =>
             {

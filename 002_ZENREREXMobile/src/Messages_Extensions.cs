@@ -261,7 +261,7 @@ namespace ZENREREX.Mobile
             {
                 List<ITaskLinkedObject> linkedObjects = new List<ITaskLinkedObject>();
                 foreach (var message in messages) linkedObjects.Add(message);
-                await Task.New(linkedObjects);
+                await Complete.Task.New(linkedObjects);
             });
 
             // Move uses the unanchored picker because a multi-selection has no single element to

@@ -18,7 +18,7 @@ using Android.Support.Design.Widget;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Core.UI;
 using ZENREREX.Core;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using Android.App;
 using Android.Content.PM;
 using Android.Graphics;

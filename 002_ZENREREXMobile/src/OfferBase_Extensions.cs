@@ -52,7 +52,7 @@ namespace ZENREREX.Mobile
             {
                 options.Add(Localization.GetString("NewTask") + "...", async () =>
                 {
-                    await Task.New(offer);
+                    await Complete.Task.New(offer);
                 });
             }
 

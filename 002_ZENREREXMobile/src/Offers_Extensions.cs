@@ -38,7 +38,7 @@ namespace ZENREREX.Mobile
                     {
                         list.Add(offer);
                     }
-                    await Task.New(list);
+                    await Complete.Task.New(list);
                 });
             }
 

@@ -38,7 +38,7 @@ namespace ZENREREX.Mobile
                     {
                         list.Add(opportunity);
                     }
-                    await Task.New(list);
+                    await Complete.Task.New(list);
                 });
             }
 

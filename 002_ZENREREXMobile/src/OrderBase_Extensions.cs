@@ -50,7 +50,7 @@ namespace ZENREREX.Mobile
             {
                 options.Add(Localization.GetString("NewTask") + "...", async () =>
                 {
-                    await Task.New(order);
+                    await Complete.Task.New(order);
                 });
             }
 

@@ -36,7 +36,7 @@ namespace ZENREREX.Mobile
                     {
                         list.Add(order);
                     }
-                    await Task.New(list);
+                    await Complete.Task.New(list);
                 });
             }
 

@@ -50,7 +50,7 @@ namespace ZENREREX.Mobile
             {
                 options.Add(Localization.GetString("NewTask") + "...", async () =>
                 {
-                    await Task.New(project);
+                    await Complete.Task.New(project);
                 });
             }
 

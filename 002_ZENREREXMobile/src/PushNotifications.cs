@@ -96,7 +96,7 @@ namespace ZENREREX.Mobile
                 Logging.Log("PushNotifications.ProcessData: 5", true);
                 if (data.StartsWith("T:"))
                 {
-                    Task task = new Task() { Guid = new Guid(data.Substring(2)) };
+                    Complete.Task task = new Complete.Task() { Guid = new Guid(data.Substring(2)) };
 #pragma warning disable CS4014
                     App.RunOnUIThread(async () =>
                     {

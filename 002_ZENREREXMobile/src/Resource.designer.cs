@@ -4,8 +4,289 @@ namespace ZENREREX.Mobile {
     
     
     public partial class Resource {
+        public partial class Animation
+        {
+            // aapt resource value: 0x7f010000
+            public const int left_to_right_in = 2130771968;
+            
+            // aapt resource value: 0x7f010001
+            public const int left_to_right_in_left = 2130771969;
+            
+            // aapt resource value: 0x7f010002
+            public const int left_to_right_out = 2130771970;
+            
+            // aapt resource value: 0x7f010003
+            public const int left_to_right_out_right = 2130771971;
+            
+            // aapt resource value: 0x7f010004
+            public const int slide_in = 2130771972;
+            
+            // aapt resource value: 0x7f010005
+            public const int slide_out = 2130771973;
+            
+            static Animation() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Animation() {
+            }
+        }
+        
+        public partial class Animator
+        {
+            // aapt resource value: 0x7f020000
+            public const int slide_in_left = 2130837504;
+            
+            // aapt resource value: 0x7f020001
+            public const int slide_in_right = 2130837505;
+            
+            // aapt resource value: 0x7f020002
+            public const int slide_out_left = 2130837506;
+            
+            // aapt resource value: 0x7f020003
+            public const int slide_out_right = 2130837507;
+            
+            static Animator() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Animator() {
+            }
+        }
+        
+        public partial class Color
+        {
+            // aapt resource value: 0x7f050000
+            public const int blue = 2131034112;
+            
+            // aapt resource value: 0x7f050001
+            public const int colorIconTint = 2131034113;
+            
+            // aapt resource value: 0x7f050002
+            public const int drawerList_Light = 2131034114;
+            
+            // aapt resource value: 0x7f050003
+            public const int tripleGray_Light = 2131034115;
+            
+            static Color() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Color() {
+            }
+        }
+        
+        public partial class Drawable
+        {
+            // aapt resource value: 0x7f070000
+            public const int AppIcon = 2131165184;
+            
+            // aapt resource value: 0x7f070001
+            public const int back = 2131165185;
+            
+            // aapt resource value: 0x7f070002
+            public const int back_arrow = 2131165186;
+            
+            // aapt resource value: 0x7f070003
+            public const int close = 2131165187;
+            
+            // aapt resource value: 0x7f070004
+            public const int drawer_shadow = 2131165188;
+            
+            // aapt resource value: 0x7f070005
+            public const int ic_add_white = 2131165189;
+            
+            // aapt resource value: 0x7f070006
+            public const int ic_cancel_white = 2131165190;
+            
+            // aapt resource value: 0x7f070007
+            public const int ic_create_white = 2131165191;
+            
+            // aapt resource value: 0x7f070008
+            public const int ic_filter_white = 2131165192;
+            
+            // aapt resource value: 0x7f070009
+            public const int ic_mail_white = 2131165193;
+            
+            // aapt resource value: 0x7f07000a
+            public const int ic_save_white = 2131165194;
+            
+            // aapt resource value: 0x7f07000b
+            public const int ic_search_white = 2131165195;
+            
+            // aapt resource value: 0x7f07000c
+            public const int ic_stat_notify = 2131165196;
+            
+            // aapt resource value: 0x7f07000d
+            public const int list_item_selector = 2131165197;
+            
+            // aapt resource value: 0x7f07000e
+            public const int my_zenrerex = 2131165198;
+            
+            // aapt resource value: 0x7f07000f
+            public const int settings = 2131165199;
+            
+            // aapt resource value: 0x7f070010
+            public const int settings_vector = 2131165200;
+            
+            // aapt resource value: 0x7f070011
+            public const int treeview_collapse_vector = 2131165201;
+            
+            static Drawable() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Drawable() {
+            }
+        }
+        
+        public partial class Id
+        {
+            // aapt resource value: 0x7f08007b
+            public const int action_search = 2131230843;
+            
+            // aapt resource value: 0x7f08007c
+            public const int img_Image = 2131230844;
+            
+            // aapt resource value: 0x7f08007d
+            public const int txt_Count = 2131230845;
+            
+            // aapt resource value: 0x7f08007e
+            public const int txt_Header = 2131230846;
+            
+            // aapt resource value: 0x7f08007f
+            public const int txt_Title = 2131230847;
+            
+            static Id() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Id() {
+            }
+        }
+        
+        public partial class Layout
+        {
+            // aapt resource value: 0x7f0b004d
+            public const int autocomplete_item = 2131427405;
+            
+            // aapt resource value: 0x7f0b004e
+            public const int drawer_List_Header = 2131427406;
+            
+            // aapt resource value: 0x7f0b004f
+            public const int drawer_List_Item = 2131427407;
+            
+            // aapt resource value: 0x7f0b0050
+            public const int Tabs = 2131427408;
+            
+            // aapt resource value: 0x7f0b0051
+            public const int toolbar = 2131427409;
+            
+            static Layout() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Layout() {
+            }
+        }
+        
+        public partial class String
+        {
+            // aapt resource value: 0x7f0e0000
+            public const int drawer_close = 2131623936;
+            
+            // aapt resource value: 0x7f0e0001
+            public const int drawer_open = 2131623937;
+            
+            static String() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private String() {
+            }
+        }
+        
+        public partial class Style
+        {
+            // aapt resource value: 0x7f0f0000
+            public const int FabStyle = 2131689472;
+            
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
+            }
+        }
+        
         public partial class Styleable
         {
+            public static int[] ActionBar;
+            public static int[] ActionBarLayout;
+            public static int[] ActionMenuItemView;
+            public static int[] ActionMenuView;
+            public static int[] ActionMode;
+            public static int[] ActivityChooserView;
+            public static int[] AlertDialog;
+            public static int[] AppBarLayout;
+            public static int[] AppBarLayoutStates;
+            public static int[] AppBarLayout_Layout;
+            public static int[] AppCompatImageView;
+            public static int[] AppCompatSeekBar;
+            public static int[] AppCompatTextHelper;
+            public static int[] AppCompatTextView;
+            public static int[] AppCompatTheme;
+            public static int[] BottomNavigationView;
+            public static int[] BottomSheetBehavior_Layout;
+            public static int[] ButtonBarLayout;
+            public static int[] CollapsingToolbarLayout;
+            public static int[] CollapsingToolbarLayout_Layout;
+            public static int[] ColorStateListItem;
+            public static int[] CompoundButton;
+            public static int[] CoordinatorLayout;
+            public static int[] CoordinatorLayout_Layout;
+            public static int[] DesignTheme;
+            public static int[] DrawerArrowToggle;
+            public static int[] FloatingActionButton;
+            public static int[] FloatingActionButton_Behavior_Layout;
+            public static int[] FontFamily;
+            public static int[] FontFamilyFont;
+            public static int[] ForegroundLinearLayout;
+            public static int[] LinearLayoutCompat;
+            public static int[] LinearLayoutCompat_Layout;
+            public static int[] ListPopupWindow;
+            public static int[] LoadingImageView;
+            public static int[] MapAttrs;
+            public static int[] MediaRouteButton;
+            public static int[] MenuGroup;
+            public static int[] MenuItem;
+            public static int[] MenuView;
+            public static int[] NavigationView;
+            public static int[] PopupWindow;
+            public static int[] PopupWindowBackgroundState;
+            public static int[] RecycleListView;
+            public static int[] RecyclerView;
+            public static int[] ScrimInsetsFrameLayout;
+            public static int[] ScrollingViewBehavior_Layout;
+            public static int[] SearchView;
+            public static int[] SfBusyIndicator;
+            public static int[] SfPdfViewer;
+            public static int[] SfProgressBar;
+            public static int[] SfRangeSlider;
+            public static int[] SfSchedule;
+            public static int[] SignInButton;
+            public static int[] SnackbarLayout;
+            public static int[] Spinner;
+            public static int[] SwitchCompat;
+            public static int[] TabItem;
+            public static int[] TabLayout;
+            public static int[] TextAppearance;
+            public static int[] TextInputLayout;
+            public static int[] Toolbar;
+            public static int[] View;
+            public static int[] ViewBackgroundHelper;
+            public static int[] ViewStubCompat;
+            
             static Styleable() {
                 ActionBar = new int[] {
                         2130903094,

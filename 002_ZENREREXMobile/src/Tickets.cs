@@ -47,7 +47,7 @@ namespace ZENREREX.Mobile
 			}
 			if (Features.AddTasks) {
 				options.Add (Localization.GetString ("NewTask") + "...", async () => {
-					await ZENREREX.Mobile.Task.New (ticket);
+					await ZENREREX.Mobile.Complete.Task.New (ticket);
 				});
 			}
 			if (Features.AddToProjects) {
@@ -95,7 +95,7 @@ namespace ZENREREX.Mobile
 					foreach (TicketBase ticket in tickets) {
 						objects.Add (ticket);
 					}
-					await ZENREREX.Mobile.Task.New (objects);
+					await ZENREREX.Mobile.Complete.Task.New (objects);
 				});
 			}
 

@@ -14,7 +14,7 @@ namespace ZENREREX.Mobile
         /// A resource without a Guid is exposed as Guid.Empty rather than null.
         /// </summary>
         [IgnoreDataMember]
-        Guid IAppointmentParticipant.Guid => Guid ?? Guid.Empty;
+        Guid IAppointmentParticipant.Guid => Guid ?? System.Guid.Empty;
 
         public override string ToString()
         {

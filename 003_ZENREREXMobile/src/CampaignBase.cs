@@ -33,19 +33,19 @@ namespace ZENREREX.Mobile
         ReminderLinkedObjectTypes IReminderLinkedObject.Type => ReminderLinkedObjectTypes.Campaign;
 
         [IgnoreDataMember]
-        Guid IReminderLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid IReminderLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         [IgnoreDataMember]
         AppointmentLinkedObjectTypes IAppointmentLinkedObject.Type => AppointmentLinkedObjectTypes.Campaign;
 
         [IgnoreDataMember]
-        Guid IAppointmentLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid IAppointmentLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         [IgnoreDataMember]
         TaskLinkedObjectTypes ITaskLinkedObject.Type => TaskLinkedObjectTypes.Campaign;
 
         [IgnoreDataMember]
-        Guid ITaskLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid ITaskLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         public async Task Show()
         {

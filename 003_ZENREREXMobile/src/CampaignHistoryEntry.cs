@@ -22,13 +22,13 @@ namespace ZENREREX.Mobile
         ReminderLinkedObjectTypes IReminderLinkedObject.Type => ReminderLinkedObjectTypes.CampaignHistoryEntry;
 
         [IgnoreDataMember]
-        Guid IReminderLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid IReminderLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         [IgnoreDataMember]
         ProjectLinkedObjectTypes IProjectLinkedObject.Type => ProjectLinkedObjectTypes.CampaignHistoryEntry;
 
         [IgnoreDataMember]
-        Guid IProjectLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid IProjectLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         /// <summary>
         /// Dates in or before year 1900 are treated as unset and left out of the text.

@@ -21,7 +21,7 @@ namespace ZENREREX.Mobile
         ReminderLinkedObjectTypes IReminderLinkedObject.Type => ReminderLinkedObjectTypes.CampaignMember;
 
         [IgnoreDataMember]
-        Guid IReminderLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid IReminderLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         /// <summary>
         /// Throws if Campaign or ContactOrContactPerson is null; both must be set before calling.

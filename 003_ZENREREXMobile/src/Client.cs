@@ -1,5 +1,5 @@
 using ZENREREX.Core.UI;
-using ZENREREX.Core.Network;
+using static ZENREREX.Core.Network;
 using ZENREREX.Core;
 using ZENREREX.Mobile.Server;
 using ServiceStack.ServiceHost;
@@ -87,7 +87,9 @@ namespace ZENREREX.Mobile
         {
             Ok,
             ConnectFailed,
-            LoginFailed
+            CouldNotConnectToServer = ConnectFailed,
+            LoginFailed,
+            WrongUserNameOrPassword = LoginFailed
         }
 
         public static bool Connected

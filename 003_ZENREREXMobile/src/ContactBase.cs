@@ -53,25 +53,25 @@ namespace ZENREREX.Mobile
         ReminderLinkedObjectTypes IReminderLinkedObject.Type => ReminderLinkedObjectTypes.ContactOrContactPerson;
 
         [IgnoreDataMember]
-        Guid IReminderLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid IReminderLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         [IgnoreDataMember]
         AppointmentParticipantTypes IAppointmentParticipant.Type => AppointmentParticipantTypes.ContactOrContactPerson;
 
         [IgnoreDataMember]
-        Guid IAppointmentParticipant.Guid => Guid ?? Guid.Empty;
+        Guid IAppointmentParticipant.Guid => Guid ?? System.Guid.Empty;
 
         [IgnoreDataMember]
         TaskLinkedObjectTypes ITaskLinkedObject.Type => TaskLinkedObjectTypes.ContactOrContactPerson;
 
         [IgnoreDataMember]
-        Guid ITaskLinkedObject.Guid => Guid ?? Guid.Empty;
+        Guid ITaskLinkedObject.Guid => Guid ?? System.Guid.Empty;
 
         [IgnoreDataMember]
         ProjectParticipantTypes IProjectParticipant.Type => ProjectParticipantTypes.ContactOrContactPerson;
 
         [IgnoreDataMember]
-        Guid IProjectParticipant.Guid => Guid ?? Guid.Empty;
+        Guid IProjectParticipant.Guid => Guid ?? System.Guid.Empty;
 
         public async Task Show()
         {

@@ -2,8 +2,6 @@ using ZENREREX.Core;
 using System;
 using System.Threading.Tasks;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.Hybrid;
-using ZENREREX.Mobile.UI;
 using ZENREREX.Mobile.Server;
 
 namespace ZENREREX.Mobile

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Mobile.UI;
 
 namespace ZENREREX.Mobile
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.Extensions;
 using ZENREREX.Mobile.Server;
 
 namespace ZENREREX.Mobile

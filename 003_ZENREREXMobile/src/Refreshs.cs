@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZENREREX.Mobile.Server;
+using Models = ZENREREX.Mobile;
 
 namespace ZENREREX.Mobile
 {
@@ -457,10 +458,10 @@ namespace ZENREREX.Mobile
 		}
 
 		/// <summary>
-		/// Models.Task is the app's task item, not System.Threading.Tasks.Task. The full name keeps
+		/// Complete.Task is the app's task item, not System.Threading.Tasks.Task. The full name keeps
 		/// the two types apart in this file.
 		/// </summary>
-		public delegate Task RefreshTaskEventHandler(Models.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories);
+		public delegate Task RefreshTaskEventHandler(Complete.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories);
 		public static event RefreshTaskEventHandler RefreshTask;
 		public static async Task InvokeRefreshTask(Guid task)
 		{
@@ -468,7 +469,7 @@ namespace ZENREREX.Mobile
 			// A missing ShowInOverview value counts as false, as with reminders and appointments.
 			await InvokeRefreshTask(response.Task, response.ShowInOverview ?? false, response.ShowForUsersAndGroups, response.ShowForContactsAndContactPersons, response.ShowForCategories);
 		}
-		public static async Task InvokeRefreshTask(Models.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
+		public static async Task InvokeRefreshTask(Complete.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
 		{
 			if (RefreshTask != null)
 			{

@@ -37,7 +37,8 @@ namespace ZENREREX.Mobile
 		Sms,
 		ShortMessage,
 		Notification,
-		AppointmentNotification
+		AppointmentNotification,
+		Task
 	}
 
 	public enum MessageProcessingStates : short
@@ -116,8 +117,11 @@ namespace ZENREREX.Mobile
 	public enum ContactKinds : short
 	{
 		Contact,
+		Company = Contact,
+		Person = Contact,
 		ContactPerson,
-		SubContact
+		SubContact,
+		ContactAndContactPerson
 	}
 	
 	public enum ContactGenders : short
@@ -282,8 +286,13 @@ namespace ZENREREX.Mobile
 	public enum ModificationTypes : int
 	{
 		Created = 1,
+		Insert = Created,
+		New = Created,
+		Added = Created,
 		Modified,
-		Deleted
+		Update = Modified,
+		Deleted,
+		Delete = Deleted
 	}
 
 	#endregion

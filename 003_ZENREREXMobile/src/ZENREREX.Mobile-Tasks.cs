@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
 
-namespace ZENREREX.Mobile
+namespace ZENREREX.Mobile.Complete
 	{
 	/// <summary>
 	/// Full task record. The static NewTask hook lets the UI open its new-task screen; every New
@@ -157,6 +157,10 @@ namespace ZENREREX.Mobile
 				await NewTask(category, text, linkedObjects);
 			}
 		}
+	}
+
+namespace ZENREREX.Mobile
+	{
 
 	public class TaskBase : ObjectWithImageBase, IReminderLinkedObject, IAppointmentLinkedObject, IProjectLinkedObject
 		{
@@ -206,9 +210,9 @@ namespace ZENREREX.Mobile
 				{
 				if (this is TaskForList)
 					return ((TaskForList)this).IsRecurring == true;
-				else if (this is Task)
+				else if (this is Complete.Task)
 					{
-					if (((Task)this).RecurrenceRules != null && ZENREREX.Core.Text.Trim(((Task)this).RecurrenceRules).Length > 0)
+					if (((Complete.Task)this).RecurrenceRules != null && ZENREREX.Core.Text.Trim(((Complete.Task)this).RecurrenceRules).Length > 0)
 						return true;
 					else
 						return false;
@@ -358,7 +362,7 @@ namespace ZENREREX.Mobile
 	public class TaskLink : ObjectBase
 		{
 		[IgnoreDataMember]
-		public Task Task {get; set;}
+		public Complete.Task Task {get; set;}
 
 		public TaskLinkedObjectTypes? LinkedObjectType {get; set;}
 
@@ -543,9 +547,9 @@ namespace ZENREREX.Mobile
 					if (((TaskForList)task).IsRecurring == true)
 						recurringTasksCount++;
 					}
-				else if (task is Task)
+				else if (task is Complete.Task)
 					{
-					if (((Task)task).RecurrenceRules != null && Text.Trim(((Task)task).RecurrenceRules).Length > 0)
+					if (((Complete.Task)task).RecurrenceRules != null && Text.Trim(((Complete.Task)task).RecurrenceRules).Length > 0)
 						recurringTasksCount++;
 					}
 

@@ -36,6 +36,11 @@ namespace ZENREREX.Core.UI
             return Show(buttons == DialogButtons.Ok ? TitleInformation : TitleQuestion, message, buttons, okButtonTitle);
         }
 
+        public static Task<DialogResult> Show(string title, string message)
+        {
+            return Show(title, message, DialogButtons.Ok);
+        }
+
         public static Task<DialogResult> Show(string title, string message, DialogButtons buttons)
         {
             return Show(title, message, buttons, null);

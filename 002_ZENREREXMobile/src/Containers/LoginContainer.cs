@@ -17,7 +17,7 @@ using Plugin.Media;
 using Plugin.CurrentActivity;
 using Java.IO;
 using Android.Graphics;
-using Client = ZENREREX.Core.Client;
+using Client = ZENREREX.Mobile.Client;
 using ZENREREX.Core.Data.OData;
 using ZENREREX.Core.ViewData;
 using ZENREREX.Core.OData.Generated.ViewData;

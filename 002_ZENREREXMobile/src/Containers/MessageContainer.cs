@@ -5,7 +5,7 @@ using Android.App;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using ZENREREX.Core.UI.OptionsMenu;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Lists;
 using ZENREREX.Mobile.Pickers;

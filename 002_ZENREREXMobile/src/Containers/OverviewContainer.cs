@@ -70,7 +70,7 @@ namespace ZENREREX.Mobile.Containers
             if (Features.AddAppointments)
                 options.Add(Localization.GetString("NewAppointment") + "...", async () => await Appointment.New());
             if (Features.AddTasks)
-                options.Add(Localization.GetString("NewTask") + "...", async () => await Task.New());
+                options.Add(Localization.GetString("NewTask") + "...", async () => await Complete.Task.New());
 
             // Showing the menu runs on a worker task rather than on the caller's thread.
             await System.Threading.Tasks.Task.Run(() => ShowOptionsMenuForAction(options));
@@ -388,7 +388,7 @@ namespace ZENREREX.Mobile.Containers
             await List.RemoveAppointment(appointment);
         }
 
-        private static async System.Threading.Tasks.Task RefreshTask(Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
+        private static async System.Threading.Tasks.Task RefreshTask(Complete.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
         {
             // Same rules as reminders; the category and visibility lists are ignored.
             if (task == null || task.Guid == null || task.Guid == Guid.Empty)
@@ -398,7 +398,7 @@ namespace ZENREREX.Mobile.Containers
                 await container.DoRefreshTask(task, showInOverview);
         }
 
-        private async System.Threading.Tasks.Task DoRefreshTask(Task task, bool showInOverview)
+        private async System.Threading.Tasks.Task DoRefreshTask(Complete.Task task, bool showInOverview)
         {
             if (task == null || task.Guid == null || task.Guid == Guid.Empty)
                 return;

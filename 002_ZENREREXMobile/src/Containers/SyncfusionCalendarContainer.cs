@@ -9,7 +9,7 @@ using ZENREREX.Core.Extensions;
 using ZENREREX.Core.UI;
 using ZENREREX.Core.Network;
 using ZENREREX.Mobile.Annotations;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Extensions;
 using ZENREREX.Mobile.Lists;
@@ -2137,7 +2137,7 @@ namespace ZENREREX.Mobile.Containers
       
       if (userOrGroup != null)
       {
-        await Task.New();
+        await Complete.Task.New();
       }
     }
 
@@ -2899,7 +2899,7 @@ namespace ZENREREX.Mobile.Containers
       }
     }
 
-    private static async System.Threading.Tasks.Task RefreshTask(Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
+    private static async System.Threading.Tasks.Task RefreshTask(Complete.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
     {
       if (task == null || task.Guid == null || task.Guid.Value == Guid.Empty)
       {
@@ -2912,7 +2912,7 @@ namespace ZENREREX.Mobile.Containers
       }
     }
     
-    private async System.Threading.Tasks.Task DoRefreshTask(Task task, bool showInOverview)
+    private async System.Threading.Tasks.Task DoRefreshTask(Complete.Task task, bool showInOverview)
     {
       if (!showTasks)
       {

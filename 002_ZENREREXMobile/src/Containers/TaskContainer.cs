@@ -76,7 +76,7 @@ namespace ZENREREX.Mobile.Containers
             return List.GetOptions(this);
         }
 
-        private static async System.Threading.Tasks.Task RefreshTask(Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
+        private static async System.Threading.Tasks.Task RefreshTask(Complete.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
         {
             if (task == null || task.Guid == null || task.Guid.Value == Guid.Empty)
                 return;
@@ -86,7 +86,7 @@ namespace ZENREREX.Mobile.Containers
             }
         }
 
-        private async System.Threading.Tasks.Task DoRefreshTask(Task task)
+        private async System.Threading.Tasks.Task DoRefreshTask(Complete.Task task)
         {
             if (task == null || task.Guid == null || task.Guid == Guid.Empty)
                 return;

@@ -137,11 +137,11 @@ namespace ZENREREX.Mobile.Containers
         {
             if (contactOrContactPerson != null)
             {
-                await ZENREREX.Core.Task.New(contactOrContactPerson);
+                await Complete.Task.New(contactOrContactPerson);
             }
             else if (category == null || category.CanAdd == true)
             {
-                await ZENREREX.Core.Task.New(category);
+                await Complete.Task.New(category);
             }
         }
 
@@ -153,7 +153,7 @@ namespace ZENREREX.Mobile.Containers
             {
                 if (options == null)
                     options = new OptionsMenu.Options();
-                var tasks = new ZENREREX.Core.Tasks();
+                var tasks = new Tasks();
                 foreach (IElement element in selectedElements)
                 {
                     if (element is TaskElement)
@@ -175,7 +175,7 @@ namespace ZENREREX.Mobile.Containers
 
         protected override async Task DeleteElements(List<IDeletableElement> elements)
         {
-            var tasks = new ZENREREX.Core.Tasks();
+            var tasks = new Tasks();
             foreach (var element in elements)
             {
                 // Duplicate elements for the same task are collapsed so each task is deleted once.
@@ -243,7 +243,7 @@ namespace ZENREREX.Mobile.Containers
             }
         }
 
-        private static async Task RefreshTask(Core.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
+        private static async Task RefreshTask(Complete.Task task, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
         {
             if (task == null || task.Guid == null || task.Guid.Value == Guid.Empty)
                 return;
@@ -255,7 +255,7 @@ namespace ZENREREX.Mobile.Containers
             }
         }
 
-        private async Task DoRefreshTask(Core.Task task, bool showInOverview, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
+        private async Task DoRefreshTask(Complete.Task task, bool showInOverview, List<Guid> showForContactsAndContactPersons, List<Guid> showForCategories)
         {
             if (task == null || task.Guid == null || task.Guid.Value == Guid.Empty)
                 return;

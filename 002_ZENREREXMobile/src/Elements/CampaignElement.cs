@@ -3,8 +3,7 @@ using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using ZENREREX.Core.UI.OptionsMenu;
-using ZENREREX.Mobile.Client;
-using ZENREREX.Mobile.Client.Infos;
+using ZENREREX.Mobile;
 using ZENREREX.Mobile.UI;
 
 namespace ZENREREX.Mobile.Elements

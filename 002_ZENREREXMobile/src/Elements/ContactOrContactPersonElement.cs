@@ -2,7 +2,7 @@ using System;
 
 using System.Threading.Tasks;
 
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using ZENREREX.Core;
 using ZENREREX.Core.Helpers;
 using ZENREREX.Core.Mobile;

@@ -1,5 +1,5 @@
 using System;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using _Android = Android;
 
 namespace ZENREREX.Mobile.Elements

@@ -1,4 +1,4 @@
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using System.Threading.Tasks;
 using _Android = Android;
 using System;

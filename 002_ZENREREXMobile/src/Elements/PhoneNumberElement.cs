@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ZENREREX.Core.UI;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using Core = ZENREREX.Core;
 
 namespace ZENREREX.Mobile.Elements

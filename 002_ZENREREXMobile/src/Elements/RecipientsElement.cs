@@ -16,7 +16,7 @@ using ZENREREX.Mobile.Controls;
 using ZENREREX.Core.Collections;
 using ZENREREX.Mobile.Server;
 using ATypeface = Android.Graphics.Typeface;
-using Client = ZENREREX.Core.Connection;
+using Client = ZENREREX.Mobile.Client;
 
 namespace ZENREREX.Mobile.Elements
 {

@@ -10,7 +10,7 @@ using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using ZENREREX.Core.Collections;
 using ZENREREX.Mobile.Server;
-using Client = ZENREREX.Core.Connection;
+using Client = ZENREREX.Mobile.Client;
 
 namespace ZENREREX.Mobile.Elements
 {

@@ -57,7 +57,7 @@ namespace ZENREREX.Mobile.Lists
 			{
 				// A fresh copy is fetched by Guid each time. appointmentToLoad is only used for
 				// its Guid.
-				var response = await this.Client.GetAsync(new AppointmentsRequest { Kind = AppointmentsRequestKinds.GetAppointment, Guid = this.appointmentToLoad.Guid });
+				var response = await Client.GetAsync(new AppointmentsRequest { Kind = AppointmentsRequestKinds.GetAppointment, Guid = this.appointmentToLoad.Guid });
 
 				// A null appointment is allowed here; the list then stays empty and GetOptions
 				// returns null.
@@ -79,11 +79,11 @@ namespace ZENREREX.Mobile.Lists
 
 				elements.Add(new HeaderElement(Localization.GetString("General")));
 
-				elements.Add(new GroupedListsTitleElement(this.Client.ImageFromName(this.appointment.Done == true ?  "AppointmentDone" : "Appointment"), this.appointment.Subject, Localization.GetString("NoDescription")));
+				elements.Add(new GroupedListsTitleElement(Client.ImageFromName(this.appointment.Done == true ?  "AppointmentDone" : "Appointment"), this.appointment.Subject, Localization.GetString("NoDescription")));
 
 				if (this.appointment.AssignedTo != null)
 				{
-					elements.Add(new UserOrGroupElement(this.Client.ImageFromName("UserGroup"), Localization.GetString("AssignedTo2"), this.appointment.AssignedTo)
+					elements.Add(new UserOrGroupElement(Client.ImageFromName("UserGroup"), Localization.GetString("AssignedTo2"), this.appointment.AssignedTo)
 					{
 						TextColor = Color.ForegroundGray,
 						RightTextColor = Color.Foreground
@@ -94,7 +94,7 @@ namespace ZENREREX.Mobile.Lists
 				// listed twice. The check compares references with !=.
 				if (this.appointment.CreatedBy != null && this.appointment.CreatedBy != this.appointment.AssignedTo)
 				{
-					elements.Add(new UserOrGroupElement(this.Client.ImageFromName("User"), Localization.GetString("CreatedBy"), this.appointment.CreatedBy)
+					elements.Add(new UserOrGroupElement(Client.ImageFromName("User"), Localization.GetString("CreatedBy"), this.appointment.CreatedBy)
 					{
 						TextColor = Color.ForegroundGray,
 						RightTextColor = Color.Foreground
@@ -102,7 +102,7 @@ namespace ZENREREX.Mobile.Lists
 				}
 
 				tempText = (this.appointment.Category != null ? this.appointment.Category.ToString() : Localization.GetStringLower("Unknown"));
-				elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Category"), Localization.GetString("Category"), tempText)
+				elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Category"), Localization.GetString("Category"), tempText)
 				{
 					Clickable = false,
 					RightTextShowCompletely = false,
@@ -111,7 +111,7 @@ namespace ZENREREX.Mobile.Lists
 				});
 
 				// Type, locality and travel time are only shown for server version 5.5 or later.
-				if (this.Client.ZENREREXVersionGreaterOrEqual("5.5"))
+				if (Client.ZENREREXVersionGreaterOrEqual("5.5"))
 				{
 					// A missing type falls to the default case and is shown as busy.
 					switch (this.appointment.Type ?? 0)
@@ -120,7 +120,7 @@ namespace ZENREREX.Mobile.Lists
 						case AppointmentTypes.Free:			tempText = Localization.GetString("Appointment.Free");		   break;
 						default:							tempText = Localization.GetString("Appointment.Busy");		   break;
 					}
-					elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Empty"), Localization.GetString("Appointment.Type"), tempText)
+					elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Empty"), Localization.GetString("Appointment.Type"), tempText)
 					{
 						Clickable = false,
 						RightTextShowCompletely = false,
@@ -131,7 +131,7 @@ namespace ZENREREX.Mobile.Lists
 					tempText = Text.Trim(this.appointment.Locality);
 					if (tempText.Length > 0)
 					{
-						elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Address"), Localization.GetString("Locality"), tempText)
+						elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Address"), Localization.GetString("Locality"), tempText)
 						{
 							Clickable = false,
 							RightTextShowCompletely = false,
@@ -147,7 +147,7 @@ namespace ZENREREX.Mobile.Lists
 						{
 							// Only Hours and Minutes are formatted, so days are dropped. Example:
 							// 1 day 2:05 shows as "02:05".
-							elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Map"), Localization.GetString("TravelTime"), this.appointment.TravelTime.Value.Hours.ToString().PadLeft(2, '0') + ":" + this.appointment.TravelTime.Value.Minutes.ToString().PadLeft(2, '0'))
+							elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Map"), Localization.GetString("TravelTime"), this.appointment.TravelTime.Value.Hours.ToString().PadLeft(2, '0') + ":" + this.appointment.TravelTime.Value.Minutes.ToString().PadLeft(2, '0'))
 							{
 								Clickable = false,
 								RightTextShowCompletely = false,
@@ -175,7 +175,7 @@ namespace ZENREREX.Mobile.Lists
 					// All-day appointments show only the date; others show date and time.
 					if (this.appointment.AllDay != true)
 					{
-						elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Appointment"), Localization.GetString("Appointment.Start"), Text.DateTimeToString(this.appointment.Start.Value))
+						elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Appointment"), Localization.GetString("Appointment.Start"), Text.DateTimeToString(this.appointment.Start.Value))
 						{
 							Clickable = false,
 							TextColor = Color.ForegroundGray,
@@ -184,7 +184,7 @@ namespace ZENREREX.Mobile.Lists
 					}
 					else
 					{
-						elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Appointment"), Localization.GetString("Appointment.Start"), Text.DateToString(this.appointment.Start.Value))
+						elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Appointment"), Localization.GetString("Appointment.Start"), Text.DateToString(this.appointment.Start.Value))
 						{
 							Clickable = false,
 							TextColor = Color.ForegroundGray,
@@ -194,7 +194,7 @@ namespace ZENREREX.Mobile.Lists
 				}
 				else
 				{
-					elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Appointment"), Localization.GetString("Appointment.Start"), Localization.GetStringLower("Unknown"))
+					elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Appointment"), Localization.GetString("Appointment.Start"), Localization.GetStringLower("Unknown"))
 					{
 						Clickable = false,
 						TextColor = Color.ForegroundGray,
@@ -229,7 +229,7 @@ namespace ZENREREX.Mobile.Lists
 				// what gets displayed.
 				if (Text.Trim(tempText).Length > 0)
 				{
-					elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Periodic"), Localization.GetString("Recurring"), tempText)
+					elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Periodic"), Localization.GetString("Recurring"), tempText)
 					{
 						Clickable = false,
 						RightTextMultiLine = true,
@@ -240,7 +240,7 @@ namespace ZENREREX.Mobile.Lists
 				}
 
 				// 5.0 compatibility
-				if (this.Client.ZENREREXVersionGreaterOrEqual("5.5"))
+				if (Client.ZENREREXVersionGreaterOrEqual("5.5"))
 				{
 					// 5.5 and greater: More than one reminder, in Alarms
 					if (this.appointment.Alarms != null && this.appointment.Alarms.Count > 0)
@@ -359,7 +359,7 @@ namespace ZENREREX.Mobile.Lists
 								if (firstReminderElement)
 								{
 									elements.Add(new HeaderElement(""));
-									elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Reminder"), Localization.GetString("Reminder"), strAlarm)
+									elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Reminder"), Localization.GetString("Reminder"), strAlarm)
 									{
 										Clickable = false,
 										TextColor = Color.ForegroundGray,
@@ -369,7 +369,7 @@ namespace ZENREREX.Mobile.Lists
 								}
 								else
 								{
-									elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Empty"), "", strAlarm)
+									elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Empty"), "", strAlarm)
 									{
 										Clickable = false,
 										TextColor = Color.ForegroundGray,
@@ -388,7 +388,7 @@ namespace ZENREREX.Mobile.Lists
 						if (this.appointment.Reminder.DateTime.HasValue)
 						{
 							elements.Add(new HeaderElement(""));
-							elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Reminder"), Localization.GetString("Reminder"), Text.DateTimeToString(this.appointment.Reminder.DateTime.Value))
+							elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Reminder"), Localization.GetString("Reminder"), Text.DateTimeToString(this.appointment.Reminder.DateTime.Value))
 							{
 								Clickable = false,
 								TextColor = Color.ForegroundGray,
@@ -498,7 +498,7 @@ namespace ZENREREX.Mobile.Lists
 
 
 				// 5.5 or greater
-				if (this.Client.ZENREREXVersionGreaterOrEqual("5.5"))
+				if (Client.ZENREREXVersionGreaterOrEqual("5.5"))
 				{
 					tempText = Text.Trim(this.appointment.PersonalNotes);
 					if (tempText.Length > 0)

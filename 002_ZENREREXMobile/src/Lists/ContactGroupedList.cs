@@ -55,7 +55,7 @@ namespace ZENREREX.Mobile.Lists {
           // server; if it still cannot be found, contactGuid stays empty and only an entry whose
           // contact Guid also equals Guid.Empty matches.
           if (contactGuid == Guid.Empty) {
-            ContactsResponse response = await this.Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ContactPerson, Guid = this.contactOrContactPerson.Guid });
+            ContactsResponse response = await Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ContactPerson, Guid = this.contactOrContactPerson.Guid });
             if (response.ContactPerson != null && response.ContactPerson.Contact != null) {
               contactGuid = response.ContactPerson.Contact.Guid ?? Guid.Empty;
             }
@@ -79,7 +79,7 @@ namespace ZENREREX.Mobile.Lists {
     /// already refreshed values in the other fields are kept.
     /// </summary>
     private async Task RefreshFirstAndLastContact() {
-      ContactsResponse response = await this.Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ContactPerson, Guid = this.contactOrContactPerson.Guid });
+      ContactsResponse response = await Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ContactPerson, Guid = this.contactOrContactPerson.Guid });
       // The same request kind is used for contacts and contact persons; the response fills
       // ContactPerson or Contact, and whichever is set is taken.
       ContactOrContactPerson contactOrContactPerson = response.ContactPerson != null ? (ContactOrContactPerson)response.ContactPerson : response.Contact;
@@ -109,7 +109,7 @@ namespace ZENREREX.Mobile.Lists {
       // without a server round trip; otherwise the record is fetched again by the Guid given to
       // the constructor.
       if (this.doNotLoadData == false) {
-        ContactsResponse response = await this.Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ContactPerson, Guid = this.contactToLoad.Guid });
+        ContactsResponse response = await Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ContactPerson, Guid = this.contactToLoad.Guid });
         // Contact takes precedence over ContactPerson when the response carries both.
         if (response.Contact != null)
           this.contactOrContactPerson = response.Contact;
@@ -133,7 +133,7 @@ namespace ZENREREX.Mobile.Lists {
 
         if (this.contactOrContactPerson is Contact) {
           if (Text.Trim(((Contact)this.contactOrContactPerson).Warning).Length > 0) {
-            elements.Add(new ImageLabelElement(this.Client.ImageFromName("Warning"), ((Contact)this.contactOrContactPerson).Warning) {
+            elements.Add(new ImageLabelElement(Client.ImageFromName("Warning"), ((Contact)this.contactOrContactPerson).Warning) {
               Clickable = false,
               MultiLine = true,
               TextColor = Core.UI.Color.Red,
@@ -141,7 +141,7 @@ namespace ZENREREX.Mobile.Lists {
             });
           }
           if (((Contact)this.contactOrContactPerson).AssignedTo != null) {
-            elements.Add(new UserOrGroupElement(this.Client.ImageFromName("UserGroup"), Localization.GetString("AssignedTo"), ((Contact)this.contactOrContactPerson).AssignedTo) {
+            elements.Add(new UserOrGroupElement(Client.ImageFromName("UserGroup"), Localization.GetString("AssignedTo"), ((Contact)this.contactOrContactPerson).AssignedTo) {
               TextColor = Core.UI.Color.ForegroundGray,
               RightTextColor = Core.UI.Color.Foreground,
               Selectable = false
@@ -152,7 +152,7 @@ namespace ZENREREX.Mobile.Lists {
           // includeCategory was requested.
           bool categoryAdded = false;
           if (((Contact)this.contactOrContactPerson).Categories != null && ((Contact)this.contactOrContactPerson).Categories.Count > 0) {
-            ImageLabelElement categoriesElement = new ImageLabelElement(this.Client.ImageFromName("Categories"), Localization.GetString("Categories")) {
+            ImageLabelElement categoriesElement = new ImageLabelElement(Client.ImageFromName("Categories"), Localization.GetString("Categories")) {
               Clickable = true,
               TextColor = Core.UI.Color.Foreground
             };
@@ -227,7 +227,7 @@ namespace ZENREREX.Mobile.Lists {
           if (((Contact)this.contactOrContactPerson).HasOtherContactPersons.GetValueOrDefault()) {
             // The label reads "all contact persons" when a default one is already shown above,
             // otherwise just "contact persons".
-            ImageLabelElement otherContactPersonsElement = new ImageLabelElement(this.Client.ImageFromName("ContactPersons"), ((Contact)this.contactOrContactPerson).DefaultContactPerson != null ? Localization.GetString("Contact.AllContactPersons") : Localization.GetString("Contact.ContactPersons"));
+            ImageLabelElement otherContactPersonsElement = new ImageLabelElement(Client.ImageFromName("ContactPersons"), ((Contact)this.contactOrContactPerson).DefaultContactPerson != null ? Localization.GetString("Contact.AllContactPersons") : Localization.GetString("Contact.ContactPersons"));
             otherContactPersonsElement.Clicked += async (sender, e) => {
               e.Handled = true;
               // The second argument is true for the active-persons list here and false for the
@@ -247,7 +247,7 @@ namespace ZENREREX.Mobile.Lists {
             elements.Add(prevContactPersonsElement);
           }
           if (((Contact)this.contactOrContactPerson).HasSubContacts.GetValueOrDefault()) {
-            ImageLabelElement subContactsElement = new ImageLabelElement(this.Client.ImageFromName("SubContacts"), Localization.GetString("SubContacts"));
+            ImageLabelElement subContactsElement = new ImageLabelElement(Client.ImageFromName("SubContacts"), Localization.GetString("SubContacts"));
             subContactsElement.Clicked += async (sender, e) => {
               e.Handled = true;
               var container = new ContactsContainer((Contact)this.contactOrContactPerson);
@@ -257,7 +257,7 @@ namespace ZENREREX.Mobile.Lists {
           }
         }
         if (this.contactOrContactPerson.HasRelationships.GetValueOrDefault()) {
-          ImageLabelElement relationships = new ImageLabelElement(this.Client.ImageFromName("Relationship"), Localization.GetString("Relationships"));
+          ImageLabelElement relationships = new ImageLabelElement(Client.ImageFromName("Relationship"), Localization.GetString("Relationships"));
           relationships.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new RelationshipsContainer(this.contactOrContactPerson);
@@ -301,7 +301,7 @@ namespace ZENREREX.Mobile.Lists {
         string information = "Information";
         if (this.contactOrContactPerson is Contact) {
           if (Text.Trim(((Contact)this.contactOrContactPerson).CustomerNo).Length > 0) {
-            elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName(information), Localization.GetString("Contact.CustomerNo"), ((Contact)this.contactOrContactPerson).CustomerNo) {
+            elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName(information), Localization.GetString("Contact.CustomerNo"), ((Contact)this.contactOrContactPerson).CustomerNo) {
               Clickable = false,
               TextColor = Core.UI.Color.ForegroundGray,
               RightTextColor = Core.UI.Color.Foreground
@@ -309,7 +309,7 @@ namespace ZENREREX.Mobile.Lists {
             information = "Empty";
           }
           if (Text.Trim(((Contact)this.contactOrContactPerson).VendorNo).Length > 0) {
-            elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName(information), Localization.GetString("Contact.VendorNo"), ((Contact)this.contactOrContactPerson).VendorNo) {
+            elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName(information), Localization.GetString("Contact.VendorNo"), ((Contact)this.contactOrContactPerson).VendorNo) {
               Clickable = false,
               TextColor = Core.UI.Color.ForegroundGray,
               RightTextColor = Core.UI.Color.Foreground
@@ -323,7 +323,7 @@ namespace ZENREREX.Mobile.Lists {
         // Dates in 1900 or earlier are treated as unset placeholders and hidden; the same cutoff
         // applies to birthday and anniversary.
         if (this.contactOrContactPerson.FirstContact != null && ((DateTime)this.contactOrContactPerson.FirstContact).Year > 1900) {
-          ImageLabelWithRightLabelElement element = new ImageLabelWithRightLabelElement(this.Client.ImageFromName(information), Localization.GetString("Contact.FirstContact"), Text.DateTimeToString((DateTime)this.contactOrContactPerson.FirstContact)) {
+          ImageLabelWithRightLabelElement element = new ImageLabelWithRightLabelElement(Client.ImageFromName(information), Localization.GetString("Contact.FirstContact"), Text.DateTimeToString((DateTime)this.contactOrContactPerson.FirstContact)) {
             TextColor = Core.UI.Color.ForegroundGray,
             RightTextColor = Core.UI.Color.Foreground
           };
@@ -343,7 +343,7 @@ namespace ZENREREX.Mobile.Lists {
           information = "Empty";
         }
         if (this.contactOrContactPerson.LastContact != null && ((DateTime)this.contactOrContactPerson.LastContact).Year > 1900) {
-          ImageLabelWithRightLabelElement element = new ImageLabelWithRightLabelElement(this.Client.ImageFromName(information), Localization.GetString("Contact.LastContact"), Text.DateTimeToString((DateTime)this.contactOrContactPerson.LastContact)) {
+          ImageLabelWithRightLabelElement element = new ImageLabelWithRightLabelElement(Client.ImageFromName(information), Localization.GetString("Contact.LastContact"), Text.DateTimeToString((DateTime)this.contactOrContactPerson.LastContact)) {
             TextColor = Core.UI.Color.ForegroundGray,
             RightTextColor = Core.UI.Color.Foreground
           };
@@ -359,7 +359,7 @@ namespace ZENREREX.Mobile.Lists {
           information = "Empty";
         }
         if (this.contactOrContactPerson.Birthday != null && ((DateTime)this.contactOrContactPerson.Birthday).Year > 1900) {
-          elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Birthday"), Localization.GetString("Birthday"), Text.DateToString((DateTime)this.contactOrContactPerson.Birthday)) {
+          elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Birthday"), Localization.GetString("Birthday"), Text.DateToString((DateTime)this.contactOrContactPerson.Birthday)) {
             Clickable = false,
             TextColor = Core.UI.Color.ForegroundGray,
             RightTextColor = Core.UI.Color.Foreground
@@ -368,7 +368,7 @@ namespace ZENREREX.Mobile.Lists {
         // Anniversary and match code are shown only when the server reports version 5.5 or later.
         if (Client.ZENREREXVersionGreaterOrEqual("5.5")) {
           if (this.contactOrContactPerson.Anniversary != null && ((DateTime)this.contactOrContactPerson.Anniversary).Year > 1900) {
-            elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Appointment"), Localization.GetString("Anniversary"),  Text.DateToString((DateTime)this.contactOrContactPerson.Anniversary)) {
+            elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Appointment"), Localization.GetString("Anniversary"),  Text.DateToString((DateTime)this.contactOrContactPerson.Anniversary)) {
               Clickable = false,
               TextColor = Core.UI.Color.ForegroundGray,
               RightTextColor = Core.UI.Color.Foreground
@@ -376,7 +376,7 @@ namespace ZENREREX.Mobile.Lists {
           }
         }
         if (Client.ZENREREXVersionGreaterOrEqual("5.5") && this.contactOrContactPerson.MatchCode != null && Text.Trim(this.contactOrContactPerson.MatchCode).Length > 0) {
-          elements.Add(new ImageLabelWithRightLabelElement(this.Client.ImageFromName("Empty"), Localization.GetString("MatchCode"), Text.Trim(this.contactOrContactPerson.MatchCode)) {
+          elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Empty"), Localization.GetString("MatchCode"), Text.Trim(this.contactOrContactPerson.MatchCode)) {
             Clickable = false,
             TextColor = Core.UI.Color.ForegroundGray,
             RightTextColor = Core.UI.Color.Foreground
@@ -433,7 +433,7 @@ namespace ZENREREX.Mobile.Lists {
         }
 
         elements.Add(new HeaderElement(Localization.GetString("FurtherData")));
-        ImageLabelElement propertiesElement = new ImageLabelElement(this.Client.ImageFromName("Properties"), Localization.GetString("Properties"));
+        ImageLabelElement propertiesElement = new ImageLabelElement(Client.ImageFromName("Properties"), Localization.GetString("Properties"));
         propertiesElement.Clicked += async (sender, e) => {
           e.Handled = true;
           var container = new ContactPropertiesContainer(this.contactOrContactPerson);
@@ -443,7 +443,7 @@ namespace ZENREREX.Mobile.Lists {
         // Each link below appears only when its feature flag is on; tickets and ERP are offered
         // for companies only, not for contact persons.
         if (Features.ContactsHistoryEntries) {
-          ImageLabelElement historyElement = new ImageLabelElement(this.Client.ImageFromName("HistoryEntry"), Localization.GetString("History"));
+          ImageLabelElement historyElement = new ImageLabelElement(Client.ImageFromName("HistoryEntry"), Localization.GetString("History"));
           historyElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new ContactHistoryContainer(this.contactOrContactPerson);
@@ -452,7 +452,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(historyElement);
         }
         if (Features.ContactsMessages) {
-          ImageLabelElement messagesElement = new ImageLabelElement(this.Client.ImageFromName("Email"), Localization.GetString("Messages"));
+          ImageLabelElement messagesElement = new ImageLabelElement(Client.ImageFromName("Email"), Localization.GetString("Messages"));
           messagesElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new MessagesContainer(this.contactOrContactPerson);
@@ -461,7 +461,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(messagesElement);
         }
         if (Features.ContactsDocuments) {
-          ImageLabelElement documentsElement = new ImageLabelElement(this.Client.ImageFromName("Document"), Localization.GetString("Documents"));
+          ImageLabelElement documentsElement = new ImageLabelElement(Client.ImageFromName("Document"), Localization.GetString("Documents"));
           documentsElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new DocumentsContainer(this.contactOrContactPerson);
@@ -470,7 +470,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(documentsElement);
         }
         if (Features.ContactsAppointments) {
-          ImageLabelElement appointmentsElement = new ImageLabelElement(this.Client.ImageFromName("Appointment"), Localization.GetString("Appointments"));
+          ImageLabelElement appointmentsElement = new ImageLabelElement(Client.ImageFromName("Appointment"), Localization.GetString("Appointments"));
           appointmentsElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new AppointmentsContainer(this.contactOrContactPerson);
@@ -479,7 +479,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(appointmentsElement);
         }
         if (Features.ContactsReminders) {
-          ImageLabelElement remindersElement = new ImageLabelElement(this.Client.ImageFromName("Reminder"), Localization.GetString("Reminders"));
+          ImageLabelElement remindersElement = new ImageLabelElement(Client.ImageFromName("Reminder"), Localization.GetString("Reminders"));
           remindersElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new RemindersContainer(this.contactOrContactPerson);
@@ -488,7 +488,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(remindersElement);
         }
         if (Features.ContactsTasks) {
-          ImageLabelElement tasksElement = new ImageLabelElement(this.Client.ImageFromName("Task"), Localization.GetString("Tasks"));
+          ImageLabelElement tasksElement = new ImageLabelElement(Client.ImageFromName("Task"), Localization.GetString("Tasks"));
           tasksElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new TasksContainer(this.contactOrContactPerson);
@@ -497,7 +497,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(tasksElement);
         }
         if (Features.ContactsCampaigns) {
-          ImageLabelElement campaignsElement = new ImageLabelElement(this.Client.ImageFromName("Campaign"), Localization.GetString("Campaigns"));
+          ImageLabelElement campaignsElement = new ImageLabelElement(Client.ImageFromName("Campaign"), Localization.GetString("Campaigns"));
           campaignsElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new CampaignsContainer(this.contactOrContactPerson);
@@ -506,7 +506,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(campaignsElement);
         }
         if (Features.ContactsOpportunities) {
-          ImageLabelElement opportunitiesElement = new ImageLabelElement(this.Client.ImageFromName("Opportunity"), Localization.GetString("Opportunities"));
+          ImageLabelElement opportunitiesElement = new ImageLabelElement(Client.ImageFromName("Opportunity"), Localization.GetString("Opportunities"));
           opportunitiesElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new OpportunitiesContainer(this.contactOrContactPerson);
@@ -515,7 +515,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(opportunitiesElement);
         }
         if (Features.ContactsOffers) {
-          ImageLabelElement offersElement = new ImageLabelElement(this.Client.ImageFromName("Offer"), Localization.GetString("Offers"));
+          ImageLabelElement offersElement = new ImageLabelElement(Client.ImageFromName("Offer"), Localization.GetString("Offers"));
           offersElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new OffersContainer(this.contactOrContactPerson);
@@ -524,7 +524,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(offersElement);
         }
         if (Features.ContactsOrders) {
-          ImageLabelElement ordersElement = new ImageLabelElement(this.Client.ImageFromName("Order"), Localization.GetString("Orders"));
+          ImageLabelElement ordersElement = new ImageLabelElement(Client.ImageFromName("Order"), Localization.GetString("Orders"));
           ordersElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new OrdersContainer(this.contactOrContactPerson);
@@ -533,7 +533,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(ordersElement);
         }
         if (Features.ContactsProjects) {
-          ImageLabelElement projectsElement = new ImageLabelElement(this.Client.ImageFromName("Project"), Localization.GetString("Projects"));
+          ImageLabelElement projectsElement = new ImageLabelElement(Client.ImageFromName("Project"), Localization.GetString("Projects"));
           projectsElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new ProjectsContainer(this.contactOrContactPerson);
@@ -542,7 +542,7 @@ namespace ZENREREX.Mobile.Lists {
           elements.Add(projectsElement);
         }
         if (this.contactOrContactPerson is Contact && Features.ContactsTickets) {
-          ImageLabelElement ticketsElement = new ImageLabelElement(this.Client.ImageFromName("Ticket"), Localization.GetString("Tickets"));
+          ImageLabelElement ticketsElement = new ImageLabelElement(Client.ImageFromName("Ticket"), Localization.GetString("Tickets"));
           ticketsElement.Clicked += async (sender, e) => {
             e.Handled = true;
             var container = new TicketsContainer((Contact)this.contactOrContactPerson);
@@ -554,14 +554,14 @@ namespace ZENREREX.Mobile.Lists {
 
         if (this.contactOrContactPerson is Contact && Features.ContactsERP) {
           if (((Contact)this.contactOrContactPerson).HasERPData.GetValueOrDefault()) {
-            ImageLabelElement erpElement = new ImageLabelElement(this.Client.ImageFromName("ERP"), Localization.GetString("ERP"));
+            ImageLabelElement erpElement = new ImageLabelElement(Client.ImageFromName("ERP"), Localization.GetString("ERP"));
             erpElement.Clicked += async (sender, e) => {
               e.Handled = true;
 
               // ERP data is fetched only when tapped, inside a network operation; if the server
               // returns no ERP data nothing opens.
               App.RunWithNetworkOperation(async () => {
-                ContactsResponse response = await this.Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ERPData, Guid = this.contactOrContactPerson.Guid });
+                ContactsResponse response = await Client.GetAsync(new ContactsRequest() { Kind = ContactsRequestKinds.ERPData, Guid = this.contactOrContactPerson.Guid });
                 if (response.ERPData != null) {
                   var container = new ContactERPContainer(response.ERPData);
                   await container.Show();

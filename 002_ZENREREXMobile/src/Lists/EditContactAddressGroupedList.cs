@@ -4,11 +4,11 @@ using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.Http;
 using ZENREREX.Core.UI;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using ZENREREX.Mobile.Server;
 using static ZENREREX.Core.PhoneDevice;
 using static ZENREREX.Core.UI.Color;
-using static ZENREREX.Mobile.Client.Client;
+using static ZENREREX.Mobile.Client;
 using static ZENREREX.Core.Localization;
 
 namespace ZENREREX.Mobile.Lists

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using ZENREREX.Core.Android;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;
@@ -94,7 +94,7 @@ namespace ZENREREX.Mobile.Lists
             // New messages have no source, so no Guid is sent. Every other kind needs
             // originalMessage to be non-null, because its Guid is read here.
             var request = new MessagesRequest { Kind = requestKind, Guid = this.kind == EditEmailContainer.Kinds.New ? null : this.originalMessage.Guid, UseDefaultTemplate = Settings.Messages.UseDefaultTemplate };
-            var response = await this.Client.GetAsync(request);
+            var response = await Client.GetAsync(request);
             this.message = response.Message;
             this.emailAccounts = response.EmailAccounts;
             this.OnMessageReceived();
@@ -131,7 +131,7 @@ namespace ZENREREX.Mobile.Lists
                         Guid = this.message.Guid.HasValue ? this.message.Guid.GetValueOrDefault() : Guid.Empty,
                         EmailAccount = this.emailAccountElement.SelectedAccount
                     };
-                    var emailAccountActionResponse = await this.Client.PostOrGetAsync(emailAccountActionRequest);
+                    var emailAccountActionResponse = await Client.PostOrGetAsync(emailAccountActionRequest);
                     if (emailAccountActionResponse.Ok)
                     {
                         if (emailAccountActionResponse.HtmlText != null)
@@ -242,7 +242,7 @@ namespace ZENREREX.Mobile.Lists
 			}
 			result.Add(Localization.GetString("Message.SwitchSignature") + "...", HandleSwitchSignatureAction);
             // Templates are only offered from server build 156 onward.
-            if (this.Client.ServerBuild >= 156)
+            if (Client.ServerBuild >= 156)
             {
                 result.Add(Localization.GetString("Message.SwitchTemplate") + "...", HandleSwitchTemplateAction);
             }
@@ -301,7 +301,7 @@ namespace ZENREREX.Mobile.Lists
 				Guid = this.message.Guid.HasValue ? this.message.Guid.GetValueOrDefault() : Guid.Empty,
 				EmailAccount = (EmailAccount)this.emailAccountElement.Value
 			};
-			var listSignaturesActionResponse = await this.Client.PostOrGetAsync(listSignaturesActionRequest);
+			var listSignaturesActionResponse = await Client.PostOrGetAsync(listSignaturesActionRequest);
 
 			var result = new OptionsMenu.Options();
 			// "No signature" is sent as a signature whose Guid is Guid.Empty.
@@ -339,7 +339,7 @@ namespace ZENREREX.Mobile.Lists
 				Guid = this.message.Guid.HasValue ? this.message.Guid.GetValueOrDefault() : Guid.Empty,
 				Signature = signature
 			};
-			var setSignatureActionResponse = await this.Client.PostOrGetAsync(setSignatureActionRequest);
+			var setSignatureActionResponse = await Client.PostOrGetAsync(setSignatureActionRequest);
 			
 			if (setSignatureActionResponse.Ok)
 			{
@@ -361,7 +361,7 @@ namespace ZENREREX.Mobile.Lists
 				Guid = this.message.Guid.HasValue ? this.message.Guid.GetValueOrDefault() : Guid.Empty,
 				EmailAccount = (EmailAccount)this.emailAccountElement.Value
 			};
-			var listTemplatesActionResponse = await this.Client.PostOrGetAsync(listSignaturesActionRequest);
+			var listTemplatesActionResponse = await Client.PostOrGetAsync(listSignaturesActionRequest);
 
 			var result = new OptionsMenu.Options();
 			// "No template" is sent as a template whose Guid is Guid.Empty.
@@ -398,7 +398,7 @@ namespace ZENREREX.Mobile.Lists
 				Guid = this.message.Guid.HasValue ? this.message.Guid.GetValueOrDefault() : Guid.Empty,
 				Template = template
 			};
-			var setTemplateActionResponse = await this.Client.PostOrGetAsync(setTemplateActionRequest);
+			var setTemplateActionResponse = await Client.PostOrGetAsync(setTemplateActionRequest);
 			
 			if (setTemplateActionResponse.Ok)
 			{
@@ -435,7 +435,7 @@ namespace ZENREREX.Mobile.Lists
 				Subject = this.subjectElement.Text,
 				Text = this.textElement.Text
             };
-            var saveMessageActionResponse = await this.Client.PostOrGetAsync(saveMessageActionRequest);
+            var saveMessageActionResponse = await Client.PostOrGetAsync(saveMessageActionRequest);
             if (saveMessageActionResponse.Ok)
             {
 				// Edited and derived messages refresh their source message. A new message is added
@@ -556,7 +556,7 @@ namespace ZENREREX.Mobile.Lists
 				Subject = this.subjectElement.Text,
 				Text = this.textElement.Text
             };
-            var actionResponse = await this.Client.PostOrGetAsync(actionRequest);
+            var actionResponse = await Client.PostOrGetAsync(actionRequest);
             if (actionResponse.Ok)
             {
 				// Sending a new message does not update Drafts here, unlike Save.
@@ -584,7 +584,7 @@ namespace ZENREREX.Mobile.Lists
 		/// </summary>
 		private async Task<bool> PostAttachments()
 		{
-            if (this.Client.ServerBuild >= 131)
+            if (Client.ServerBuild >= 131)
             {
 				if (this.message.Attachments != null)
 				{
@@ -619,7 +619,7 @@ namespace ZENREREX.Mobile.Lists
 		                            // This reads message.Guid.Value without a check, so it relies
 		                            // on the server having given the message a Guid when it was
 		                            // loaded.
-		                            var uploadResponse = await this.Client.PostAsync(new EditEmailActionRequest(), attachment.TempFileName, this.message.Guid.Value.ToString() + "|" + attachment.Guid.ToString() + "|" + name, progress);
+		                            var uploadResponse = await Client.PostAsync(new EditEmailActionRequest(), attachment.TempFileName, this.message.Guid.Value.ToString() + "|" + attachment.Guid.ToString() + "|" + name, progress);
 		                            if (uploadResponse == null || !uploadResponse.Ok)
 		                            {
                                         await MessageDialog.Show(Localization.GetString("Message.FailedToUploadAttachment") + ": " + attachment.FileName);

@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using ZENREREX.Client;
+using ZENREREX.Mobile;
 
 // ReSharper disable PossibleNullReferenceException
 // ReSharper disable HeuristicUnreachableCode

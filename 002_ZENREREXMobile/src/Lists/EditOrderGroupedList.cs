@@ -7,7 +7,7 @@ using ZENREREX.Core.Collections;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;
-using ZENREREX.Mobile.Tasks;
+using ZENREREX.Mobile;
 using System.Threading.Tasks;
 
 namespace ZENREREX.Mobile.Lists

@@ -1,7 +1,7 @@
 #if __ANDROID__ || __IOS__ || __WINDOWS__ || WINDOWS_UWP 
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Mobile.Client;
+using ZENREREX.Mobile;
 using ZENREREX.Mobile.Server;
 using Microsoft.AppCenter.Crashes;
 using ServiceStack;

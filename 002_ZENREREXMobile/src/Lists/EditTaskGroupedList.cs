@@ -37,7 +37,7 @@ namespace ZENREREX.Mobile.Lists
 		private List<ITaskLinkedObject> linkedObjectsForNewTask;
 		private List<TaskLink> links = new List<TaskLink>();
 
-		private Task task;
+		private Complete.Task task;
 		private bool isNew;
 		private List<UserBase> assignedToValues;
 		private List<UserBase> processedByValues;
@@ -256,9 +256,9 @@ namespace ZENREREX.Mobile.Lists
 		/// for saving. Fields the screen cannot edit are copied from the loaded task, so they never
 		/// show up as differences.
 		/// </summary>
-		private Task GetTask()
+		private Complete.Task GetTask()
 		{
-			Task task = new Task();
+			Complete.Task task = new Complete.Task();
 			task.Guid = this.task.Guid;
 
 			task.Text = subjectElement.Text;
@@ -345,7 +345,7 @@ namespace ZENREREX.Mobile.Lists
 			bool changes;
 			// With no differences nothing is sent and true is returned, so closing the screen goes
 			// on as after a successful save.
-			var taskForSave = (Task)GetDifferences(task, GetTask(), isNew, out changes);
+			var taskForSave = (Complete.Task)GetDifferences(task, GetTask(), isNew, out changes);
 			if (!changes)
 				return true;
 

@@ -5,7 +5,7 @@ using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;
-using ModificationTypes = ZENREREX.Mobile.Server.ModificationTypes;
+using ModificationTypes = ZENREREX.Mobile.ModificationTypes;
 
 namespace ZENREREX.Mobile.Lists
 {

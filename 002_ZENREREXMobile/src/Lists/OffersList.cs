@@ -7,7 +7,7 @@ using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;
-using ModificationTypes = ZENREREX.Mobile.Server.ModificationTypes;
+using ModificationTypes = ZENREREX.Mobile.ModificationTypes;
 
 namespace ZENREREX.Mobile.Lists
 {

@@ -30,14 +30,14 @@ namespace ZENREREX.Mobile.Lists
 
 		private TaskBase taskToLoad;
 		private bool includeCategory;
-		private Task task;
+		private Complete.Task task;
 		private bool doNotLoadData;
 
 
 		/// <summary>
 		/// Task
 		/// </summary>
-		public Task Task
+		public Complete.Task Task
 		{
 			get { return this.task; }
 		}
@@ -47,7 +47,7 @@ namespace ZENREREX.Mobile.Lists
 		/// Task aktualisieren und Anzeige dann nur neu ausführen, nicht aber die Daten laden
 		/// </summary>
 		/// <returns></returns>
-		public async System.Threading.Tasks.Task RefreshTask(Task task)
+		public async System.Threading.Tasks.Task RefreshTask(Complete.Task task)
 		{
 			this.task = task;
 			await this.ReloadElementsWithoutLoadingData();

@@ -35,21 +35,28 @@ namespace ZENREREX.Mobile.Server
 	public enum MessagesRequestKinds : short
 	{
 		GetCategories,
+		Categories = GetCategories,
+		List = GetCategories,
 		GetCategory,
-		GetMessagesForCategory,
-		GetMessagesForContact,
-		RemoveMessagesPaging,
+		Query,
+		Contact,
+		RemovePaging,
 		GetMessageForList,
-		GetMessage,
-		GetEditMessage,
-		GetNewMessage,
-		GetReplyMessage,
-		GetReplyToAllMessage,
-		GetReplyWithAttachmentsMessage,
-		GetForwardMessage,
-		GetReSendEmail,
-		GetEmailHeaders,
-		GetEmailSource
+		ForView = GetMessageForList,
+		GetLinkedObject = GetMessageForList,
+		MessagesList = GetMessageForList,
+		Single = GetMessageForList,
+		Message,
+		Edit_Edit,
+		Edit_New,
+		Edit_Reply,
+		Edit_ReplyToAll,
+		Edit_ReplyWithAttachments,
+		Edit_Forward,
+		Edit_ReSend,
+		GetMessageHeaders,
+		GetMessageSource,
+		GetMessageAndAnnotatedMessagesFromTask
 	}
 
 	#endregion
@@ -63,7 +70,7 @@ namespace ZENREREX.Mobile.Server
 	public enum MessagesActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Closed,
+		UnmarkAsUnread,
 		MarkAsRead,
 		MarkAsUnread,
 		MarkAsTrusted,
@@ -74,16 +81,96 @@ namespace ZENREREX.Mobile.Server
 		MarkAsInProgress,
 		MarkAsDone,
 		MarkAsNotProcessing,
-		CreateAnnotation,
-		EditAnnotation,
+		AddMessageAnnotation,
+		UpdateAnnotation,
 		DeleteAnnotations,
 		DeleteAttachments,
-		SendShortMessage,
+		NewShortMessage,
 		AssignToContact,
 		AssignToAdditionalContact,
 		AssignToOtherContact,
 		FileToHistoryEntries,
 		ChangeParticipantState
+	}
+
+	#endregion
+
+	#region MessagesRequest
+
+	[Route("/Messages")]
+	public class MessagesRequest : IReturn<MessagesResponse>
+	{
+		public MessagesRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? IncludePreview { get; set; }
+		public bool? UseDefaultTemplate { get; set; }
+		public bool? IncludeCount { get; set; }
+		public bool? IncludeUsers { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region MessagesResponse
+
+	public class MessagesResponse : ICategoriesResponse
+	{
+		public List<MessagesCategory> Categories { get; set; }
+		public MessagesCategory DefaultCategory { get; set; }
+		public MessagesCategory Category { get; set; }
+		public List<User> Users { get; set; }
+		public List<MessageForList> Messages { get; set; }
+		public MessageForList MessageForList { get; set; }
+		public Message Message { get; set; }
+		public List<EmailAccount> EmailAccounts { get; set; }
+		public string Headers { get; set; }
+		public string Source { get; set; }
+
+		[IgnoreDataMember]
+		List<ICategory> ICategoriesResponse.Categories
+		{
+			get
+			{
+				return Categories != null ? Categories.ConvertAll<ICategory>(category => category) : null;
+			}
+		}
+	}
+
+	#endregion
+
+	#region MessagesActionsRequest
+
+	[Route("/MessagesActions")]
+	public class MessagesActionsRequest : IReturn<MessagesActionsResponse>
+	{
+		public MessagesActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Guid? Parent { get; set; }
+		public string Text { get; set; }
+		public MessageAnnotation Annotation { get; set; }
+		public bool? AssignAllMessagesToContact { get; set; }
+		public AppointmentParticipantStates? ParticipantState { get; set; }
+	}
+
+	#endregion
+
+	#region MessagesActionsResponse
+
+	public class MessagesActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public string Reason { get; set; }
+		public Message Message { get; set; }
+		public List<Guid> ShowForCategories { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
+		public Dictionary<Guid, string> MessagesIconHashes { get; set; }
+		public List<Guid> RecountedCategories { get; set; }
+		public MessageAnnotation Annotation { get; set; }
+		public Guid? AppointmentGuid { get; set; }
 	}
 
 	#endregion
@@ -98,11 +185,11 @@ namespace ZENREREX.Mobile.Server
 	public enum RemindersRequestKinds : short
 	{
 		GetRemindersForUserGroup,
-		GetRemindersForContact,
-		RemoveRemindersPaging,
-		GetReminderForList,
-		GetReminder,
-		GetReminderForEditing
+		Paging,
+		DeletePaging,
+		ReminderLinks,
+		Individual,
+		LoadDetails
 	}
 
 	#endregion
@@ -113,7 +200,7 @@ namespace ZENREREX.Mobile.Server
 	{
 		Refresh = 0,
 		Create,
-		Modify,
+		Edit,
 		Advance,
 		Delete,
 		HideBirthdays
@@ -206,14 +293,19 @@ namespace ZENREREX.Mobile.Server
 	public enum TasksRequestKinds : short
 	{
 		GetCategories,
+		Categories = GetCategories,
+		Top = GetCategories,
 		GetCategory,
 		GetTasksForUserGroup,
-		GetTasksForCategory,
-		GetTasksForContact,
-		RemoveTasksPaging,
+		ByCategory,
+		ByContactOrContactPerson,
+		DeletePaging,
 		GetTaskForList,
-		GetTask,
-		GetTaskForEditing
+		GetLinkedObject = GetTaskForList,
+		ReminderLinks = GetTaskForList,
+		Single = GetTaskForList,
+		GetOneTaskByGuid,
+		GetTaskEdit
 	}
 
 	#endregion
@@ -223,8 +315,8 @@ namespace ZENREREX.Mobile.Server
 	public enum TasksActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		AddTask,
+		ChangeTask,
 		MarkAsNotBegun,
 		MarkAsInProgress,
 		MarkAsDone,
@@ -264,7 +356,7 @@ namespace ZENREREX.Mobile.Server
 		public TasksCategory Category { get; set; }
 		public List<TaskForList> Tasks { get; set; }
 		public TaskForList TaskForList { get; set; }
-		public Task Task { get; set; }
+		public Complete.Task Task { get; set; }
 		public List<UserBase> AssignedToValues { get; set; }
 		public List<UserBase> ProcessedByValues { get; set; }
 
@@ -306,7 +398,7 @@ namespace ZENREREX.Mobile.Server
 		public bool? CopyInsteadOfAdvance { get; set; }
 		public List<Guid> Guids { get; set; }
 		public Guid? Parent { get; set; }
-		public Task Task { get; set; }
+		public Complete.Task Task { get; set; }
 	}
 
 	#endregion
@@ -321,7 +413,7 @@ namespace ZENREREX.Mobile.Server
 		/// Carried next to Error. The two members are separate strings.
 		/// </summary>
 		public string Reason { get; set; }
-		public Task Task { get; set; }
+		public Complete.Task Task { get; set; }
 		public List<Guid> NewTasks { get; set; }
 		public bool? ShowInOverview { get; set; }
 		public List<Guid> ShowForUsersAndGroups { get; set; }
@@ -344,12 +436,16 @@ namespace ZENREREX.Mobile.Server
 	/// </summary>
 	public enum TicketsRequestKinds : short
 	{
-		GetTickets,
-		GetTicketsForContact,
-		RemoveTicketsPaging,
+		MyTickets,
+		Contact,
+		PagingRemove,
 		GetTicketForList,
-		GetTicket,
-		GetTicketForEditing
+		ForView = GetTicketForList,
+		GetLinkedObject = GetTicketForList,
+		ReminderLinks = GetTicketForList,
+		Single = GetTicketForList,
+		Ticket,
+		GetTicketEdit
 	}
 
 	#endregion
@@ -359,8 +455,8 @@ namespace ZENREREX.Mobile.Server
 	public enum TicketsActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		AddTicket,
+		ChangeTicket,
 		Delete
 	}
 
@@ -434,14 +530,19 @@ namespace ZENREREX.Mobile.Server
 
 	public enum CampaignsRequestKinds : short
 	{
-		GetCampaigns,
-		GetCampaignsForContact,
-		RemoveCampaignsPaging,
+		None,
+		Contact,
+		RemovePaging,
 		GetCampaignForList,
+		ForView = GetCampaignForList,
+		GetLinkedObject = GetCampaignForList,
+		Single = GetCampaignForList,
 		GetCampaign,
-		GetMember,
+		GetLinkedMember,
 		GetHistoryEntry,
-		GetCampaignForEditing
+		GetLinkedHistoryEntry = GetHistoryEntry,
+		HistoryEntryForHistoryEntriesList = GetHistoryEntry,
+		Campaign
 	}
 
 	#endregion
@@ -451,9 +552,64 @@ namespace ZENREREX.Mobile.Server
 	public enum CampaignsActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		NewCampaign,
+		UpdateCampaign,
 		Delete
+	}
+
+	#endregion
+
+	#region CampaignsRequest
+
+	[Route("/Campaigns")]
+	public class CampaignsRequest : IReturn<CampaignsResponse>
+	{
+		public CampaignsRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? Active { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region CampaignsResponse
+
+	public class CampaignsResponse
+	{
+		public List<CampaignForList> Campaigns { get; set; }
+		public CampaignForList CampaignForList { get; set; }
+		public Campaign Campaign { get; set; }
+		public List<UserBase> AssignedToValues { get; set; }
+		public CampaignMember Member { get; set; }
+		public CampaignHistoryEntry HistoryEntry { get; set; }
+	}
+
+	#endregion
+
+	#region CampaignsActionsRequest
+
+	[Route("/CampaignsActions")]
+	public class CampaignsActionsRequest : IReturn<CampaignsActionsResponse>
+	{
+		public CampaignsActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Campaign Campaign { get; set; }
+	}
+
+	#endregion
+
+	#region CampaignsActionsResponse
+
+	public class CampaignsActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public Campaign Campaign { get; set; }
+		public List<Guid> ShowForUsersAndGroups { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
 	}
 
 	#endregion
@@ -467,12 +623,16 @@ namespace ZENREREX.Mobile.Server
 
 	public enum OpportunitiesRequestKinds : short
 	{
-		GetOpportunities,
-		GetOpportunitiesForContact,
-		RemoveOpportunitiesPaging,
+		Main,
+		ByParent,
+		RemovePaging,
 		GetOpportunityForList,
-		GetOpportunity,
-		GetOpportunityForEditing
+		ForView = GetOpportunityForList,
+		GetLinkedObject = GetOpportunityForList,
+		ReminderLinks = GetOpportunityForList,
+		Single = GetOpportunityForList,
+		ById,
+		GetOpportunityDetails
 	}
 
 	#endregion
@@ -482,9 +642,62 @@ namespace ZENREREX.Mobile.Server
 	public enum OpportunitiesActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		CreateOpportunity,
+		ModifyOpportunity,
 		Delete
+	}
+
+	#endregion
+
+	#region OpportunitiesRequest
+
+	[Route("/Opportunities")]
+	public class OpportunitiesRequest : IReturn<OpportunitiesResponse>
+	{
+		public OpportunitiesRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? Active { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region OpportunitiesResponse
+
+	public class OpportunitiesResponse
+	{
+		public List<OpportunityForList> Opportunities { get; set; }
+		public OpportunityForList OpportunityForList { get; set; }
+		public Opportunity Opportunity { get; set; }
+		public List<UserBase> AssignedToValues { get; set; }
+	}
+
+	#endregion
+
+	#region OpportunitiesActionsRequest
+
+	[Route("/OpportunitiesActions")]
+	public class OpportunitiesActionsRequest : IReturn<OpportunitiesActionsResponse>
+	{
+		public OpportunitiesActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Opportunity Opportunity { get; set; }
+	}
+
+	#endregion
+
+	#region OpportunitiesActionsResponse
+
+	public class OpportunitiesActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public Opportunity Opportunity { get; set; }
+		public List<Guid> ShowForUsersAndGroups { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
 	}
 
 	#endregion
@@ -498,12 +711,16 @@ namespace ZENREREX.Mobile.Server
 
 	public enum OffersRequestKinds : short
 	{
-		GetOffers,
-		GetOffersForContact,
-		RemoveOffersPaging,
+		GetAllOffers,
+		GetOffersForParent,
+		RemovePaging,
 		GetOfferForList,
+		ForView = GetOfferForList,
+		GetLinkedObject = GetOfferForList,
+		ReminderLinks = GetOfferForList,
+		Single = GetOfferForList,
 		GetOffer,
-		GetOfferForEditing
+		Offer
 	}
 
 	#endregion
@@ -513,9 +730,62 @@ namespace ZENREREX.Mobile.Server
 	public enum OffersActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		AddOffer,
+		SetOffer,
 		Delete
+	}
+
+	#endregion
+
+	#region OffersRequest
+
+	[Route("/Offers")]
+	public class OffersRequest : IReturn<OffersResponse>
+	{
+		public OffersRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? Active { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region OffersResponse
+
+	public class OffersResponse
+	{
+		public List<OfferForList> Offers { get; set; }
+		public OfferForList OfferForList { get; set; }
+		public Offer Offer { get; set; }
+		public List<UserBase> AssignedToValues { get; set; }
+	}
+
+	#endregion
+
+	#region OffersActionsRequest
+
+	[Route("/OffersActions")]
+	public class OffersActionsRequest : IReturn<OffersActionsResponse>
+	{
+		public OffersActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Offer Offer { get; set; }
+	}
+
+	#endregion
+
+	#region OffersActionsResponse
+
+	public class OffersActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public Offer Offer { get; set; }
+		public List<Guid> ShowForUsersAndGroups { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
 	}
 
 	#endregion
@@ -529,12 +799,16 @@ namespace ZENREREX.Mobile.Server
 
 	public enum OrdersRequestKinds : short
 	{
-		GetOrders,
-		GetOrdersForContact,
-		RemoveOrdersPaging,
+		Everything,
+		Orders,
+		RemovePaging,
 		GetOrderForList,
-		GetOrder,
-		GetOrderForEditing
+		ForView = GetOrderForList,
+		GetLinkedObject = GetOrderForList,
+		ReminderLinks = GetOrderForList,
+		Single = GetOrderForList,
+		ById,
+		GetOrderDetails
 	}
 
 	#endregion
@@ -544,9 +818,62 @@ namespace ZENREREX.Mobile.Server
 	public enum OrdersActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		CreateOrder,
+		ModifyOrder,
 		Delete
+	}
+
+	#endregion
+
+	#region OrdersRequest
+
+	[Route("/Orders")]
+	public class OrdersRequest : IReturn<OrdersResponse>
+	{
+		public OrdersRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? Active { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region OrdersResponse
+
+	public class OrdersResponse
+	{
+		public List<OrderForList> Orders { get; set; }
+		public OrderForList OrderForList { get; set; }
+		public Order Order { get; set; }
+		public List<UserBase> AssignedToValues { get; set; }
+	}
+
+	#endregion
+
+	#region OrdersActionsRequest
+
+	[Route("/OrdersActions")]
+	public class OrdersActionsRequest : IReturn<OrdersActionsResponse>
+	{
+		public OrdersActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Order Order { get; set; }
+	}
+
+	#endregion
+
+	#region OrdersActionsResponse
+
+	public class OrdersActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public Order Order { get; set; }
+		public List<Guid> ShowForUsersAndGroups { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
 	}
 
 	#endregion
@@ -561,13 +888,19 @@ namespace ZENREREX.Mobile.Server
 	public enum DocumentsRequestKinds : short
 	{
 		GetCategories,
+		CategoryTree = GetCategories,
+		List = GetCategories,
 		GetCategory,
-		GetDocumentsForCategory,
-		GetDocumentsForContact,
-		RemoveDocumentsPaging,
+		Category,
+		Contact,
+		Remove,
 		GetDocumentForList,
-		GetDocument,
-		GetDocumentForEditing
+		DocumentForDocumentsList = GetDocumentForList,
+		ForView = GetDocumentForList,
+		GetLinkedObject = GetDocumentForList,
+		Single = GetDocumentForList,
+		WithoutDependeciesByGuid,
+		GetOptionsForEditDocument
 	}
 
 	#endregion
@@ -577,10 +910,77 @@ namespace ZENREREX.Mobile.Server
 	public enum DocumentsActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		NewDocument,
+		EditDocument,
 		Move,
 		Delete
+	}
+
+	#endregion
+
+	#region DocumentsRequest
+
+	[Route("/Documents")]
+	public class DocumentsRequest : IReturn<DocumentsResponse>
+	{
+		public DocumentsRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? GroupByCategory { get; set; }
+		public bool? GroupByKeywords { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region DocumentsResponse
+
+	public class DocumentsResponse : ICategoriesResponse
+	{
+		public List<DocumentsCategory> Categories { get; set; }
+		public DocumentsCategory DefaultCategory { get; set; }
+		public DocumentsCategory Category { get; set; }
+		public List<DocumentForList> Documents { get; set; }
+		public DocumentForList DocumentForList { get; set; }
+		public Document Document { get; set; }
+
+		[IgnoreDataMember]
+		List<ICategory> ICategoriesResponse.Categories
+		{
+			get
+			{
+				return Categories != null ? Categories.ConvertAll<ICategory>(category => category) : null;
+			}
+		}
+	}
+
+	#endregion
+
+	#region DocumentsActionsRequest
+
+	[Route("/DocumentsActions")]
+	public class DocumentsActionsRequest : IReturn<DocumentsActionsResponse>
+	{
+		public DocumentsActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Guid? Parent { get; set; }
+		public Document Document { get; set; }
+	}
+
+	#endregion
+
+	#region DocumentsActionsResponse
+
+	public class DocumentsActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public string Reason { get; set; }
+		public Document Document { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
+		public List<Guid> ShowForCategories { get; set; }
 	}
 
 	#endregion
@@ -595,16 +995,24 @@ namespace ZENREREX.Mobile.Server
 	public enum AppointmentsRequestKinds : short
 	{
 		GetAppointmentsForUserGroup,
+		User = GetAppointmentsForUserGroup,
+		Group = GetAppointmentsForUserGroup,
+		ForUserOrGroup = GetAppointmentsForUserGroup,
 		GetAppointmentsForResource,
-		GetAppointmentsForContact,
-		RemoveAppointmentsPaging,
+		Resource = GetAppointmentsForResource,
+		ForAppointmentParticipant = GetAppointmentsForResource,
+		Contact,
+		RemovePaging,
 		GetAppointmentForList,
+		ForView = GetAppointmentForList,
+		GetLinkedObject = GetAppointmentForList,
+		ReminderLinks = GetAppointmentForList,
 		GetAppointment,
-		GetAppointmentForEditing,
-		GetUsersGroupsAndResources,
+		Appointment,
+		UsersGroupsAndResources,
 		GetResource,
-		GetCategoriesForUserGroup,
-		GetUsersGroupsAndResourcesForParticipants
+		CategoriesForUser,
+		UsersGroupsAndResourcesWithAppointmentRights
 	}
 
 	#endregion
@@ -614,12 +1022,87 @@ namespace ZENREREX.Mobile.Server
 	public enum AppointmentsActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
-		Modify,
+		AddAppointment,
+		ModifyAppointment,
 		MarkAsDone,
 		MarkAsNotDone,
 		Delete,
 		ChangeState
+	}
+
+	#endregion
+
+	#region AppointmentsRequest
+
+	[Route("/Appointments")]
+	public class AppointmentsRequest : IReturn<AppointmentsResponse>
+	{
+		public AppointmentsRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? Active { get; set; }
+		public bool? InActive { get; set; }
+		public bool? IncludeUnconfirmedAppointments { get; set; }
+		public bool? IncludeReminders { get; set; }
+		public bool? IncludeBirthdays { get; set; }
+		public bool? IncludeTasks { get; set; }
+		public bool? IncludeDoneTasks { get; set; }
+		public DateTime? FromDate { get; set; }
+		public DateTime? UntilDate { get; set; }
+		public bool? IncludeColor { get; set; }
+		public bool? IncludeTimeInSubject { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region AppointmentsResponse
+
+	public class AppointmentsResponse
+	{
+		public List<AppointmentForList> Appointments { get; set; }
+		public List<ReminderForList> Reminders { get; set; }
+		public List<TaskForList> Tasks { get; set; }
+		public AppointmentForList AppointmentForList { get; set; }
+		public Appointment Appointment { get; set; }
+		public List<UserBase> AssignedToValues { get; set; }
+		public List<AppointmentsCategory> CategoryValues { get; set; }
+		public AppointmentsResource Resource { get; set; }
+		public List<User> Users { get; set; }
+		public List<UserGroup> UserGroups { get; set; }
+		public List<AppointmentsResource> Resources { get; set; }
+	}
+
+	#endregion
+
+	#region AppointmentsActionsRequest
+
+	[Route("/AppointmentsActions")]
+	public class AppointmentsActionsRequest : IReturn<AppointmentsActionsResponse>
+	{
+		public AppointmentsActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Appointment Appointment { get; set; }
+		public bool? SplitRecurrenceOnSave { get; set; }
+		public AppointmentParticipantStates? State { get; set; }
+	}
+
+	#endregion
+
+	#region AppointmentsActionsResponse
+
+	public class AppointmentsActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public Appointment Appointment { get; set; }
+		public bool? AskIfSplitRecurrence { get; set; }
+		public bool? ShowInOverview { get; set; }
+		public List<Guid> ShowForUsersAndGroups { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
+		public List<Guid> ShowForResources { get; set; }
 	}
 
 	#endregion
@@ -634,17 +1117,22 @@ namespace ZENREREX.Mobile.Server
 	public enum ProjectsRequestKinds : short
 	{
 		GetProjects,
-		GetProjectsForContact,
-		RemoveProjectsPaging,
-		GetLinksForProject,
-		RemoveLinksPaging,
+		All = GetProjects,
+		List = GetProjects,
+		OfContactOrContactPerson,
+		RemovePaging,
+		ProjectGetLinks,
+		PagingCancel,
 		GetProjectForList,
-		GetProject,
+		ForView = GetProjectForList,
+		GetLinkedObject = GetProjectForList,
+		Single = GetProjectForList,
+		ProjectGetFromHeaderWithSubEntries,
 		GetProjectForEditing
 	}
 
 	/// <summary>
-	/// Filters the links that GetLinksForProject returns. All has the value 0.
+	/// Filters the links that ProjectGetLinks returns. All has the value 0.
 	/// </summary>
 	public enum ProjectsLinksKinds : short
 	{
@@ -661,11 +1149,71 @@ namespace ZENREREX.Mobile.Server
 	public enum ProjectsActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Create,
+		Add,
 		Modify,
 		Delete,
-		CreateLink,
-		RemoveLinks
+		AddLink,
+		RemoveLinks,
+		RemoveHistoryEntries = RemoveLinks
+	}
+
+	#endregion
+
+	#region ProjectsRequest
+
+	[Route("/Projects")]
+	public class ProjectsRequest : IReturn<ProjectsResponse>
+	{
+		public ProjectsRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? Active { get; set; }
+		public ProjectsLinksKinds? LinksKind { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region ProjectsResponse
+
+	public class ProjectsResponse
+	{
+		public List<ProjectForList> Projects { get; set; }
+		public ProjectForList ProjectForList { get; set; }
+		public Project Project { get; set; }
+		public bool? AutoProjectNo { get; set; }
+		public List<UserBase> AssignedToValues { get; set; }
+		public List<ProjectPhase> Phases { get; set; }
+		public List<ProjectLink> Links { get; set; }
+	}
+
+	#endregion
+
+	#region ProjectsActionsRequest
+
+	[Route("/ProjectsActions")]
+	public class ProjectsActionsRequest : IReturn<ProjectsActionsResponse>
+	{
+		public ProjectsActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Guid? Parent { get; set; }
+		public Project Project { get; set; }
+		public ProjectLink Link { get; set; }
+	}
+
+	#endregion
+
+	#region ProjectsActionsResponse
+
+	public class ProjectsActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public Project Project { get; set; }
+		public List<Guid> ShowForUsersAndGroups { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
 	}
 
 	#endregion
@@ -683,11 +1231,15 @@ namespace ZENREREX.Mobile.Server
 	public enum UsersRequestKinds : short
 	{
 		GetUsers,
-		GetUserGroups,
-		GetUsersAndGroups,
+		List = GetUsers,
+		Users = GetUsers,
+		UserGroups,
+		UsersAndGroups,
 		GetUserForList,
-		GetUser,
-		GetUserGroup,
+		ForListByGuid = GetUserForList,
+		UserForList = GetUserForList,
+		User,
+		UserGroup,
 		GetUserOrGroup
 	}
 
@@ -728,39 +1280,51 @@ namespace ZENREREX.Mobile.Server
 
 	public enum ContactsRequestKinds : short
 	{
-		GetCategories,
+		SearchAllBySavedCategory,
 		GetCategory,
 		GetSearches,
 		GetSearch,
-		GetCategoriesSearchesAndCampaigns,
-		GetContactsForCategory,
-		GetContactsForSearch,
-		GetContactsForCampaign,
-		GetContactsForSearchPattern,
+		ContactsSpecial,
+		Category,
+		Contacts,
+		Campaign,
+		Search,
 		RemoveContactsPaging,
-		GetContactPersonsForContact,
+		ListRemove = RemoveContactsPaging,
+		DeletePaging = RemoveContactsPaging,
+		ContactPerson,
 		RemoveContactPersonsPaging,
-		GetSubContactsForContact,
-		GetRelationshipsForContactOrContactPerson,
-		RemoveRelationshipsPaging,
+		AClassWithContact,
+		RelationshipsOfContact,
+		RemovePaging,
 		GetContactForList,
+		ContactForList = GetContactForList,
+		ContactManagementForView = GetContactForList,
+		ContactOrContactPerson = GetContactForList,
+		ForListByGuid = GetContactForList,
+		GetLinkedObject = GetContactForList,
 		GetContactOrContactPerson,
-		GetContactOrContactPersonForEditing,
+		Single,
 		GetRelationship,
 		GetRelationshipForEditing,
-		GetHistoryForContactOrContactPerson,
-		GetHistoryForProject,
-		RemoveHistoryPaging,
+		History,
+		ProjectHistory,
+		NothingToDo,
 		GetHistoryEntryForList,
+		GetLinkedHistoryEntry = GetHistoryEntryForList,
+		HistoryEntryForHistoryEntriesList = GetHistoryEntryForList,
+		HistoryEntryForList = GetHistoryEntryForList,
+		HistoryEntryForView = GetHistoryEntryForList,
+		SingleHistoryEntry = GetHistoryEntryForList,
 		GetHistoryEntry,
-		GetHistoryEntryForEditing,
+		HistoryEntry,
 		GetAddress,
-		GetAddressForEditing,
+		NewAddress,
 		GetPhoneNumber,
-		GetPhoneNumberForEditing,
+		GetOptionsForPhoneNumber,
 		GetEmailAddress,
 		GetEmailAddressForEditing,
-		GetERPDataForContact
+		ERPData
 	}
 
 	#endregion
@@ -770,26 +1334,125 @@ namespace ZENREREX.Mobile.Server
 	public enum ContactsActionsRequestKinds : short
 	{
 		Refresh = 0,
-		Closed,
-		Create,
-		Modify,
+		Unlock,
+		New,
+		Update,
 		Move,
 		Delete,
-		CreateAddress,
-		ModifyAddress,
+		NewAddress,
+		UpdateAddress,
 		DeleteAddresses,
-		CreatePhoneNumber,
-		ModifyPhoneNumber,
+		PhoneNumberForContact,
+		EditPhoneNumberForContactOrContactPerson,
 		DeletePhoneNumbers,
-		CreateEmailAddress,
-		ModifyEmailAddress,
+		NewEmailAddress,
+		UpdateEmailAddress,
 		DeleteEmailAddresses,
 		RefreshHistoryEntry,
-		CreateHistoryEntry,
-		ModifyHistoryEntry,
+		AddHistoryEntry,
+		SetHistoryEntry,
 		DeleteHistoryEntries,
 		CopyAsLink,
 		DeleteLinks
+	}
+
+	#endregion
+
+	#region ContactsRequest
+
+	[Route("/Contacts")]
+	public class ContactsRequest : IReturn<ContactsResponse>
+	{
+		public ContactsRequestKinds Kind { get; set; }
+		public Guid? Guid { get; set; }
+		public Guid? Parent { get; set; }
+		public bool? Active { get; set; }
+		public bool? IncludePreview { get; set; }
+		public bool? IncludeOnlyMilestones { get; set; }
+		public bool? CreateNewContactPerson { get; set; }
+		public string SearchPattern { get; set; }
+		public Guid? PagingGuid { get; set; }
+		public int? PagingOffset { get; set; }
+		public int? PagingLimit { get; set; }
+	}
+
+	#endregion
+
+	#region ContactsResponse
+
+	public class ContactsResponse : ICategoriesResponse
+	{
+		public List<ContactsCategory> Categories { get; set; }
+		public ContactsCategory DefaultCategory { get; set; }
+		public ContactsCategory Category { get; set; }
+		public List<ContactsSearch> Searches { get; set; }
+		public List<CampaignForList> Campaigns { get; set; }
+		public List<ContactForList> Contacts { get; set; }
+		public ContactForList ContactForList { get; set; }
+		public Contact Contact { get; set; }
+		public ContactPerson ContactPerson { get; set; }
+		public List<ContactPerson> ContactPersons { get; set; }
+		public List<Relationship> Relationships { get; set; }
+		public List<HistoryMember> History { get; set; }
+		public HistoryEntry HistoryEntry { get; set; }
+		public HistoryEntryForList HistoryEntryForList { get; set; }
+		public List<UserBase> UserValues { get; set; }
+		public ContactERPData ERPData { get; set; }
+		public List<AddressType> AddressTypes { get; set; }
+		public List<Country> Countries { get; set; }
+		public Address Address { get; set; }
+		public List<PhoneNumberType> PhoneNumberTypes { get; set; }
+		public List<Salutation> Salutations { get; set; }
+		public List<Title> Titles { get; set; }
+		public List<UserBase> AssignedToValues { get; set; }
+		public List<string> Departments { get; set; }
+		public List<ContactPersonPosition> Positions { get; set; }
+
+		[IgnoreDataMember]
+		List<ICategory> ICategoriesResponse.Categories
+		{
+			get
+			{
+				return Categories != null ? Categories.ConvertAll<ICategory>(category => category) : null;
+			}
+		}
+	}
+
+	#endregion
+
+	#region ContactsActionsRequest
+
+	[Route("/ContactsActions")]
+	public class ContactsActionsRequest : IReturn<ContactsActionsResponse>
+	{
+		public ContactsActionsRequestKinds Kind { get; set; }
+		public List<Guid> Guids { get; set; }
+		public Guid? Parent { get; set; }
+		public Contact Contact { get; set; }
+		public ContactPerson ContactPerson { get; set; }
+		public Address Address { get; set; }
+		public PhoneNumber PhoneNumber { get; set; }
+		public EmailAddress EmailAddress { get; set; }
+		public HistoryEntry HistoryEntry { get; set; }
+	}
+
+	#endregion
+
+	#region ContactsActionsResponse
+
+	public class ContactsActionsResponse
+	{
+		public bool Ok { get; set; }
+		public string Error { get; set; }
+		public string Reason { get; set; }
+		public Contact Contact { get; set; }
+		public ContactPerson ContactPerson { get; set; }
+		public HistoryEntry HistoryEntry { get; set; }
+		public List<Guid> ShowForCategories { get; set; }
+		public List<Guid> ShowForCategoriesLinks { get; set; }
+		public List<Guid> ShowForContacts { get; set; }
+		public List<Guid> ShowForContactsAndContactPersons { get; set; }
+		public List<Guid> ShowForProjects { get; set; }
 	}
 
 	#endregion
@@ -806,9 +1469,32 @@ namespace ZENREREX.Mobile.Server
 		/// <summary>
 		/// This is the only kind, so it is sent as 0.
 		/// </summary>
-		GetOverview
+		Reminders
 	}
 	
+	#endregion
+
+	#region OverviewRequest
+
+	[Route("/Overview")]
+	public class OverviewRequest : IReturn<OverviewResponse>
+	{
+		public OverviewRequestKinds Kind { get; set; }
+		public bool? IncludeUnconfirmedAppointments { get; set; }
+		public bool? IncludeBirthdays { get; set; }
+	}
+
+	#endregion
+
+	#region OverviewResponse
+
+	public class OverviewResponse
+	{
+		public List<ReminderForList> Reminders { get; set; }
+		public List<AppointmentForList> Appointments { get; set; }
+		public List<TaskForList> Tasks { get; set; }
+	}
+
 	#endregion
 
 	#endregion
@@ -826,11 +1512,102 @@ namespace ZENREREX.Mobile.Server
 		Cancel = 0,
 		Save,
 		Send,
-		ChangeAccount,
-		GetSignatures,
-		ChangeSignature,
-		GetTemplates,
-		ChangeTemplate
+		SetEmailAccount,
+		ListSignatures,
+		SetSignature,
+		ListTemplates,
+		SetTemplate
+	}
+
+	#endregion
+
+	#region EditEmailActionRequest
+
+	[Route("/EditEmailAction")]
+	public class EditEmailActionRequest : IReturn<EditEmailActionResponse>
+	{
+		public EditEmailActions Kind { get; set; }
+		public Guid Guid { get; set; }
+		public EmailAccount EmailAccount { get; set; }
+		public EmailSignature Signature { get; set; }
+		public EmailTemplate Template { get; set; }
+		public List<Recipient> To { get; set; }
+		public List<Recipient> Cc { get; set; }
+		public List<Recipient> Bcc { get; set; }
+		public string Subject { get; set; }
+		public string Text { get; set; }
+	}
+
+	#endregion
+
+	#region EditEmailActionResponse
+
+	public class EditEmailActionResponse
+	{
+		public bool Ok { get; set; }
+		public string HtmlText { get; set; }
+		public List<EmailSignature> Signatures { get; set; }
+		public List<EmailTemplate> Templates { get; set; }
+	}
+
+	#endregion
+
+	#region ImageRequest
+
+	[Route("/Image")]
+	public class ImageRequest : IReturn<ImageResponse>
+	{
+		public string Hash { get; set; }
+	}
+
+	#endregion
+
+	#region ImageResponse
+
+	public class ImageResponse
+	{
+		public string Data { get; set; }
+	}
+
+	#endregion
+
+	#region ImageHashRequest
+
+	[Route("/ImageHash")]
+	public class ImageHashRequest : IReturn<ImageHashResponse>
+	{
+		public string Name { get; set; }
+	}
+
+	#endregion
+
+	#region ImageHashResponse
+
+	public class ImageHashResponse
+	{
+		public string Hash { get; set; }
+	}
+
+	#endregion
+
+	#region DeviceRequest
+
+	[Route("/Device")]
+	public class DeviceRequest : IReturn<DeviceResponse>
+	{
+		public Platforms? Platform { get; set; }
+		public bool? Debug { get; set; }
+		public string Id { get; set; }
+		public string PushNotificationsToken { get; set; }
+		public string Culture { get; set; }
+	}
+
+	#endregion
+
+	#region DeviceResponse
+
+	public class DeviceResponse
+	{
 	}
 
 	#endregion
