@@ -8,7 +8,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 
 namespace ZENREREX.Mobile

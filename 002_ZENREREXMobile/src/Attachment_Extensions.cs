@@ -11,7 +11,7 @@ using ZENREREX.Mobile.Containers;
 using Options = ZENREREX.Core.UI.OptionsMenu.Options;
 
 using static ZENREREX.Core.Localization;
-using static ZENREREX.Core.Logger;
+using static ZENREREX.Core.Logging;
 using static ZENREREX.Core.Network;
 using static ZENREREX.Core.Text;
 using static ZENREREX.Core.UI.Global;

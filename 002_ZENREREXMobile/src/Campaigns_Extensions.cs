@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Android.Content;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Lists;
 using ZENREREX.Mobile.Server;

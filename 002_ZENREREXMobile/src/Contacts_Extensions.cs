@@ -10,7 +10,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Lists;
 

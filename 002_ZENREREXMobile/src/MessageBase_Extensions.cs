@@ -11,7 +11,7 @@ using Android.Widget;
 using ZENREREX.Mobile.Server;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Lists;

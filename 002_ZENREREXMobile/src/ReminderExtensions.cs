@@ -1,5 +1,5 @@
-using ZENREREX.Core.Localization;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.Localization;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Lists;
 using ZENREREX.Mobile.Server;

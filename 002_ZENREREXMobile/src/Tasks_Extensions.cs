@@ -7,7 +7,7 @@ using Android.Views;
 
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Server;
 using ZENREREX.Mobile.Containers;
 

@@ -6,7 +6,7 @@ using Android.Views;
 
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Server;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;

@@ -5,7 +5,7 @@ using Android.Views;
 
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 
 
 namespace ZENREREX.Mobile

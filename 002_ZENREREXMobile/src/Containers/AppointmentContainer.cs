@@ -4,10 +4,9 @@ using System.Threading.Tasks;
 
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;
-using ZENREREX.Mobile.Layout;
 using ZENREREX.Mobile.Lists;
 
 using Microsoft.AppCenter.Analytics;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ZENREREX.Core;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 using Microsoft.AppCenter.Analytics;
 

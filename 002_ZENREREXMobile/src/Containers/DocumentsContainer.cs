@@ -12,7 +12,7 @@ using Syncfusion.Pdf;
 using Syncfusion.SfPdfViewer.Android;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;

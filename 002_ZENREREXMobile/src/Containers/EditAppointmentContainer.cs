@@ -1,7 +1,6 @@
 using Android.Content;
 using ZENREREX.Core;
-using ZENREREX.Core.Types;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 using Microsoft.AppCenter.Analytics;
 using System;

@@ -1,6 +1,5 @@
 using Android.Content;
 using ZENREREX.Core;
-using ZENREREX.Core.Types;
 using ZENREREX.Mobile.Lists;
 using Microsoft.AppCenter.Analytics;
 using System;

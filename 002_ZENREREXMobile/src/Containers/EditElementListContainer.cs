@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Android.Content;
 using ZENREREX.Core;
-using ZENREREX.Core.Android.UI;
 using ZENREREX.Core.UI;
 using Java.Lang;
 

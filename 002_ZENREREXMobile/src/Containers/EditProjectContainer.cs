@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Generic;
 using ZENREREX.Core;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 
 namespace ZENREREX.Mobile.Containers

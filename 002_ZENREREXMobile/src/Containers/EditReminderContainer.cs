@@ -1,6 +1,5 @@
 using System;
 
-using ZENREREX.Core.Model;
 using ZENREREX.Mobile.Lists;
 
 namespace ZENREREX.Mobile.Containers

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ZENREREX.Core.Model;
 using ZENREREX.Mobile.Lists;
 
 namespace ZENREREX.Mobile.Containers

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Webkit;
 using ZENREREX.Core;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
 
 namespace ZENREREX.Mobile.Containers

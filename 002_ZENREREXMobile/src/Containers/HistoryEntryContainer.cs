@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
-using ZENREREX.Mobile.Display.Lists.SimpleListServices;
-using ZENREREX.Mobile.Lists.Interfaces;
+using static ZENREREX.Core.UI.OptionsMenu;
 using Microsoft.AppCenter.Analytics;
 
 

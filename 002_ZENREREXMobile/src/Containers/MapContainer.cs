@@ -22,7 +22,6 @@ using Android.Support.V4.Graphics.Drawable;
 using ZENREREX.Core.UI;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using ZENREREX.Core.Data;
 using Microsoft.AppCenter.Crashes;
 
 #endregion

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Lists;
 using ZENREREX.Mobile.Elements;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using System.ComponentModel;
 #if __ANDROID_29__
 using AndroidX.Core.Content;

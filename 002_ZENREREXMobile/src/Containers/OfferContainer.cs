@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Lists;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 
 namespace ZENREREX.Mobile.Containers
 {

@@ -6,9 +6,8 @@ using System.Threading.Tasks;
 
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
-using static ZENREREX.Mobile.Statics;
 
 namespace ZENREREX.Mobile.Containers
 {

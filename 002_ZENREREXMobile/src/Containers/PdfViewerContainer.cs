@@ -11,9 +11,8 @@ using Android.Views;
 using Android.Widget;
 
 using ZENREREX.Core;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using Syncfusion.SfPdfViewer.Android;
-using static ZENREREX.Mobile.Statics;
 
 namespace ZENREREX.Mobile.Containers
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using ZENREREX.Core;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 
 namespace ZENREREX.Mobile.Containers

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Mobile;
 using ZENREREX.Mobile.Lists;
-using ZENREREX.Mobile.UI;
 using Android.Graphics;
 using Android.OS;
 using Android.Support.V7.Widget;

@@ -2,7 +2,6 @@ using System;
 using ZENREREX.Core;
 using ZENREREX.Mobile;
 using ZENREREX.Mobile.Lists;
-using ZENREREX.Mobile.UI;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ZENREREX.Core;
 using ZENREREX.Mobile;
 using ZENREREX.Mobile.Lists;
-using ZENREREX.Mobile.UI;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
 

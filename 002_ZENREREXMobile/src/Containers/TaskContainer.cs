@@ -1,5 +1,5 @@
 using ZENREREX.Core;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 using Microsoft.AppCenter.Analytics;
 using System;

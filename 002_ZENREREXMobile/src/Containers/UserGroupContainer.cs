@@ -5,11 +5,10 @@ using Android.Views;
 using Microsoft.AppCenter.Analytics;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Controls;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Lists;
-using ZENREREX.Mobile.Selectors;
 
 namespace ZENREREX.Mobile.Containers
 {

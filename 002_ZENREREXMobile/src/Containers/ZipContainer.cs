@@ -8,7 +8,6 @@ using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Controls;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Lists;
-using ZENREREX.Mobile.Selectors;
 
 namespace ZENREREX.Mobile.Containers
 {

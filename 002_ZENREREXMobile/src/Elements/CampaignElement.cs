@@ -2,9 +2,8 @@ using System;
 using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile;
-using ZENREREX.Mobile.UI;
 
 namespace ZENREREX.Mobile.Elements
 {

@@ -6,7 +6,7 @@ using Android.Util;
 using Android.Views;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.ImageLabelElement;
+using static ZENREREX.Core.UI.ImageLabelElement;
 using ZENREREX.Mobile.Containers;
 
 namespace ZENREREX.Mobile.Elements

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 
 using ZENREREX.Mobile;
 using ZENREREX.Core;
-using ZENREREX.Core.Helpers;
-using ZENREREX.Core.Mobile;
 using ZENREREX.Core.UI;
 
 namespace ZENREREX.Mobile.Elements

@@ -5,7 +5,7 @@ using Android.Views;
 using Android.Widget;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Lists;
 using ImageView = ZENREREX.Core.UI.ImageView;
 using TextView = ZENREREX.Core.UI.TextView;

@@ -13,7 +13,6 @@ using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using AGraphics = Android.Graphics;
 using ZENREREX.Mobile.Controls;
-using ZENREREX.Core.Collections;
 using ZENREREX.Mobile.Server;
 using ATypeface = Android.Graphics.Typeface;
 using Client = ZENREREX.Mobile.Client;

@@ -8,7 +8,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.Collections;
 using ZENREREX.Mobile.Server;
 using Client = ZENREREX.Mobile.Client;
 

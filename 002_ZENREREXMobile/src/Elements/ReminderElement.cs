@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
 
 namespace ZENREREX.Mobile.Elements

@@ -5,21 +5,11 @@ using System.Text;
 using System.Threading.Tasks;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;
-using ZENREREX.Mobile.Web;
-using ZENREREX.Core.UI.Events;
-using ZENREREX.Core.Helpers;
-using ZENREREX.Mobile.Server.ErrorHandling;
 using ZENREREX.Core;
-using ZENREREX.Core.UI.Actions;
-using ZENREREX.Mobile.Extensions;
-using ZENREREX.Core.Data;
 #if __ANDROID__
 using Android.Content;
 using ZENREREX.Mobile;
 using ServiceStack;
-using ZENREREX.Mobile.Server.Authentication;
-using ZENREREX.Mobile.Server.Utilities;
-using ZENREREX.Core.Types;
 
 #endif
 

@@ -2,21 +2,13 @@ using ZENREREX.Core.UI;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZENREREX.Mobile.Server;
-using ZENREREX.Mobile.Utilities;
 using ZENREREX.Core;
-using ZENREREX.Core.UI.Actions;
 using ZENREREX.Mobile.Elements;
-using ZENREREX.Mobile.Activities;
-using ZENREREX.Core.Helpers;
-using ZENREREX.Mobile.Actions;
 
 #if __ANDROID__
 using Android.Content;
 using ZENREREX.Mobile;
 using ServiceStack;
-using ZENREREX.Mobile.Server.Authentication;
-using ZENREREX.Mobile.Server.Utilities;
-using ZENREREX.Mobile.Types;
 #endif
 namespace ZENREREX.Mobile.Lists {
     public class ContactCategoriesList : GroupedList {

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZENREREX.Core;
-using ZENREREX.Core.Http;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile;
 using ZENREREX.Mobile.Server;
-using static ZENREREX.Core.Communicator;
 using static ZENREREX.Core.Localization;
-using static ZENREREX.Core.PhoneDevice;
+using static ZENREREX.Core.Device;
 using static ZENREREX.Core.UI.Color;
 using static ZENREREX.Mobile.Client;
 

@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.Android;
 using ZENREREX.Mobile;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using ZENREREX.Core;
-using ZENREREX.Core.Collections;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ZENREREX.Core;
-using ZENREREX.Core.Collections;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZENREREX.Core;
-using ZENREREX.Core.Objects;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Server;

@@ -1,5 +1,4 @@
 using ZENREREX.Core;
-using ZENREREX.Core.Android;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;

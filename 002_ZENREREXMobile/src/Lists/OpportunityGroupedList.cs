@@ -1,6 +1,6 @@
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
 using ZENREREX.Mobile.Elements;
 using ZENREREX.Mobile.Server;

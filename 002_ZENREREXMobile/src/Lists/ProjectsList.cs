@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
-using ZENREREX.Mobile.Controllers;
-using ZENREREX.Mobile.DataControllers;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Elements;
-using ZENREREX.Mobile.Menus;
 using ZENREREX.Mobile.Server;
 using ServiceStack.ServiceHost;
 

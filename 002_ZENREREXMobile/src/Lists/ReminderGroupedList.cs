@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
-using ZENREREX.Core.UI.OptionsMenu;
+using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Containers;
-using ZENREREX.Mobile.Controllers;
-using ZENREREX.Mobile.DataControllers;
 using ZENREREX.Mobile.Elements;
-using ZENREREX.Mobile.Menus;
 using ZENREREX.Mobile.Server;
 using ServiceStack.ServiceHost;
 
