@@ -41,7 +41,7 @@ namespace ZENREREX.Mobile
         /// <summary>
         /// The element and list parameters are not read here.
         /// </summary>
-        public static Options GetOptions(this DocumentBase document, Container container, DocumentElement element, DocumentGroupedList list, bool includeShowProperties, bool includeMove, bool includeDelete, bool includeEdit)
+        public static Options GetOptions(this DocumentBase document, Container container, DocumentElement element, DocumentGroupedList groupedList, bool includeShowProperties, bool includeMove, bool includeDelete, bool includeEdit)
         {
             Options options = new Options();
 

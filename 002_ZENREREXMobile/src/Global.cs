@@ -38,7 +38,7 @@ namespace ZENREREX.Mobile
         public static Core.UI.Color ColorFromToEmailAddress { get { return Core.UI.Global.IsDarkMode ? Core.UI.Color.FromArgb(0xFF, 192, 192, 192) : Core.UI.Color.FromArgb(0xFF, 92, 92, 92); } }
         public static Core.UI.Color ColorFromToEmailAddressSelected { get { return Core.UI.Global.IsDarkMode ? Core.UI.Color.DarkGray : Core.UI.Color.LightGray; } }
 
-        private static bool useTabletMode = Core.Mobile.Settings.UseTabletMode;
+        private static bool useTabletMode = Settings.UseTabletMode;
         public static bool UseTabletMode { get { return useTabletMode; } }
 
         static Global()
@@ -855,7 +855,7 @@ namespace ZENREREX.Mobile
                     // create reference attachment
                     ZENREREX.Mobile.MessageAttachment a = new ZENREREX.Mobile.MessageAttachment();
                     a.IconHash = d.IconHash;
-                    a.FileName = d.FileName;
+                    a.FileName = ((ZENREREX.Mobile.ISavable)d).FileName;
                     a.SourceObject = d;
 
                     a.TempFileName = ZENREREX.Core.IO.TempDirectory + System.Guid.NewGuid().ToString();
@@ -1331,7 +1331,7 @@ namespace ZENREREX.Mobile
 							{
 								options.Add(Core.Localization.GetString("NewEmail") + "...", async delegate ()
 								{
-									ZENREREX.Mobile.Containers.NewEmailContainer container = new ZENREREX.Mobile.Containers.NewEmailContainer(new ZENREREX.Mobile.Recipient(response.UserForList));
+									ZENREREX.Mobile.Containers.NewEmailContainer container = new ZENREREX.Mobile.Containers.NewEmailContainer(new List<ZENREREX.Mobile.Recipient> { new ZENREREX.Mobile.Recipient(response.UserForList) });
 									await container.ShowModal();
 								});
 							}

@@ -29,19 +29,19 @@ namespace ZENREREX.Mobile
             if (historyMember.Message != null)
                 options2 = historyMember.Message.GetOptions(null, null, false, false, false);
             if (historyMember.Opportunity != null)
-                options2 = historyMember.Opportunity.GetOptions(null, includeShow: false, includeDelete: false);
+                options2 = historyMember.Opportunity.GetOptions(null, includeEdit: false, includeDelete: false);
             if (historyMember.Offer != null)
-                options2 = historyMember.Offer.GetOptions(null, includeShow: false, includeDelete: false);
+                options2 = historyMember.Offer.GetOptions(null, includeEdit: false, includeDelete: false);
             if (historyMember.Order != null)
-                options2 = historyMember.Order.GetOptions(null, includeShow: false, includeDelete: false);
+                options2 = historyMember.Order.GetOptions(null, includeEdit: false, includeDelete: false);
             if (historyMember.Project != null)
-                options2 = historyMember.Project.GetOptions(null, includeShow: false, includeDelete: false);
+                options2 = historyMember.Project.GetOptions(null, includeEdit: false, includeDelete: false);
             if (historyMember.Reminder != null)
-                options2 = historyMember.Reminder.GetOptions(null, includeShow: false, includeDelete: false);
+                options2 = historyMember.Reminder.GetOptions(null, includeEdit: false, includeDelete: false);
             if (historyMember.Task != null)
                 options2 = historyMember.Task.GetOptions(null, null, false, false, false);
             if (historyMember.Ticket != null)
-                options2 = historyMember.Ticket.GetOptions(null, includeShow: false, includeDelete: false);
+                options2 = historyMember.Ticket.GetOptions(null, includeEdit: false, includeDelete: false);
 
             // A member with no referenced object yields an empty menu instead of null.
             if (options2 != null)

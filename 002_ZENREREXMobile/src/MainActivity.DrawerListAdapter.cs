@@ -6,6 +6,8 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using ZENREREX.Core.UI;
+using TextView = Android.Widget.TextView;
+using ImageView = Android.Widget.ImageView;
 
 namespace ZENREREX.Mobile
 {

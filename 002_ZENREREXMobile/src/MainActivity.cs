@@ -161,8 +161,8 @@ namespace ZENREREX.Mobile
 
 			CreateView();
 
-			Application.EnteredBackground += Application_EnteredBackground;
-			Application.EnteredForeground += Application_EnteredForeground;
+			Mobile.Application.EnteredBackground += Application_EnteredBackground;
+			Mobile.Application.EnteredForeground += Application_EnteredForeground;
 
 			// A fresh start has no saved state, so transactions are allowed straight away. When
 			// the activity is recreated, they wait until OnPostResume sets the flag.
@@ -308,7 +308,7 @@ namespace ZENREREX.Mobile
 			}
 			enteredForeground = false;
 
-			if (Settings.NeedsLoginOnReactivation && !Application.DoNotRequireLoginOnReactivation)
+			if (Settings.NeedsLoginOnReactivation && !Mobile.Application.DoNotRequireLoginOnReactivation)
 			{
 				if (loginContainerVisibleForActivity == null)
 				{

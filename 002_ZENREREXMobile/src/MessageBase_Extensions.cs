@@ -95,7 +95,7 @@ namespace ZENREREX.Mobile
                     progress.Show();
                     // The file is downloaded while the progress dialog is shown; if the download
                     // fails no print job is started and nothing is reported here.
-                    if (await Network.DownloadFileAsync(message.Url, tempFileName, true, progress))
+                    if (await Network.DownloadFileAsync(((ISavable)message).Url, tempFileName, true, progress))
                     {
                         string jobName = "ZENREREX " + message.Guid.ToString();
                         // The adapter reads the downloaded file, so the file must still exist when

@@ -291,7 +291,7 @@ namespace ZENREREX.Mobile
 					{
 						// Selection is ended before the old entry leaves the list so it does not
 						// stay selected on a removed element.
-						GetContainer().EndSelection();
+						this.GetContainer().EndSelection();
 
 						// Removing inside the foreach is only allowed because the loop breaks
 						// right after.
@@ -339,7 +339,7 @@ namespace ZENREREX.Mobile
 					{
 						if (((Mobile.Elements.OrderElement)element).Order.Guid == order)
 						{
-							GetContainer().EndSelection();
+							this.GetContainer().EndSelection();
 
 							await RemoveElementAsync(element);
 

@@ -338,7 +338,7 @@ namespace ZENREREX.Mobile
 				{
 					if (current.Guid == reminder.Guid)
 					{
-						GetContainer().EndSelection();
+						this.GetContainer().EndSelection();
 
 						// Replacing the instance, not patching it, lets the rebuild pick up
 						// changed dates and move the entry to its new group.
@@ -382,7 +382,7 @@ namespace ZENREREX.Mobile
 					{
 						if (((Mobile.Elements.ReminderElement)element).Reminder.Guid == reminder)
 						{
-							GetContainer().EndSelection();
+							this.GetContainer().EndSelection();
 
 							await RemoveElementAsync(element);
 
@@ -463,7 +463,7 @@ namespace ZENREREX.Mobile
 				{
 					if (current.Guid == appointment.Guid)
 					{
-						GetContainer().EndSelection();
+						this.GetContainer().EndSelection();
 
 						appointments.Remove(current);
 
@@ -503,7 +503,7 @@ namespace ZENREREX.Mobile
 					{
 						if (((Mobile.Elements.AppointmentElement)element).Appointment.Guid == appointment)
 						{
-							GetContainer().EndSelection();
+							this.GetContainer().EndSelection();
 
 							await RemoveElementAsync(element);
 
@@ -583,7 +583,7 @@ namespace ZENREREX.Mobile
 				{
 					if (current.Guid == task.Guid)
 					{
-						GetContainer().EndSelection();
+						this.GetContainer().EndSelection();
 
 						tasks.Remove(current);
 
@@ -623,7 +623,7 @@ namespace ZENREREX.Mobile
 					{
 						if (((Mobile.Elements.TaskElement)element).Task.Guid == task)
 						{
-							GetContainer().EndSelection();
+							this.GetContainer().EndSelection();
 
 							await RemoveElementAsync(element);
 

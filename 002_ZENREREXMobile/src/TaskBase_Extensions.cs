@@ -1,4 +1,4 @@
-using static ZENREREX.Core.Localization;
+using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using static ZENREREX.Core.UI.OptionsMenu;
 using ZENREREX.Mobile.Elements;

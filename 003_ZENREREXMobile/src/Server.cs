@@ -19,8 +19,11 @@ namespace ZENREREX.Mobile
 	public enum AlarmTypes : short
 	{
 		TimeSpan = 0,
+		Timespan = TimeSpan,
+		Duration = TimeSpan,
 		DateTime,
-		Empty
+		Datetime = DateTime,
+		DisplayMessage
 	}
 
 	public enum AlarmRelatedTo : short
@@ -44,6 +47,7 @@ namespace ZENREREX.Mobile
 	public enum MessageProcessingStates : short
 	{
 		None = 0,
+		NotProcessed = None,
 		InProgress,
 		Done
 	}
@@ -61,7 +65,7 @@ namespace ZENREREX.Mobile
 	public enum MessageForwardingStates : short
 	{
 		None = 0,
-		Forwarding,
+		IsBeingForwarded,
 		Forwarded
 	}
 
@@ -69,6 +73,8 @@ namespace ZENREREX.Mobile
 	{
 		None = 0,
 		Answering,
+		IsBeingAnswered = Answering,
+		BeingAnswered = Answering,
 		Answered
 	}
 
@@ -79,12 +85,15 @@ namespace ZENREREX.Mobile
 	{
 		NotBegun = 0,
 		InProgress,
-		Done
+		Done,
+		Closed = Done,
+		Waiting
 	}
 
 	public enum TaskStates : short
 	{
 		NotBegun = 0,
+		Unknown = NotBegun,
 		InProgress,
 		Done
 	}
@@ -96,6 +105,7 @@ namespace ZENREREX.Mobile
 	public enum TaskPriorities : short
 	{
 		None = 0,
+		Default = None,
 		Low,
 		Normal,
 		High,
@@ -127,14 +137,15 @@ namespace ZENREREX.Mobile
 	public enum ContactGenders : short
 	{
 		Unknown,
+		None = Unknown,
 		Male,
 		Female
 	}
 
 	public enum PhoneNumberKinds : short
 	{
-		Unknown,
-		Voice,
+		NotAssigned,
+		Work,
 		Mobile,
 		Fax,
 		Data
@@ -144,23 +155,31 @@ namespace ZENREREX.Mobile
 	{
 		General,
 		Call,
+		Phone = Call,
 		Email,
 		Letter,
 		Fax,
 		Created,
+		ContactNew = Created,
 		Appointment,
 		Sms,
 		Note,
+		Notes = Note,
 		ContactPersonCreated,
+		ContactPersonNew = ContactPersonCreated,
 		ContactPersonActiveChanged,
-		ContactPersonDeleted
+		ContactPersonDeleted,
+		Contact,
+		ContactPerson
 	}
 
 	public enum RecipientKinds : short
 	{
 		EmailAddress,
 		User,
+		UserOrGroup = User,
 		Group,
+		UserGroup = Group,
 		Contact,
 		Category
 	}
@@ -201,7 +220,11 @@ namespace ZENREREX.Mobile
 	public enum ProjectParticipantTypes : short
 	{
 		UserOrGroup,
-		ContactOrContactPerson
+		User = UserOrGroup,
+		ContactOrContactPerson,
+		Contact = ContactOrContactPerson,
+		ContactPerson = ContactOrContactPerson,
+		Groups = ContactOrContactPerson
 	}
 
 	public enum TaskLinkedObjectTypes : short
@@ -236,8 +259,14 @@ namespace ZENREREX.Mobile
 	public enum AppointmentParticipantTypes : short
 	{
 		UserOrGroup,
+		User = UserOrGroup,
+		Person = UserOrGroup,
+		InternalUserOrGroup = UserOrGroup,
 		ContactOrContactPerson,
-		Resource
+		Contact = ContactOrContactPerson,
+		ExternalEntry = ContactOrContactPerson,
+		Resource,
+		InternalEntry = Resource
 	}
 
 	public enum AppointmentParticipantStates : short
@@ -246,7 +275,9 @@ namespace ZENREREX.Mobile
 		Accepted,
 		AcceptedConditionally,
 		Declined,
-		Organizer
+		Organizer,
+		Owner = Organizer,
+		Cancelled
 	}
 
 	public enum MessagesSpecialCategories : short
@@ -258,10 +289,13 @@ namespace ZENREREX.Mobile
 		Spam,
 		Processing,
 		Drafts,
+		Draft = Drafts,
 		Outbound,
 		Approve,
 		Sent,
-		Deleted
+		Deleted,
+		All,
+		AllDated
 	}
 
 	public enum TasksSpecialCategories : short

@@ -235,7 +235,7 @@ namespace ZENREREX.Mobile.Containers
 			if (category == null || category.Guid == null || category.Guid.Value == System.Guid.Empty)
 				return;
 
-			foreach (var container in GetContainers())
+			foreach (ContactsContainer container in GetContainers())
 			{
 				await container.DoRefreshCategory(category);
 			}
@@ -271,7 +271,7 @@ namespace ZENREREX.Mobile.Containers
 			if (category == System.Guid.Empty)
 				return;
 
-			foreach (var container in GetContainers())
+			foreach (ContactsContainer container in GetContainers())
 			{
 				if (container.Category != null)
 				{
@@ -294,7 +294,7 @@ namespace ZENREREX.Mobile.Containers
 			if (contactOrContactPerson == null || contactOrContactPerson.Guid == null || contactOrContactPerson.Guid.Value == System.Guid.Empty)
 				return;
 
-			foreach (var container in GetContainers())
+			foreach (ContactsContainer container in GetContainers())
 			{
 				await container.DoRefreshContact(contactOrContactPerson, showForCategories, showForCategoriesLinks, showForContacts);
 			}
@@ -374,7 +374,7 @@ namespace ZENREREX.Mobile.Containers
 			if (contactOrContactPerson == System.Guid.Empty)
 				return;
 
-			foreach (var container in GetContainers())
+			foreach (ContactsContainer container in GetContainers())
 			{
 				await container.DoRemoveContact(contactOrContactPerson);
 			}
@@ -387,7 +387,7 @@ namespace ZENREREX.Mobile.Containers
 			if (category == System.Guid.Empty)
 				return;
 
-			foreach (var container in GetContainers())
+			foreach (ContactsContainer container in GetContainers())
 			{
 				if (container.Category != null)
 				{

@@ -8,7 +8,6 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using Syncfusion.Pdf;
 using Syncfusion.SfPdfViewer.Android;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;

@@ -12,15 +12,6 @@ using static ZENREREX.Core.UI.OptionsMenu;
 
 namespace ZENREREX.Mobile.Containers
 {
-	public interface IElementListContainer : IContainer
-	{
-		ElementList ElementList { get; }
-
-		Options GetOptions();
-		void BeginSelection();
-		void EndSelection();
-	}
-
 	/// <summary>
 	/// Screen that hosts an element list, with selection, deletion, search and hiding the action
 	/// button on scroll; every instance is registered per T until Closed.
@@ -362,7 +353,7 @@ namespace ZENREREX.Mobile.Containers
 
 		protected virtual void OnElementListCreated()
 		{
-			if (AnimationDirection != AnimationDirection.Undefined)
+			if (AnimationDirection != AnimationDirections.None)
 				list.DelaySettingOfElements = true;
 		}
 
@@ -413,7 +404,7 @@ namespace ZENREREX.Mobile.Containers
 		/// <summary>
 		/// Returns a snapshot copy so callers can iterate without holding the lock.
 		/// </summary>
-		protected static List<ElementListContainer<T>> GetContainers()
+		public static List<ElementListContainer<T>> GetContainers()
 		{
 			var result = new List<ElementListContainer<T>>();
 			lock (containersSyncRoot)

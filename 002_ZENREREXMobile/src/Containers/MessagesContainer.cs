@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Lists;
 using ZENREREX.Mobile.Elements;

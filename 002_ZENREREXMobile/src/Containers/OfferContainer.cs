@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
+using ZENREREX.Core;
 using ZENREREX.Core.UI;
 using ZENREREX.Mobile.Lists;
 using static ZENREREX.Core.UI.OptionsMenu;

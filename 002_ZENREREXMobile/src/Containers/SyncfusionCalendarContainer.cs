@@ -1914,7 +1914,7 @@ namespace ZENREREX.Mobile.Containers
     
     protected override CalendarList CreateElementList()
     {
-      var list = new CalendarList(null);
+      var list = new CalendarList((UserBase)null);
       list.calendarContainer = this;
       list.PullToRefresh = true;
       listNeedsLoad = true;

@@ -201,7 +201,7 @@ namespace ZENREREX.Mobile.Containers
         {
             if (category == null || category.Guid == null || category.Guid.Value == Guid.Empty)
                 return;
-            foreach (var container in GetContainers())
+            foreach (TasksContainer container in GetContainers())
             {
                 await container.DoRefreshCategory(category);
             }
@@ -230,7 +230,7 @@ namespace ZENREREX.Mobile.Containers
         {
             if (category == Guid.Empty)
                 return;
-            foreach (var container in GetContainers())
+            foreach (TasksContainer container in GetContainers())
             {
                 if (container.Category != null
                     && container.Category.Guid != null
@@ -247,7 +247,7 @@ namespace ZENREREX.Mobile.Containers
         {
             if (task == null || task.Guid == null || task.Guid.Value == Guid.Empty)
                 return;
-            foreach (var container in GetContainers())
+            foreach (TasksContainer container in GetContainers())
             {
                 // showForUsersAndGroups is not passed on; visibility here depends only on contacts
                 // and categories.
@@ -291,7 +291,7 @@ namespace ZENREREX.Mobile.Containers
         {
             if (task == Guid.Empty)
                 return;
-            foreach (var container in GetContainers())
+            foreach (TasksContainer container in GetContainers())
             {
                 await container.DoRemoveTask(task);
             }
@@ -303,7 +303,7 @@ namespace ZENREREX.Mobile.Containers
                 return;
             if (category == Guid.Empty)
                 return;
-            foreach (var container in GetContainers())
+            foreach (TasksContainer container in GetContainers())
             {
                 // A task leaving a category is removed only from that category's containers.
                 if (container.Category != null

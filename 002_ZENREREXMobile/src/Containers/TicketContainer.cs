@@ -92,7 +92,7 @@ namespace ZENREREX.Mobile.Containers
                 return;
             }
 
-            foreach (var container in ElementListContainer<TicketGroupedList>.GetContainers())
+            foreach (TicketContainer container in ElementListContainer<TicketGroupedList>.GetContainers())
             {
                 await container.DoRefreshTicket(ticket);
             }
@@ -134,7 +134,7 @@ namespace ZENREREX.Mobile.Containers
                 return;
             }
 
-            foreach (var container in ElementListContainer<TicketGroupedList>.GetContainers())
+            foreach (TicketContainer container in ElementListContainer<TicketGroupedList>.GetContainers())
             {
                 await container.DoRemoveTicket(ticket);
             }

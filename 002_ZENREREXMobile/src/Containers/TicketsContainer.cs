@@ -167,7 +167,7 @@ namespace ZENREREX.Mobile.Containers
                 return;
             }
 
-            foreach (var container in ElementListContainer<TicketsList>.GetContainers())
+            foreach (TicketsContainer container in ElementListContainer<TicketsList>.GetContainers())
             {
                 await container.DoRefreshTicket(ticket, showForUsersAndGroups, showForContacts);
             }
@@ -224,7 +224,7 @@ namespace ZENREREX.Mobile.Containers
                 return;
             }
 
-            foreach (var container in ElementListContainer<TicketsList>.GetContainers())
+            foreach (TicketsContainer container in ElementListContainer<TicketsList>.GetContainers())
             {
                 await container.DoRemoveTicket(ticket);
             }

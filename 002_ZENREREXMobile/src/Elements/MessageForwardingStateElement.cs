@@ -86,10 +86,10 @@ namespace ZENREREX.Mobile.Elements
 
       switch (message.ForwardingState)
       {
-        case ZENREREX.Core.MessageForwardingStates.IsBeingForwarded:
+        case ZENREREX.Mobile.MessageForwardingStates.IsBeingForwarded:
           LeftText = Localization.GetString("Message.IsBeingForwarded");
           break;
-        case ZENREREX.Core.MessageForwardingStates.Forwarded:
+        case ZENREREX.Mobile.MessageForwardingStates.Forwarded:
           LeftText = Localization.GetString("Message.Forwarded");
           break;
         default:

@@ -48,7 +48,7 @@ namespace ZENREREX.Mobile.Lists
                     this.lastUntilDate = DateTime.Now.Date.AddMonths(1).AddDays(-1);
                     // Reminders and tasks are requested only for a user or group, never for a
                     // resource, even when the settings ask for them.
-                    var response = await Client.GetAsync(new AppointmentsRequest() { Kind = this.resource != null ? AppointmentsRequestKinds.Resource : AppointmentsRequestKinds.Group, Parent = this.resource != null ? this.resource.Guid : this.userOrGroup.Guid, Active = true, InActive = false, IncludeUnconfirmedAppointments = true, IncludeReminders = this.userOrGroup != null && this.Settings.CalendarShowReminders, IncludeBirthdays = this.Settings.CalendarShowBirthdays, IncludeTasks = this.userOrGroup != null && this.Settings.CalendarShowTasks, UntilDate = this.lastUntilDate });
+                    var response = await Client.GetAsync(new AppointmentsRequest() { Kind = this.resource != null ? AppointmentsRequestKinds.Resource : AppointmentsRequestKinds.Group, Parent = this.resource != null ? this.resource.Guid : this.userOrGroup.Guid, Active = true, InActive = false, IncludeUnconfirmedAppointments = true, IncludeReminders = this.userOrGroup != null && Settings.CalendarShowReminders, IncludeBirthdays = Settings.CalendarShowBirthdays, IncludeTasks = this.userOrGroup != null && Settings.CalendarShowTasks, UntilDate = this.lastUntilDate });
 					// The cache is rebuilt on every real load, so elements from an earlier parent
 					// are never reused after ReloadForOtherParent.
 					this.elementsCache = new Dictionary<object, IElement>();
@@ -143,7 +143,7 @@ namespace ZENREREX.Mobile.Lists
 				{
                     // Birthday reminders already held in the list are hidden once the setting is
                     // turned off, without a new request.
-                    if(!item.IsBirthday.GetValueOrDefault() || this.Settings.CalendarShowBirthdays) {
+                    if(!item.IsBirthday.GetValueOrDefault() || Settings.CalendarShowBirthdays) {
                         // Unlike appointments and tasks, a reminder's date is not checked for the
                         // 1900 cutoff. Only a missing date falls back to today.
                         var key = item.DateTime.HasValue ? item.DateTime.Value.Date : DateTime.Now.Date;
@@ -319,7 +319,7 @@ namespace ZENREREX.Mobile.Lists
 		{
             // Requests the next month right after the previous window, e.g. 15 April to 14 May
             // after a window that ended on 14 April.
-            var response = await Client.GetAsync(new AppointmentsRequest() { Kind = this.resource != null ? AppointmentsRequestKinds.Resource : AppointmentsRequestKinds.Group, Parent = this.resource != null ? this.resource.Guid : this.userOrGroup.Guid, Active = true, InActive = false, IncludeUnconfirmedAppointments = true, IncludeReminders = this.userOrGroup != null && this.Settings.CalendarShowReminders, IncludeBirthdays = this.Settings.CalendarShowBirthdays, IncludeTasks = this.userOrGroup != null && this.Settings.CalendarShowTasks, FromDate = this.lastUntilDate.AddDays(1), UntilDate = this.lastUntilDate.AddMonths(1) });
+            var response = await Client.GetAsync(new AppointmentsRequest() { Kind = this.resource != null ? AppointmentsRequestKinds.Resource : AppointmentsRequestKinds.Group, Parent = this.resource != null ? this.resource.Guid : this.userOrGroup.Guid, Active = true, InActive = false, IncludeUnconfirmedAppointments = true, IncludeReminders = this.userOrGroup != null && Settings.CalendarShowReminders, IncludeBirthdays = Settings.CalendarShowBirthdays, IncludeTasks = this.userOrGroup != null && Settings.CalendarShowTasks, FromDate = this.lastUntilDate.AddDays(1), UntilDate = this.lastUntilDate.AddMonths(1) });
 
             // The window moves forward even if the request returns nothing, so a later call skips
             // this month rather than asking for it again.

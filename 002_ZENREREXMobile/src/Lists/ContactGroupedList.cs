@@ -98,7 +98,7 @@ namespace ZENREREX.Mobile.Lists {
       try {
         // The reload is silent: no operation indicator and no status, because only cached values
         // changed.
-        await base.ReloadElements(reloadOperation: false, showStatus: false);
+        await base.ReloadElements(false, false, true, true);
       } finally {
         this.doNotLoadData = false;
       }
@@ -429,7 +429,7 @@ namespace ZENREREX.Mobile.Lists {
         if (Text.Trim(this.contactOrContactPerson.Notes).Length > 0) {
           elements.Add(new HeaderElement(Localization.GetString("Notes")));
           // Notes are rendered as markdown with no height limit, so long notes are never cut off.
-          elements.Add(new LabelElement(this.contactOrContactPerson.Notes, markDown: true) { Clickable = false, MaximumHeight = Core.UI.Height.None });
+          elements.Add(new LabelElement(this.contactOrContactPerson.Notes, multiLine: true) { Clickable = false, MaximumHeight = Core.UI.Height.None });
         }
 
         elements.Add(new HeaderElement(Localization.GetString("FurtherData")));
@@ -585,7 +585,7 @@ namespace ZENREREX.Mobile.Lists {
 
       // Saving the contact is left out of this menu, while responsibilities and the send options
       // are included.
-      return this.contactOrContactPerson.GetOptions(null, this, includeResponsibilities: true, includeSendEmail: true, includeSend: true, includeSaveContact: false);
+      return this.contactOrContactPerson.GetOptions(null, this, includeCopyAsLink: true, includeMove: true, includeDelete: true, includeEdit: false);
     }
   }
 }

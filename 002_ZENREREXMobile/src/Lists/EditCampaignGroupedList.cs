@@ -54,7 +54,7 @@ namespace ZENREREX.Mobile.Lists
 				var response = await GetAsync(new CampaignsRequest()
 				                              {
 					                              Kind   = CampaignsRequestKinds.Campaign,
-					                              Parent = User.Guid
+					                              Parent = Client.User.Guid
 				                              });
 				campaign         = response.Campaign;
 				assignedToValues = response.AssignedToValues;

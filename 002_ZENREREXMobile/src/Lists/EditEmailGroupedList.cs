@@ -757,7 +757,7 @@ namespace ZENREREX.Mobile.Lists
 			{
 				elementToAddAfter = this.attachmentsHeaderElement;
 			}
-			this.AddElement(attachmentElement, elementToAddAfter, animate: true);
+			this.AddElement(attachmentElement, elementToAddAfter, animated: true);
 		}
 
         /// <summary>

@@ -252,7 +252,7 @@ namespace ZENREREX.Mobile.Lists
 				elements.Add(new HeaderElement(Localization.GetString("Notes")));
 
 				notesElement = new TextEditElement(Text.Trim(historyEntry.Notes), true, "");
-				notesElement.MaximumHeight = Height.ForNormal;
+				notesElement.MaximumHeight = ZENREREX.Core.UI.Height.ForNormal;
 				elements.Add(notesElement);
 			}
 

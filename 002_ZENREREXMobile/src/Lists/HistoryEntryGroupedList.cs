@@ -172,7 +172,7 @@ namespace ZENREREX.Mobile.Lists
 				if ( notes.Length > 0 )
 				{
 					list.Add ( new HeaderElement ( Localization.GetString ( "Notes" ) ) );
-					list.Add ( new LabelElement ( notes, true ) { Clickable = false, FontBold = false, MaximumHeight = Height.SingleLine } );
+					list.Add ( new LabelElement ( notes, true ) { Clickable = false, FontBold = false, MaximumHeight = ZENREREX.Core.UI.Height.SingleLine } );
 				}
 			}
 

@@ -135,7 +135,7 @@ namespace ZENREREX.Mobile.Lists
 
 				if(message.From!=null)
 				{
-					lastRecipientsElement=new RecipientsElement(RecipientsElement.Kinds.From, message.From, true);
+					lastRecipientsElement=new RecipientsElement(RecipientsElement.Kinds.From, new List<Recipient> { message.From }, true);
 					elements.Add(lastRecipientsElement);
 				}
 

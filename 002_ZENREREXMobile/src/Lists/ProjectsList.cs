@@ -237,7 +237,7 @@ namespace ZENREREX.Mobile.Lists
                 {
                     // The selection is ended before the entry changes so it does not point at an
                     // element that is being replaced.
-                    GetContainer().EndSelection();
+                    this.GetContainer().EndSelection();
                     projects.Remove(projectItem);
                     // Removing the old instance from the cache makes the rebuild create a new
                     // element for the new project object.
@@ -273,7 +273,7 @@ namespace ZENREREX.Mobile.Lists
             foreach (ZENREREX.Core.UI.IElement projectElement in Elements)
                 if (projectElement is ProjectElement && ((ProjectElement)projectElement).Project != null && ((ProjectElement)projectElement).Project.Guid == project)
                 {
-                    GetContainer().EndSelection();
+                    this.GetContainer().EndSelection();
                     await RemoveElementAsync(projectElement);
                     break;
                 }

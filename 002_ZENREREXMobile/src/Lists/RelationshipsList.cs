@@ -188,7 +188,7 @@ namespace ZENREREX.Mobile.Lists
                 if (relationshipItem.Guid == relationship.Guid)
                 {
                     // The selection is ended before the entry is replaced.
-                    GetContainer().EndSelection();
+                    this.GetContainer().EndSelection();
                     relationships.Remove(relationshipItem);
                     // Dropping the cached element makes the rebuild create a new one for the new
                     // object.
@@ -224,7 +224,7 @@ namespace ZENREREX.Mobile.Lists
             foreach (ZENREREX.Core.UI.IElement relationshipElement in Elements)
                 if (relationshipElement is RelationshipElement && ((RelationshipElement)relationshipElement).Relationship != null && ((RelationshipElement)relationshipElement).Relationship.Guid == relationship)
                 {
-                    GetContainer().EndSelection();
+                    this.GetContainer().EndSelection();
                     await RemoveElementAsync(relationshipElement);
                     break;
                 }

@@ -132,7 +132,7 @@ namespace ZENREREX.Mobile.Lists
                 {
                     result.Add(new HeaderElement(Localization.GetString("Notes")));
                     // Long notes are limited to a small height.
-                    result.Add(new LabelElement(notes, true) { Clickable = false, MaximumHeight = Height.Small });
+                    result.Add(new LabelElement(notes, true) { Clickable = false, MaximumHeight = ZENREREX.Core.UI.Height.Small });
                 }
             }
 

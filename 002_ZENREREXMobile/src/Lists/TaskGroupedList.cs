@@ -237,7 +237,7 @@ namespace ZENREREX.Mobile.Lists
 				{
 					list.Add(new HeaderElement(Localization.GetString("Notes")));
 					// Height.None lets the notes label grow to its full text.
-					list.Add(new LabelElement(notes, true) { Clickable = false, MaximumHeight = Height.None });
+					list.Add(new LabelElement(notes, true) { Clickable = false, MaximumHeight = ZENREREX.Core.UI.Height.None });
 				}
 			}
 

@@ -1,0 +1,507 @@
+// Replacement for the CRM server: the messages module (folders with counts, messages, the e-mail editor's drafts and actions, attachments, annotations, processing states, recipients).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using ZENREREX.Mobile;
+using ZENREREX.Mobile.Server;
+
+namespace ZENREREX.Server.Stub
+{
+	public static class Messages
+	{
+		public static MessagesResponse Handle(MessagesRequest request, Session session)
+		{
+			Store store = session.Store;
+			var response = new MessagesResponse();
+			Message message = store.Find<Message>(request.Guid);
+			switch (request.Kind)
+			{
+				case MessagesRequestKinds.GetCategories:
+					response.Categories = Model.Tree(store.MessagesCategories).Select(c => Counted(store, c)).ToList();
+					response.DefaultCategory = response.Categories.FirstOrDefault(c => c.SpecialCategory == MessagesSpecialCategories.Inbound);
+					if (request.IncludeUsers == true)
+					{
+						response.Users = store.Users.Select(u => Model.Copy<User>(u)).ToList();
+					}
+					break;
+				case MessagesRequestKinds.GetCategory:
+					Model.Tree(store.MessagesCategories);
+					MessagesCategory category = store.Find<MessagesCategory>(request.Guid);
+					response.Category = category != null ? Counted(store, category) : null;
+					break;
+				case MessagesRequestKinds.Query:
+					MessagesCategory folder = store.Find<MessagesCategory>(request.Parent);
+					response.Messages = List(store, store.Messages.Where(m => folder != null && In(store, m, folder)), request);
+					break;
+				case MessagesRequestKinds.Contact:
+					var who = new HashSet<Guid?>(Contacts.PersonsOf(store, request.Parent).Select(p => p.Guid)) { request.Parent };
+					response.Messages = List(store, store.Messages.Where(m => who.Contains(m.ContactOrContactPerson?.Guid) || who.Contains(m.LinkedContactOrContactPerson?.Guid)), request);
+					break;
+				case MessagesRequestKinds.GetMessageForList:
+					response.MessageForList = message != null ? Views.MessageForList(store, message, request.IncludePreview == true) : null;
+					break;
+				case MessagesRequestKinds.Message:
+				case MessagesRequestKinds.GetMessageAndAnnotatedMessagesFromTask:
+					response.Message = message != null ? Views.Rights(Model.Copy<Message>(message)) : null;
+					break;
+				case MessagesRequestKinds.Edit_Edit:
+				case MessagesRequestKinds.Edit_New:
+				case MessagesRequestKinds.Edit_Reply:
+				case MessagesRequestKinds.Edit_ReplyToAll:
+				case MessagesRequestKinds.Edit_ReplyWithAttachments:
+				case MessagesRequestKinds.Edit_Forward:
+				case MessagesRequestKinds.Edit_ReSend:
+					response.Message = Draft(store, session, request.Kind, message);
+					response.EmailAccounts = store.EmailAccounts;
+					break;
+				case MessagesRequestKinds.GetMessageHeaders:
+					response.Headers = message != null ? Headers(message) : null;
+					break;
+				case MessagesRequestKinds.GetMessageSource:
+					response.Source = message != null ? Headers(message) + "Content-Type: text/html; charset=utf-8\r\n\r\n" + (message.HtmlText ?? WebUtility.HtmlEncode(message.PlainText ?? "")) : null;
+					break;
+			}
+			return response;
+		}
+
+		public static MessagesActionsResponse Handle(MessagesActionsRequest request, Session session)
+		{
+			Store store = session.Store;
+			var response = new MessagesActionsResponse { Ok = true };
+			List<Guid> guids = request.Guids ?? new List<Guid>();
+			List<Message> messages = guids.Select(g => store.Find<Message>(g)).Where(m => m != null).ToList();
+			var recount = new HashSet<Guid>(messages.SelectMany(m => CategoriesOf(store, m)));
+			switch (request.Kind)
+			{
+				case MessagesActionsRequestKinds.Refresh:
+					Message refreshed = messages.FirstOrDefault();
+					if (refreshed == null)
+					{
+						response.Ok = false;
+						return response;
+					}
+					response.Message = Views.Rights(Model.Copy<Message>(refreshed));
+					response.ShowForCategories = CategoriesOf(store, refreshed).ToList();
+					response.ShowForContactsAndContactPersons = new[] { refreshed.ContactOrContactPerson?.Guid, refreshed.LinkedContactOrContactPerson?.Guid }.Where(g => g != null).Select(g => g.Value).ToList();
+					return response;
+				case MessagesActionsRequestKinds.UnmarkAsUnread:
+				case MessagesActionsRequestKinds.MarkAsRead:
+				case MessagesActionsRequestKinds.MarkAsUnread:
+					bool read = request.Kind != MessagesActionsRequestKinds.MarkAsUnread;
+					response.MessagesIconHashes = new Dictionary<Guid, string>();
+					foreach (Message m in messages)
+					{
+						m.Read = read;
+						m.IconHash = Views.MessageIcon(m);
+						response.MessagesIconHashes[m.Guid.Value] = m.IconHash;
+					}
+					break;
+				case MessagesActionsRequestKinds.MarkAsTrusted:
+				case MessagesActionsRequestKinds.MarkAsNotTrusted:
+					messages.ForEach(m => m.Trusted = request.Kind == MessagesActionsRequestKinds.MarkAsTrusted);
+					break;
+				case MessagesActionsRequestKinds.Move:
+					MessagesCategory target = store.Find<MessagesCategory>(request.Parent);
+					if (target == null || target.SpecialCategory == MessagesSpecialCategories.Unread || target.SpecialCategory == MessagesSpecialCategories.Processing)
+					{
+						response.Ok = false;
+						response.Reason = "Messages cannot be moved into this folder.";
+						return response;
+					}
+					messages.ForEach(m => store.MessageFolders[m.Guid.Value] = target.Guid.Value);
+					break;
+				case MessagesActionsRequestKinds.Delete:
+					Guid deleted = Special(store, MessagesSpecialCategories.Deleted);
+					foreach (Message m in messages)
+					{
+						if (Folder(store, m) == deleted)
+						{
+							store.Remove(store.Messages, x => x == m);
+							store.MessageFolders.Remove(m.Guid.Value);
+						}
+						else
+						{
+							store.MessageFolders[m.Guid.Value] = deleted;
+						}
+					}
+					break;
+				case MessagesActionsRequestKinds.Approve:
+					messages.ForEach(m => store.MessageFolders[m.Guid.Value] = Special(store, MessagesSpecialCategories.Sent));
+					break;
+				case MessagesActionsRequestKinds.MarkAsInProgress:
+				case MessagesActionsRequestKinds.MarkAsDone:
+				case MessagesActionsRequestKinds.MarkAsNotProcessing:
+					foreach (Message m in messages)
+					{
+						m.ProcessingState = request.Kind == MessagesActionsRequestKinds.MarkAsInProgress ? MessageProcessingStates.InProgress : request.Kind == MessagesActionsRequestKinds.MarkAsDone ? MessageProcessingStates.Done : MessageProcessingStates.None;
+						m.ProcessedBy = m.ProcessingState == MessageProcessingStates.None ? null : Views.Ref<UserBase>(store, session.User.Guid);
+						m.ProcessingNotes = request.Kind == MessagesActionsRequestKinds.MarkAsInProgress ? request.Text : m.ProcessingNotes;
+						m.IconHash = Views.MessageIcon(m);
+					}
+					break;
+				case MessagesActionsRequestKinds.AddMessageAnnotation:
+				case MessagesActionsRequestKinds.UpdateAnnotation:
+					if (request.Annotation == null)
+					{
+						response.Ok = false;
+						return response;
+					}
+					MessageAnnotation annotation = store.Messages.SelectMany(m => m.Annotations ?? new List<MessageAnnotation>()).FirstOrDefault(a => a.Guid == request.Annotation.Guid);
+					if (annotation != null)
+					{
+						store.Patch(annotation, request.Annotation);
+					}
+					else
+					{
+						Message annotated = store.Find<Message>(request.Parent);
+						if (annotated == null)
+						{
+							response.Ok = false;
+							return response;
+						}
+						annotation = new MessageAnnotation { Guid = request.Annotation.Guid ?? Guid.NewGuid(), UserName = session.User.Name, DateTime = DateTime.Now };
+						store.Patch(annotation, request.Annotation);
+						(annotated.Annotations ?? (annotated.Annotations = new List<MessageAnnotation>())).Add(annotation);
+					}
+					response.Annotation = annotation;
+					return response;
+				case MessagesActionsRequestKinds.DeleteAnnotations:
+					store.Messages.ForEach(m => m.Annotations?.RemoveAll(a => guids.Contains(a.Guid ?? Guid.Empty)));
+					return response;
+				case MessagesActionsRequestKinds.DeleteAttachments:
+					store.Messages.Concat(store.Drafts.Values).ToList().ForEach(m => m.Attachments?.RemoveAll(a => guids.Contains(a.Guid ?? Guid.Empty)));
+					guids.ForEach(g => store.Files.Remove(g));
+					return response;
+				case MessagesActionsRequestKinds.NewShortMessage:
+					string text = request.Text ?? "";
+					var shortMessage = new Message
+					{
+						Guid = Guid.NewGuid(),
+						IconHash = "ShortMessage",
+						DateTime = DateTime.Now,
+						Incoming = true,
+						Read = false,
+						Subject = text.Split('\n')[0].Trim(),
+						PlainText = text,
+						From = Recipient(session.User),
+						To = guids.Select(g => store.Find<UserBase>(g)).Where(u => u != null).Select(Recipient).ToList(),
+						LinkedMessage = Views.Ref<MessageForList>(store, request.Parent)
+					};
+					store.Add(store.Messages, shortMessage);
+					store.MessageFolders[shortMessage.Guid.Value] = Special(store, MessagesSpecialCategories.Inbound);
+					messages.Add(shortMessage);
+					break;
+				case MessagesActionsRequestKinds.AssignToContact:
+				case MessagesActionsRequestKinds.AssignToAdditionalContact:
+				case MessagesActionsRequestKinds.AssignToOtherContact:
+					ContactForList contact = Views.Ref<ContactForList>(store, request.Parent);
+					if (contact == null)
+					{
+						response.Ok = false;
+						return response;
+					}
+					if (request.AssignAllMessagesToContact == true)
+					{
+						var senders = new HashSet<string>(messages.Select(m => m.From?.EmailAddress).Where(e => e != null), StringComparer.OrdinalIgnoreCase);
+						messages.AddRange(store.Messages.Where(m => m.From?.EmailAddress != null && senders.Contains(m.From.EmailAddress) && !messages.Contains(m)));
+					}
+					foreach (Message m in messages)
+					{
+						if (request.Kind == MessagesActionsRequestKinds.AssignToAdditionalContact)
+							m.LinkedContactOrContactPerson = contact;
+						else
+							m.ContactOrContactPerson = contact;
+					}
+					return response;
+				case MessagesActionsRequestKinds.FileToHistoryEntries:
+					foreach (Message m in messages)
+					{
+						if (m.ContactOrContactPerson == null)
+						{
+							response.Ok = false;
+							response.Reason = "Only messages assigned to a contact can be filed.";
+							continue;
+						}
+						store.Add(store.HistoryEntries, new HistoryEntry
+						{
+							Kind = HistoryEntryKinds.Email,
+							DateTime = m.DateTime,
+							Subject = m.Subject,
+							Notes = m.PlainText ?? Views.Preview(null, m.HtmlText),
+							Contact = m.ContactOrContactPerson,
+							User = Views.Ref<UserBase>(store, session.User.Guid),
+							Message = Views.MessageForList(store, m, false)
+						});
+						store.MessageFolders.Remove(m.Guid.Value);
+					}
+					break;
+				case MessagesActionsRequestKinds.ChangeParticipantState:
+					foreach (Message m in messages)
+					{
+						m.ParticipantState = request.ParticipantState;
+						Appointment appointment = store.Find<Appointment>(m.LinkedAppointment?.Guid);
+						if (appointment != null && request.ParticipantState != null)
+						{
+							Calendar.SetState(appointment, session.User.Guid.Value, request.ParticipantState.Value);
+							response.AppointmentGuid = appointment.Guid;
+						}
+					}
+					return response;
+			}
+			recount.UnionWith(messages.SelectMany(m => CategoriesOf(store, m)));
+			response.RecountedCategories = recount.ToList();
+			return response;
+		}
+
+		public static EditEmailActionResponse Handle(EditEmailActionRequest request, Session session, Upload upload)
+		{
+			Store store = session.Store;
+			var response = new EditEmailActionResponse { Ok = true };
+			if (upload != null)
+			{
+				// "{message}|{attachment}|{url-encoded file name}"
+				string[] parts = upload.FileName.Split('|');
+				Message owner = parts.Length == 3 && Guid.TryParse(parts[0], out Guid messageGuid) ? Find(store, messageGuid) : null;
+				if (owner == null || !Guid.TryParse(parts[1], out Guid attachmentGuid))
+				{
+					response.Ok = false;
+					return response;
+				}
+				string fileName = WebUtility.UrlDecode(parts[2]);
+				var attachments = owner.Attachments ?? (owner.Attachments = new List<MessageAttachment>());
+				attachments.RemoveAll(a => a.Guid == attachmentGuid);
+				attachments.Add(new MessageAttachment { Guid = attachmentGuid, FileName = fileName, IconHash = "Attachment" });
+				store.Files[attachmentGuid] = Convert.ToBase64String(upload.Data);
+				return response;
+			}
+			Message draft = Find(store, request.Guid);
+			if (draft == null)
+			{
+				response.Ok = request.Kind == EditEmailActions.Cancel || request.Kind == EditEmailActions.ListSignatures || request.Kind == EditEmailActions.ListTemplates;
+			}
+			switch (request.Kind)
+			{
+				case EditEmailActions.Cancel:
+					if (store.Drafts.Remove(request.Guid) && draft.Attachments != null)
+					{
+						draft.Attachments.ForEach(a => store.Files.Remove(a.Guid ?? Guid.Empty));
+					}
+					break;
+				case EditEmailActions.Save:
+				case EditEmailActions.Send:
+					if (draft == null) break;
+					draft.EmailAccount = Views.Ref<EmailAccount>(store, request.EmailAccount?.Guid) ?? draft.EmailAccount;
+					draft.To = request.To ?? new List<Recipient>();
+					draft.Cc = request.Cc;
+					draft.Bcc = request.Bcc;
+					draft.Subject = request.Subject;
+					draft.PlainText = request.Text;
+					draft.HtmlText = "<p>" + WebUtility.HtmlEncode(request.Text ?? "").Replace("\n", "<br/>") + "</p>" + Quoted(store.Find<Message>(draft.LinkedMessage?.Guid));
+					draft.DateTime = DateTime.Now;
+					if (store.Drafts.Remove(request.Guid))
+					{
+						store.Add(store.Messages, draft);
+					}
+					store.MessageFolders[draft.Guid.Value] = Special(store, request.Kind == EditEmailActions.Send ? MessagesSpecialCategories.Sent : MessagesSpecialCategories.Drafts);
+					break;
+				case EditEmailActions.SetEmailAccount:
+					if (draft != null) draft.EmailAccount = Views.Ref<EmailAccount>(store, request.EmailAccount?.Guid);
+					break;
+				case EditEmailActions.ListSignatures:
+					response.Signatures = store.EmailSignatures;
+					break;
+				case EditEmailActions.ListTemplates:
+					response.Templates = store.EmailTemplates;
+					break;
+			}
+			return response;
+		}
+
+		public static RecipientsResponse Handle(RecipientsRequest request, Session session)
+		{
+			Store store = session.Store;
+			string pattern = request.SearchPattern ?? "";
+			var recipients = store.Users.Where(u => Model.Contains(u.Name, pattern) || Model.Contains(u.EmailAddress, pattern)).Select(u => Recipient(u)).ToList();
+			recipients.AddRange(store.UserGroups.Where(g => Model.Contains(g.Name, pattern)).Select(g => Recipient(g)));
+			foreach (ContactOrContactPerson contact in store.Contacts.Cast<ContactOrContactPerson>().Concat(store.ContactPersons))
+			{
+				foreach (EmailAddress address in contact.EmailAddresses ?? new List<EmailAddress>())
+				{
+					if (Model.Contains(contact.Name, pattern) || Model.Contains(contact.Name2, pattern) || Model.Contains(address.Email, pattern))
+					{
+						recipients.Add(new Recipient
+						{
+							Kind = RecipientKinds.Contact,
+							Guid = contact.Guid,
+							Name = contact.Name,
+							Name2 = contact.Name2,
+							ContactName = (contact as ContactPerson)?.Contact?.Name,
+							IsPerson = contact is ContactPerson,
+							EmailAddress = address.Email
+						});
+					}
+				}
+			}
+			return new RecipientsResponse { Recipients = recipients };
+		}
+
+		public static Recipient Recipient(UserBase user)
+		{
+			return new Recipient { Kind = user is UserGroup ? RecipientKinds.Group : RecipientKinds.User, Guid = user.Guid, Name = user.Name, EmailAddress = (user as User)?.EmailAddress };
+		}
+
+		private static List<MessageForList> List(Store store, IEnumerable<Message> messages, MessagesRequest request)
+		{
+			return Model.Page(messages.OrderByDescending(m => m.DateTime).Select(m => Views.MessageForList(store, m, request.IncludePreview == true)), request.PagingOffset, request.PagingLimit);
+		}
+
+		private static Message Find(Store store, Guid guid)
+		{
+			return store.Drafts.TryGetValue(guid, out Message draft) ? draft : store.Find<Message>(guid);
+		}
+
+		public static Guid Special(Store store, MessagesSpecialCategories special)
+		{
+			return store.MessagesCategories.FirstOrDefault(c => c.SpecialCategory == special)?.Guid ?? Guid.Empty;
+		}
+
+		private static Guid Folder(Store store, Message message)
+		{
+			return store.MessageFolders.TryGetValue(message.Guid ?? Guid.Empty, out Guid folder) ? folder : Guid.Empty;
+		}
+
+		/// <summary>
+		/// A message is in its own folder, in Unread while unread (and not deleted, spam, sent or a draft), and in
+		/// Processing while in progress.
+		/// </summary>
+		private static bool In(Store store, Message message, MessagesCategory category)
+		{
+			Guid folder = Folder(store, message);
+			switch (category.SpecialCategory)
+			{
+				case MessagesSpecialCategories.Unread:
+					var closed = new[] { MessagesSpecialCategories.Deleted, MessagesSpecialCategories.Spam, MessagesSpecialCategories.Sent, MessagesSpecialCategories.Drafts, MessagesSpecialCategories.Outbound };
+					return message.Read != true && folder != Guid.Empty && !closed.Any(c => Special(store, c) == folder);
+				case MessagesSpecialCategories.Processing:
+					return message.ProcessingState == MessageProcessingStates.InProgress && folder != Special(store, MessagesSpecialCategories.Deleted);
+				default:
+					return folder == category.Guid;
+			}
+		}
+
+		private static IEnumerable<Guid> CategoriesOf(Store store, Message message)
+		{
+			return store.MessagesCategories.Where(c => In(store, message, c)).Select(c => c.Guid.Value);
+		}
+
+		/// <summary>
+		/// The folder with its count: unread messages, or all of them in the folders of one's own messages.
+		/// </summary>
+		private static MessagesCategory Counted(Store store, MessagesCategory category)
+		{
+			var result = Model.Copy<MessagesCategory>(category);
+			var all = new[] { MessagesSpecialCategories.Drafts, MessagesSpecialCategories.Outbound, MessagesSpecialCategories.Approve, MessagesSpecialCategories.Processing };
+			bool countAll = category.SpecialCategory != null && all.Contains(category.SpecialCategory.Value);
+			result.Count = store.Messages.Count(m => In(store, m, category) && (countAll || m.Read != true));
+			result.IconHash = result.IconHash ?? "Category";
+			return result;
+		}
+
+		private static Message Draft(Store store, Session session, MessagesRequestKinds kind, Message source)
+		{
+			if (kind == MessagesRequestKinds.Edit_Edit && source != null)
+			{
+				return source;
+			}
+			EmailAccount account = store.EmailAccounts.FirstOrDefault(a => a.CanSend != false);
+			var draft = new Message
+			{
+				Guid = Guid.NewGuid(),
+				Incoming = false,
+				Read = true,
+				DateTime = DateTime.Now,
+				IconHash = "Email",
+				From = new Recipient { Kind = RecipientKinds.User, Guid = session.User.Guid, Name = session.User.Name, EmailAddress = account?.EmailAddress ?? session.User.EmailAddress },
+				EmailAccount = account,
+				To = new List<Recipient>(),
+				Attachments = new List<MessageAttachment>()
+			};
+			if (source != null && kind != MessagesRequestKinds.Edit_New)
+			{
+				string subject = source.Subject ?? "";
+				switch (kind)
+				{
+					case MessagesRequestKinds.Edit_Reply:
+					case MessagesRequestKinds.Edit_ReplyToAll:
+					case MessagesRequestKinds.Edit_ReplyWithAttachments:
+						draft.To.Add(source.Incoming == false ? source.To?.FirstOrDefault() ?? source.From : source.From);
+						if (kind == MessagesRequestKinds.Edit_ReplyToAll)
+						{
+							draft.To.AddRange((source.To ?? new List<Recipient>()).Where(r => r.EmailAddress != draft.From.EmailAddress && !draft.To.Any(t => t.EmailAddress == r.EmailAddress)));
+							draft.Cc = source.Cc;
+						}
+						draft.Subject = subject.StartsWith("RE:", StringComparison.OrdinalIgnoreCase) ? subject : "RE: " + subject;
+						break;
+					case MessagesRequestKinds.Edit_Forward:
+						draft.Subject = subject.StartsWith("FW:", StringComparison.OrdinalIgnoreCase) ? subject : "FW: " + subject;
+						break;
+					default:
+						draft.To = source.To ?? new List<Recipient>();
+						draft.Cc = source.Cc;
+						draft.Bcc = source.Bcc;
+						draft.Subject = subject;
+						break;
+				}
+				draft.To.RemoveAll(r => r == null);
+				draft.HtmlText = kind == MessagesRequestKinds.Edit_ReSend ? source.HtmlText : Quoted(source);
+				draft.LinkedMessage = kind == MessagesRequestKinds.Edit_ReSend ? null : Views.Ref<MessageForList>(store, source.Guid);
+				draft.ContactOrContactPerson = source.ContactOrContactPerson;
+				if (kind == MessagesRequestKinds.Edit_ReplyWithAttachments || kind == MessagesRequestKinds.Edit_Forward || kind == MessagesRequestKinds.Edit_ReSend)
+				{
+					foreach (MessageAttachment attachment in source.Attachments ?? new List<MessageAttachment>())
+					{
+						var copy = Model.Copy<MessageAttachment>(attachment);
+						copy.Guid = Guid.NewGuid();
+						if (store.Files.TryGetValue(attachment.Guid ?? Guid.Empty, out string data))
+						{
+							store.Files[copy.Guid.Value] = data;
+						}
+						draft.Attachments.Add(copy);
+					}
+				}
+			}
+			store.Drafts[draft.Guid.Value] = draft;
+			return draft;
+		}
+
+		/// <summary>
+		/// The message quoted below a reply or forward.
+		/// </summary>
+		private static string Quoted(Message message)
+		{
+			if (message == null || message.HtmlText == null && message.PlainText == null)
+			{
+				return "";
+			}
+			return "<hr/><p>" + WebUtility.HtmlEncode(message.From?.Name ?? message.From?.EmailAddress ?? "") + ", " + message.DateTime?.ToString("g") + "</p><blockquote>" + (message.HtmlText ?? WebUtility.HtmlEncode(message.PlainText)) + "</blockquote>";
+		}
+
+		public static string Headers(Message message)
+		{
+			string Addresses(List<Recipient> recipients)
+			{
+				return string.Join(", ", (recipients ?? new List<Recipient>()).Select(r => r.Name != null ? "\"" + r.Name + "\" <" + r.EmailAddress + ">" : "<" + r.EmailAddress + ">"));
+			}
+			var headers = new System.Text.StringBuilder();
+			headers.Append("From: " + Addresses(new List<Recipient> { message.From ?? new Recipient() }) + "\r\n");
+			headers.Append("To: " + Addresses(message.To) + "\r\n");
+			if (message.Cc != null && message.Cc.Count > 0) headers.Append("Cc: " + Addresses(message.Cc) + "\r\n");
+			headers.Append("Subject: " + message.Subject + "\r\n");
+			headers.Append("Date: " + (message.DateTime ?? DateTime.Now).ToString("r") + "\r\n");
+			headers.Append("Message-ID: <" + message.Guid?.ToString("N") + "@zenrerex.local>\r\n");
+			headers.Append("MIME-Version: 1.0\r\n");
+			return headers.ToString();
+		}
+	}
+}
