@@ -7,7 +7,7 @@ using Plugin.CurrentActivity;
 namespace ZENREREX.Mobile
 {
     [global::Android.App.Application(Debuggable = false)]
-    public class Application : global::Android.App.Application, global::Android.App.Application.IActivityLifecycleCallbacks 
+    public class Application : global::Android.App.Application, global::Android.App.Application.IActivityLifecycleCallbacks, global::Android.Content.IComponentCallbacks2 
     {
         public static bool DoNotRequireLoginOnReactivation = false;
 

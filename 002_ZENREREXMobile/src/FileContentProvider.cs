@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Database;
 using Android.Net;
 using Android.OS;
+using Android.Provider;
 using Android.Runtime;
 using Java.Lang;
 using Java.Net;

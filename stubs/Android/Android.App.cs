@@ -1,22 +1,67 @@
-// Stand-in for Android.App: Application, Activity with its lifecycle, and the dialogs (Dialog, AlertDialog, ProgressDialog).
+// Stand-in for Android.App: Application, Activity with its lifecycle, services, notifications and the dialogs (Dialog, AlertDialog, ProgressDialog).
 using System;
 using System.Collections.Generic;
 using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
+using Android.Runtime;
 using Android.Views;
 
 namespace Android.App
 {
+	/// <summary>The manifest entry of an activity; the host reads Theme, LaunchMode and NoHistory.</summary>
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
 	{
+		public string Label { get; set; }
+		public int Icon { get; set; }
 		public string Theme { get; set; }
+		public string Name { get; set; }
+		public bool MainLauncher { get; set; }
+		public bool NoHistory { get; set; }
+		public LaunchMode LaunchMode { get; set; }
+		public ConfigChanges ConfigurationChanges { get; set; }
+		public ScreenOrientation ScreenOrientation { get; set; }
+		public SoftInput WindowSoftInputMode { get; set; }
 	}
 
-	public class Application : ContextWrapper
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ApplicationAttribute : Attribute
 	{
+		public bool Debuggable { get; set; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ServiceAttribute : Attribute
+	{
+	}
+
+	/// <summary>The intents an activity or service answers (manifest data only).</summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class IntentFilterAttribute : Attribute
+	{
+		public IntentFilterAttribute(string[] actions) { Actions = actions; }
+		public string[] Actions { get; private set; }
+		public string[] Categories { get; set; }
+		public string DataScheme { get; set; }
+		public string DataHost { get; set; }
+		public string DataMimeType { get; set; }
+		public string DataPathPrefix { get; set; }
+	}
+
+	public enum Result
+	{
+		Canceled = 0,
+		Ok = -1,
+	}
+
+	public class Application : ContextWrapper, IComponentCallbacks2
+	{
+		readonly List<IActivityLifecycleCallbacks> lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
+
 		public Application() : base((Context)null) { }
-		protected Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+		protected Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		/// <summary>The application's context: the running Application (a plain one when the host started none).</summary>
 		public static Context Context { get { return AndroidHost.Application; } }
@@ -24,35 +69,106 @@ namespace Android.App
 		public override Context ApplicationContext { get { return this; } }
 
 		public virtual void OnCreate() { }
+		public virtual void OnConfigurationChanged(Configuration newConfig) { }
+		public virtual void OnLowMemory() { }
+		public virtual void OnTrimMemory(TrimMemory level) { }
+
+		public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lifecycleCallbacks.Add(callback); }
+
+		internal void DispatchLifecycle(Action<IActivityLifecycleCallbacks> call)
+		{
+			foreach (var callback in lifecycleCallbacks.ToArray())
+				call(callback);
+		}
+
+		public interface IActivityLifecycleCallbacks : IJavaObject
+		{
+			void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+			void OnActivityStarted(Activity activity);
+			void OnActivityResumed(Activity activity);
+			void OnActivityPaused(Activity activity);
+			void OnActivityStopped(Activity activity);
+			void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+			void OnActivityDestroyed(Activity activity);
+		}
 	}
 
 	/// <summary>
 	/// A screen. The host creates it from an intent naming its type and runs its lifecycle on the
-	/// main thread; its window holds the content view.
+	/// main thread; its window holds the content view. The base lifecycle methods report to the
+	/// application's lifecycle callbacks, as Android's do.
 	/// </summary>
 	public class Activity : ContextThemeWrapper
 	{
 		internal bool started, resumed, destroyed;
+		internal Activity resultTo;
+		internal int requestCode = -1;
+		internal Result resultCode = Result.Canceled;
+		internal Intent resultData;
+		readonly MenuImpl optionsMenu = new MenuImpl();
+		bool optionsMenuPosted;
 
 		public Activity() : base(null, 0) { Window = new Window(this); }
-		protected Activity(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { Window = new Window(this); }
+		protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Window = new Window(this); }
 
 		public Intent Intent { get; set; }
 		public Window Window { get; private set; }
 		public bool IsFinishing { get; internal set; }
+		public bool IsDestroyed { get { return destroyed; } }
+		public LayoutInflater LayoutInflater { get { return LayoutInflater.From(this); } }
+		public virtual MenuInflater MenuInflater { get { return new MenuInflater(this); } }
+		public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
-		protected virtual void OnCreate(Bundle savedInstanceState) { }
-		protected virtual void OnStart() { }
+		protected virtual void OnCreate(Bundle savedInstanceState) { AndroidHost.Application.DispatchLifecycle(c => c.OnActivityCreated(this, savedInstanceState)); }
+		protected virtual void OnPostCreate(Bundle savedInstanceState) { }
+		protected virtual void OnStart() { AndroidHost.Application.DispatchLifecycle(c => c.OnActivityStarted(this)); }
 		protected virtual void OnRestart() { }
-		protected virtual void OnResume() { }
-		protected virtual void OnPause() { }
-		protected virtual void OnStop() { }
-		protected virtual void OnDestroy() { }
+		protected virtual void OnResume() { AndroidHost.Application.DispatchLifecycle(c => c.OnActivityResumed(this)); }
+		protected virtual void OnPostResume() { }
+		protected virtual void OnPause() { AndroidHost.Application.DispatchLifecycle(c => c.OnActivityPaused(this)); }
+		protected virtual void OnStop() { AndroidHost.Application.DispatchLifecycle(c => c.OnActivityStopped(this)); }
+		protected virtual void OnDestroy() { AndroidHost.Application.DispatchLifecycle(c => c.OnActivityDestroyed(this)); }
+		protected virtual void OnSaveInstanceState(Bundle outState) { AndroidHost.Application.DispatchLifecycle(c => c.OnActivitySaveInstanceState(this, outState)); }
+		protected virtual void OnNewIntent(Intent intent) { }
+		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+		public virtual void OnConfigurationChanged(Configuration newConfig) { }
+		public virtual void OnAttachedToWindow() { }
+		public virtual void OnDetachedFromWindow() { }
+		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 
 		/// <summary>The back key: finishes the activity.</summary>
 		public virtual void OnBackPressed() { Finish(); }
 
 		public void Finish() { AndroidHost.FinishActivity(this); }
+
+		public void SetResult(Result resultCode) { SetResult(resultCode, null); }
+
+		public void SetResult(Result resultCode, Intent data)
+		{
+			this.resultCode = resultCode;
+			resultData = data;
+		}
+
+		/// <summary>Starts the activity; when it finishes, its result comes back to OnActivityResult (for a code of 0 or more).</summary>
+		public virtual void StartActivityForResult(Intent intent, int requestCode) { AndroidHost.StartActivity(intent, requestCode >= 0 ? this : null, requestCode); }
+
+		/// <summary>The task goes behind other apps: the activity in front is paused and stopped.</summary>
+		public bool MoveTaskToBack(bool nonRoot)
+		{
+			PerformPause();
+			PerformStop();
+			return true;
+		}
+
+		/// <summary>The stand-in grants every permission: the answer is posted as the system's dialog would give it.</summary>
+		public void RequestPermissions(string[] permissions, int requestCode)
+		{
+			var results = new Permission[permissions.Length];
+			new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
+		}
+
+		public bool RequestWindowFeature(WindowFeatures featureId) { return true; }
+		public void SetFinishOnTouchOutside(bool finish) { }
 
 		public void RunOnUiThread(Action action)
 		{
@@ -63,11 +179,60 @@ namespace Android.App
 		}
 
 		public void SetContentView(View view) { Window.SetContentView(view); }
+		public void SetContentView(View view, ViewGroup.LayoutParams @params) { view.LayoutParameters = @params; Window.SetContentView(view); }
+		public void SetContentView(int layoutResID) { Window.SetContentView(LayoutInflater.Inflate(layoutResID, null)); }
 
 		public T FindViewById<T>(int id) where T : View { return Window.DecorView.FindViewById<T>(id); }
 		public View FindViewById(int id) { return Window.DecorView.FindViewById(id); }
 
-		internal void PerformCreate(Bundle savedInstanceState) { OnCreate(savedInstanceState); }
+		// the options menu: rebuilt when invalidated, kept so the host can pick from it
+
+		public virtual bool OnCreateOptionsMenu(IMenu menu) { return true; }
+		public virtual bool OnPrepareOptionsMenu(IMenu menu) { return true; }
+		public virtual bool OnOptionsItemSelected(IMenuItem item) { return false; }
+
+		/// <summary>The menu is built again on the main thread (once for several calls).</summary>
+		public virtual void InvalidateOptionsMenu()
+		{
+			if (optionsMenuPosted)
+				return;
+			optionsMenuPosted = true;
+			new Handler(Looper.MainLooper).Post(() =>
+			{
+				optionsMenuPosted = false;
+				if (!destroyed)
+					BuildOptionsMenu();
+			});
+		}
+
+		internal void BuildOptionsMenu()
+		{
+			optionsMenu.Clear();
+			if (DispatchCreateOptionsMenu(optionsMenu))
+				DispatchPrepareOptionsMenu(optionsMenu);
+		}
+
+		internal virtual bool DispatchCreateOptionsMenu(IMenu menu) { return OnCreateOptionsMenu(menu); }
+		internal virtual bool DispatchPrepareOptionsMenu(IMenu menu) { return OnPrepareOptionsMenu(menu); }
+		internal virtual bool DispatchOptionsItemSelected(IMenuItem item) { return OnOptionsItemSelected(item); }
+
+		// host side (not Android API)
+		/// <summary>The options menu as last built.</summary>
+		public IMenu ShownOptionsMenu { get { return optionsMenu; } }
+
+		/// <summary>A tap on the options menu item with the id: true when someone handled it.</summary>
+		public bool SelectOptionsItem(int itemId)
+		{
+			var item = optionsMenu.FindItem(itemId);
+			if (item == null)
+				throw new InvalidOperationException("The options menu has no item " + itemId + ".");
+			return item.IsEnabled && DispatchOptionsItemSelected(item);
+		}
+
+		internal void PerformCreate(Bundle savedInstanceState)
+		{
+			OnCreate(savedInstanceState);
+		}
 		internal void PerformStart(bool restart)
 		{
 			if (restart)
@@ -75,20 +240,52 @@ namespace Android.App
 			OnStart();
 			started = true;
 		}
-		internal void PerformResume() { OnResume(); resumed = true; }
+		internal void PerformResume() { OnResume(); resumed = true; OnPostResume(); }
 		internal void PerformPause() { if (resumed) { resumed = false; OnPause(); } }
-		internal void PerformStop() { if (started) { started = false; OnStop(); } }
+		internal void PerformStop()
+		{
+			if (!started)
+				return;
+			started = false;
+			OnStop();
+			if (!IsFinishing)
+				OnSaveInstanceState(new Bundle());
+		}
 		internal void PerformDestroy() { if (!destroyed) { destroyed = true; OnDestroy(); } }
+		internal void PerformNewIntent(Intent intent)
+		{
+			bool wasResumed = resumed;
+			PerformPause();
+			OnNewIntent(intent);
+			if (!started)
+				PerformStart(true);
+			if (wasResumed || AndroidHost.TopActivity == this)
+				PerformResume();
+		}
+		internal void PerformActivityResult(int code, Result result, Intent data) { OnActivityResult(code, result, data); }
+		internal void PerformPostCreate(Bundle savedInstanceState) { OnPostCreate(savedInstanceState); }
+
+		internal ActivityAttribute Manifest { get { return (ActivityAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute)); } }
 
 		/// <summary>Translucent activities (dialog screens) leave the one below started.</summary>
 		internal bool IsTranslucent
 		{
 			get
 			{
-				var attribute = (ActivityAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute));
+				var attribute = Manifest;
 				return attribute != null && attribute.Theme != null && attribute.Theme.Contains("Translucent");
 			}
 		}
+	}
+
+	/// <summary>A background component; the host creates it with CreateService and runs OnCreate.</summary>
+	public abstract class Service : ContextWrapper
+	{
+		protected Service() : base((Context)null) { }
+		protected Service(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+		public virtual void OnCreate() { }
+		public virtual void OnDestroy() { }
 	}
 
 	/// <summary>
@@ -327,5 +524,134 @@ namespace Android.App
 
 		// host side (not Android API)
 		public ProgressDialogStyle Style { get; private set; }
+	}
+	public enum NotificationImportance
+	{
+		Default = 3,
+	}
+
+	public enum NotificationVisibility
+	{
+		Public = 1,
+	}
+
+	[Flags]
+	public enum PendingIntentFlags
+	{
+		OneShot = 0x40000000,
+	}
+
+	public class NotificationChannel : Java.Lang.Object
+	{
+		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
+
+		public string Id { get; private set; }
+		public string Name { get; private set; }
+		public NotificationImportance Importance { get; private set; }
+		public NotificationVisibility LockscreenVisibility { get; set; }
+		public bool ShouldShowLights { get; private set; }
+		public bool CanShowBadge { get; private set; }
+
+		public void EnableLights(bool lights) { ShouldShowLights = lights; }
+		public void SetShowBadge(bool showBadge) { CanShowBadge = showBadge; }
+	}
+
+	/// <summary>A posted notification: what the status bar would show, and the intent a tap sends.</summary>
+	public class Notification : Java.Lang.Object
+	{
+		public string ChannelId { get; set; }
+		public string ContentTitle { get; set; }
+		public string ContentText { get; set; }
+		public string TickerText { get; set; }
+		public string SubText { get; set; }
+		public bool AutoCancel { get; set; }
+		public PendingIntent ContentIntent { get; set; }
+	}
+
+	/// <summary>An intent handed to the system to send later; Send starts it as the app would.</summary>
+	public sealed class PendingIntent : Java.Lang.Object
+	{
+		readonly Intent intent;
+		readonly PendingIntentFlags flags;
+		bool sent;
+
+		PendingIntent(Intent intent, PendingIntentFlags flags) { this.intent = intent; this.flags = flags; }
+
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+		{
+			return new PendingIntent(intent, flags);
+		}
+
+		public void Send()
+		{
+			if (sent && (flags & PendingIntentFlags.OneShot) != 0)
+				throw new CanceledException();
+			sent = true;
+			AndroidHost.StartActivity(intent);
+		}
+
+		// host side (not Android API)
+		public Intent Intent { get { return intent; } }
+
+		public class CanceledException : Android.Util.AndroidException
+		{
+			public CanceledException() { }
+		}
+	}
+
+	/// <summary>The status bar: keeps the channels and the notifications posted and not cancelled.</summary>
+	public sealed class NotificationManager : Java.Lang.Object
+	{
+		internal static readonly NotificationManager Instance = new NotificationManager();
+
+		readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
+		readonly SortedDictionary<int, Notification> active = new SortedDictionary<int, Notification>();
+
+		public static NotificationManager FromContext(Context context) { return Instance; }
+
+		public void CreateNotificationChannel(NotificationChannel channel)
+		{
+			lock (active)
+				channels[channel.Id] = channel;
+		}
+
+		public void Notify(int id, Notification notification)
+		{
+			lock (active)
+				active[id] = notification;
+		}
+
+		public void Cancel(int id)
+		{
+			lock (active)
+				active.Remove(id);
+		}
+
+		public NotificationChannel GetNotificationChannel(string channelId)
+		{
+			NotificationChannel channel;
+			lock (active)
+				return channels.TryGetValue(channelId, out channel) ? channel : null;
+		}
+
+		// host side (not Android API)
+		/// <summary>The notifications shown, by id.</summary>
+		public IDictionary<int, Notification> ActiveNotifications
+		{
+			get { lock (active) return new Dictionary<int, Notification>(active); }
+		}
+
+		/// <summary>A tap on the notification: a cancelling one goes away and its intent is sent.</summary>
+		public void Tap(int id)
+		{
+			Notification notification;
+			lock (active)
+				if (!active.TryGetValue(id, out notification))
+					throw new InvalidOperationException("No notification " + id + ".");
+			if (notification.AutoCancel)
+				Cancel(id);
+			if (notification.ContentIntent != null)
+				notification.ContentIntent.Send();
+		}
 	}
 }

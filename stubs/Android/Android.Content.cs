@@ -13,7 +13,11 @@ namespace Android.Content
 	public abstract class Context : Java.Lang.Object
 	{
 		public const string InputMethodService = "input_method";
+		public const string LayoutInflaterService = "layout_inflater";
 		public const string LocationService = "location";
+		public const string NotificationService = "notification";
+		public const string PrintService = "print";
+		public const string ShortcutService = "shortcut";
 		public const string TelephonyService = "phone";
 		public const string WindowService = "window";
 
@@ -34,7 +38,11 @@ namespace Android.Content
 			switch (name)
 			{
 				case InputMethodService: return Android.Views.InputMethods.InputMethodManager.Instance;
+				case LayoutInflaterService: return Android.Views.LayoutInflater.From(this);
 				case LocationService: return Android.Locations.LocationManager.Instance;
+				case NotificationService: return NotificationManager.Instance;
+				case PrintService: return Android.Print.PrintManager.Instance;
+				case ShortcutService: return ShortcutManager.Instance;
 				case TelephonyService: return Android.Telephony.TelephonyManager.Instance;
 				case WindowService: return Android.Views.WindowManager.Instance;
 			}
@@ -43,6 +51,15 @@ namespace Android.Content
 
 		public virtual void StartActivity(Intent intent) { AndroidHost.StartActivity(intent); }
 		public void StartActivity(Type type) { StartActivity(new Intent(this, type)); }
+
+		/// <summary>The colour from the app's values/colors.xml.</summary>
+		public int GetColor(int id) { return ResourceFiles.Color(id); }
+
+		public Android.Content.Res.TypedArray ObtainStyledAttributes(int[] attrs) { return Theme.ObtainStyledAttributes(attrs); }
+		public Android.Content.Res.TypedArray ObtainStyledAttributes(int resid, int[] attrs) { return Theme.ObtainStyledAttributes(resid, attrs); }
+
+		/// <summary>Every permission is granted on the stand-in.</summary>
+		public virtual Permission CheckSelfPermission(string permission) { return Permission.Granted; }
 	}
 
 	public class ContextWrapper : Context
@@ -55,10 +72,30 @@ namespace Android.Content
 		internal void AttachBaseContext(Context context) { baseContext = context; }
 	}
 
+	public interface IComponentCallbacks : Android.Runtime.IJavaObject
+	{
+		void OnConfigurationChanged(Configuration newConfig);
+		void OnLowMemory();
+	}
+
+	public interface IComponentCallbacks2 : IComponentCallbacks
+	{
+		void OnTrimMemory(TrimMemory level);
+	}
+
+	public enum TrimMemory
+	{
+		UiHidden = 20,
+	}
+
 	[Flags]
 	public enum ActivityFlags
 	{
+		GrantReadUriPermission = 0x1,
+		ReorderToFront = 0x20000,
+		ClearTop = 0x4000000,
 		NewTask = 0x10000000,
+		SingleTop = 0x20000000,
 	}
 
 	public class ActivityNotFoundException : Java.Lang.RuntimeException
@@ -80,10 +117,21 @@ namespace Android.Content
 	/// <summary>What to do, on what, for whom: an activity of this app (by type) or another app (by action, data or component).</summary>
 	public class Intent : Java.Lang.Object
 	{
+		public const string ActionChooser = "android.intent.action.CHOOSER";
 		public const string ActionDial = "android.intent.action.DIAL";
+		public const string ActionMain = "android.intent.action.MAIN";
+		public const string ActionSend = "android.intent.action.SEND";
 		public const string ActionView = "android.intent.action.VIEW";
+		public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+		public const string CategoryDefault = "android.intent.category.DEFAULT";
+		public const string CategoryLauncher = "android.intent.category.LAUNCHER";
+		public const string ExtraIntent = "android.intent.extra.INTENT";
+		public const string ExtraStream = "android.intent.extra.STREAM";
+		public const string ExtraText = "android.intent.extra.TEXT";
+		public const string ExtraTitle = "android.intent.extra.TITLE";
 
 		Bundle extras;
+		readonly List<string> categories = new List<string>();
 
 		public Intent() { }
 		public Intent(string action) { Action = action; }
@@ -92,7 +140,9 @@ namespace Android.Content
 
 		public string Action { get; private set; }
 		public Android.Net.Uri Data { get; private set; }
-		ActivityFlags flags;
+		public string DataString { get { return Data == null ? null : Data.ToString(); } }
+		public string Type { get; private set; }
+		public ActivityFlags Flags { get; private set; }
 		public ComponentName Component { get; private set; }
 		public Bundle Extras
 		{
@@ -106,14 +156,31 @@ namespace Android.Content
 			}
 		}
 
-		public Intent SetFlags(ActivityFlags flags) { this.flags = flags; return this; }
-		public Intent AddFlags(ActivityFlags flags) { this.flags |= flags; return this; }
-		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
+		/// <summary>An intent that lets the user pick the app for the target one.</summary>
+		public static Intent CreateChooser(Intent target, string title)
+		{
+			var chooser = new Intent(ActionChooser);
+			chooser.Put(ExtraIntent, target);
+			if (title != null)
+				chooser.Put(ExtraTitle, title);
+			return chooser;
+		}
+
+		public Intent SetAction(string action) { Action = action; return this; }
+		public Intent AddCategory(string category) { if (!categories.Contains(category)) categories.Add(category); return this; }
+		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+		public Intent SetData(Android.Net.Uri data) { Data = data; Type = null; return this; }
+		public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
 		public Intent SetComponent(ComponentName component) { Component = component; return this; }
 		public Intent SetClassName(string packageName, string className) { Component = new ComponentName(packageName, className); return this; }
 
+		public Intent PutExtra(string name, bool value) { return Put(name, value); }
+		public Intent PutExtra(string name, int value) { return Put(name, value); }
+		public Intent PutExtra(string name, long value) { return Put(name, value); }
 		public Intent PutExtra(string name, float value) { return Put(name, value); }
 		public Intent PutExtra(string name, string value) { return Put(name, value); }
+		public Intent PutExtra(string name, Android.OS.IParcelable value) { return Put(name, value); }
 
 		public Intent PutExtras(Bundle bundle)
 		{
@@ -122,6 +189,13 @@ namespace Android.Content
 			extras.PutAll(bundle);
 			return this;
 		}
+
+		public bool HasExtra(string name) { return extras != null && extras.ContainsKey(name); }
+		public string GetStringExtra(string name) { return Extra(name) as string; }
+		public int GetIntExtra(string name, int defaultValue) { object value = Extra(name); return value is int ? (int)value : defaultValue; }
+		public Java.Lang.Object GetParcelableExtra(string name) { return Extra(name) as Java.Lang.Object; }
+
+		object Extra(string name) { return extras == null ? null : extras[name]; }
 
 		Intent Put(string name, object value)
 		{
@@ -138,7 +212,10 @@ namespace Android.Content
 		{
 			var text = new System.Text.StringBuilder("Intent {");
 			if (Action != null) text.Append(" act=").Append(Action);
+			if (categories.Count > 0) text.Append(" cat=[").Append(string.Join(",", categories)).Append("]");
 			if (Data != null) text.Append(" dat=").Append(Data);
+			if (Type != null) text.Append(" typ=").Append(Type);
+			if (Flags != 0) text.Append(" flg=0x").Append(((int)Flags).ToString("x"));
 			if (Component != null) text.Append(" cmp=").Append(Component.FlattenToShortString());
 			if (extras != null) text.Append(" (has extras)");
 			return text.Append(" }").ToString();
@@ -158,14 +235,209 @@ namespace Android.Content
 		Neutral = -3,
 	}
 
+	/// <summary>
+	/// Reads content by URI: file URIs from the file system, content URIs from the app's own
+	/// provider registered (by ContentProviderAttribute) for the URI's authority.
+	/// </summary>
 	public sealed class ContentResolver : Java.Lang.Object
 	{
 		internal static readonly ContentResolver Instance = new ContentResolver();
+
+		readonly Dictionary<string, ContentProvider> providers = new Dictionary<string, ContentProvider>();
+
+		public System.IO.Stream OpenInputStream(Android.Net.Uri uri)
+		{
+			if (uri.Scheme == "file")
+			{
+				try { return System.IO.File.OpenRead(uri.Path); }
+				catch (System.IO.IOException e) { throw new Java.IO.FileNotFoundException(e.Message); }
+			}
+			if (uri.Scheme == "content")
+			{
+				var provider = Provider(uri.Authority);
+				var descriptor = provider == null ? null : provider.OpenFile(uri, "r");
+				if (descriptor != null)
+					return descriptor.FileDescriptor.Stream;
+			}
+			throw new Java.IO.FileNotFoundException("No content provider: " + uri);
+		}
+
+		/// <summary>The provider for the authority, created (and its OnCreate run) on first use; null when none is declared.</summary>
+		ContentProvider Provider(string authority)
+		{
+			lock (providers)
+			{
+				ContentProvider provider;
+				if (providers.TryGetValue(authority ?? "", out provider))
+					return provider;
+				foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					if (assembly.IsDynamic)
+						continue;
+					foreach (var type in Android.Content.Res.ResourceFiles.Types(assembly))
+					{
+						var declared = typeof(ContentProvider).IsAssignableFrom(type) ? (ContentProviderAttribute)Attribute.GetCustomAttribute(type, typeof(ContentProviderAttribute)) : null;
+						if (declared == null || Array.IndexOf(declared.Authorities, authority) < 0)
+							continue;
+						provider = (ContentProvider)Activator.CreateInstance(type, true);
+						provider.Context = AndroidHost.Application;
+						provider.OnCreate();
+						providers[authority] = provider;
+						return provider;
+					}
+				}
+				return null;
+			}
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ContentProviderAttribute : Attribute
+	{
+		public ContentProviderAttribute(string[] authorities) { Authorities = authorities; }
+		public string[] Authorities { get; private set; }
+		public bool Enabled { get; set; }
+		public bool Exported { get; set; }
+		public bool GrantUriPermissions { get; set; }
+		public string Name { get; set; }
+	}
+
+	/// <summary>Hands the app's data to other apps by URI; the content resolver calls it.</summary>
+	public abstract class ContentProvider : Java.Lang.Object
+	{
+		protected ContentProvider() { }
+		protected ContentProvider(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+		public Context Context { get; internal set; }
+
+		public abstract bool OnCreate();
+		public abstract Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder);
+		public abstract string GetType(Android.Net.Uri uri);
+		public abstract Android.Net.Uri Insert(Android.Net.Uri uri, ContentValues values);
+		public abstract int Delete(Android.Net.Uri uri, string selection, string[] selectionArgs);
+		public abstract int Update(Android.Net.Uri uri, ContentValues values, string selection, string[] selectionArgs);
+
+		public virtual ParcelFileDescriptor OpenFile(Android.Net.Uri uri, string mode)
+		{
+			throw new Java.IO.FileNotFoundException("No files supported by provider at " + uri);
+		}
+	}
+
+	/// <summary>Named values for a provider's insert or update.</summary>
+	public sealed class ContentValues : Java.Lang.Object
+	{
+	}
+
+	/// <summary>Matches content URIs by authority and path (with * for any text of a segment and # for a number).</summary>
+	public class UriMatcher : Java.Lang.Object
+	{
+		public const int NoMatch = -1;
+
+		readonly int code;
+		readonly List<KeyValuePair<string[], int>> patterns = new List<KeyValuePair<string[], int>>();
+
+		public UriMatcher(int code) { this.code = code; }
+
+		public void AddURI(string authority, string path, int code)
+		{
+			var segments = new List<string> { authority };
+			if (path != null)
+				segments.AddRange(path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
+			patterns.Add(new KeyValuePair<string[], int>(segments.ToArray(), code));
+		}
+
+		public int Match(Android.Net.Uri uri)
+		{
+			var segments = new List<string> { uri.Authority };
+			segments.AddRange((uri.Path ?? "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
+			foreach (var pattern in patterns)
+			{
+				if (pattern.Key.Length != segments.Count)
+					continue;
+				bool match = true;
+				for (int i = 0; i < segments.Count && match; i++)
+					match = pattern.Key[i] == "*" || pattern.Key[i] == segments[i] || (pattern.Key[i] == "#" && segments[i].All(char.IsDigit));
+				if (match)
+					return pattern.Value;
+			}
+			return code;
+		}
 	}
 }
 
 namespace Android.Content.PM
 {
+	[Flags]
+	public enum ConfigChanges
+	{
+		Orientation = 0x80,
+		ScreenSize = 0x400,
+	}
+
+	public enum LaunchMode
+	{
+		SingleTop = 1,
+	}
+
+	public enum ScreenOrientation
+	{
+		Unspecified = -1,
+		SensorLandscape = 6,
+	}
+
+	public enum Permission
+	{
+		Granted = 0,
+	}
+
+	/// <summary>A launcher shortcut: its id, labels, icon and the intent it starts.</summary>
+	public sealed class ShortcutInfo : Java.Lang.Object
+	{
+		ShortcutInfo() { }
+
+		public string Id { get; private set; }
+		public string ShortLabel { get; private set; }
+		public string LongLabel { get; private set; }
+		public Intent Intent { get; private set; }
+		public Android.Graphics.Drawables.Icon Icon { get; private set; }
+
+		public class Builder : Java.Lang.Object
+		{
+			readonly ShortcutInfo info = new ShortcutInfo();
+
+			public Builder(Context context, string id) { info.Id = id; }
+
+			public Builder SetShortLabel(string shortLabel) { info.ShortLabel = shortLabel; return this; }
+			public Builder SetLongLabel(string longLabel) { info.LongLabel = longLabel; return this; }
+			public Builder SetIcon(Android.Graphics.Drawables.Icon icon) { info.Icon = icon; return this; }
+			public Builder SetIntent(Intent intent) { info.Intent = intent; return this; }
+
+			public ShortcutInfo Build()
+			{
+				if (info.ShortLabel == null || info.Intent == null)
+					throw new Java.Lang.IllegalArgumentException("Shortcut must have a short label and an intent");
+				return info;
+			}
+		}
+	}
+
+	/// <summary>Keeps the app's dynamic launcher shortcuts.</summary>
+	public sealed class ShortcutManager : Java.Lang.Object
+	{
+		internal static readonly ShortcutManager Instance = new ShortcutManager();
+
+		IList<ShortcutInfo> dynamicShortcuts = new List<ShortcutInfo>();
+
+		public IList<ShortcutInfo> DynamicShortcuts { get { lock (this) return new List<ShortcutInfo>(dynamicShortcuts); } }
+
+		public bool SetDynamicShortcuts(IList<ShortcutInfo> shortcutInfoList)
+		{
+			lock (this)
+				dynamicShortcuts = new List<ShortcutInfo>(shortcutInfoList);
+			return true;
+		}
+	}
+
 	[Flags]
 	public enum PackageInfoFlags
 	{
@@ -204,6 +476,7 @@ namespace Android.Content.PM
 			Intent.ActionView, Intent.ActionDial, "android.intent.action.SENDTO", "android.intent.action.SEND",
 			"android.intent.action.SEND_MULTIPLE", "android.intent.action.CALL", "android.intent.action.EDIT",
 			"android.intent.action.INSERT", "android.media.action.IMAGE_CAPTURE", "android.intent.action.GET_CONTENT",
+			Intent.ActionChooser,
 		};
 
 		public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
@@ -215,6 +488,8 @@ namespace Android.Content.PM
 		}
 
 		public Intent GetLaunchIntentForPackage(string packageName) { return null; }
+
+		public PackageInfo GetPackageInfo(string packageName, int flags) { return GetPackageInfo(packageName, (PackageInfoFlags)flags); }
 
 		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
 		{
@@ -291,6 +566,18 @@ namespace Android.Content.Res
 			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
 		}
 
+		/// <summary>A string of values/strings.xml.</summary>
+		internal static string String(int id)
+		{
+			Type resourceClass;
+			string name;
+			var root = Load(id, "String", n => "values/strings.xml", out resourceClass, out name);
+			var element = root.Elements("string").FirstOrDefault(e => (string)e.Attribute("name") == name);
+			if (element == null)
+				throw new Resources.NotFoundException("String resource ID #0x" + id.ToString("x"));
+			return element.Value;
+		}
+
 		/// <summary>A colour of values/colors.xml: #RGB, #ARGB, #RRGGBB or #AARRGGBB.</summary>
 		internal static int Color(int id)
 		{
@@ -341,6 +628,16 @@ namespace Android.Content.Res
 		/// <summary>Platform resources are not looked up by name here: 0, as for an unknown name.</summary>
 		public int GetIdentifier(string name, string defType, string defPackage) { return 0; }
 
+		/// <summary>The platform's animation durations (config_shortAnimTime, ...) in milliseconds.</summary>
+		public int GetInteger(int id)
+		{
+			switch (id)
+			{
+				case Android.Resource.Integer.ConfigMediumAnimTime: return 400;
+			}
+			throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+		}
+
 		public sealed class Theme : Java.Lang.Object
 		{
 			const int ItemBackgroundDrawable = 17301602;
@@ -365,6 +662,47 @@ namespace Android.Content.Res
 			}
 
 			public Android.Graphics.Drawables.Drawable GetDrawable(int id) { return new Android.Graphics.Drawables.Drawable(); }
+
+			/// <summary>The theme's values of the attributes; the stand-in's theme has no styles, so a style id finds nothing.</summary>
+			public TypedArray ObtainStyledAttributes(int[] attrs) { return ObtainStyledAttributes(0, attrs); }
+
+			public TypedArray ObtainStyledAttributes(int resid, int[] attrs)
+			{
+				var values = new Android.Util.TypedValue[attrs.Length];
+				for (int i = 0; i < attrs.Length; i++)
+				{
+					var value = new Android.Util.TypedValue();
+					if (resid == 0 && ResolveAttribute(attrs[i], value, true))
+						values[i] = value;
+				}
+				return new TypedArray(resources, values);
+			}
 		}
+	}
+
+	/// <summary>Attribute values looked up in a theme; an index without a value gives the default.</summary>
+	public sealed class TypedArray : Java.Lang.Object
+	{
+		readonly Resources resources;
+		readonly Android.Util.TypedValue[] values;
+
+		internal TypedArray(Resources resources, Android.Util.TypedValue[] values) { this.resources = resources; this.values = values; }
+
+		public int Length() { return values.Length; }
+		public bool HasValue(int index) { return values[index] != null; }
+
+		public int GetDimensionPixelSize(int index, int defValue)
+		{
+			var value = values[index];
+			return value == null || value.ResourceId != 0 ? defValue : Android.Util.TypedValue.ComplexToDimensionPixelSize(value.Data, resources.DisplayMetrics);
+		}
+
+		public int GetResourceId(int index, int defValue)
+		{
+			var value = values[index];
+			return value == null || value.ResourceId == 0 ? defValue : value.ResourceId;
+		}
+
+		public void Recycle() { }
 	}
 }

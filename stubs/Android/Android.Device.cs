@@ -1,4 +1,4 @@
-// Stand-in for the device services the project asks about: Android.Telephony (a phone radio), Android.Locations (no position, no geocoder), Android.Provider.Settings (the device id) and Android.Accounts (imported, unused, by UI/LabelElement.cs).
+// Stand-in for the device services the project asks about: Android.Telephony (a phone radio), Android.Locations (no position, no geocoder), Android.Provider (the device id, the openable columns) and the namespaces the code imports without using (Android.Accounts, Android.Media, Android.Preferences).
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -74,10 +74,36 @@ namespace Android.Provider
 	}
 }
 
+namespace Android.Provider
+{
+	/// <summary>The columns a provider of openable files answers.</summary>
+	public static class OpenableColumns
+	{
+		public const string DisplayName = "_display_name";
+		public const string Size = "_size";
+	}
+}
+
 namespace Android.Accounts
 {
 	/// <summary>Only here so the namespace exists: UI/LabelElement.cs imports it without using it.</summary>
 	public sealed class Account : Java.Lang.Object
+	{
+	}
+}
+
+namespace Android.Media
+{
+	/// <summary>Only here so the namespace exists: Lists/EditEmailGroupedList.cs and Tickets.cs import it without using it.</summary>
+	public sealed class MediaScannerConnection : Java.Lang.Object
+	{
+	}
+}
+
+namespace Android.Preferences
+{
+	/// <summary>Only here so the namespace exists: Containers/LoginContainer.cs imports it without using it.</summary>
+	public sealed class PreferenceManager : Java.Lang.Object
 	{
 	}
 }

@@ -165,10 +165,68 @@ namespace Android.Graphics
 		public bool ClipRect(Rect rect) { return true; }
 		public void Translate(float dx, float dy) { }
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
+		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { }
+		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) { }
+		public void DrawRect(Rect r, Paint paint) { }
 	}
 
+	[Flags]
+	public enum PaintFlags
+	{
+		AntiAlias = 1,
+		LinearText = 64,
+	}
+
+	/// <summary>
+	/// How to draw; as nothing is drawn, only colour and text size are kept. Text is measured as
+	/// if every character were 0.55 of the text size wide; no font is loaded.
+	/// </summary>
 	public class Paint : Java.Lang.Object
 	{
+		public Paint() { TextSize = 12; }
+		public Paint(PaintFlags flags) : this() { Flags = flags; }
+
+		public PaintFlags Flags { get; set; }
+		public Color Color { get; set; } = Color.Black;
+		public float TextSize { get; set; }
+		public void SetStyle(Style style) { }
+		public Shader SetShader(Shader shader) { return shader; }
+		public PathEffect SetPathEffect(PathEffect effect) { return effect; }
+
+		public float MeasureText(string text) { return text == null ? 0 : text.Length * TextSize * 0.55f; }
+
+		public sealed class Style : Java.Lang.Object
+		{
+			Style() { }
+			public static readonly Style Fill = new Style();
+		}
+	}
+
+	public class PathEffect : Java.Lang.Object
+	{
+	}
+
+	public class DashPathEffect : PathEffect
+	{
+		public DashPathEffect(float[] intervals, float phase)
+		{
+			if (intervals.Length < 2)
+				throw new Java.Lang.IllegalArgumentException("intervals array must contain at least 2 entries");
+		}
+	}
+
+	public class Shader : Java.Lang.Object
+	{
+		public sealed class TileMode : Java.Lang.Object
+		{
+			TileMode() { }
+			public static readonly TileMode Clamp = new TileMode();
+		}
+	}
+
+	public class LinearGradient : Shader
+	{
+		public LinearGradient(float x0, float y0, float x1, float y1, Color color0, Color color1, TileMode tile) { }
 	}
 
 	public sealed class Rect : Java.Lang.Object
@@ -195,6 +253,7 @@ namespace Android.Graphics
 	public sealed class Typeface : Java.Lang.Object
 	{
 		Typeface() { }
+		public static readonly Typeface Default = new Typeface();
 		public static readonly Typeface SansSerif = new Typeface();
 	}
 }
@@ -206,11 +265,33 @@ namespace Android.Graphics.Drawables
 	{
 		public Rect Bounds { get; private set; } = new Rect();
 		public void SetBounds(int left, int top, int right, int bottom) { Bounds = new Rect(left, top, right, bottom); }
+		public virtual void SetAlpha(int alpha) { Alpha = alpha; }
+		public virtual void SetTint(int tintColor) { Tint = tintColor; }
+
+		// host side (not Android API)
+		public int Alpha { get; private set; } = 255;
+		public int? Tint { get; private set; }
 	}
 
 	public class ColorDrawable : Drawable
 	{
 		public ColorDrawable(Color color) { Color = color; }
 		public Color Color { get; private set; }
+	}
+
+	/// <summary>An icon for the launcher (shortcuts), made from a bitmap.</summary>
+	public sealed class Icon : Java.Lang.Object
+	{
+		Icon(Bitmap bitmap) { Bitmap = bitmap; }
+
+		public static Icon CreateWithBitmap(Bitmap bits)
+		{
+			if (bits == null)
+				throw new Java.Lang.IllegalArgumentException("Bitmap must not be null.");
+			return new Icon(bits);
+		}
+
+		// host side (not Android API)
+		public Bitmap Bitmap { get; private set; }
 	}
 }

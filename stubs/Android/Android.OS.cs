@@ -164,6 +164,7 @@ namespace Android.OS
 			return values.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
 		}
 
+		public bool ContainsKey(string key) { return values.ContainsKey(key); }
 		public void PutString(string key, string value) { values[key] = value; }
 		public string GetString(string key) { return Get<string>(key, null); }
 		public void PutStringArray(string key, string[] value) { values[key] = value; }
@@ -188,6 +189,8 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
+		NMr1 = 25,
+		O = 26,
 		P = 28,
 	}
 
@@ -198,5 +201,46 @@ namespace Android.OS
 			/// <summary>The stand-in behaves as Android 9.</summary>
 			public static BuildVersionCodes SdkInt { get { return BuildVersionCodes.P; } }
 		}
+	}
+
+	public interface IParcelable : Android.Runtime.IJavaObject
+	{
+	}
+
+	/// <summary>Set by whoever may cancel the operation; the stand-in's own callers never do.</summary>
+	public sealed class CancellationSignal : Java.Lang.Object
+	{
+		public bool IsCanceled { get; private set; }
+		public void Cancel() { IsCanceled = true; }
+	}
+
+	[Flags]
+	public enum ParcelFileMode
+	{
+		ReadOnly = 0x10000000,
+		WriteOnly = 0x20000000,
+		Create = 0x8000000,
+		Truncate = 0x4000000,
+	}
+
+	/// <summary>An open file: the stream stays readable after the path is deleted, as a descriptor does.</summary>
+	public sealed class ParcelFileDescriptor : Java.Lang.Object
+	{
+		ParcelFileDescriptor(System.IO.FileStream stream) { FileDescriptor = new Java.IO.FileDescriptor(stream); }
+
+		public Java.IO.FileDescriptor FileDescriptor { get; private set; }
+
+		public static ParcelFileDescriptor Open(Java.IO.File file, ParcelFileMode mode)
+		{
+			var share = System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete;
+			System.IO.FileStream stream;
+			if ((mode & ParcelFileMode.WriteOnly) == 0)
+				stream = new System.IO.FileStream(file.AbsolutePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, share);
+			else
+				stream = new System.IO.FileStream(file.AbsolutePath, (mode & ParcelFileMode.Truncate) != 0 ? System.IO.FileMode.Create : (mode & ParcelFileMode.Create) != 0 ? System.IO.FileMode.OpenOrCreate : System.IO.FileMode.Open, System.IO.FileAccess.Write, share);
+			return new ParcelFileDescriptor(stream);
+		}
+
+		public void Close() { FileDescriptor.Stream.Dispose(); }
 	}
 }

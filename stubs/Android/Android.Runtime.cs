@@ -1,4 +1,4 @@
-// Stand-in for Android.Runtime of Xamarin.Android: handle ownership, the Java object interface, JavaCast and the binding attributes.
+// Stand-in for Android.Runtime of Xamarin.Android: handle ownership, the Java object interface, JavaCast, the binding attributes and the resource id manager.
 using System;
 
 namespace Android.Runtime
@@ -30,5 +30,17 @@ namespace Android.Runtime
 	{
 		public RegisterAttribute(string name) { Name = name; }
 		public string Name { get; private set; }
+	}
+
+	/// <summary>Marks a parameter whose values come from a Java int constant; nothing reads it here.</summary>
+	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+	public sealed class GeneratedEnumAttribute : Attribute
+	{
+	}
+
+	/// <summary>The app's Resource class is final here (ids written into it), so there is nothing to update.</summary>
+	public static class ResourceIdManager
+	{
+		public static void UpdateIdValues() { }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Android support libraries (Android.Support.V4/V7): AppCompatActivity, ContextCompat, SwipeRefreshLayout, RecyclerView with its adapter and layout manager, SearchView and AppCompatSpinner.
+// Stand-in for the Android support libraries (Android.Support.V4/V7), the parts the toolkit calls: ContextCompat, SwipeRefreshLayout, RecyclerView with its adapter and layout manager, SearchView and AppCompatSpinner.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -9,24 +9,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 
-namespace Android.Support.V4.App
-{
-	public class FragmentActivity : Activity
-	{
-		public FragmentActivity() { }
-		protected FragmentActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-	}
-}
-
-namespace Android.Support.V7.App
-{
-	public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
-	{
-		public AppCompatActivity() { }
-		protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-	}
-}
-
 namespace Android.Support.V4.Content
 {
 	public static class ContextCompat
@@ -36,6 +18,8 @@ namespace Android.Support.V4.Content
 
 		/// <summary>Drawables are blank placeholders.</summary>
 		public static Drawable GetDrawable(Context context, int id) { return new Drawable(); }
+
+		public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) { return context.CheckSelfPermission(permission); }
 	}
 }
 

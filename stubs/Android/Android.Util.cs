@@ -21,6 +21,7 @@ namespace Android.Util
 		public int HeightPixels { get; private set; } = 1920;
 		public float Density { get; private set; } = 3f;
 		public float ScaledDensity { get; private set; } = 3f;
+		public float Xdpi { get; private set; } = 480f;
 
 		internal void SetTo(DisplayMetrics other)
 		{
@@ -28,6 +29,7 @@ namespace Android.Util
 			HeightPixels = other.HeightPixels;
 			Density = other.Density;
 			ScaledDensity = other.ScaledDensity;
+			Xdpi = other.Xdpi;
 		}
 	}
 
@@ -55,5 +57,25 @@ namespace Android.Util
 		}
 
 		internal static int DipData(int dip) { return (dip << 8) | (int)ComplexUnitType.Dip; }
+	}
+
+	/// <summary>The system log: lines go to standard error with their level and tag.</summary>
+	public static class Log
+	{
+		public static int Debug(string tag, string msg) { return Write("D", tag, msg); }
+		public static int Warn(string tag, string msg) { return Write("W", tag, msg); }
+
+		static int Write(string level, string tag, string msg)
+		{
+			string line = level + "/" + tag + ": " + msg;
+			Console.Error.WriteLine(line);
+			return line.Length;
+		}
+	}
+
+	public class AndroidException : Java.Lang.Exception
+	{
+		public AndroidException() { }
+		public AndroidException(string message) : base(message) { }
 	}
 }

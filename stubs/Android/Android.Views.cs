@@ -29,6 +29,8 @@ namespace Android.Views
 		Top = 48,
 		Bottom = 80,
 		Fill = 119,
+		Start = 8388611,
+		End = 8388613,
 	}
 
 	public enum DescendantFocusability
@@ -80,6 +82,31 @@ namespace Android.Views
 		Mask = 255,
 	}
 
+	[Flags]
+	public enum ScrollAxis
+	{
+		Vertical = 2,
+	}
+
+	[Flags]
+	public enum ShowAsAction
+	{
+		Never = 0,
+		IfRoom = 1,
+		Always = 2,
+	}
+
+	public enum WindowFeatures
+	{
+		IndeterminateProgress = 5,
+	}
+
+	[Flags]
+	public enum WindowManagerFlags
+	{
+		Secure = 0x2000,
+	}
+
 	public enum Keycode
 	{
 		Back = 4,
@@ -100,6 +127,14 @@ namespace Android.Views
 		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
 		{
 			return new MotionEvent(action, x, y);
+		}
+
+		public static MotionEvent Obtain(MotionEvent other) { return new MotionEvent(other.Action, other.x, other.y); }
+
+		public void OffsetLocation(float deltaX, float deltaY)
+		{
+			x += deltaX;
+			y += deltaY;
 		}
 
 		public MotionEventActions Action { get; private set; }
@@ -153,6 +188,22 @@ namespace Android.Views
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public IViewParent Parent { get; internal set; }
 		public Drawable Background { get; set; }
+		public float TranslationY { get; set; }
+		public int MinimumHeight { get; private set; }
+		public Android.Views.Animations.Animation Animation { get; private set; }
+		public ViewTreeObserver ViewTreeObserver { get { return RootView.viewTreeObserver ?? (RootView.viewTreeObserver = new ViewTreeObserver()); } }
+		ViewTreeObserver viewTreeObserver;
+
+		public View RootView
+		{
+			get
+			{
+				View root = this;
+				while (root.Parent is View)
+					root = (View)root.Parent;
+				return root;
+			}
+		}
 		public bool VerticalScrollBarEnabled { get; set; }
 		public OverScrollMode OverScrollMode { get; set; }
 		public int PaddingLeft { get; private set; }
@@ -357,13 +408,24 @@ namespace Android.Views
 		public void Layout(int l, int t, int r, int b)
 		{
 			bool changed = l != left || t != top || r != right || b != bottom;
+			int oldWidth = Width, oldHeight = Height;
 			left = l;
 			top = t;
 			right = r;
 			bottom = b;
+			if (Width != oldWidth || Height != oldHeight)
+				OnSizeChanged(Width, Height, oldWidth, oldHeight);
 			IsInLayout = true;
 			try { OnLayout(changed, l, t, r, b); }
 			finally { IsInLayout = false; }
+		}
+
+		public event EventHandler<SizeChangedEventArgs> SizeChanged;
+
+		protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh)
+		{
+			if (SizeChanged != null)
+				SizeChanged(this, new SizeChangedEventArgs(w, h, oldw, oldh));
 		}
 
 		public bool IsInLayout { get; private set; }
@@ -371,6 +433,61 @@ namespace Android.Views
 		protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
 
 		public void RequestLayout() { }
+
+		public void SetMinimumHeight(int minHeight) { MinimumHeight = minHeight; }
+
+		/// <summary>The view's top edge in its parent, moved by its translation.</summary>
+		public float GetY() { return top + TranslationY; }
+
+		/// <summary>Where the view sits on the screen: its and its parents' positions added up.</summary>
+		public void GetLocationOnScreen(int[] location)
+		{
+			float x = 0, y = 0;
+			for (View view = this; view != null; view = view.Parent as View)
+			{
+				x += view.left;
+				y += view.GetY();
+			}
+			location[0] = (int)x;
+			location[1] = (int)y;
+		}
+
+		/// <summary>The window shows the whole screen: no keyboard or bar takes a part of it.</summary>
+		public void GetWindowVisibleDisplayFrame(Rect outRect)
+		{
+			var metrics = Android.Content.Res.Resources.System.DisplayMetrics;
+			outRect.Left = 0;
+			outRect.Top = 0;
+			outRect.Right = metrics.WidthPixels;
+			outRect.Bottom = metrics.HeightPixels;
+		}
+
+		/// <summary>Puts the view last among its siblings, i.e. in front.</summary>
+		public void BringToFront()
+		{
+			var parent = Parent as ViewGroup;
+			if (parent != null)
+				parent.MoveToFront(this);
+		}
+
+		public void SetBackgroundResource(int resid) { Background = resid == 0 ? null : new Drawable(); }
+
+		public void StartAnimation(Android.Views.Animations.Animation animation)
+		{
+			Animation = animation;
+			animation.Run();
+		}
+
+		// nested scrolling: no parent here takes part, so nothing is consumed
+
+		public virtual bool NestedScrollingEnabled { get; set; }
+		public virtual bool HasNestedScrollingParent { get { return false; } }
+		public virtual bool StartNestedScroll(ScrollAxis axes) { return false; }
+		public virtual void StopNestedScroll() { }
+		public virtual bool DispatchNestedScroll(int dxConsumed, int dyConsumed, int dxUnconsumed, int dyUnconsumed, int[] offsetInWindow) { return false; }
+		public virtual bool DispatchNestedPreScroll(int dx, int dy, int[] consumed, int[] offsetInWindow) { return false; }
+		public virtual bool DispatchNestedFling(float velocityX, float velocityY, bool consumed) { return false; }
+		public virtual bool DispatchNestedPreFling(float velocityX, float velocityY) { return false; }
 
 		public virtual void Draw(Canvas canvas) { }
 
@@ -425,6 +542,15 @@ namespace Android.Views
 		public interface IOnFocusChangeListener : IJavaObject
 		{
 			void OnFocusChange(View v, bool hasFocus);
+		}
+
+		public class SizeChangedEventArgs : EventArgs
+		{
+			public SizeChangedEventArgs(int w, int h, int oldw, int oldh) { W = w; H = h; OldW = oldw; OldH = oldh; }
+			public int W { get; private set; }
+			public int H { get; private set; }
+			public int OldW { get; private set; }
+			public int OldH { get; private set; }
 		}
 
 		public class FocusChangeEventArgs : EventArgs
@@ -530,6 +656,12 @@ namespace Android.Views
 		{
 			while (children.Count > 0)
 				RemoveViewAt(children.Count - 1);
+		}
+
+		internal void MoveToFront(View child)
+		{
+			if (children.Remove(child))
+				children.Add(child);
 		}
 
 		/// <summary>Makes the children these views, in this order; views kept stay attached (and focused).</summary>
@@ -685,6 +817,28 @@ namespace Android.Views
 		}
 	}
 
+	/// <summary>Tells listeners when the window's views have been laid out (after the window is shown).</summary>
+	public sealed class ViewTreeObserver : Java.Lang.Object
+	{
+		readonly List<IOnGlobalLayoutListener> globalLayoutListeners = new List<IOnGlobalLayoutListener>();
+
+		internal ViewTreeObserver() { }
+
+		public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) { globalLayoutListeners.Add(listener); }
+		public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener victim) { globalLayoutListeners.Remove(victim); }
+
+		internal void DispatchOnGlobalLayout()
+		{
+			foreach (var listener in globalLayoutListeners.ToArray())
+				listener.OnGlobalLayout();
+		}
+
+		public interface IOnGlobalLayoutListener : IJavaObject
+		{
+			void OnGlobalLayout();
+		}
+	}
+
 	/// <summary>An activity's window: the decor view with the content frame inside.</summary>
 	public class Window : Java.Lang.Object
 	{
@@ -702,6 +856,19 @@ namespace Android.Views
 		public SoftInput SoftInputMode { get; private set; }
 
 		public void SetSoftInputMode(SoftInput mode) { SoftInputMode = mode; }
+
+		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { Flags = (Flags & ~mask) | (flags & mask); }
+
+		public void SetLayout(int width, int height)
+		{
+			var lp = DecorView.LayoutParameters ?? new ViewGroup.LayoutParams(width, height);
+			lp.Width = width;
+			lp.Height = height;
+			DecorView.LayoutParameters = lp;
+		}
+
+		// host side (not Android API)
+		public WindowManagerFlags Flags { get; private set; }
 
 		internal void SetContentView(View view)
 		{

@@ -35,6 +35,9 @@ namespace Android.Webkit
 
 		/// <summary>The platform's table knows nothing the project's own table lacks: null.</summary>
 		public string GetMimeTypeFromExtension(string extension) { return null; }
+
+		/// <summary>Likewise null: the callers fall back to their own choice.</summary>
+		public string GetExtensionFromMimeType(string mimeType) { return null; }
 	}
 
 	public sealed class WebSettings : Java.Lang.Object
@@ -55,6 +58,7 @@ namespace Android.Webkit
 		public bool SaveFormData { get; set; }
 		public bool SavePassword { get; set; }
 		public bool UseWideViewPort { get; set; }
+		public ZoomDensity DefaultZoom { get; set; } = ZoomDensity.Medium;
 		public void SetPluginState(PluginState state) { }
 		public void SetSupportZoom(bool support) { }
 
@@ -62,6 +66,13 @@ namespace Android.Webkit
 		{
 			On = 0,
 			Off = 2,
+		}
+
+		public enum ZoomDensity
+		{
+			Far = 0,
+			Medium = 1,
+			Close = 2,
 		}
 	}
 
@@ -85,6 +96,8 @@ namespace Android.Webkit
 		public int ContentHeight { get { return 0; } }
 		public float Scale { get; private set; } = 1f;
 		public string Url { get; private set; }
+		/// <summary>The loaded page's title: the text of its &lt;title&gt; element when loaded as data, else the URL.</summary>
+		public string Title { get; private set; }
 
 		// host side (not Android API): the HTML last loaded as data
 		public string LoadedData { get; private set; }
@@ -119,6 +132,8 @@ namespace Android.Webkit
 		void Load(string url)
 		{
 			Url = url;
+			var match = LoadedData == null ? null : System.Text.RegularExpressions.Regex.Match(LoadedData, "<title[^>]*>(.*?)</title>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+			Title = match != null && match.Success ? System.Net.WebUtility.HtmlDecode(match.Groups[1].Value.Trim()) : url;
 			Post(() =>
 			{
 				if (client != null)

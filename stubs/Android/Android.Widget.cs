@@ -54,6 +54,12 @@ namespace Android.Widget
 		public ScrollView(Context context) : base(context) { }
 	}
 
+	public class HorizontalScrollView : FrameLayout
+	{
+		public HorizontalScrollView(Context context) : base(context) { }
+		public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+	}
+
 	public class LinearLayout : ViewGroup
 	{
 		public LinearLayout(Context context) : base(context) { }
@@ -61,6 +67,7 @@ namespace Android.Widget
 		protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Orientation Orientation { get; set; }
+		public float WeightSum { get; set; } = -1;
 		public GravityFlags Gravity { get; private set; }
 		public void SetGravity(GravityFlags gravity) { Gravity = gravity; }
 
@@ -134,6 +141,25 @@ namespace Android.Widget
 		}
 
 		public string Hint { get; set; }
+
+		public void SetText(string text, BufferType type) { Text = text; }
+
+		/// <summary>The text laid out in the view's width (less padding); null until the view has been measured or laid out.</summary>
+		public Android.Text.Layout Layout
+		{
+			get
+			{
+				int width = (Width > 0 ? Width : MeasuredWidth) - PaddingLeft - PaddingRight;
+				if (Width <= 0 && MeasuredWidth <= 0)
+					return null;
+				return new Android.Text.StaticLayout(text, new Android.Text.TextPaint { TextSize = TextSize }, Math.Max(0, width), Android.Text.Layout.Alignment.AlignNormal, 1f, 0f, true);
+			}
+		}
+
+		public enum BufferType
+		{
+			Normal = 0,
+		}
 		public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Left;
 		public TextUtils.TruncateAt Ellipsize { get; set; }
 		public Android.Text.Util.MatchOptions AutoLinkMask { get; set; }
@@ -210,6 +236,39 @@ namespace Android.Widget
 		public void SetSelection(int start, int stop) { Select(start, stop); }
 	}
 
+	/// <summary>
+	/// A text field that asks its adapter's filter for suggestions while the user types (once the
+	/// text has Threshold characters); the adapter then holds the suggestions.
+	/// </summary>
+	public class AutoCompleteTextView : EditText
+	{
+		public AutoCompleteTextView(Context context) : base(context) { }
+		public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+		public IListAdapter Adapter { get; set; }
+		public int Threshold { get; set; } = 2;
+
+		protected override void OnTextChanged(Java.Lang.ICharSequence text, int start, int lengthBefore, int lengthAfter)
+		{
+			base.OnTextChanged(text, start, lengthBefore, lengthAfter);
+			var filterable = Adapter as IFilterable;
+			string constraint = Constraint(text.ToString());
+			if (IsFocused && filterable != null && constraint.Length >= Math.Max(1, Threshold))
+				filterable.Filter.InvokeFilter(constraint);
+		}
+
+		internal virtual string Constraint(string text) { return text; }
+	}
+
+	/// <summary>Filters on the text after the last comma (the comma tokenizer's token), so each entry gets suggestions.</summary>
+	public class MultiAutoCompleteTextView : AutoCompleteTextView
+	{
+		public MultiAutoCompleteTextView(Context context) : base(context) { }
+		public MultiAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+		internal override string Constraint(string text) { return text.Substring(text.LastIndexOf(',') + 1).TrimStart(); }
+	}
+
 	public class Button : TextView
 	{
 		public Button(Context context) : base(context) { Focusable = true; Clickable = true; }
@@ -274,7 +333,10 @@ namespace Android.Widget
 		// host side (not Android API): the picture shown
 		public Bitmap Bitmap { get; private set; }
 
-		public void SetImageBitmap(Bitmap bm) { Bitmap = bm; }
+		public int ImageResource { get; private set; }
+
+		public void SetImageBitmap(Bitmap bm) { Bitmap = bm; ImageResource = 0; }
+		public void SetImageResource(int resId) { Bitmap = null; ImageResource = resId; }
 		public void SetScaleType(ScaleType scaleType) { }
 
 		public sealed class ScaleType : Java.Lang.Object
@@ -285,6 +347,12 @@ namespace Android.Widget
 			public static readonly ScaleType FitEnd = new ScaleType();
 			public static readonly ScaleType FitStart = new ScaleType();
 		}
+	}
+
+	public class ImageButton : ImageView
+	{
+		public ImageButton(Context context) : base(context) { Focusable = true; Clickable = true; }
+		public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; Clickable = true; }
 	}
 
 	public class ProgressBar : View
@@ -319,16 +387,71 @@ namespace Android.Widget
 		public abstract long GetItemId(int position);
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
 		public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) { return GetView(position, convertView, parent); }
+		public virtual int GetItemViewType(int position) { return 0; }
+		public virtual int ViewTypeCount { get { return 1; } }
+		public virtual bool AreAllItemsEnabled() { return true; }
+		public virtual bool IsEnabled(int position) { return true; }
 
 		public void NotifyDataSetChanged() { if (Changed != null) Changed(); }
+		public void NotifyDataSetInvalidated() { if (Changed != null) Changed(); }
 	}
 
-	/// <summary>Shows each object's ToString in the text view of the given layout.</summary>
-	public class ArrayAdapter<T> : BaseAdapter
+	public interface IFilterable : IJavaObject
+	{
+		Filter Filter { get; }
+	}
+
+	/// <summary>
+	/// Filters on a worker thread and publishes the results on the main thread, one request at a
+	/// time; a request still waiting when a newer one comes is dropped, as Android's filter does.
+	/// </summary>
+	public abstract class Filter : Java.Lang.Object
+	{
+		readonly object gate = new object();
+		int latest;
+
+		protected abstract FilterResults PerformFiltering(Java.Lang.ICharSequence constraint);
+		protected abstract void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results);
+
+		public void InvokeFilter(string constraint) { InvokeFilter(constraint == null ? null : new Java.Lang.String(constraint)); }
+
+		public void InvokeFilter(Java.Lang.ICharSequence constraint)
+		{
+			int request = System.Threading.Interlocked.Increment(ref latest);
+			System.Threading.Tasks.Task.Run(() =>
+			{
+				lock (gate)
+				{
+					if (request != System.Threading.Volatile.Read(ref latest))
+						return;
+					FilterResults results;
+					try { results = PerformFiltering(constraint); }
+					catch (Exception e)
+					{
+						Log.Warn("Filter", "An exception occured during performFiltering()! " + e);
+						results = new FilterResults();
+					}
+					new Handler(Looper.MainLooper).Post(() => PublishResults(constraint, results));
+				}
+			});
+		}
+
+		public class FilterResults : Java.Lang.Object
+		{
+			public int Count { get; set; }
+			public Java.Lang.Object Values { get; set; }
+		}
+	}
+
+	/// <summary>Shows each object's ToString in the text view of the given layout; its filter keeps the objects whose text starts with the constraint.</summary>
+	public class ArrayAdapter<T> : BaseAdapter, IFilterable
 	{
 		readonly Context context;
 		readonly int resource, textViewResourceId;
-		readonly IList<T> objects;
+		IList<T> objects;
+		ArrayFilter filter;
+
+		public ArrayAdapter(Context context, int resource, int textViewResourceId) : this(context, resource, textViewResourceId, new List<T>()) { }
 
 		public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects)
 		{
@@ -336,6 +459,38 @@ namespace Android.Widget
 			this.resource = resource;
 			this.textViewResourceId = textViewResourceId;
 			this.objects = objects;
+		}
+
+		public virtual Filter Filter { get { return filter ?? (filter = new ArrayFilter(this)); } }
+
+		public void Add(T @object) { objects.Add(@object); NotifyDataSetChanged(); }
+		public void Clear() { objects.Clear(); NotifyDataSetChanged(); }
+
+		/// <summary>Filters the objects the adapter had when the filter was first asked for.</summary>
+		sealed class ArrayFilter : Filter
+		{
+			readonly ArrayAdapter<T> adapter;
+			readonly List<T> all;
+
+			public ArrayFilter(ArrayAdapter<T> adapter) { this.adapter = adapter; all = new List<T>(adapter.objects); }
+
+			protected override FilterResults PerformFiltering(Java.Lang.ICharSequence constraint)
+			{
+				string prefix = constraint == null ? "" : constraint.ToString().ToLowerInvariant();
+				var found = all.FindAll(o => o != null && o.ToString().ToLowerInvariant().StartsWith(prefix));
+				return new FilterResults { Count = found.Count, Values = new Found { Items = found } };
+			}
+
+			protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
+			{
+				adapter.objects = ((Found)results.Values).Items;
+				adapter.NotifyDataSetChanged();
+			}
+
+			sealed class Found : Java.Lang.Object
+			{
+				public List<T> Items;
+			}
 		}
 
 		public Context Context { get { return context; } }
@@ -355,11 +510,36 @@ namespace Android.Widget
 		}
 	}
 
+	public enum ChoiceMode
+	{
+		None = 0,
+		Single = 1,
+	}
+
 	public abstract class AdapterView : ViewGroup
 	{
 		protected AdapterView(Context context) : base(context) { }
 
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+		public event EventHandler<ItemClickEventArgs> ItemClick;
+
+		/// <summary>A tap on the item's view: runs ItemClick; false when nobody listens.</summary>
+		public virtual bool PerformItemClick(View view, int position, long id)
+		{
+			if (ItemClick == null)
+				return false;
+			ItemClick(this, new ItemClickEventArgs(this, view, position, id));
+			return true;
+		}
+
+		public class ItemClickEventArgs : EventArgs
+		{
+			public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
+			public AdapterView Parent { get; private set; }
+			public View View { get; private set; }
+			public int Position { get; private set; }
+			public long Id { get; private set; }
+		}
 
 		internal void OnItemSelected(View view, int position, long id)
 		{
@@ -377,9 +557,100 @@ namespace Android.Widget
 		}
 	}
 
-	public class ListView : AdapterView
+	public abstract class AbsListView : AdapterView
 	{
+		int checkedPosition = -1;
+
+		protected AbsListView(Context context) : base(context) { }
+
+		public ChoiceMode ChoiceMode { get; set; }
+		public Drawable Selector { get; private set; }
+		public int CheckedItemPosition { get { return ChoiceMode == ChoiceMode.Single ? checkedPosition : -1; } }
+
+		public void SetSelector(int resID) { Selector = new Drawable(); }
+		public void SetSelector(Drawable sel) { Selector = sel; }
+
+		/// <summary>In single choice mode the item becomes the checked one (or none when unchecked).</summary>
+		public void SetItemChecked(int position, bool value)
+		{
+			if (ChoiceMode == ChoiceMode.None)
+				return;
+			if (value)
+				checkedPosition = position;
+			else if (checkedPosition == position)
+				checkedPosition = -1;
+		}
+
+		/// <summary>A click checks the item (in a choice mode) before ItemClick runs.</summary>
+		public override bool PerformItemClick(View view, int position, long id)
+		{
+			if (ChoiceMode == ChoiceMode.Single)
+				checkedPosition = position;
+			return base.PerformItemClick(view, position, id);
+		}
+
+		protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() { return new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent); }
+		protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) { return p is LayoutParams; }
+		protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) { return new LayoutParams(p.Width, p.Height); }
+
+		public new class LayoutParams : ViewGroup.LayoutParams
+		{
+			public LayoutParams(int width, int height) : base(width, height) { }
+		}
+	}
+
+	/// <summary>
+	/// Shows every item of its adapter: a layout pass, posted when the adapter is set or
+	/// notified, makes the item views (from the adapter, reusing the old view of a position with
+	/// the same view type) its children.
+	/// </summary>
+	public class ListView : AbsListView
+	{
+		IListAdapter adapter;
+		List<int> shownTypes = new List<int>();
+		bool layoutPosted;
+
 		public ListView(Context context) : base(context) { }
+
+		public Drawable Divider { get; set; }
+		public int DividerHeight { get; set; }
+
+		public IListAdapter Adapter
+		{
+			get { return adapter; }
+			set
+			{
+				if (adapter is BaseAdapter)
+					((BaseAdapter)adapter).Changed -= RequestItemLayout;
+				adapter = value;
+				if (adapter is BaseAdapter)
+					((BaseAdapter)adapter).Changed += RequestItemLayout;
+				RequestItemLayout();
+			}
+		}
+
+		void RequestItemLayout()
+		{
+			if (layoutPosted)
+				return;
+			layoutPosted = true;
+			Post(() =>
+			{
+				layoutPosted = false;
+				var views = new List<View>();
+				var types = new List<int>();
+				int count = adapter == null ? 0 : adapter.Count;
+				for (int i = 0; i < count; i++)
+				{
+					int type = adapter is BaseAdapter ? ((BaseAdapter)adapter).GetItemViewType(i) : 0;
+					View convert = i < shownTypes.Count && shownTypes[i] == type ? GetChildAt(i) : null;
+					views.Add(adapter.GetView(i, convert, this));
+					types.Add(type);
+				}
+				shownTypes = types;
+				SetChildren(views);
+			});
+		}
 	}
 
 	/// <summary>

@@ -207,8 +207,25 @@ namespace Android.App
 
 		static void Post(Action action) { Looper.MainLooper.Enqueue(action, 0); }
 
-		/// <summary>An activity of the app is created on the main thread; another app's intent is recorded, or refused when nothing handles it.</summary>
-		internal static void StartActivity(Intent intent)
+		/// <summary>Creates the app's service of the given type and runs its OnCreate on the main thread.</summary>
+		public static Service CreateService(Type serviceType)
+		{
+			return RunOnMainThread(() =>
+			{
+				var service = (Service)Activator.CreateInstance(serviceType, true);
+				service.AttachBaseContext(Application);
+				service.OnCreate();
+				return service;
+			});
+		}
+
+		internal static void StartActivity(Intent intent) { StartActivity(intent, null, -1); }
+
+		/// <summary>
+		/// An activity of the app is created on the main thread (its result going to the caller);
+		/// another app's intent is recorded, or refused when nothing handles it.
+		/// </summary>
+		internal static void StartActivity(Intent intent, Activity caller, int requestCode)
 		{
 			Type type = intent.ActivityType;
 			if (type == null)
@@ -219,15 +236,63 @@ namespace Android.App
 					sentIntents.Add(intent);
 				return;
 			}
-			Post(() => LaunchActivity(type, intent));
+			Post(() => LaunchActivity(type, intent, caller, requestCode));
 		}
 
 		static Android.Content.PM.PackageManager PackageManager() { return Android.Content.PM.PackageManager.Instance; }
 
-		static void LaunchActivity(Type type, Intent intent)
+		/// <summary>
+		/// Honours the launch flags and modes the app uses: ClearTop finishes the activities above
+		/// a running one of the type, ReorderToFront brings it to the front, and single-top (flag
+		/// or launch mode) hands the intent to the one in front; else a new activity is created.
+		/// An activity without history is finished when another starts over it.
+		/// </summary>
+		static void LaunchActivity(Type type, Intent intent, Activity caller, int requestCode)
 		{
+			var flags = intent.Flags;
+			var manifest = (ActivityAttribute)Attribute.GetCustomAttribute(type, typeof(ActivityAttribute));
+			bool singleTop = (flags & ActivityFlags.SingleTop) != 0 || (manifest != null && manifest.LaunchMode == Android.Content.PM.LaunchMode.SingleTop);
+			Activity existing;
+			lock (sync)
+				existing = activities.FindLast(a => a.GetType() == type && !a.IsFinishing);
+			if (existing != null && (flags & ActivityFlags.ClearTop) != 0)
+			{
+				List<Activity> above;
+				lock (sync)
+					above = activities.GetRange(activities.IndexOf(existing) + 1, activities.Count - activities.IndexOf(existing) - 1);
+				for (int i = above.Count - 1; i >= 0; i--)
+					RemoveActivity(above[i], false);
+				if (singleTop)
+				{
+					existing.PerformNewIntent(intent);
+					return;
+				}
+				RemoveActivity(existing, false);
+			}
+			else if (existing != null && (flags & ActivityFlags.ReorderToFront) != 0 && existing != TopActivity)
+			{
+				Activity top = TopActivity;
+				top.PerformPause();
+				lock (sync)
+				{
+					activities.Remove(existing);
+					activities.Add(existing);
+				}
+				existing.PerformNewIntent(intent);
+				if (!top.IsTranslucent)
+					top.PerformStop();
+				return;
+			}
+			else if (existing != null && existing == TopActivity && singleTop)
+			{
+				existing.PerformNewIntent(intent);
+				return;
+			}
+
 			var activity = (Activity)Activator.CreateInstance(type, true);
 			activity.Intent = intent;
+			activity.resultTo = caller;
+			activity.requestCode = requestCode;
 			activity.AttachBaseContext(Application);
 			Activity previous = TopActivity;
 			if (previous != null)
@@ -238,17 +303,23 @@ namespace Android.App
 			if (activity.IsFinishing)
 				return;
 			activity.PerformStart(false);
+			activity.PerformPostCreate(null);
 			activity.PerformResume();
 			Post(() =>
 			{
 				if (!activity.destroyed)
 				{
 					activity.Window.DecorView.DispatchAttachedToWindow();
+					activity.OnAttachedToWindow();
 					if (activity.Window.DecorView.FindFocus() == null)
 						activity.Window.DecorView.RequestFocus();
+					activity.BuildOptionsMenu();
+					activity.Window.DecorView.ViewTreeObserver.DispatchOnGlobalLayout();
 				}
 				if (previous != null && !activity.IsTranslucent && !previous.resumed)
 					previous.PerformStop();
+				if (previous != null && previous.Manifest != null && previous.Manifest.NoHistory)
+					FinishActivity(previous);
 			});
 		}
 
@@ -257,26 +328,35 @@ namespace Android.App
 			if (activity.IsFinishing)
 				return;
 			activity.IsFinishing = true;
-			Post(() =>
+			Post(() => RemoveActivity(activity, true));
+		}
+
+		/// <summary>Takes the activity off the stack; the one now in front gets the result and is resumed.</summary>
+		static void RemoveActivity(Activity activity, bool resumeNext)
+		{
+			activity.IsFinishing = true;
+			bool wasTop = TopActivity == activity;
+			activity.PerformPause();
+			lock (sync)
 			{
-				bool wasTop = TopActivity == activity;
-				activity.PerformPause();
-				lock (sync)
-				{
-					activities.Remove(activity);
-					openWindows.RemoveAll(w => w is Dialog && ((Dialog)w).Context == activity);
-				}
-				Activity next = TopActivity;
-				if (wasTop && next != null && !next.resumed)
-				{
-					if (!next.started)
-						next.PerformStart(true);
-					next.PerformResume();
-				}
-				activity.PerformStop();
-				activity.Window.DecorView.DispatchDetachedFromWindow();
-				activity.PerformDestroy();
-			});
+				if (!activities.Remove(activity))
+					return;
+				openWindows.RemoveAll(w => w is Dialog && ((Dialog)w).Context == activity);
+			}
+			if (activity.resultTo != null && !activity.resultTo.destroyed)
+				activity.resultTo.PerformActivityResult(activity.requestCode, activity.resultCode, activity.resultData);
+			Activity next = TopActivity;
+			if (resumeNext && wasTop && next != null && !next.resumed)
+			{
+				if (!next.started)
+					next.PerformStart(true);
+				next.PerformResume();
+			}
+			activity.PerformStop();
+			if (activity.Window.DecorView.IsAttachedToWindow)
+				activity.OnDetachedFromWindow();
+			activity.Window.DecorView.DispatchDetachedFromWindow();
+			activity.PerformDestroy();
 		}
 	}
 }

@@ -54,6 +54,9 @@ namespace Java.Lang
 	{
 		public Throwable() { }
 		public Throwable(string message) : base(message) { }
+
+		/// <summary>Writes the exception to standard error, as the Java runtime does.</summary>
+		public void PrintStackTrace() { Console.Error.WriteLine(this); }
 	}
 
 	public class Exception : Throwable
@@ -66,6 +69,11 @@ namespace Java.Lang
 	{
 		public RuntimeException() { }
 		public RuntimeException(string message) : base(message) { }
+	}
+
+	public class IllegalArgumentException : RuntimeException
+	{
+		public IllegalArgumentException(string message) : base(message) { }
 	}
 
 	public class IllegalStateException : RuntimeException

@@ -56,6 +56,11 @@ namespace ZENREREX.Core.UI
 			return GetColorWithBrightness (color, 200);
 		}
 
+		public Color GetDarkerColor ()
+		{
+			return GetDarkerColor (this);
+		}
+
 		public static Color GetColorWithBrightness (Color color, byte brightness)
 		{
 			// Each RGB channel is scaled by brightness/255 and the alpha is kept. Example: R 100

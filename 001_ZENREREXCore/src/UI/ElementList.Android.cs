@@ -1234,6 +1234,11 @@ namespace ZENREREX.Core.UI
 			AddElements(elements, null, animated);
 		}
 
+		public void AddElements(List<IElement> elements, IElement addAfterElement)
+		{
+			AddElements(elements, addAfterElement, true);
+		}
+
 		/// <summary>
 		/// Null or empty input is ignored. Each element is queued after the previous one, so adding
 		/// [A, B, C] after X gives X, A, B, C. A null addAfterElement appends to the end of the
@@ -1408,6 +1413,19 @@ namespace ZENREREX.Core.UI
 		public async Task ReloadElements(bool activateFirstElement)
 		{
 			await ReloadElements(activateFirstElement, true, false, false);
+		}
+
+		public async Task ReloadElements(bool activateFirstElement, bool showActivityIndicatorInsteadOfElements)
+		{
+			await ReloadElements(activateFirstElement, showActivityIndicatorInsteadOfElements, false, false);
+		}
+
+		/// <summary>
+		/// The selection is kept exactly when the scroll position is.
+		/// </summary>
+		public async Task ReloadElements(bool activateFirstElement, bool showActivityIndicatorInsteadOfElements, bool keepScrollPosition)
+		{
+			await ReloadElements(activateFirstElement, showActivityIndicatorInsteadOfElements, keepScrollPosition, keepScrollPosition);
 		}
 
 		/// <summary>

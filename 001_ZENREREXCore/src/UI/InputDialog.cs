@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
+using AlertDialog = Android.App.AlertDialog;
 
 namespace ZENREREX.Core.UI
 {

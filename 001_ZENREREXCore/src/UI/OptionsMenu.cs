@@ -54,6 +54,11 @@ namespace ZENREREX.Core.UI
 			{
 				Add(new Option(title, action));
 			}
+
+			public void Add(string title, Func<Task> action, bool enabled, bool isDeleteOption = false)
+			{
+				Add(new Option(title, action, enabled, isDeleteOption));
+			}
 		}
 
 		/// <summary>

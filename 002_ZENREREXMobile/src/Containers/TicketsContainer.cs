@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.OS;
 using Android.Support.V4.App;
-using Android.Support.V7.ActionModes;
 using Android.Views;
 using Microsoft.AppCenter.Analytics;
 using ZENREREX.Core;
