@@ -8,20 +8,16 @@ using Xunit;
 using ZENREREX.Core;
 using ZENREREX.Core.UI;
 
+// The Android stand-in, the client and the device share static state: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZENREREX.Tests
 {
 	public class TestActivity : Activity
 	{
 	}
 
-	/// <summary>The Android stand-in has one main thread and one activity stack: tests that use them run one at a time.</summary>
-	[CollectionDefinition("Android", DisableParallelization = true)]
-	public class AndroidCollection
-	{
-	}
-
-	[Collection("Android")]
-	public class CoreTests
+		public class CoreTests
 	{
 		static Activity StartActivity()
 		{

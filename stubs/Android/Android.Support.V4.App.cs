@@ -33,6 +33,7 @@ namespace Android.Support.V4.App
 		protected override void OnStart()
 		{
 			base.OnStart();
+			fragments.stateSaved = fragments.stopped = false;
 			if (fragments.State < Fragment.ActivityCreated)
 				fragments.DispatchState(Fragment.ActivityCreated);
 			fragments.ExecPendingActions();
@@ -42,6 +43,7 @@ namespace Android.Support.V4.App
 		protected override void OnResume()
 		{
 			base.OnResume();
+			fragments.stateSaved = false;
 			fragments.ExecPendingActions();
 		}
 
@@ -64,7 +66,20 @@ namespace Android.Support.V4.App
 		protected override void OnStop()
 		{
 			base.OnStop();
+			fragments.stopped = true;
 			fragments.DispatchState(Fragment.ActivityCreated);
+		}
+
+		protected override void OnNewIntent(Intent intent)
+		{
+			base.OnNewIntent(intent);
+			fragments.stateSaved = false;
+		}
+
+		protected override void OnSaveInstanceState(Bundle outState)
+		{
+			base.OnSaveInstanceState(outState);
+			fragments.stateSaved = true;
 		}
 
 		protected override void OnDestroy()
@@ -267,6 +282,7 @@ namespace Android.Support.V4.App
 		readonly List<Fragment> added = new List<Fragment>();
 		readonly List<FragmentTransaction> pending = new List<FragmentTransaction>();
 		bool execPosted, executing, needMenuInvalidate;
+		internal bool stateSaved, stopped;
 
 		internal FragmentManager(FragmentActivity host) { this.host = host; }
 
@@ -280,8 +296,13 @@ namespace Android.Support.V4.App
 
 		public bool ExecutePendingTransactions() { return ExecPendingActions(); }
 
+		/// <summary>As on a device, a commit is refused once the activity has stopped or saved its state, or is gone.</summary>
 		internal void Enqueue(FragmentTransaction transaction)
 		{
+			if (stateSaved || stopped)
+				throw new Java.Lang.IllegalStateException("Can not perform this action after onSaveInstanceState");
+			if (host.IsDestroyed)
+				throw new Java.Lang.IllegalStateException("Activity has been destroyed");
 			pending.Add(transaction);
 			if (execPosted)
 				return;

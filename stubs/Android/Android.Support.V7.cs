@@ -18,8 +18,6 @@ namespace Android.Support.V7.App
 	/// </summary>
 	public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
 	{
-		internal const int HomeId = 16908332; // android.R.id.home
-
 		public AppCompatActivity() { }
 		protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
@@ -61,7 +59,7 @@ namespace Android.Support.V7.App
 		internal void NavigationSelected(Android.Support.V7.Widget.Toolbar toolbar)
 		{
 			var menu = new MenuImpl();
-			DispatchOptionsItemSelected(menu.Add(0, HomeId, 0, toolbar.Title));
+			DispatchOptionsItemSelected(menu.Add(0, Android.Resource.Id.Home, 0, toolbar.Title));
 		}
 	}
 
@@ -131,7 +129,7 @@ namespace Android.Support.V7.App
 
 		public bool OnOptionsItemSelected(IMenuItem item)
 		{
-			if (item == null || item.ItemId != AppCompatActivity.HomeId || !DrawerIndicatorEnabled)
+			if (item == null || item.ItemId != Android.Resource.Id.Home || !DrawerIndicatorEnabled)
 				return false;
 			if (drawerLayout.IsDrawerVisible(GravityStart))
 				drawerLayout.CloseDrawer(GravityStart);

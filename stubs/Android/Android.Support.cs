@@ -135,7 +135,7 @@ namespace Android.Support.V7.Widget
 		readonly List<ItemDecoration> decorations = new List<ItemDecoration>();
 		readonly List<OnScrollListener> scrollListeners = new List<OnScrollListener>();
 		readonly RecycledViewPool pool = new RecycledViewPool();
-		bool layoutPosted;
+		bool layoutPosted, computingLayout;
 		int firstPosition, reportedFirst = -1, reportedLast = -1;
 
 		public RecyclerView(Context context) : base(context) { }
@@ -208,35 +208,43 @@ namespace Android.Support.V7.Widget
 			var added = new List<ViewHolder>();
 			var views = new List<View>();
 			holders.Clear();
-			if (adapter != null && layoutManager != null)
+			computingLayout = true;
+			try
 			{
-				int count = adapter.ItemCount;
-				for (int i = 0; i < count; i++)
+				if (adapter != null && layoutManager != null)
 				{
-					int viewType = adapter.GetItemViewType(i);
-					var holder = i < old.Count && old[i] != null && old[i].ItemViewType == viewType ? old[i] : old.Find(h => h != null && h.ItemViewType == viewType);
-					if (holder != null)
-						old[old.IndexOf(holder)] = null;
-					else
-						added.Add(holder = adapter.CreateViewHolder(this, viewType));
-					adapter.BindViewHolder(holder, i);
-					holders.Add(holder);
-					views.Add(holder.ItemView);
+					int count = adapter.ItemCount;
+					for (int i = 0; i < count; i++)
+					{
+						int viewType = adapter.GetItemViewType(i);
+						var holder = i < old.Count && old[i] != null && old[i].ItemViewType == viewType ? old[i] : old.Find(h => h != null && h.ItemViewType == viewType);
+						if (holder != null)
+							old[old.IndexOf(holder)] = null;
+						else
+							added.Add(holder = adapter.CreateViewHolder(this, viewType));
+						adapter.BindViewHolder(holder, i);
+						holders.Add(holder);
+						views.Add(holder.ItemView);
+					}
 				}
+				foreach (var holder in old)
+				{
+					if (holder == null)
+						continue;
+					holder.position = NoPosition;
+					if (boundAdapter != null && attached)
+						boundAdapter.OnViewDetachedFromWindow(holder);
+				}
+				boundAdapter = adapter;
+				SetChildren(views);
+				if (attached)
+					foreach (var holder in added)
+						adapter.OnViewAttachedToWindow(holder);
 			}
-			foreach (var holder in old)
+			finally
 			{
-				if (holder == null)
-					continue;
-				holder.position = NoPosition;
-				if (boundAdapter != null && attached)
-					boundAdapter.OnViewDetachedFromWindow(holder);
+				computingLayout = false;
 			}
-			boundAdapter = adapter;
-			SetChildren(views);
-			if (attached)
-				foreach (var holder in added)
-					adapter.OnViewAttachedToWindow(holder);
 			firstPosition = Math.Max(0, Math.Min(firstPosition, holders.Count - 1));
 			int first = FirstVisible, last = LastVisible(false);
 			if (first != reportedFirst || last != reportedLast)
@@ -301,10 +309,15 @@ namespace Android.Support.V7.Widget
 				OnBindViewHolder(holder, position);
 			}
 
+			/// <summary>As on a device, not allowed while a list it feeds is binding its items.</summary>
 			public void NotifyDataSetChanged()
 			{
 				foreach (var recyclerView in observers.ToArray())
+				{
+					if (recyclerView.computingLayout)
+						throw new Java.Lang.IllegalStateException("Cannot call this method while RecyclerView is computing a layout or scrolling " + recyclerView);
 					recyclerView.RequestItemLayout();
+				}
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace DeviceHost
 					case "tap": AndroidHost.RunOnMainThread(() => Tap(text, false)); break;
 					case "long": AndroidHost.RunOnMainThread(() => Tap(text, true)); break;
 					case "type": AndroidHost.RunOnMainThread(() => Type(text, string.Join(" ", words.Skip(2)))); break;
-					case "menu": AndroidHost.RunOnMainThread(() => Menu(text)); break;
+					case "menu": PaceMenuTap(); AndroidHost.RunOnMainThread(() => Menu(text)); break;
 					case "back": AndroidHost.PressBack(); break;
 					case "drawer": AndroidHost.RunOnMainThread(() => Find<DrawerLayout>(Root()).First().OpenDrawer(GravityStart)); break;
 					case "screen": break;
@@ -183,7 +183,14 @@ namespace DeviceHost
 				popup.PickItem(item);
 				return;
 			}
-			if (!Click(FindByText(Root(), text), longPress))
+			View target = FindByText(Root(), text);
+			// A row with a switch: the tap goes to the switch.
+			View row = target;
+			while (row != null && !(row.Parent is RecyclerView))
+				row = row.Parent as View;
+			if (!longPress && row != null && Find<CompoundButton>(row).Any())
+				target = Find<CompoundButton>(row).First();
+			if (!Click(target, longPress))
 				throw new InvalidOperationException("Nothing on the screen called '" + text + "' reacts to a " + (longPress ? "long press." : "tap."));
 		}
 
@@ -229,7 +236,7 @@ namespace DeviceHost
 			for (int i = 0; menu != null && i < menu.Size(); i++)
 			{
 				IMenuItem item = menu.GetItem(i);
-				titles.Add(item.TitleFormatted != null ? item.TitleFormatted.ToString() : null);
+				titles.Add(item.TitleFormatted == null ? null : item.IsEnabled ? item.TitleFormatted.ToString() : "(" + item.TitleFormatted + ")");
 			}
 			return titles;
 		}
@@ -253,26 +260,35 @@ namespace DeviceHost
 			field.Text = value;
 		}
 
+		// A person takes more than a second between two toolbar taps (the app swallows a second tap within one).
+		static DateTime lastMenuTap;
+
+		static void PaceMenuTap()
+		{
+			TimeSpan sinceLastTap = DateTime.Now - lastMenuTap;
+			if (sinceLastTap.TotalMilliseconds < 1100)
+				System.Threading.Thread.Sleep(1100 - (int)sinceLastTap.TotalMilliseconds);
+			lastMenuTap = DateTime.Now;
+		}
+
+		// The containers' toolbars hold their own items; the activity's options menu comes after them.
 		static void Menu(string text)
 		{
-			Activity activity = AndroidHost.TopActivity;
-			IMenu menu = activity.ShownOptionsMenu;
-			int item = menu == null ? -1 : IndexOf(Titles(menu), text);
-			if (item >= 0)
-			{
-				activity.SelectOptionsItem(menu.GetItem(item).ItemId);
-				return;
-			}
 			foreach (Toolbar toolbar in Find<Toolbar>(Root()))
 			{
-				item = IndexOf(Titles(toolbar.Menu), text);
-				if (item >= 0)
+				int index = IndexOf(Titles(toolbar.Menu), text);
+				if (index >= 0)
 				{
-					toolbar.PickMenuItem(item);
+					toolbar.PickMenuItem(index);
 					return;
 				}
 			}
-			throw new InvalidOperationException("The toolbar has no item '" + text + "'.");
+			Activity activity = AndroidHost.TopActivity;
+			IMenu menu = activity.ShownOptionsMenu;
+			int item = menu == null ? -1 : IndexOf(Titles(menu), text);
+			if (item < 0)
+				throw new InvalidOperationException("The toolbar has no item '" + text + "'.");
+			activity.SelectOptionsItem(menu.GetItem(item).ItemId);
 		}
 
 		/// <summary>The screen as a user reads it: title, toolbar items, rows and fields, open dialogs and menus, other apps started.</summary>

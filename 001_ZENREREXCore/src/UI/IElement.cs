@@ -88,7 +88,7 @@ namespace ZENREREX.Core.UI
 	/// <summary>
 	/// An element that the search bar's filter can hide.
 	/// </summary>
-	public interface IFilterableElement : IElement
+	public interface IFilterableElement
 	{
 		/// <summary>
 		/// True when the element matches the filter text and stays visible.

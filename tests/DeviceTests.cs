@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace ZENREREX.Tests
+{
+	/// <summary>
+	/// The app started by the device stand-in (its own process, as a phone starts it) against the replacement server,
+	/// driven by the commands a user types.
+	/// </summary>
+	[Collection("Server")]
+	public class DeviceTests
+	{
+		private readonly ServerFixture fixture;
+
+		public DeviceTests(ServerFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		/// <summary>Starts the app with the files folder, runs the commands and returns the screen after each (the start screen first).</summary>
+		private static string[] Run(string filesDirectory, params string[] commands)
+		{
+			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\" \"" + filesDirectory + "\"")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+			};
+			using (var device = Process.Start(start))
+			{
+				device.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
+				device.StandardInput.Close();
+				string output = device.StandardOutput.ReadToEnd();
+				Assert.True(device.WaitForExit(60000));
+				return output.Split("\n> ");
+			}
+		}
+
+		private string[] LoginCommands(string password)
+		{
+			return new[] { "type \"Host name\" 127.0.0.1", "type Port " + fixture.Server.Port, "type \"User name\" admin", "type Password " + password };
+		}
+
+		private static string NewFilesDirectory()
+		{
+			return Path.Combine(Path.GetTempPath(), "zenrerex-device-test-" + Guid.NewGuid().ToString("N"));
+		}
+
+		[Fact]
+		public void LoginRefusesAnEmptyFieldAndAWrongPasswordThenOpensTheOverview()
+		{
+			string[] screens = Run(NewFilesDirectory(), new[] { "menu Done", "tap OK" }
+				.Concat(LoginCommands("wrong")).Concat(new[] { "menu Done", "tap OK", "type Password admin", "menu Done" }).ToArray());
+			Assert.Contains("Your settings are incomplete.", screens[1]);
+			Assert.Contains("Wrong user name or password.", screens[7]);
+			Assert.Contains("# Login", screens[8]);
+			Assert.Contains("# Overview", screens[10]);
+			Assert.Contains("Team meeting", screens[10]);
+		}
+
+		[Fact]
+		public void SavedLoginLogsInAgainAtTheNextStart()
+		{
+			string files = NewFilesDirectory();
+			string[] first = Run(files, LoginCommands("admin").Concat(new[] { "tap Save", "menu Done" }).ToArray());
+			Assert.Contains("# Overview", first.Last());
+			string[] next = Run(files);
+			Assert.Contains("# Overview", next[0]);
+		}
+
+		[Fact]
+		public void DrawerListsTheModulesAndOpensContacts()
+		{
+			string[] screens = Run(NewFilesDirectory(), LoginCommands("admin").Concat(new[] { "menu Done", "drawer", "tap Contacts" }).ToArray());
+			foreach (string module in new[] { "Overview", "Contacts", "Messages", "Documents", "Appointments", "Tasks", "Projects", "Users" })
+				Assert.Contains("- " + module + "\n", screens[6]);
+			Assert.Contains("# Contacts", screens[7]);
+			Assert.Contains("- Customers", screens[7]);
+		}
+	}
+}
