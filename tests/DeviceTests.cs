@@ -79,5 +79,15 @@ namespace ZENREREX.Tests
 			Assert.Contains("# Contacts", screens[7]);
 			Assert.Contains("- Customers", screens[7]);
 		}
+
+		[Fact]
+		public void LoginOnReactivationShowsTheLoginWhenTheAppComesBack()
+		{
+			string[] screens = Run(NewFilesDirectory(), LoginCommands("admin").Concat(new[] { "menu Done", "drawer", "tap Settings",
+				"tap \"Log in again on return\"", "menu Done", "home", "open" }).ToArray());
+			Assert.Contains("# Overview", screens[9]);
+			Assert.Contains("home screen", screens[10]);
+			Assert.Contains("# Login", screens[11]);
+		}
 	}
 }

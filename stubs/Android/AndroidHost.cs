@@ -185,6 +185,26 @@ namespace Android.App
 			});
 		}
 
+		/// <summary>The home key: the app's task goes behind the launcher (the activity in front is paused and stopped).</summary>
+		public static void PressHome()
+		{
+			RunOnMainThread(() => { var activity = TopActivity; if (activity != null) activity.MoveTaskToBack(true); });
+		}
+
+		/// <summary>The app's icon tapped while its task runs: the task comes back to the front (restart, start, resume).</summary>
+		public static void ReturnToApp()
+		{
+			RunOnMainThread(() =>
+			{
+				var activity = TopActivity;
+				if (activity != null && !activity.started)
+				{
+					activity.PerformStart(true);
+					activity.PerformResume();
+				}
+			});
+		}
+
 		internal static void AddOpen(Java.Lang.Object window)
 		{
 			lock (sync)

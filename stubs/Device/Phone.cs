@@ -19,6 +19,7 @@ namespace DeviceHost
 	{
 		const int GravityStart = 8388611;
 		int intentsShown;
+		bool inBackground;
 
 		/// <summary>Starts the app as the launcher does and returns the first screen.</summary>
 		public string Start(string filesDirectory)
@@ -39,7 +40,7 @@ namespace DeviceHost
 			return Wait();
 		}
 
-		/// <summary>Carries out one command (tap, long, type, menu, back, drawer, screen) and returns the screen.</summary>
+		/// <summary>Carries out one command (tap, long, type, menu, back, home, open, drawer, screen) and returns the screen.</summary>
 		public string Run(string line)
 		{
 			List<string> words = Split(line);
@@ -54,9 +55,11 @@ namespace DeviceHost
 					case "type": AndroidHost.RunOnMainThread(() => Type(text, string.Join(" ", words.Skip(2)))); break;
 					case "menu": PaceMenuTap(); AndroidHost.RunOnMainThread(() => Menu(text)); break;
 					case "back": AndroidHost.PressBack(); break;
+					case "home": AndroidHost.PressHome(); inBackground = true; break;
+					case "open": AndroidHost.ReturnToApp(); inBackground = false; break;
 					case "drawer": AndroidHost.RunOnMainThread(() => Find<DrawerLayout>(Root()).First().OpenDrawer(GravityStart)); break;
 					case "screen": break;
-					default: return "unknown command: " + command + " (tap, long, type, menu, back, drawer, screen)";
+					default: return "unknown command: " + command + " (tap, long, type, menu, back, home, open, drawer, screen)";
 				}
 			}
 			catch (InvalidOperationException e)
@@ -295,6 +298,8 @@ namespace DeviceHost
 		public string Screen()
 		{
 			var screen = new StringBuilder();
+			if (inBackground)
+				return "== home screen (the app runs in the background; open brings it back) ==";
 			Activity activity = AndroidHost.TopActivity;
 			screen.AppendLine("== " + (activity == null ? "(no app on the screen)" : activity.GetType().Name) + " ==");
 			if (activity != null)
