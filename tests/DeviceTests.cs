@@ -21,7 +21,7 @@ namespace ZENREREX.Tests
 		}
 
 		/// <summary>Starts the app with the files folder, runs the commands and returns the screen after each (the start screen first).</summary>
-		private static string[] Run(string filesDirectory, params string[] commands)
+		internal static string[] Run(string filesDirectory, params string[] commands)
 		{
 			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\" \"" + filesDirectory + "\"")
 			{
@@ -40,10 +40,16 @@ namespace ZENREREX.Tests
 
 		private string[] LoginCommands(string password)
 		{
+			return LoginCommands(fixture, password);
+		}
+
+		/// <summary>The commands that fill in the login form for admin (then "menu Done" logs in).</summary>
+		internal static string[] LoginCommands(ServerFixture fixture, string password)
+		{
 			return new[] { "type \"Host name\" 127.0.0.1", "type Port " + fixture.Server.Port, "type \"User name\" admin", "type Password " + password };
 		}
 
-		private static string NewFilesDirectory()
+		internal static string NewFilesDirectory()
 		{
 			return Path.Combine(Path.GetTempPath(), "zenrerex-device-test-" + Guid.NewGuid().ToString("N"));
 		}
