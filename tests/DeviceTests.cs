@@ -11,11 +11,11 @@ namespace ZENREREX.Tests
 	/// driven by the commands a user types.
 	/// </summary>
 	[Collection("Server")]
-	public class DeviceTests
+	public class DeviceTests : IClassFixture<DeviceServerFixture>
 	{
 		private readonly ServerFixture fixture;
 
-		public DeviceTests(ServerFixture fixture)
+		public DeviceTests(DeviceServerFixture fixture)
 		{
 			this.fixture = fixture;
 		}

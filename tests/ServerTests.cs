@@ -18,7 +18,7 @@ namespace ZENREREX.Tests
 	/// <summary>
 	/// The replacement server started in-process on a free loopback port with the sample data.
 	/// </summary>
-	public sealed class ServerFixture : IDisposable
+	public class ServerFixture : IDisposable
 	{
 		public ServerFixture()
 		{
@@ -46,6 +46,11 @@ namespace ZENREREX.Tests
 		{
 			Server.Dispose();
 		}
+	}
+
+	/// <summary>A server of its own, with fresh sample data, for each class of device tests: their saves do not meet another class's.</summary>
+	public class DeviceServerFixture : ServerFixture
+	{
 	}
 
 	[CollectionDefinition("Server")]

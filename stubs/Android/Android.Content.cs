@@ -172,6 +172,7 @@ namespace Android.Content
 		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 		public Intent SetData(Android.Net.Uri data) { Data = data; Type = null; return this; }
 		public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
+		public Intent SetType(string type) { Type = type; Data = null; return this; }
 		public Intent SetComponent(ComponentName component) { Component = component; return this; }
 		public Intent SetClassName(string packageName, string className) { Component = new ComponentName(packageName, className); return this; }
 

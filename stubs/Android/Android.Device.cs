@@ -52,8 +52,8 @@ namespace Android.Locations
 	{
 		internal static readonly LocationManager Instance = new LocationManager();
 
-		public IList<string> GetProviders(bool enabledOnly) { return new List<string>(); }
-		public Location GetLastKnownLocation(string provider) { return null; }
+		public IList<string> GetProviders(bool enabledOnly) { return Android.App.AndroidHost.Position != null ? new List<string> { "gps" } : new List<string>(); }
+		public Location GetLastKnownLocation(string provider) { return Android.App.AndroidHost.Position; }
 	}
 }
 

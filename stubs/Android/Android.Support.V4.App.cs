@@ -144,6 +144,7 @@ namespace Android.Support.V4.App
 		internal ViewGroup container;
 		internal bool added, removing, hidden, hiddenChanged, newlyAdded, hasOptionsMenu;
 		internal int nextAnim;
+		long animatingAway;
 
 		public Fragment() { }
 		protected Fragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -245,13 +246,24 @@ namespace Android.Support.V4.App
 						if (View != null && container != null)
 						{
 							if (manager.State > Initializing && View.Visibility == ViewStates.Visible)
+							{
 								StartAnimation(false);
+								// As on a device, a fragment removed with the transaction's exit animation stays attached (its Activity set) until the animation is over.
+								if (removing && nextAnim != 0)
+									animatingAway = Android.Views.Animations.AnimationUtils.LoadAnimation(host, nextAnim).Duration;
+							}
 							container.RemoveView(View);
 						}
 						container = null;
 						View = null;
 						break;
 					case Created:
+						if (animatingAway > 0)
+						{
+							new Handler(Looper.MainLooper).PostDelayed(() => manager.MoveToExpectedState(this), animatingAway);
+							animatingAway = 0;
+							return;
+						}
 						state = Initializing;
 						OnDestroy();
 						OnDetach();
@@ -406,7 +418,7 @@ namespace Android.Support.V4.App
 			}
 		}
 
-		void MoveToExpectedState(Fragment f)
+		internal void MoveToExpectedState(Fragment f)
 		{
 			// fragments not added here (a show or hide of another's) stay where they are
 			f.MoveToState(f.added ? State : f.removing ? Fragment.Initializing : f.state);

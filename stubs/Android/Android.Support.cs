@@ -217,7 +217,9 @@ namespace Android.Support.V7.Widget
 					for (int i = 0; i < count; i++)
 					{
 						int viewType = adapter.GetItemViewType(i);
-						var holder = i < old.Count && old[i] != null && old[i].ItemViewType == viewType ? old[i] : old.Find(h => h != null && h.ItemViewType == viewType);
+						// A holder whose view already stands in this pass (an element's own view it was switched to) is not taken again.
+						Predicate<ViewHolder> fits = h => h != null && h.ItemViewType == viewType && !views.Contains(h.ItemView);
+						var holder = i < old.Count && fits(old[i]) ? old[i] : old.Find(fits);
 						if (holder != null)
 							old[old.IndexOf(holder)] = null;
 						else

@@ -16,6 +16,7 @@ namespace Android.Webkit
 	public enum HitTestResult
 	{
 		Unknown = 0,
+		SrcAnchorType = 7,
 	}
 
 	public interface IValueCallback : IJavaObject
@@ -99,6 +100,28 @@ namespace Android.Webkit
 		/// <summary>The loaded page's title: the text of its &lt;title&gt; element when loaded as data, else the URL.</summary>
 		public string Title { get; private set; }
 
+		global::Android.Webkit.HitTestResult hitType;
+
+		// host side (not Android API): a tap on a link of the page; unless the client takes the navigation, the page loads
+		public void TapLink(string url)
+		{
+			hitType = global::Android.Webkit.HitTestResult.SrcAnchorType;
+			try
+			{
+				if (client == null || !client.ShouldOverrideUrlLoading(this, new LinkRequest { Url = Android.Net.Uri.Parse(url) }))
+					LoadUrl(url);
+			}
+			finally
+			{
+				hitType = global::Android.Webkit.HitTestResult.Unknown;
+			}
+		}
+
+		sealed class LinkRequest : Java.Lang.Object, IWebResourceRequest
+		{
+			public Android.Net.Uri Url { get; set; }
+		}
+
 		// host side (not Android API): the HTML last loaded as data
 		public string LoadedData { get; private set; }
 
@@ -107,7 +130,7 @@ namespace Android.Webkit
 		public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) { }
 		public void RemoveJavascriptInterface(string name) { }
 		public void StopLoading() { }
-		public HitTestResult GetHitTestResult() { return new HitTestResult(); }
+		public HitTestResult GetHitTestResult() { return new HitTestResult { Type = hitType }; }
 
 		public void LoadUrl(string url)
 		{
@@ -152,7 +175,7 @@ namespace Android.Webkit
 
 		public class HitTestResult : Java.Lang.Object
 		{
-			public global::Android.Webkit.HitTestResult Type { get { return global::Android.Webkit.HitTestResult.Unknown; } }
+			public global::Android.Webkit.HitTestResult Type { get; internal set; }
 		}
 	}
 }

@@ -691,6 +691,32 @@ namespace Android.Widget
 			Refresh();
 		}
 
+		/// <summary>A tap opens the list of the adapter's items (the text of their drop-down views); a pick selects one.</summary>
+		public override bool PerformClick()
+		{
+			if (adapter == null || adapter.Count == 0)
+				return false;
+			var items = new string[adapter.Count];
+			for (int i = 0; i < items.Length; i++)
+				items[i] = TextIn(adapter.GetDropDownView(i, null, this));
+			new AlertDialog.Builder(Context).SetItems(items, (sender, e) => SetSelection(e.Which)).Show();
+			return true;
+		}
+
+		static string TextIn(View view)
+		{
+			if (view is TextView)
+				return ((TextView)view).Text;
+			var group = view as ViewGroup;
+			for (int i = 0; group != null && i < group.ChildCount; i++)
+			{
+				string text = TextIn(group.GetChildAt(i));
+				if (!string.IsNullOrEmpty(text))
+					return text;
+			}
+			return "";
+		}
+
 		void Refresh()
 		{
 			if (checkPosted)

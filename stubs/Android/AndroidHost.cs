@@ -151,6 +151,9 @@ namespace Android.App
 			get { lock (sync) return sentIntents.ToArray(); }
 		}
 
+		/// <summary>The phone's last position fix, which the "gps" provider reports; none unless the host sets one.</summary>
+		public static Android.Locations.Location Position { get; set; }
+
 		/// <summary>Exceptions that escaped a callback on the main thread (on a device the app would crash).</summary>
 		public static IList<Exception> Errors
 		{

@@ -63,13 +63,13 @@ namespace Plugin.Media
 		public bool IsTakePhotoSupported { get { return initialized; } }
 		public bool IsPickPhotoSupported { get { return initialized; } }
 
-		/// <summary>The camera stores the shot under the options' name in the app's pictures folder.</summary>
+		/// <summary>The camera stores the shot under the options' name in the app's external pictures folder (Android/data/PACKAGE/files/Pictures).</summary>
 		public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
 		{
 			string chosen = TakeChosenFile();
 			if (chosen == null)
 				return Task.FromResult<MediaFile>(null);
-			string folder = System.IO.Path.Combine(Android.App.AndroidHost.FilesDirectory, "Pictures");
+			string folder = System.IO.Path.Combine(Android.App.AndroidHost.FilesDirectory, "Android", "data", Android.App.AndroidHost.PackageName, "files", "Pictures");
 			Directory.CreateDirectory(folder);
 			string name = options != null && !string.IsNullOrEmpty(options.Name) ? options.Name : System.IO.Path.GetFileName(chosen);
 			string path = System.IO.Path.Combine(folder, name);

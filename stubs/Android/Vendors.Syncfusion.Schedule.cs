@@ -490,6 +490,13 @@ namespace Com.Syncfusion.Schedule
 				foreach (var item in Items())
 					if (Start(item).Date <= until && End(item).Date >= from)
 						shownAppointments.Add(item);
+				// An open inline view shows the tapped day's entries as they are now.
+				if (inlineAppointments.Count > 0)
+				{
+					DateTime day = ToDateTime(SelectedDate).Date;
+					inlineAppointments.Clear();
+					inlineAppointments.AddRange(shownAppointments.FindAll(item => Start(item).Date <= day && End(item).Date >= day));
+				}
 				return;
 			}
 			foreach (var item in Items())

@@ -2,6 +2,7 @@
 // carries out a user's taps and typing, and reads the screen back as text.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -12,13 +13,14 @@ using Android.Support.V4.Widget;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
+using Com.Syncfusion.Schedule;
 
 namespace DeviceHost
 {
 	public class Phone
 	{
 		const int GravityStart = 8388611;
-		int intentsShown;
+		int intentsShown, printJobsShown;
 		bool inBackground;
 
 		/// <summary>Starts the app as the launcher does and returns the first screen.</summary>
@@ -40,7 +42,7 @@ namespace DeviceHost
 			return Wait();
 		}
 
-		/// <summary>Carries out one command (tap, long, type, menu, back, home, open, drawer, screen) and returns the screen.</summary>
+		/// <summary>Carries out one command (tap, long, type, enter, menu, back, home, open, drawer, screen) and returns the screen.</summary>
 		public string Run(string line)
 		{
 			List<string> words = Split(line);
@@ -58,8 +60,17 @@ namespace DeviceHost
 					case "home": AndroidHost.PressHome(); inBackground = true; break;
 					case "open": AndroidHost.ReturnToApp(); inBackground = false; break;
 					case "drawer": AndroidHost.RunOnMainThread(() => Find<DrawerLayout>(Root()).First().OpenDrawer(GravityStart)); break;
+					case "enter": AndroidHost.RunOnMainThread(() => Enter()); break;
+					case "position": AndroidHost.Position = new Android.Locations.Location { Latitude = double.Parse(text, CultureInfo.InvariantCulture), Longitude = double.Parse(words[2], CultureInfo.InvariantCulture), Time = DateTimeOffset.Now.ToUnixTimeMilliseconds() }; break;
 					case "screen": break;
-					default: return "unknown command: " + command + " (tap, long, type, menu, back, home, open, drawer, screen)";
+					case "view": StartFromOutside(new Intent(Intent.ActionView, Android.Net.Uri.Parse(text))); break;
+					case "share": StartFromOutside(Shared(text)); break;
+					case "shortcut": Shortcut(text); break;
+					case "push": Push(text, string.Join(" ", words.Skip(2))); break;
+					case "link": AndroidHost.RunOnMainThread(() => TapLink(text)); break;
+					case "notification": AndroidHost.RunOnMainThread(() => TapNotification(text)); inBackground = false; break;
+					case "picture": Plugin.Media.MediaImplementation.ChosenFile = text; break;
+					default: return "unknown command: " + command + " (tap, long, type, enter, menu, back, home, open, drawer, picture, view, share, shortcut, push, notification, link, screen)";
 				}
 			}
 			catch (InvalidOperationException e)
@@ -74,7 +85,9 @@ namespace DeviceHost
 		{
 			var watch = System.Diagnostics.Stopwatch.StartNew();
 			AndroidHost.WaitIdle(30000, 200);
-			while (TopWindow() is ProgressDialog && watch.ElapsedMilliseconds < 30000)
+			// A list shows a spinner (a ProgressBar outside its rows) while it loads its rows from the server.
+			while ((TopWindow() is ProgressDialog || AndroidHost.RunOnMainThread(() => Find<ProgressBar>(Root()).Any(p => !InRow(p) && !(p.Parent is RecyclerView))))
+				&& watch.ElapsedMilliseconds < 30000)
 				AndroidHost.WaitIdle(30000, 200);
 			return AndroidHost.RunOnMainThread(() => Screen());
 		}
@@ -132,6 +145,10 @@ namespace DeviceHost
 
 		static string TextOf(View view)
 		{
+			// The floating button shows only its picture: "(add)" for ic_add_white, "(create)", "(mail)", "(search)".
+			var fab = view as Android.Support.Design.Widget.FloatingActionButton;
+			if (fab != null && fab.Enabled)
+				return "(" + typeof(ZENREREX.Mobile.Resource.Drawable).GetFields().FirstOrDefault(f => (int)f.GetValue(null) == fab.ImageResource)?.Name.Replace("ic_", "").Replace("_white", "") + ")";
 			var edit = view as EditText;
 			if (edit != null)
 				return string.IsNullOrEmpty(edit.Text) ? edit.Hint : edit.Text;
@@ -187,14 +204,61 @@ namespace DeviceHost
 				return;
 			}
 			View target = FindByText(Root(), text);
-			// A row with a switch: the tap goes to the switch.
+			if (target == null && TapSchedule(text, longPress))
+				return;
+			// A row with a switch: the tap goes to the switch (one a touch reaches; a selection check box is not).
 			View row = target;
 			while (row != null && !(row.Parent is RecyclerView))
 				row = row.Parent as View;
-			if (!longPress && row != null && Find<CompoundButton>(row).Any())
-				target = Find<CompoundButton>(row).First();
+			if (!longPress && row != null && Find<CompoundButton>(row).Any(c => c.Clickable))
+				target = Find<CompoundButton>(row).First(c => c.Clickable);
+			// A row with a drop-down list (a spinner): the tap opens it.
+			else if (!longPress && row != null && Find<Spinner>(row).Any())
+				target = Find<Spinner>(row).First();
 			if (!Click(target, longPress))
 				throw new InvalidOperationException("Nothing on the screen called '" + text + "' reacts to a " + (longPress ? "long press." : "tap."));
+		}
+
+		// The schedule draws its entries itself: a tap goes to an entry by its subject, or to the empty cell at a date and time.
+		static bool TapSchedule(string text, bool longPress)
+		{
+			SfSchedule schedule = Find<SfSchedule>(Root()).FirstOrDefault();
+			if (schedule == null)
+				return false;
+			ScheduleAppointment item = schedule.InlineAppointments.FirstOrDefault(a => Matches(a.Subject, text, false));
+			if (item != null && !longPress)
+			{
+				schedule.TapInlineAppointment(item);
+				return true;
+			}
+			item = schedule.ShownAppointments.FirstOrDefault(a => Matches(a.Subject, text, true)) ?? schedule.ShownAppointments.FirstOrDefault(a => Matches(a.Subject, text, false));
+			DateTime time;
+			if (item != null)
+				time = Time(item.ActualStartTime);
+			else if (!DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+				return false;
+			if (longPress)
+				schedule.LongPressCell(time, item);
+			else
+				schedule.TapCell(time, item);
+			return true;
+		}
+
+		static DateTime Time(Java.Util.Calendar c)
+		{
+			return new DateTime(c.Get(Java.Util.CalendarField.Year), c.Get(Java.Util.CalendarField.Month) + 1, c.Get(Java.Util.CalendarField.DayOfMonth), c.Get(Java.Util.CalendarField.HourOfDay), c.Get(Java.Util.CalendarField.Minute), 0);
+		}
+
+		// The schedule's view and dates, then one line an entry (in the month view the entries of the tapped day follow).
+		static string ScheduleText(SfSchedule schedule)
+		{
+			var dates = schedule.VisibleDates;
+			var text = new StringBuilder("[" + schedule.ScheduleView + " " + Time(dates[0]).ToString("M/d/yyyy", CultureInfo.InvariantCulture) + " - " + Time(dates[dates.Count - 1]).ToString("M/d/yyyy", CultureInfo.InvariantCulture) + "]");
+			foreach (ScheduleAppointment a in schedule.ShownAppointments)
+				text.Append("\n@ " + Time(a.ActualStartTime).ToString("ddd M/d HH:mm", CultureInfo.InvariantCulture) + "-" + Time(a.ActualEndTime).ToString("HH:mm", CultureInfo.InvariantCulture) + (a.IsAllDay ? " (all day)" : "") + " " + a.Subject);
+			foreach (ScheduleAppointment a in schedule.InlineAppointments)
+				text.Append("\n@@ " + Time(a.ActualStartTime).ToString("HH:mm", CultureInfo.InvariantCulture) + " " + a.Subject);
+			return text.ToString();
 		}
 
 		// A tap goes to the view under the finger, then up to the first one that takes it.
@@ -205,7 +269,7 @@ namespace DeviceHost
 				if (longPress ? v.PerformLongClick() : v.PerformClick())
 					return true;
 				var list = v.Parent as AdapterView;
-				if (list != null && !longPress)
+				if (list != null && !longPress && !(list is Spinner)) // a spinner opens its list itself
 				{
 					int position = IndexOfChild(list, v);
 					return list.PerformItemClick(v, position, position);
@@ -247,6 +311,16 @@ namespace DeviceHost
 		// The field is the one showing the text, or the first field after the label with the text.
 		static void Type(string text, string value)
 		{
+			// The date and time pickers' wheels: "type Date 12/20/2026", "type Time 10:30".
+			if (TopWindow() is DatePickerDialog || TopWindow() is TimePickerDialog)
+			{
+				DateTime picked = DateTime.Parse(value, CultureInfo.InvariantCulture);
+				if (TopWindow() is DatePickerDialog)
+					((DatePickerDialog)TopWindow()).UpdateDate(picked.Year, picked.Month - 1, picked.Day);
+				else
+					((TimePickerDialog)TopWindow()).UpdateTime(picked.Hour, picked.Minute);
+				return;
+			}
 			View root = TopWindow() is AlertDialog ? ((AlertDialog)TopWindow()).View : Root();
 			List<View> views = Visible(root).ToList();
 			EditText field = views.OfType<EditText>().FirstOrDefault(e => Matches(TextOf(e), text, true) || Matches(e.Hint, text, true));
@@ -256,11 +330,23 @@ namespace DeviceHost
 				if (label < 0)
 					label = views.FindIndex(v => !(v is EditText) && Matches(TextOf(v), text, false));
 				field = label < 0 ? null : views.Skip(label).OfType<EditText>().FirstOrDefault();
+				// A dialog's text field is labelled by the dialog's message or title.
+				if (field == null && TopWindow() is AlertDialog && (Matches(((AlertDialog)TopWindow()).Message, text, false) || Matches(((AlertDialog)TopWindow()).Title, text, false)))
+					field = views.OfType<EditText>().FirstOrDefault();
 			}
 			if (field == null)
 				throw new InvalidOperationException("No field called '" + text + "' on the screen.");
 			field.RequestFocus();
 			field.Text = value;
+		}
+
+		// The keyboard's action key on the field last typed into.
+		static void Enter()
+		{
+			var field = Root()?.FindFocus() as TextView;
+			if (field == null)
+				throw new InvalidOperationException("No field has the focus.");
+			field.OnEditorAction(Android.Views.InputMethods.ImeAction.Done);
 		}
 
 		// A person takes more than a second between two toolbar taps (the app swallows a second tap within one).
@@ -298,8 +384,10 @@ namespace DeviceHost
 		public string Screen()
 		{
 			var screen = new StringBuilder();
+			foreach (Notification shown in NotificationManager.FromContext(AndroidHost.Application).ActiveNotifications.Values)
+				screen.AppendLine("notification: " + shown.ContentTitle + ": " + shown.ContentText);
 			if (inBackground)
-				return "== home screen (the app runs in the background; open brings it back) ==";
+				return screen + "== home screen (the app runs in the background; open brings it back) ==";
 			Activity activity = AndroidHost.TopActivity;
 			screen.AppendLine("== " + (activity == null ? "(no app on the screen)" : activity.GetType().Name) + " ==");
 			if (activity != null)
@@ -321,6 +409,10 @@ namespace DeviceHost
 					{
 						if (!string.IsNullOrEmpty(alert.Message))
 							screen.AppendLine(alert.Message);
+						if (alert is DatePickerDialog)
+							screen.AppendLine("date: " + ((DatePickerDialog)alert).Date.ToString("M/d/yyyy", CultureInfo.InvariantCulture));
+						if (alert is TimePickerDialog)
+							screen.AppendLine("time: " + ((TimePickerDialog)alert).HourOfDay.ToString("00") + ":" + ((TimePickerDialog)alert).Minute.ToString("00"));
 						foreach (string item in alert.Items)
 							screen.AppendLine("  * " + item);
 						if (alert.View != null)
@@ -339,7 +431,14 @@ namespace DeviceHost
 			}
 			IList<Intent> intents = AndroidHost.SentIntents;
 			for (; intentsShown < intents.Count; intentsShown++)
-				screen.AppendLine("sent to another app: " + intents[intentsShown].Action + ", " + intents[intentsShown].Data);
+			{
+				// A chooser shows the intent it offers to the apps in brackets.
+				var target = intents[intentsShown].GetParcelableExtra(Intent.ExtraIntent) as Intent;
+				screen.AppendLine("sent to another app: " + intents[intentsShown].Action + ", " + intents[intentsShown].Data + (target != null ? " (" + target.Action + ", " + target.Data + ")" : ""));
+			}
+			IList<Android.Print.PrintJob> printJobs = ((Android.Print.PrintManager)AndroidHost.Application.GetSystemService(Context.PrintService)).PrintJobs;
+			for (; printJobsShown < printJobs.Count; printJobsShown++)
+				screen.AppendLine("sent to the print service: " + printJobs[printJobsShown].Label + ", " + printJobs[printJobsShown].State);
 			return screen.ToString().TrimEnd();
 		}
 
@@ -374,6 +473,13 @@ namespace DeviceHost
 		static string Describe(View view)
 		{
 			string text = TextOf(view);
+			if (view is SfSchedule)
+				return ScheduleText((SfSchedule)view);
+			// A web view shows its page: the text of the HTML it was given, else its address.
+			var web = view as Android.Webkit.WebView;
+			if (web != null)
+				return web.LoadedData == null ? (web.Url == null ? null : "(web) " + web.Url) : "(web) " + System.Text.RegularExpressions.Regex.Replace((web.Url ?? "").EndsWith(".txt") ? web.LoadedData
+					: System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(web.LoadedData, "<(script|style|head)[^>]*>.*?</\\1>|<[^>]*>", " ", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase)), "\\s+", " ").Trim();
 			var toolbar = view as Toolbar;
 			if (toolbar != null)
 				return string.IsNullOrEmpty(toolbar.Title) && MenuOf(toolbar).Length == 0 ? null : "# " + toolbar.Title + MenuOf(toolbar);
@@ -395,6 +501,73 @@ namespace DeviceHost
 		{
 			List<string> items = Titles(toolbar.Menu).Where(t => t != null).ToList();
 			return items.Count == 0 ? "" : "   menu: " + string.Join(" | ", items);
+		}
+
+		// Another app's intent goes to the app's activity with an intent filter for its action and data (scheme and host), in a new task.
+		void StartFromOutside(Intent intent)
+		{
+			Type target = typeof(ZENREREX.Mobile.MainActivity).Assembly.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
+				&& t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action) && (intent.Data == null ? f.DataScheme == null
+					: f.DataScheme == intent.Data.Scheme && (f.DataHost == "*" || f.DataHost == intent.Data.Host))));
+			if (target == null)
+				throw new InvalidOperationException("No app takes " + intent.Action + " " + intent.Data + ".");
+			intent.SetComponent(new ComponentName(AndroidHost.Application, target));
+			intent.AddFlags(ActivityFlags.NewTask);
+			AndroidHost.RunOnMainThread(() => AndroidHost.Application.StartActivity(intent));
+			inBackground = false;
+		}
+
+		// Another app shares an existing file as a content stream (as apps share files), anything else as text.
+		static Intent Shared(string value)
+		{
+			var intent = new Intent(Intent.ActionSend).SetType(File.Exists(value) ? SharedFiles.Type(value) : "text/plain");
+			if (File.Exists(value))
+				intent.PutExtra(Intent.ExtraStream, SharedFiles.UriOf(value));
+			else
+				intent.PutExtra(Intent.ExtraText, value);
+			return intent;
+		}
+
+		// A launcher shortcut (a long press on the app's icon) starts its intent in a new task.
+		void Shortcut(string label)
+		{
+			var manager = (Android.Content.PM.ShortcutManager)AndroidHost.Application.GetSystemService(Context.ShortcutService);
+			var shortcut = manager.DynamicShortcuts.FirstOrDefault(s => s.Id == label || Matches(s.ShortLabel, label, true));
+			if (shortcut == null)
+				throw new InvalidOperationException("The app's icon has no shortcut '" + label + "'.");
+			shortcut.Intent.AddFlags(ActivityFlags.NewTask);
+			AndroidHost.RunOnMainThread(() => AndroidHost.Application.StartActivity(shortcut.Intent));
+			inBackground = false;
+		}
+
+		// A push as Firebase delivers it: the app's messaging service gets the message on a worker thread.
+		static void Push(string data, string text)
+		{
+			Type serviceType = typeof(ZENREREX.Mobile.MainActivity).Assembly.GetTypes().First(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t));
+			var service = (Firebase.Messaging.FirebaseMessagingService)AndroidHost.CreateService(serviceType);
+			var payload = new Dictionary<string, string> { { "data", data }, { "alert", text } };
+			System.Threading.Tasks.Task.Run(() => service.OnMessageReceived(new Firebase.Messaging.RemoteMessage("server", payload, null))).Wait();
+		}
+
+		// A tap on a notification in the tray sends its intent; an auto-cancel one goes away.
+		static void TapNotification(string text)
+		{
+			var manager = NotificationManager.FromContext(AndroidHost.Application);
+			var shown = manager.ActiveNotifications.FirstOrDefault(n => Matches(n.Value.ContentText, text, false));
+			if (shown.Value == null)
+				throw new InvalidOperationException("No notification shows '" + text + "'.");
+			if (shown.Value.AutoCancel)
+				manager.Cancel(shown.Key);
+			shown.Value.ContentIntent.Send();
+		}
+
+		// A tap on a link (its address) in a web page on the screen.
+		static void TapLink(string url)
+		{
+			Android.Webkit.WebView page = Find<Android.Webkit.WebView>(Root()).LastOrDefault(w => w.LoadedData != null && w.LoadedData.Contains("href=\"" + url + "\""));
+			if (page == null)
+				throw new InvalidOperationException("No page on the screen links to '" + url + "'.");
+			page.TapLink(url);
 		}
 	}
 }

@@ -37,6 +37,7 @@ namespace ZENREREX.Server.Stub
 						appointments = appointments.Where(a => a.Start <= until && (a.End ?? a.Start) >= from);
 					}
 					response.Appointments = Model.Page(appointments.OrderBy(a => a.Start).Select(a => Views.AppointmentForList(a, request.IncludeTimeInSubject == true)), request.PagingOffset, request.PagingLimit);
+					response.Appointments.ForEach(a => ForUser(a, store.Find<Appointment>(a.Guid), session.User.Guid.Value));
 					if (request.IncludeColor != true && range)
 					{
 						response.Appointments.ForEach(a => a.Color = null);
@@ -58,10 +59,10 @@ namespace ZENREREX.Server.Stub
 					}
 					break;
 				case AppointmentsRequestKinds.GetAppointmentForList:
-					response.AppointmentForList = appointment != null ? Views.AppointmentForList(appointment, false) : null;
+					response.AppointmentForList = appointment != null ? ForUser(Views.AppointmentForList(appointment, false), appointment, session.User.Guid.Value) : null;
 					break;
 				case AppointmentsRequestKinds.GetAppointment:
-					response.Appointment = appointment != null ? Views.Rights(Model.Copy<Appointment>(appointment)) : null;
+					response.Appointment = appointment != null ? ForUser(Views.Rights(Model.Copy<Appointment>(appointment)), appointment, session.User.Guid.Value) : null;
 					break;
 				case AppointmentsRequestKinds.Appointment:
 					if (appointment != null)
@@ -83,6 +84,10 @@ namespace ZENREREX.Server.Stub
 							Links = new List<AppointmentLink>(),
 							Alarms = new List<Alarm>()
 						});
+					}
+					if (response.Appointment != null)
+					{
+						ForUser(response.Appointment, appointment ?? response.Appointment, session.User.Guid.Value).NotOrganizer = response.Appointment.StateOfUser != AppointmentParticipantStates.Owner;
 					}
 					response.AssignedToValues = Views.UserValues(store);
 					response.CategoryValues = store.AppointmentsCategories;
@@ -166,6 +171,18 @@ namespace ZENREREX.Server.Stub
 			appointment.StateOfUser = state;
 		}
 
+		/// <summary>
+		/// What the appointment is to the user asking: the owner's if assigned to them, else their participant state.
+		/// </summary>
+		private static T ForUser<T>(T result, Appointment appointment, Guid user) where T : AppointmentBase
+		{
+			AppointmentParticipant participant = appointment?.Participants?.FirstOrDefault(p => p.UserOrGroup?.Guid == user || p.ParticipantGuid == user);
+			bool owner = appointment?.AssignedTo?.Guid == user;
+			result.IsAffectedUser = owner || participant != null;
+			result.StateOfUser = owner ? AppointmentParticipantStates.Owner : participant?.State ?? appointment?.StateOfUser;
+			return result;
+		}
+
 		private static bool Assigned(UserBase assignedTo, HashSet<Guid> users)
 		{
 			return assignedTo?.Guid != null && users.Contains(assignedTo.Guid.Value);
@@ -195,7 +212,7 @@ namespace ZENREREX.Server.Stub
 				return;
 			}
 			var participants = appointment.Participants ?? new List<AppointmentParticipant>();
-			response.Appointment = Views.Rights(Model.Copy<Appointment>(appointment));
+			response.Appointment = ForUser(Views.Rights(Model.Copy<Appointment>(appointment)), appointment, session.User.Guid.Value);
 			response.ShowForUsersAndGroups = new[] { appointment.AssignedTo?.Guid }.Concat(participants.Select(p => p.UserOrGroup?.Guid)).Where(g => g != null).Select(g => g.Value).Distinct().ToList();
 			response.ShowForContactsAndContactPersons = participants.Where(p => p.ContactOrContactPerson?.Guid != null).Select(p => p.ContactOrContactPerson.Guid.Value).Distinct().ToList();
 			response.ShowForResources = participants.Where(p => p.Resource?.Guid != null).Select(p => p.Resource.Guid.Value).Distinct().ToList();

@@ -36,8 +36,12 @@ namespace ZENREREX.Server.Stub
 					response.Contacts = Model.Page(InCategory(store, request.Parent).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
 					break;
 				case ContactsRequestKinds.Contacts:
+					// The data file lists what a saved search finds under its Guid in ContactsCategoryLinks.
+					response.Contacts = Model.Page((store.ContactsCategoryLinks.TryGetValue(request.Parent ?? Guid.Empty, out List<Guid> searchResult) ? searchResult : new List<Guid>())
+						.Select(g => store.Find<Contact>(g)).Where(c => c != null).Select(c => Views.ContactForList(store, c)).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
+					break;
 				case ContactsRequestKinds.Campaign:
-					// No saved search or campaign holds contacts in the data file.
+					// No campaign holds contacts in the data file.
 					response.Contacts = new List<ContactForList>();
 					break;
 				case ContactsRequestKinds.Search:
@@ -66,7 +70,8 @@ namespace ZENREREX.Server.Stub
 					break;
 				case ContactsRequestKinds.RelationshipsOfContact:
 					response.Relationships = Model.Page(store.Relationships.Where(r => r.Source?.Guid == request.Parent || r.Destination?.Guid == request.Parent)
-						.Select(r => r.Source?.Guid == request.Parent ? r : new Relationship { Guid = r.Guid, Source = r.Destination, Destination = r.Source, Type = r.ReverseType ?? r.Type, ReverseType = r.Type }), request.PagingOffset, request.PagingLimit);
+						.Select(r => r.Source?.Guid == request.Parent ? r : new Relationship { Guid = r.Guid, Source = r.Destination, Destination = r.Source, Type = r.ReverseType ?? r.Type, ReverseType = r.Type })
+						.Select(r => new Relationship { Guid = r.Guid, Source = Listed(store, r.Source), Destination = Listed(store, r.Destination), Type = r.Type, ReverseType = r.ReverseType }), request.PagingOffset, request.PagingLimit);
 					break;
 				case ContactsRequestKinds.GetContactForList:
 					response.ContactForList = item is ContactOrContactPerson found ? Views.ContactForList(store, found) : null;
@@ -155,10 +160,17 @@ namespace ZENREREX.Server.Stub
 					response.PhoneNumberTypes = store.PhoneNumberTypes;
 					break;
 				case ContactsRequestKinds.ERPData:
-					response.ERPData = new ContactERPData();
+					response.ERPData = store.ERPData != null && store.ERPData.TryGetValue(request.Guid ?? Guid.Empty, out ContactERPData erpData) ? erpData : new ContactERPData();
 					break;
 			}
 			return response;
+		}
+
+		// A relationship's ends as the list shows them (the data file names them by Guid only).
+		static ContactForList Listed(Store store, ContactForList end)
+		{
+			var found = store.Find<ContactOrContactPerson>(end?.Guid);
+			return found != null ? Views.ContactForList(store, found) : end;
 		}
 
 		public static ContactsActionsResponse Handle(ContactsActionsRequest request, Session session)

@@ -50,7 +50,9 @@ namespace ZENREREX.Server.Stub
 				case DocumentsRequestKinds.GetOptionsForEditDocument:
 					if (document != null)
 					{
+						// The form edits the description and shows the keywords; a contact sent along would come back as cleared.
 						response.Document = Views.Rights(Model.Copy<Document>(document));
+						response.Document.ContactOrContactPerson = null;
 					}
 					else
 					{

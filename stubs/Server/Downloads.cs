@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using ZENREREX.Mobile;
 
 namespace ZENREREX.Server.Stub
@@ -28,6 +29,17 @@ namespace ZENREREX.Server.Stub
 				case "documentdata":
 					Document document = store.Find<Document>(guid);
 					fileName = document != null ? (document.Description ?? "Document") + "." + document.FileType : null;
+					if (document != null && document.FileType?.ToLowerInvariant() == "docx" && query["OriginalFormat"] != "true" && File(store, guid) != null)
+					{
+						// A Word document goes out as PDF unless its original format is asked for: the text of its paragraphs.
+						fileName = Path.ChangeExtension(fileName, "pdf");
+						using (var docx = new ZipArchive(new MemoryStream(File(store, guid)), ZipArchiveMode.Read))
+						using (var reader = new StreamReader(docx.GetEntry("word/document.xml").Open()))
+						{
+							XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+							return Pdf(XDocument.Load(reader).Descendants(w + "p").Select(p => string.Concat(p.Descendants(w + "t").Select(t => t.Value))).ToArray());
+						}
+					}
 					return document != null ? File(store, guid) : null;
 				case "messageattachmentdata":
 					MessageAttachment attachment = store.Messages.Concat(store.Drafts.Values).SelectMany(m => m.Attachments ?? new System.Collections.Generic.List<MessageAttachment>()).FirstOrDefault(a => a.Guid == guid);

@@ -45,6 +45,8 @@ namespace ZENREREX.Server.Stub
 		{
 			Store = store;
 			Port = port;
+			// A DTO property of a base type (a participant's UserOrGroup) arrives with the subclass's __type: the model's own types may come in.
+			JsConfig.AllowRuntimeType = type => type.Assembly == typeof(AuthRequest).Assembly;
 			foreach (Type type in typeof(AuthRequest).Assembly.GetTypes().Where(t => ResponseType(t) != null))
 			{
 				routes["/jsv/reply/" + type.Name] = type;

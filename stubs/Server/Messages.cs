@@ -43,7 +43,7 @@ namespace ZENREREX.Server.Stub
 					break;
 				case MessagesRequestKinds.Message:
 				case MessagesRequestKinds.GetMessageAndAnnotatedMessagesFromTask:
-					response.Message = message != null ? Views.Rights(Model.Copy<Message>(message)) : null;
+					response.Message = message != null ? Flags(store, message, Model.Copy<Message>(message)) : null;
 					break;
 				case MessagesRequestKinds.Edit_Edit:
 				case MessagesRequestKinds.Edit_New:
@@ -81,7 +81,7 @@ namespace ZENREREX.Server.Stub
 						response.Ok = false;
 						return response;
 					}
-					response.Message = Views.Rights(Model.Copy<Message>(refreshed));
+					response.Message = Flags(store, refreshed, Model.Copy<Message>(refreshed));
 					response.ShowForCategories = CategoriesOf(store, refreshed).ToList();
 					response.ShowForContactsAndContactPersons = new[] { refreshed.ContactOrContactPerson?.Guid, refreshed.LinkedContactOrContactPerson?.Guid }.Where(g => g != null).Select(g => g.Value).ToList();
 					return response;
@@ -178,6 +178,7 @@ namespace ZENREREX.Server.Stub
 					var shortMessage = new Message
 					{
 						Guid = Guid.NewGuid(),
+						Kind = MessageKinds.ShortMessage,
 						IconHash = "ShortMessage",
 						DateTime = DateTime.Now,
 						Incoming = true,
@@ -390,6 +391,31 @@ namespace ZENREREX.Server.Stub
 			}
 		}
 
+		/// <summary>
+		/// The message's folder and what the user may do with it, worked out from its folder, kind, recipients and contact.
+		/// </summary>
+		public static T Flags<T>(Store store, Message message, T result) where T : MessageBase
+		{
+			Guid folder = Folder(store, message);
+			result.CategoryGuid = folder == Guid.Empty ? (Guid?)null : folder;
+			result.HasContact = message.ContactOrContactPerson != null;
+			result.CanReplyToAll = (message.To?.Count ?? 0) + (message.Cc?.Count ?? 0) > 1;
+			result.CanApprove = folder != Guid.Empty && folder == Special(store, MessagesSpecialCategories.Approve);
+			result.CanBeAssignedToContact = !result.HasContact;
+			result.CanBeAssignedToAdditionalContact = result.CanBeAssignedToOtherContact = result.HasContact;
+			// A message filed to history has left its folder.
+			result.CanBeFiledToHistoryEntry = result.HasContact == true && folder != Guid.Empty;
+			result.CanReSend = message.Kind == MessageKinds.Email && message.Incoming == false && folder == Special(store, MessagesSpecialCategories.Sent);
+			if (result is Message full)
+			{
+				full.HasHeaders = message.Kind == MessageKinds.Email;
+				full.CanAcceptOrDecline = message.IsCalendarMessage == true && message.LinkedAppointment != null;
+				full.PlainText = full.PlainText ?? Views.Preview(null, full.HtmlText);
+				full.HtmlText = full.HtmlText ?? "<p>" + WebUtility.HtmlEncode(full.PlainText).Replace("\n", "<br/>") + "</p>";
+			}
+			return Views.Rights(result);
+		}
+
 		private static IEnumerable<Guid> CategoriesOf(Store store, Message message)
 		{
 			return store.MessagesCategories.Where(c => In(store, message, c)).Select(c => c.Guid.Value);
@@ -418,6 +444,7 @@ namespace ZENREREX.Server.Stub
 			var draft = new Message
 			{
 				Guid = Guid.NewGuid(),
+				Kind = MessageKinds.Email,
 				Incoming = false,
 				Read = true,
 				DateTime = DateTime.Now,
@@ -454,7 +481,8 @@ namespace ZENREREX.Server.Stub
 						break;
 				}
 				draft.To.RemoveAll(r => r == null);
-				draft.HtmlText = kind == MessagesRequestKinds.Edit_ReSend ? source.HtmlText : Quoted(source);
+				draft.HtmlText = kind == MessagesRequestKinds.Edit_ReSend ? null : Quoted(source);
+				draft.PlainText = kind == MessagesRequestKinds.Edit_ReSend ? source.PlainText ?? Views.Preview(null, source.HtmlText) : null;
 				draft.LinkedMessage = kind == MessagesRequestKinds.Edit_ReSend ? null : Views.Ref<MessageForList>(store, source.Guid);
 				draft.ContactOrContactPerson = source.ContactOrContactPerson;
 				if (kind == MessagesRequestKinds.Edit_ReplyWithAttachments || kind == MessagesRequestKinds.Edit_Forward || kind == MessagesRequestKinds.Edit_ReSend)

@@ -29,6 +29,11 @@ namespace ZENREREX.Server.Stub
 						var who = new HashSet<Guid?>(Contacts.PersonsOf(store, request.Parent).Select(p => p.Guid)) { request.Parent };
 						projects = projects.Where(p => who.Contains(p.ContactOrContactPerson?.Guid) || p.Participants != null && p.Participants.Any(x => who.Contains(x.ContactOrContactPerson?.Guid) || who.Contains(x.ParticipantGuid)));
 					}
+					else
+					{
+						// The module lists the user's projects, as the app's refresh keeps them (ShowForUsersAndGroups).
+						projects = projects.Where(p => ShownFor(p).Contains(session.User.Guid.Value));
+					}
 					if (request.Active != null)
 					{
 						projects = projects.Where(p => (p.Closed != true) == request.Active.Value);
@@ -202,6 +207,12 @@ namespace ZENREREX.Server.Stub
 			}
 		}
 
+		private static List<Guid> ShownFor(Project project)
+		{
+			var participants = project.Participants ?? new List<ProjectParticipant>();
+			return new[] { project.AssignedTo?.Guid }.Concat(participants.Select(p => p.UserOrGroup?.Guid)).Where(g => g != null).Select(g => g.Value).Distinct().ToList();
+		}
+
 		private static void Show(ProjectsActionsResponse response, Project project)
 		{
 			if (project == null)
@@ -212,7 +223,7 @@ namespace ZENREREX.Server.Stub
 			}
 			var participants = project.Participants ?? new List<ProjectParticipant>();
 			response.Project = Views.Rights(Model.Copy<Project>(project));
-			response.ShowForUsersAndGroups = new[] { project.AssignedTo?.Guid }.Concat(participants.Select(p => p.UserOrGroup?.Guid)).Where(g => g != null).Select(g => g.Value).Distinct().ToList();
+			response.ShowForUsersAndGroups = ShownFor(project);
 			response.ShowForContactsAndContactPersons = new[] { project.ContactOrContactPerson?.Guid }.Concat(participants.Select(p => p.ContactOrContactPerson?.Guid)).Where(g => g != null).Select(g => g.Value).Distinct().ToList();
 		}
 
@@ -275,6 +286,11 @@ namespace ZENREREX.Server.Stub
 				case UsersRequestKinds.GetUserOrGroup:
 					response.User = store.Find<User>(request.Guid);
 					response.UserGroup = store.Find<UserGroup>(request.Guid);
+					if (response.UserGroup != null)
+					{
+						response.UserGroup = Model.Copy<UserGroup>(response.UserGroup);
+						response.UserGroup.Members = (store.GroupMembers.TryGetValue(request.Guid ?? Guid.Empty, out List<Guid> members) ? members : new List<Guid>()).Select(m => Views.Ref<UserBase>(store, m)).Where(m => m != null).ToList();
+					}
 					break;
 			}
 			return response;

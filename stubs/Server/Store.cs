@@ -38,6 +38,8 @@ namespace ZENREREX.Server.Stub
 		public List<ContactsCategory> ContactsCategories { get; set; }
 		public List<ContactsSearch> ContactsSearches { get; set; }
 		public Dictionary<Guid, List<Guid>> ContactsCategoryLinks { get; set; }
+		/// <summary>The ERP data of a contact, under the contact's Guid.</summary>
+		public Dictionary<Guid, ContactERPData> ERPData { get; set; }
 		public List<Contact> Contacts { get; set; }
 		public List<ContactPerson> ContactPersons { get; set; }
 		public List<HistoryEntry> HistoryEntries { get; set; }
@@ -93,6 +95,8 @@ namespace ZENREREX.Server.Stub
 			{
 				Model.Shift(store, DateTime.Today - store.BaseDate.Value.Date, new HashSet<object>(ReferenceEqualityComparer.Instance));
 			}
+			store.Users.ForEach(u => u.IsUserGroup = false);
+			store.UserGroups.ForEach(g => g.IsUserGroup = true);
 			store.Reindex();
 			foreach (object entity in store.index.Values.ToList())
 			{

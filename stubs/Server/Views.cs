@@ -118,13 +118,13 @@ namespace ZENREREX.Server.Stub
 		{
 			var result = (MessageForList)Model.Copy(typeof(MessageForList), message, true);
 			Recipient other = message.Incoming == false ? message.To?.FirstOrDefault() : message.From;
-			result.FromTo = other != null ? other.Name ?? other.EmailAddress : null;
+			result.FromTo = other != null ? (string.IsNullOrWhiteSpace(other.FullName) ? other.EmailAddress : other.FullName) : null;
 			result.FromToKind = other?.Kind;
 			result.Preview = includePreview ? Preview(message.PlainText, message.HtmlText) : null;
 			result.HasAttachments = message.Attachments != null && message.Attachments.Count > 0;
 			result.HasContact = message.ContactOrContactPerson != null;
 			result.IconHash = MessageIcon(message);
-			return Rights(result);
+			return Messages.Flags(store, message, result);
 		}
 
 		/// <summary>

@@ -504,6 +504,15 @@ namespace ZENREREX.Core.UI
 		/// <param name="view">View.</param>
 		void IElement.PopulateView(Android.Views.View view)
 		{
+			PopulateElementView(view);
+		}
+
+		/// <summary>
+		/// The above, for the list's adapter: element types that list an interface derived from IElement
+		/// re-implement IElement.PopulateView with their own override and would skip this part.
+		/// </summary>
+		internal void PopulateElementView(Android.Views.View view)
+		{
 			currentView = (ElementView)view;
 
 			// Marks population so callbacks such as CheckedChange and BackgroundColor refreshes

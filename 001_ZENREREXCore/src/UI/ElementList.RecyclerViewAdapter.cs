@@ -1369,7 +1369,10 @@ namespace ZENREREX.Core.UI
 						}
 					}
 
-					element.PopulateView(localView);
+					if (element is Element)
+						((Element)element).PopulateElementView(localView);
+					else
+						element.PopulateView(localView);
 				}
 
 				/// <summary>

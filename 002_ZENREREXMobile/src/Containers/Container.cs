@@ -1226,7 +1226,7 @@ namespace ZENREREX.Mobile.Containers
 					this.optionsItems[item.ItemId].InvokeAction().ContinueWith(new Action<Task>(a =>
 					{
 						App.RunOnUIThread(() => {
-							if (this.disposed) return;
+							if (this.disposed || this.closed) return;
 
 							this.Activity.InvalidateOptionsMenu();
 						});

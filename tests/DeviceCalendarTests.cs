@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZENREREX.Mobile;
+using ZENREREX.Mobile.Server;
+using Stub = ZENREREX.Server.Stub;
+
+namespace ZENREREX.Tests
+{
+	/// <summary>
+	/// The calendar, appointments and reminders (jobs 42–50), driven on the device against the replacement server.
+	/// </summary>
+	[Collection("Server")]
+	public class DeviceCalendarTests : IClassFixture<DeviceServerFixture>
+	{
+		private readonly ServerFixture fixture;
+
+		public DeviceCalendarTests(DeviceServerFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		/// <summary>Logs in, opens the calendar and runs the commands; the screens after login (the calendar first) follow.</summary>
+		private string[] RunInCalendar(params string[] commands)
+		{
+			string[] login = DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer", "tap Appointments" }).ToArray();
+			return DeviceTests.Run(DeviceTests.NewFilesDirectory(), login.Concat(commands).ToArray()).Skip(login.Length).ToArray();
+		}
+
+		private static string Day(int days, string format)
+		{
+			return DateTime.Today.AddDays(days).ToString(format, CultureInfo.InvariantCulture);
+		}
+
+		[Fact]
+		public void CalendarShowsDayWeekMonthAndListWithDoneAppointmentsAndTasksForAnotherUser()
+		{
+			string[] screens = RunInCalendar("tap Week", "tap Month", "menu \"Show done appointments\"", "menu \"Show tasks\"",
+				"menu \"User group or resource\"", "tap \"David Demo\"", "tap List");
+			Assert.Contains("[DayView", screens[0]);
+			Assert.Contains(" Team meeting", screens[0]);
+			Assert.Contains("[WeekView", screens[1]);
+			Assert.Contains("[MonthView", screens[2]);
+			Assert.Contains(" Call with Nordwind", screens[2]);
+			Assert.DoesNotContain("Review of the offers", screens[2]);
+			Assert.Contains(" Review of the offers", screens[3]);
+			Assert.Contains(" Order office supplies", screens[4]);
+			Assert.Contains("- Meeting room", screens[5]);
+			Assert.Contains(" Trade fair", screens[6]);
+			Assert.DoesNotContain(" Visit Müller GmbH", screens[6]);
+			Assert.Contains("- Call with Nordwind", screens[7]);
+		}
+
+		[Fact]
+		public void AppointmentOpensFromTheMonthAndTakesAnAnswerAndDone()
+		{
+			string[] screens = RunInCalendar("tap Month", "tap \"Call with Nordwind\"", "menu \"Accept conditionally\"", "back",
+				"long \"Quarterly planning\"", "tap \"Mark as done\"", "menu \"Show done appointments\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"", "menu \"Hide done appointments\"");
+			Assert.Contains("# Appointment", screens[2]);
+			Assert.Contains("- Assigned to | David Demo", screens[2]);
+			Assert.Contains("- Anna Admin | accepted conditionally", screens[3]);
+			Assert.Contains("  * Mark as done", screens[5]);
+			Assert.DoesNotContain("Quarterly planning", screens[6]);
+			Assert.Contains(" Quarterly planning", screens[7]);
+			Assert.Contains("  * Mark as not done", screens[8]);
+			Assert.Contains(" Quarterly planning", screens[10]);
+		}
+
+		[Fact]
+		public void NewAppointmentIsSavedRescheduledAndDeleted()
+		{
+			string[] screens = RunInCalendar("tap (add)", "type Description Workshop", "type Locality \"Room 2\"", "tap \"Travel time\"", "type Time 00:30", "tap OK",
+				"tap Category", "tap Internal", "tap \"No alarm\"", "tap \"15 minutes before\"", "tap (add)", "tap \"User group\"", "tap \"David Demo\"",
+				"tap Start", "type Date " + Day(2, "MM/dd/yyyy"), "tap OK", "type Time 10:00", "tap OK", "menu Done",
+				"tap Month", "tap Workshop", "tap (create)", "tap Start", "type Date " + Day(3, "MM/dd/yyyy"), "tap OK", "tap OK", "menu Done",
+				"back", "menu \"Refresh view\"", "tap Workshop", "menu Delete", "tap Yes");
+			Assert.Contains("# New appointment", screens[1]);
+			Assert.Contains("- Travel time | 00:30", screens[6]);
+			Assert.Contains("- David Demo", screens[13]);
+			Assert.Contains("# Appointments", screens[19]);
+			Assert.Contains("@ " + Day(2, "ddd M/d") + " 09:30-11:00 10:00-11:00: Workshop", screens[20]);
+			Assert.Contains("- Locality | Room 2", screens[21]);
+			Assert.Contains("- Category | Internal", screens[21]);
+			Assert.Contains("- Reminder | 15 minutes before", screens[21]);
+			Assert.Contains("- Start | " + Day(3, "MM/dd/yyyy") + " 10:00", screens[27]);
+			Assert.Matches("@ " + Day(3, "ddd M/d") + " 09:30-11:00 .*Workshop", screens[29]);
+			Assert.Contains("Do you really want to delete", screens[31]);
+			Assert.DoesNotContain("Workshop", screens[32]);
+		}
+
+		[Fact]
+		public void ReminderOpensItsContactWhoseRemindersTakeANewOneEditedAndDeleted()
+		{
+			string[] screens = DeviceTests.Run(DeviceTests.NewFilesDirectory(), DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done",
+				"tap \"Send the contract\"", "tap \"Müller GmbH\"", "tap Reminders", "tap (add)", "type Description \"Ask for the copy\"", "menu Done",
+				"long \"Ask for the copy\"", "tap Edit", "type \"Ask for the copy\" \"Ask for the signed copy\"", "menu Done",
+				"long \"Ask for the signed copy\"", "tap Delete", "tap OK" }).ToArray()).Skip(5).ToArray();
+			Assert.Contains("# Reminder", screens[1]);
+			Assert.Contains("- Müller GmbH | Hauptstraße 1", screens[1]);
+			Assert.Contains("# Müller GmbH", screens[2]);
+			Assert.Contains("- 08:00: Send the contract draft to Müller GmbH", screens[3]);
+			Assert.Contains("- Müller GmbH | Hauptstraße 1", screens[4]);
+			Assert.Contains("Ask for the copy", screens[6]);
+			Assert.Contains("Ask for the signed copy", screens[10]);
+			Assert.DoesNotContain("Ask for the", screens[13]);
+		}
+
+		[Fact]
+		public void ReminderIsCreatedOnAnEmptyCellForAContactPersonThenARecurringOneIsAdvancedAndABirthdayOffersHiding()
+		{
+			string[] screens = RunInCalendar("tap Week", "long \"" + Day(1, "MM/dd/yyyy") + " 15:00\"", "tap \"New reminder\"", "type Description \"Call Jonas back\"",
+				"tap \"Associate object\"", "tap Contact", "type Search Berg", "enter", "tap \"Jonas Berg\"", "menu Done",
+				"tap List", "long \"Check the shared inbox\"", "tap Advance", "tap \"Call Jonas back\"", "back", "long \"Julia Weber\"");
+			Assert.Contains("- Date | " + Day(1, "MM/dd/yyyy"), screens[3]);
+			Assert.Contains("- Time | 15:00", screens[3]);
+			Assert.Contains("- Jonas Berg | Nordwind AG", screens[9]);
+			Assert.Contains("- 15:00: Call Jonas back", screens[11]);
+			Assert.Contains(Day(9, "ddd, MM/dd/yyyy") + "\n- 09:00: Check the shared inbox", screens[13]);
+			Assert.Contains("# Reminder", screens[14]);
+			Assert.Contains("- Jonas Berg | Nordwind AG", screens[14]);
+			Assert.Contains("  * Hide birthday", screens[16]);
+		}
+
+		[Fact]
+		public void TheServerTellsTheUserWhetherTheyOrganizeOrAreInvitedKeepsTheirAnswerAndHidesABirthday()
+		{
+			var store = Stub.Store.Load(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+			var session = new Stub.Session { Store = store, User = store.Find<User>(new Guid("10000000-0000-0000-0000-000000000001")) };
+			Func<string, Appointment> get = guid => Stub.Calendar.Handle(new AppointmentsRequest { Kind = AppointmentsRequestKinds.Appointment, Guid = new Guid("51000000-0000-0000-0000-00000000000" + guid) }, session).Appointment;
+			Appointment own = get("1"), invitation = get("3"), group = get("4");
+			Assert.True(own.IsAffectedUser == true && own.StateOfUser == AppointmentParticipantStates.Owner && own.NotOrganizer == false);
+			Assert.True(invitation.IsAffectedUser == true && invitation.StateOfUser == AppointmentParticipantStates.Unconfirmed && invitation.NotOrganizer == true);
+			Assert.False(group.IsAffectedUser);
+			Stub.Calendar.Handle(new AppointmentsActionsRequest { Kind = AppointmentsActionsRequestKinds.ChangeState, Guids = new List<Guid> { invitation.Guid.Value }, State = AppointmentParticipantStates.Declined }, session);
+			Assert.Equal(AppointmentParticipantStates.Declined, get("3").StateOfUser);
+			var list = Stub.Calendar.Handle(new AppointmentsRequest { Kind = AppointmentsRequestKinds.GetAppointmentsForUserGroup, FromDate = DateTime.Today.AddDays(-1), UntilDate = DateTime.Today.AddDays(8) }, session).Appointments;
+			Assert.Equal(AppointmentParticipantStates.Owner, list.Single(a => a.Subject == "Team meeting").StateOfUser);
+			Assert.Equal(AppointmentParticipantStates.Declined, list.Single(a => a.Subject == "Call with Nordwind").StateOfUser);
+			Func<List<ReminderForList>> birthdays = () => Stub.Calendar.Handle(new AppointmentsRequest { Kind = AppointmentsRequestKinds.GetAppointmentsForUserGroup, IncludeBirthdays = true, FromDate = DateTime.Today, UntilDate = DateTime.Today.AddDays(7) }, session).Reminders;
+			ReminderForList julia = birthdays().Single(r => r.Subject.StartsWith("Julia Weber"));
+			Stub.Calendar.Handle(new RemindersActionsRequest { Kind = RemindersActionsRequestKinds.HideBirthdays, Guids = new List<Guid> { julia.Guid.Value } }, session);
+			Assert.DoesNotContain(birthdays(), r => r.Subject.StartsWith("Julia Weber"));
+		}
+	}
+}

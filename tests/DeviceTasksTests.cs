@@ -1,0 +1,188 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using Android.App;
+using Android.Support.V4.App;
+using Android.Views;
+using Android.Widget;
+using Xunit;
+using ZENREREX.Mobile;
+using ZENREREX.Mobile.Server;
+
+namespace ZENREREX.Tests
+{
+	public class FragmentTestActivity : FragmentActivity
+	{
+	}
+
+	public class ViewFragment : Android.Support.V4.App.Fragment
+	{
+		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)
+		{
+			return new View(Activity);
+		}
+	}
+
+	/// <summary>
+	/// Tasks (jobs 51–55), driven on the device against the replacement server.
+	/// </summary>
+	[Collection("Server")]
+	public class DeviceTasksTests : IClassFixture<DeviceServerFixture>
+	{
+		private readonly ServerFixture fixture;
+
+		public DeviceTasksTests(DeviceServerFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		/// <summary>Logs in and runs the commands; the overview's screen comes first, then one screen a command.</summary>
+		private string[] Run(params string[] commands)
+		{
+			string[] login = DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done" }).ToArray();
+			return DeviceTests.Run(DeviceTests.NewFilesDirectory(), login.Concat(commands).ToArray()).Skip(login.Length).ToArray();
+		}
+
+		private static string Day(int days)
+		{
+			return DateTime.Today.AddDays(days).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
+		}
+
+		[Fact]
+		public void CategoriesShowActiveAndDoneTasksAContactsTasksAndATasksDetails()
+		{
+			string[] screens = Run("drawer", "tap Tasks", "tap General", "tap Done", "back", "tap Sales", "tap Done",
+				"drawer", "tap Contacts", "tap Suppliers", "tap Schmidt", "tap Tasks", "tap \"Order office supplies\"", "tap \"Schmidt Bürobedarf KG\"");
+			Assert.Contains("- General\n- Sales\n- Favorites", screens[2]);
+			Assert.Contains("- Yesterday (" + DateTime.Today.AddDays(-1).ToString("ddd", CultureInfo.InvariantCulture) + ", " + Day(-1) + ")\n- Book the hotel for the trade fair", screens[3]);
+			Assert.Contains("- Order office supplies", screens[3]);
+			Assert.Contains("- No entries available", screens[4]);
+			Assert.Contains("- Update the price list", screens[7]);
+			Assert.DoesNotContain("Book the hotel", screens[7]);
+			Assert.Contains("- Order office supplies", screens[12]);
+			Assert.DoesNotContain("Book the hotel", screens[12]);
+			Assert.Contains("# Task   menu: Mark as in progress | Mark as done", screens[13]);
+			Assert.Contains("- Due date | " + Day(3), screens[13]);
+			Assert.Contains("- Category | General", screens[13]);
+			Assert.Contains("# Schmidt Bürobedarf KG", screens[14]);
+		}
+
+		[Fact]
+		public void NewTaskInACategoryAsksBeforeDiscardingAndSavesThenEdits()
+		{
+			string[] screens = Run("drawer", "tap Tasks", "tap General", "tap (add)", "type Description \"Renew the parking permit\"", "back", "tap No",
+				"tap Priority", "tap high", "tap \"Due date\"", "type Date " + Day(5), "tap OK", "menu Done",
+				"tap \"Renew the parking permit\"", "tap (create)", "type Description \"Renew the parking permit for 2027\"", "type Notes \"Form B at the town hall\"", "menu Done",
+				"back", "back", "tap General");
+			Assert.Contains("# New task", screens[4]);
+			Assert.Contains("-- dialog: Cancel --\nDiscard changes", screens[6]);
+			Assert.Contains("- [Renew the parking permit]", screens[7]);
+			Assert.Contains("- Due date | " + Day(5), screens[12]);
+			Assert.Contains(", " + Day(5) + "\n- Renew the parking permit\n", screens[13]);
+			Assert.Contains("- Priority | high", screens[14]);
+			Assert.Contains("# Edit task", screens[15]);
+			Assert.Contains("- Renew the parking permit for 2027 | Today", screens[18]);
+			Assert.Contains("- Notes\n- Form B at the town hall", screens[18]);
+			Assert.Contains("- Renew the parking permit for 2027", screens[21]);
+		}
+
+		[Fact]
+		public void NewTaskForAContactAndFromAnAppointmentKeepsTheLink()
+		{
+			string[] screens = Run("tap \"Team meeting\"", "menu \"New task...\"", "tap General", "type Description \"Write the minutes\"", "menu Done", "back",
+				"tap \"Write the minutes\"", "drawer", "tap Contacts", "tap Suppliers", "tap Schmidt", "tap Tasks",
+				"tap (add)", "tap Sales", "type Description \"Ask for the new catalogue\"", "menu Done", "tap \"Ask for the new catalogue\"");
+			Assert.Contains("# Select category", screens[2]);
+			Assert.Contains("- Links\n- Team meeting", screens[4]);
+			Assert.Contains("- Write the minutes", screens[6]);
+			Assert.Contains("- Links\n- Team meeting", screens[7]);
+			Assert.Contains("# Select category", screens[13]);
+			Assert.Contains("- Links\n- Schmidt Bürobedarf KG", screens[15]);
+			Assert.Contains("- Ask for the new catalogue", screens[16]);
+			Assert.Contains("- Order office supplies", screens[16]);
+			Assert.Contains("- Category | Sales", screens[17]);
+			Assert.Contains("- Contacts or contact persons\n- Schmidt Bürobedarf KG", screens[17]);
+		}
+
+		[Fact]
+		public void TaskGoesInProgressDoneAndNotBegunAndARecurringOneAdvances()
+		{
+			string[] screens = Run("drawer", "tap Tasks", "tap Sales", "tap (add)", "type Description \"Tidy the archive\"", "menu Done",
+				"long \"Tidy the archive\"", "tap \"Mark as in progress\"", "tap \"Tidy the archive\"", "menu \"Mark as done\"", "tap Done",
+				"long \"Tidy the archive\"", "tap \"Mark as not begun\"", "tap Active", "back", "tap General",
+				"long \"Write the weekly report\"", "tap \"Mark as done\"", "tap Advance");
+			Assert.Contains("  * Mark as in progress\n  * Mark as done", screens[7]);
+			Assert.Contains("- Status | in progress", screens[9]);
+			Assert.DoesNotContain("Tidy the archive", screens[10]);
+			Assert.Contains("- Tidy the archive", screens[11]);
+			Assert.Contains("  * Mark as not begun\n  * Mark as in progress", screens[12]);
+			Assert.DoesNotContain("Tidy the archive", screens[13]);
+			Assert.Contains("- Tidy the archive", screens[14]);
+			Assert.Contains(Day(1) + ")\n- Write the weekly report", screens[16]);
+			Assert.Contains("-- dialog: Recurring task --", screens[18]);
+			Assert.Contains(", " + Day(8) + "\n- Write the weekly report", screens[19]);
+		}
+
+		[Fact]
+		public void TasksMoveToAnotherCategoryAndAreDeletedOneAndSeveral()
+		{
+			string[] screens = Run("drawer", "tap Tasks", "tap Sales", "tap (add)", "type Description \"Sort the mail\"", "menu Done",
+				"tap (add)", "type Description \"Order new folders\"", "menu Done", "tap (add)", "type Description \"Label the shelves\"", "menu Done",
+				"long \"Sort the mail\"", "tap Move...", "tap General", "back", "tap General", "long \"Sort the mail\"", "tap Delete...", "tap OK",
+				"back", "tap Sales", "menu Select", "tap \"Order new folders\"", "tap \"Label the shelves\"", "menu Delete...", "tap OK", "back", "tap Sales");
+			Assert.Contains("# Select category", screens[14]);
+			Assert.DoesNotContain("Sort the mail", screens[15]);
+			Assert.Contains("- Sort the mail", screens[17]);
+			Assert.Contains("-- dialog: Delete task --", screens[19]);
+			Assert.DoesNotContain("Sort the mail", screens[20]);
+			Assert.Contains("- [x]  | Label the shelves", screens[25]);
+			Assert.Contains("# Sales   menu: Mark as in progress | Mark as done | New appointment... | Move... | Delete... | Done", screens[25]);
+			Assert.Contains("-- dialog: Delete tasks --", screens[26]);
+			Assert.DoesNotContain("Order new folders", screens[27]);
+			Assert.DoesNotContain("Label the shelves", screens[29]);
+			Assert.Contains("- Sales", screens[28]);
+		}
+
+		/// <summary>
+		/// The rules under the jobs: the status entries offered for a selection (each state no task already has all of),
+		/// and, on the stand-in as on a device, a screen closed with its exit animation keeps its activity until the
+		/// animation is over (the task screen closes itself on "Mark as done" and then refreshes the toolbar).
+		/// </summary>
+		[Fact]
+		public void SelectionOffersTheOtherStatesAndAClosedScreenKeepsItsActivityWhileItAnimatesAway()
+		{
+			var notBegun = new TaskForList { CanModify = true, State = TaskStates.NotBegun };
+			var done = new TaskForList { CanModify = true, State = TaskStates.Done };
+			Assert.Equal(new[] { "Mark as in progress", "Mark as done" }, Titles(new Tasks { notBegun, notBegun }));
+			Assert.Equal(new[] { "Mark as not begun", "Mark as in progress", "Mark as done" }, Titles(new Tasks { notBegun, done }));
+			Assert.Empty(Titles(new Tasks { notBegun, new TaskForList { State = TaskStates.Done } }));
+
+			AndroidHost.Launch(typeof(FragmentTestActivity));
+			AndroidHost.WaitIdle();
+			var activity = (FragmentTestActivity)AndroidHost.TopActivity;
+			var fragment = new ViewFragment();
+			AndroidHost.RunOnMainThread(() =>
+			{
+				activity.SetContentView(new FrameLayout(activity) { Id = 4711 });
+				activity.SupportFragmentManager.BeginTransaction().Add(4711, fragment).Commit();
+			});
+			AndroidHost.WaitIdle();
+			Activity whileAnimating = AndroidHost.RunOnMainThread(() =>
+			{
+				activity.SupportFragmentManager.BeginTransaction().SetCustomAnimations(0, ZENREREX.Mobile.Resource.Animation.left_to_right_out_right).Remove(fragment).Commit();
+				activity.SupportFragmentManager.ExecutePendingTransactions();
+				return (Activity)fragment.Activity;
+			});
+			Assert.Same(activity, whileAnimating);
+			AndroidHost.WaitIdle();
+			Assert.Null(fragment.Activity);
+			AndroidHost.RunOnMainThread(() => activity.Finish());
+			AndroidHost.WaitIdle();
+		}
+
+		private static string[] Titles(Tasks tasks)
+		{
+			return tasks.GetOptions(null).Select(o => o.Title).Where(t => t.StartsWith("Mark as")).ToArray();
+		}
+	}
+}
