@@ -77,10 +77,7 @@ namespace ZENREREX.Mobile.Elements
 
 		public override void PopulateView(View view)
 		{
-			// IElementWithOptions re-implements IElement, so the adapter calls this override directly.
-			populating = true;
 			base.PopulateView(view);
-			populating = false;
 
 			if (view is ContactPersonElementView)
 			{
