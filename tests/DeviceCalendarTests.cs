@@ -125,6 +125,52 @@ namespace ZENREREX.Tests
 		}
 
 		[Fact]
+		public void DoubleTapOnADayOrAnEntryShowsThatDay()
+		{
+			string[] screens = RunInCalendar("tap Week", "double \"" + Day(2, "MM/dd/yyyy") + " 10:00\"", "tap Month", "double \"Call with Nordwind\"");
+			Assert.Contains("[DayView " + Day(2, "M/d/yyyy") + " - " + Day(2, "M/d/yyyy") + "]", screens[2]);
+			Assert.Contains("Status call", screens[2]);
+			Assert.Contains("[MonthView", screens[3]);
+			Assert.Contains("[DayView " + Day(1, "M/d/yyyy") + " - " + Day(1, "M/d/yyyy") + "]\n@ " + Day(1, "ddd M/d") + " 10:00-10:30 Call with Nordwind", screens[4]);
+		}
+
+		[Fact]
+		public void TabletShowsUsersBesideTheCalendarUntilTabletModeIsSwitchedOffAndTheAppStartsAgain()
+		{
+			// The device's second argument makes it a tablet.
+			string tablet = DeviceTests.NewFilesDirectory() + "\" \"tablet";
+			string[] screens = DeviceTests.Run(tablet, DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer", "tap Appointments",
+				"tap \"David Demo\"", "tap Month", "drawer", "tap Settings", "tap \"Use tablet mode\"", "menu Done" }).ToArray()).Skip(7).ToArray();
+			string[] again = DeviceTests.Run(tablet, "type Password admin", "menu Done", "drawer", "tap Appointments");
+			Assert.Contains("- Meeting room\n# Appointments   menu: Show done appointments", screens[0]);
+			Assert.Contains("[DayView", screens[0]);
+			Assert.Contains(" Trade fair", screens[2]);
+			Assert.DoesNotContain(" Visit Müller GmbH", screens[2]);
+			Assert.Contains("- Use tablet mode | [x]", screens[4]);
+			Assert.Contains("- Use tablet mode | [ ]", screens[5]);
+			Assert.Contains("# Appointments   menu: User group or resource...", again[4]);
+			Assert.DoesNotContain("Meeting room", again[4]);
+		}
+
+		[Fact]
+		public void ChangeToARecurringAppointmentAsksWhetherToSplitTheSeries()
+		{
+			string week = Day(9, "MM/dd/yyyy") + " 16:00";
+			string[] screens = RunInCalendar("tap Month", "double \"" + week + "\"", "tap \"Status call\"", "tap (create)", "type \"Status call\" \"Status review\"", "menu Done", "tap No",
+				"back", "tap Month", "menu \"Refresh view\"", "double \"" + week + "\"", "tap \"Status review\"", "tap (create)", "type \"Status review\" \"Planning call\"", "menu Done", "tap Yes",
+				"back", "tap Month", "menu \"Refresh view\"", "tap \"Status review\"");
+			Assert.Contains("- Start | " + Day(9, "MM/dd/yyyy") + " 16:00", screens[3]);
+			Assert.Contains("- Recurring | every week", screens[3]);
+			Assert.Contains("part of a recurring series", screens[6]);
+			Assert.Contains("@ " + Day(2, "ddd M/d") + " 16:00-16:30 Status review\n", screens[10]);
+			Assert.Contains("@ " + Day(9, "ddd M/d") + " 16:00-16:30 Status review", screens[10]);
+			Assert.Contains("@ " + Day(2, "ddd M/d") + " 16:00-16:30 Status review\n", screens[19]);
+			Assert.Contains("@ " + Day(9, "ddd M/d") + " 16:00-16:30 Planning call", screens[19]);
+			Assert.DoesNotContain("@ " + Day(9, "ddd M/d") + " 16:00-16:30 Status review", screens[19]);
+			Assert.Contains("- Recurring | every week, until " + Day(8, "ddd, MM/dd/yyyy"), screens[20]);
+		}
+
+		[Fact]
 		public void TheServerTellsTheUserWhetherTheyOrganizeOrAreInvitedKeepsTheirAnswerAndHidesABirthday()
 		{
 			var store = Stub.Store.Load(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));

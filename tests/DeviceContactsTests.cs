@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace ZENREREX.Tests
@@ -19,17 +23,57 @@ namespace ZENREREX.Tests
 			return DeviceTests.Run(DeviceTests.NewFilesDirectory(), DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer" }).Concat(commands).ToArray());
 		}
 
+		/// <summary>As Run, but once the commands before are done (the device echoes the "screen" after them), the change is made on the server, as by a colleague; then the commands after run.</summary>
+		private string[] Run(string[] before, Action change, params string[] after)
+		{
+			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\" \"" + DeviceTests.NewFilesDirectory() + "\"")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+			};
+			using (var device = Process.Start(start))
+			{
+				device.StandardInput.Write(string.Join("\n", DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer" }).Concat(before)) + "\nscreen\n");
+				device.StandardInput.Flush();
+				var output = new StringBuilder();
+				for (string line; (line = device.StandardOutput.ReadLine()) != null && line != "> screen"; )
+					output.Append(line + "\n");
+				lock (fixture.Server.Store)
+					change();
+				device.StandardInput.Write(string.Join("\n", after) + "\nquit\n");
+				device.StandardInput.Close();
+				output.Append("> screen\n" + device.StandardOutput.ReadToEnd());
+				Assert.True(device.WaitForExit(60000));
+				return output.ToString().Split("\n> ");
+			}
+		}
+
 		[Fact]
 		public void BrowsesACategoryAndASavedSearchAndSearchesContacts()
 		{
 			string[] screens = Run("tap Contacts", "tap Customers", "back", "tap \"Contacts in Hamburg\"", "tap \"Nordwind AG\"",
-				"drawer", "tap \"Search contacts\"", "type Search ham", "enter", "tap \"Müller GmbH Niederlassung Hamburg\"");
+				"back", "back", "expand Customers", "tap \"Key accounts\"", "drawer", "tap \"Search contacts\"", "type Search ham", "enter", "tap \"Müller GmbH Niederlassung Hamburg\"");
 			Assert.Contains("Saved searches", screens[7]);
 			Assert.Contains("Müller GmbH | Hauptstraße 1, 10115 Berlin", screens[8]);
 			Assert.Contains("Nordwind AG | Am Hafen 12", screens[10]);
 			Assert.Contains("Customer number | 10002", screens[11]);
-			Assert.Contains("Contacts in Hamburg", screens[15]);
-			Assert.Contains("# Müller GmbH Niederlassung Hamburg", screens[16]);
+			Assert.Contains("- Customers\n- Key accounts\n- Suppliers", screens[14].Replace("\r", ""));
+			Assert.Contains("# Key accounts", screens[15]);
+			Assert.Contains("Contacts in Hamburg", screens[19]);
+			Assert.Contains("# Müller GmbH Niederlassung Hamburg", screens[20]);
+		}
+
+		[Fact]
+		public void ScrollingLoadsTheNextPageAndPullingShowsTheServersChange()
+		{
+			string[] screens = Run(new[] { "tap Contacts", "tap Private", "scroll" },
+				() => fixture.Server.Store.Find<ZENREREX.Mobile.Contact>(new Guid("21000000-0000-0000-0000-000000000101")).Name = "Albers", "pull");
+			Assert.Contains("Partner 25", screens[8]);
+			Assert.DoesNotContain("Weber", screens[8]);
+			Assert.Contains("Weber | Lindenweg 3, 14467 Potsdam", screens[9]);
+			Assert.Contains("Partner 01", screens[10]);
+			Assert.Contains("Albers", screens[11]);
+			Assert.DoesNotContain("Partner 01", screens[11]);
 		}
 
 		[Fact]

@@ -60,6 +60,20 @@ namespace ZENREREX.Tests
 		}
 
 		[Fact]
+		public void SwitchesTheSignatureAndTemplateOfADraft()
+		{
+			string[] screens = Run("tap Messages", "tap (mail)", "menu \"Switch signature...\"", "tap Short", "menu \"Switch template...\"", "tap \"Offer follow-up\"",
+				"menu \"Switch signature...\"", "tap \"No signature\"", "type Subject Follow-up", "type Text \"Any news?\"", "menu Save", "tap Drafts", "tap Follow-up");
+			string template = "(web) Dear Sir or Madam, we would like to follow up on our offer. Do you have any questions about it? Kind regards";
+			Assert.Contains("(web) -- Anna Admin Sales, ZENREREX Demo GmbH", screens[1]);
+			Assert.Contains("(web) -- Anna\n", screens[3]);
+			Assert.Contains(template + " -- Anna\n", screens[5]);
+			Assert.Contains(template + "\n", screens[7]);
+			Assert.Contains("[Any news?]", screens[12]);
+			Assert.Contains(template + "\n", screens[12]);
+		}
+
+		[Fact]
 		public void SendsAndAnswersShortMessages()
 		{
 			string[] screens = Run("tap \"New short message\"", "tap \"David Demo\"", "type \"To: David Demo\" \"Please call me\"", "tap OK",

@@ -67,6 +67,8 @@ namespace ZENREREX.Tests
 			Assert.Contains("# Overview", screens[7]);
 			string settings = File.ReadAllText(Path.Combine(files, "Settings.DAT"));
 			Assert.Contains("PushNotifications=0", settings);
+			Assert.DoesNotContain("PushNotificationsToken", settings);
+			Assert.Empty(fixture.Server.Store.Devices);
 			Assert.Contains("HideFab=1", settings);
 			Assert.Contains("Scale=2", settings);
 			string[] next = DeviceTests.Run(files, "drawer", "tap Settings");
@@ -89,10 +91,12 @@ namespace ZENREREX.Tests
 		[Fact]
 		public void PushNotificationShowsAndOpensItsItem()
 		{
-			string[] screens = RunAfterLogin(DeviceTests.NewFilesDirectory(), true, "push R:52000000-0000-0000-0000-000000000001 Reminder due",
+			string files = DeviceTests.NewFilesDirectory();
+			string[] screens = RunAfterLogin(files, true, "push R:52000000-0000-0000-0000-000000000001 Reminder due",
 				"push T:54000000-0000-0000-0000-000000000001 Task assigned", "notification \"Reminder due\"", "notification \"Task assigned\"");
 			Assert.Contains("notification: ZENREREX: Reminder due", screens[1]);
 			Assert.Contains("notification: ZENREREX: Task assigned", screens[2]);
+			Assert.Contains("PushNotificationsToken=" + fixture.Server.Store.Devices["5a3f0c9e2b7d4e11"], File.ReadAllText(Path.Combine(files, "Settings.DAT")));
 			Assert.Contains("# Reminder", screens[3]);
 			Assert.Contains("Send the contract draft to Müller GmbH", screens[3]);
 			Assert.DoesNotContain("notification: ZENREREX: Reminder due", screens[3]);

@@ -612,7 +612,7 @@ namespace Android.Content.Res
 			public NotFoundException(string message) : base(message) { }
 		}
 
-		internal static readonly Resources System = new Resources();
+		public static readonly Resources System = new Resources();
 
 		internal readonly Theme AppTheme;
 

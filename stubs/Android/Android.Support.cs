@@ -127,6 +127,7 @@ namespace Android.Support.V7.Widget
 	public class RecyclerView : ViewGroup
 	{
 		public const int NoPosition = -1;
+		public const int ScrollStateIdle = 0;
 		public const int ScrollStateDragging = 1;
 
 		Adapter adapter, boundAdapter;
@@ -272,17 +273,51 @@ namespace Android.Support.V7.Widget
 		{
 			if (holders.Count == 0)
 				return NoPosition;
-			int viewport = Height > 0 ? Height : Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels;
+			int viewport = Viewport;
 			int top = 0, last = firstPosition;
 			for (int i = firstPosition; i < holders.Count && top < viewport; i++)
 			{
-				var lp = holders[i].ItemView.LayoutParameters;
-				int height = lp != null && lp.Height > 0 ? lp.Height : (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, 48, Android.Content.Res.Resources.System.DisplayMetrics);
+				int height = ItemHeight(i);
 				if (!completely || top + height <= viewport)
 					last = i;
 				top += height;
 			}
 			return last;
+		}
+
+		int Viewport { get { return Height > 0 ? Height : Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels; } }
+
+		int ItemHeight(int position)
+		{
+			var lp = holders[position].ItemView.LayoutParameters;
+			return lp != null && lp.Height > 0 ? lp.Height : (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, 48, Android.Content.Res.Resources.System.DisplayMetrics);
+		}
+
+		// host side (not Android API)
+		/// <summary>
+		/// A user's swipe up to the end of the list: a drag moves the rows until the last one stands at the bottom,
+		/// the scroll listeners hear the drag, the scroll by its pixels and the list coming to rest. At the end already, nothing moves.
+		/// </summary>
+		public void SwipeToEnd()
+		{
+			int first = holders.Count, top = Viewport;
+			for (; first > 0 && top - ItemHeight(first - 1) >= 0; first--)
+				top -= ItemHeight(first - 1);
+			first = Math.Min(first, holders.Count - 1);
+			if (first <= firstPosition)
+				return;
+			int dy = 0;
+			for (int i = firstPosition; i < first; i++)
+				dy += ItemHeight(i);
+			foreach (var listener in scrollListeners.ToArray())
+				listener.OnScrollStateChanged(this, ScrollStateDragging);
+			firstPosition = first;
+			reportedFirst = FirstVisible;
+			reportedLast = LastVisible(false);
+			foreach (var listener in scrollListeners.ToArray())
+				listener.OnScrolled(this, 0, dy);
+			foreach (var listener in scrollListeners.ToArray())
+				listener.OnScrollStateChanged(this, ScrollStateIdle);
 		}
 
 		public abstract class Adapter : Java.Lang.Object

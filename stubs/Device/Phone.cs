@@ -23,10 +23,13 @@ namespace DeviceHost
 		int intentsShown, printJobsShown;
 		bool inBackground;
 
-		/// <summary>Starts the app as the launcher does and returns the first screen.</summary>
-		public string Start(string filesDirectory)
+		/// <summary>Starts the app as the launcher does (on a phone, or on a tablet) and returns the first screen.</summary>
+		public string Start(string filesDirectory, bool tablet = false)
 		{
 			AndroidHost.FilesDirectory = filesDirectory;
+			// A tablet is a device with a large screen.
+			if (tablet)
+				Android.Content.Res.Resources.System.Configuration.ScreenLayout = Android.Content.Res.ScreenLayout.SizeLarge;
 			Assembly app = typeof(ZENREREX.Mobile.MainActivity).Assembly;
 			Type applicationType = app.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
 			Type launcherType = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -39,7 +42,9 @@ namespace DeviceHost
 				intent.AddFlags(ActivityFlags.NewTask);
 				AndroidHost.Application.StartActivity(intent);
 			});
-			return Wait();
+			string screen = Wait();
+			TokenRefresh();
+			return screen;
 		}
 
 		/// <summary>Carries out one command (tap, long, type, enter, menu, back, home, open, drawer, screen) and returns the screen.</summary>
@@ -54,6 +59,8 @@ namespace DeviceHost
 				{
 					case "tap": AndroidHost.RunOnMainThread(() => Tap(text, false)); break;
 					case "long": AndroidHost.RunOnMainThread(() => Tap(text, true)); break;
+					case "expand": AndroidHost.RunOnMainThread(() => Expand(text)); break;
+					case "double": AndroidHost.RunOnMainThread(() => DoubleTap(text)); break;
 					case "type": AndroidHost.RunOnMainThread(() => Type(text, string.Join(" ", words.Skip(2)))); break;
 					case "menu": PaceMenuTap(); AndroidHost.RunOnMainThread(() => Menu(text)); break;
 					case "back": AndroidHost.PressBack(); break;
@@ -70,7 +77,9 @@ namespace DeviceHost
 					case "link": AndroidHost.RunOnMainThread(() => TapLink(text)); break;
 					case "notification": AndroidHost.RunOnMainThread(() => TapNotification(text)); inBackground = false; break;
 					case "picture": Plugin.Media.MediaImplementation.ChosenFile = text; break;
-					default: return "unknown command: " + command + " (tap, long, type, enter, menu, back, home, open, drawer, picture, view, share, shortcut, push, notification, link, screen)";
+					case "scroll": AndroidHost.RunOnMainThread(() => ListOnScreen<RecyclerView>().SwipeToEnd()); break;
+					case "pull": AndroidHost.RunOnMainThread(() => ListOnScreen<SwipeRefreshLayout>().PullToRefresh()); break;
+					default: return "unknown command: " + command + " (tap, long, double, type, enter, menu, back, home, open, drawer, picture, scroll, pull, view, share, shortcut, push, notification, link, screen)";
 				}
 			}
 			catch (InvalidOperationException e)
@@ -86,7 +95,8 @@ namespace DeviceHost
 			var watch = System.Diagnostics.Stopwatch.StartNew();
 			AndroidHost.WaitIdle(30000, 200);
 			// A list shows a spinner (a ProgressBar outside its rows) while it loads its rows from the server.
-			while ((TopWindow() is ProgressDialog || AndroidHost.RunOnMainThread(() => Find<ProgressBar>(Root()).Any(p => !InRow(p) && !(p.Parent is RecyclerView))))
+			// A pulled list shows its refresh spinner until the reload is done.
+			while ((TopWindow() is ProgressDialog || AndroidHost.RunOnMainThread(() => Find<ProgressBar>(Root()).Any(p => !InRow(p) && !(p.Parent is RecyclerView)) || Find<SwipeRefreshLayout>(Root()).Any(s => s.Refreshing)))
 				&& watch.ElapsedMilliseconds < 30000)
 				AndroidHost.WaitIdle(30000, 200);
 			return AndroidHost.RunOnMainThread(() => Screen());
@@ -131,7 +141,7 @@ namespace DeviceHost
 			var drawer = view as DrawerLayout;
 			for (int i = 0; i < group.ChildCount; i++)
 			{
-				if (drawer != null && i > 0 && !drawer.IsDrawerOpen(GravityStart))
+				if (drawer != null && (group.GetChildAt(i).LayoutParameters as DrawerLayout.LayoutParams)?.Gravity == GravityStart && !drawer.IsDrawerOpen(GravityStart))
 					continue;
 				foreach (View child in Visible(group.GetChildAt(i)))
 					yield return child;
@@ -141,6 +151,15 @@ namespace DeviceHost
 		static IEnumerable<T> Find<T>(View root) where T : View
 		{
 			return Visible(root).OfType<T>();
+		}
+
+		// The screen's list (the outermost one) that a swipe reaches.
+		static T ListOnScreen<T>() where T : View
+		{
+			T list = Find<T>(Root()).FirstOrDefault();
+			if (list == null)
+				throw new InvalidOperationException("No list on the screen.");
+			return list;
 		}
 
 		static string TextOf(View view)
@@ -219,14 +238,33 @@ namespace DeviceHost
 				throw new InvalidOperationException("Nothing on the screen called '" + text + "' reacts to a " + (longPress ? "long press." : "tap."));
 		}
 
+		// A tap on the picture at the start of a row that opens or closes the rows under it (a category's subcategories).
+		static void Expand(string text)
+		{
+			View row = FindByText(Root(), text);
+			while (row != null && !(row.Parent is RecyclerView))
+				row = row.Parent as View;
+			if (row == null || !Click(Find<ImageView>(row).FirstOrDefault(i => i.Clickable), false))
+				throw new InvalidOperationException("No row called '" + text + "' opens or closes rows under it.");
+		}
+
+		// A double tap: the schedule takes it as one gesture (on an entry or an empty cell); other views have no double-tap gesture and take two taps.
+		static void DoubleTap(string text)
+		{
+			if (TopWindow() == null && FindByText(Root(), text) == null && TapSchedule(text, false, true))
+				return;
+			Tap(text, false);
+			Tap(text, false);
+		}
+
 		// The schedule draws its entries itself: a tap goes to an entry by its subject, or to the empty cell at a date and time.
-		static bool TapSchedule(string text, bool longPress)
+		static bool TapSchedule(string text, bool longPress, bool doubleTap = false)
 		{
 			SfSchedule schedule = Find<SfSchedule>(Root()).FirstOrDefault();
 			if (schedule == null)
 				return false;
 			ScheduleAppointment item = schedule.InlineAppointments.FirstOrDefault(a => Matches(a.Subject, text, false));
-			if (item != null && !longPress)
+			if (item != null && !longPress && !doubleTap)
 			{
 				schedule.TapInlineAppointment(item);
 				return true;
@@ -237,7 +275,9 @@ namespace DeviceHost
 				time = Time(item.ActualStartTime);
 			else if (!DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
 				return false;
-			if (longPress)
+			if (doubleTap)
+				schedule.DoubleTapCell(time, item);
+			else if (longPress)
 				schedule.LongPressCell(time, item);
 			else
 				schedule.TapCell(time, item);
@@ -538,6 +578,14 @@ namespace DeviceHost
 			shortcut.Intent.AddFlags(ActivityFlags.NewTask);
 			AndroidHost.RunOnMainThread(() => AndroidHost.Application.StartActivity(shortcut.Intent));
 			inBackground = false;
+		}
+
+		// Firebase makes this install's token at the start and tells the app's instance id service on a worker thread.
+		static void TokenRefresh()
+		{
+			Type serviceType = typeof(ZENREREX.Mobile.MainActivity).Assembly.GetTypes().First(t => typeof(Firebase.Iid.FirebaseInstanceIdService).IsAssignableFrom(t));
+			var service = (Firebase.Iid.FirebaseInstanceIdService)AndroidHost.CreateService(serviceType);
+			System.Threading.Tasks.Task.Run(() => service.OnTokenRefresh()).Wait();
 		}
 
 		// A push as Firebase delivers it: the app's messaging service gets the message on a worker thread.

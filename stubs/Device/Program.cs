@@ -10,7 +10,7 @@ namespace DeviceHost
 		{
 			string filesDirectory = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "zenrerex-device");
 			var phone = new Phone();
-			Console.WriteLine(phone.Start(filesDirectory));
+			Console.WriteLine(phone.Start(filesDirectory, args.Length > 1 && args[1] == "tablet"));
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{

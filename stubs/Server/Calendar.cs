@@ -16,7 +16,7 @@ namespace ZENREREX.Server.Stub
 		{
 			Store store = session.Store;
 			var response = new AppointmentsResponse();
-			Appointment appointment = store.Find<Appointment>(request.Guid);
+			Appointment appointment = Occurrence(store, request.Guid, out _);
 			switch (request.Kind)
 			{
 				case AppointmentsRequestKinds.GetAppointmentsForUserGroup:
@@ -34,10 +34,10 @@ namespace ZENREREX.Server.Stub
 					DateTime from = request.FromDate ?? DateTime.MinValue, until = request.UntilDate ?? DateTime.MaxValue;
 					if (range)
 					{
-						appointments = appointments.Where(a => a.Start <= until && (a.End ?? a.Start) >= from);
+						appointments = appointments.SelectMany(a => Occurrences(a, until)).Where(a => a.Start <= until && (a.End ?? a.Start) >= from);
 					}
 					response.Appointments = Model.Page(appointments.OrderBy(a => a.Start).Select(a => Views.AppointmentForList(a, request.IncludeTimeInSubject == true)), request.PagingOffset, request.PagingLimit);
-					response.Appointments.ForEach(a => ForUser(a, store.Find<Appointment>(a.Guid), session.User.Guid.Value));
+					response.Appointments.ForEach(a => ForUser(a, Occurrence(store, a.Guid, out _), session.User.Guid.Value));
 					if (request.IncludeColor != true && range)
 					{
 						response.Appointments.ForEach(a => a.Color = null);
@@ -126,8 +126,19 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No appointment to save.";
 						break;
 					}
-					Appointment appointment = store.Find<Appointment>(request.Appointment.Guid);
-					if (appointment != null)
+					Appointment appointment = Occurrence(store, request.Appointment.Guid, out Appointment series);
+					if (appointment != null && request.Kind == AppointmentsActionsRequestKinds.ModifyAppointment && Rule(series.RecurrenceRules) != null)
+					{
+						// A change to a recurring appointment: the client asks the user whether to split the series first.
+						if (request.SplitRecurrenceOnSave == null)
+						{
+							response.Ok = false;
+							response.AskIfSplitRecurrence = true;
+							break;
+						}
+						appointment = ChangeRecurrence(store, series, appointment, request.Appointment, request.SplitRecurrenceOnSave == true);
+					}
+					else if (appointment != null)
 					{
 						store.Patch(appointment, request.Appointment);
 					}
@@ -156,6 +167,85 @@ namespace ZENREREX.Server.Stub
 					break;
 			}
 			return response;
+		}
+
+		/// <summary>
+		/// The appointment, and if it recurs its further occurrences that start until the date: copies at their own times
+		/// (IsVirtual), each with a Guid of its own, the series' Guid with its first four bytes turned by the days since the first.
+		/// </summary>
+		private static IEnumerable<Appointment> Occurrences(Appointment appointment, DateTime until)
+		{
+			yield return appointment;
+			RecurrenceRule rule = appointment.Start == null ? null : Rule(appointment.RecurrenceRules);
+			int count = 1;
+			for (DateTime? start = Next(appointment.Start, appointment.RecurrenceRules); rule != null && start <= until && (rule.Count == null || count < rule.Count)
+				&& (rule.Until == null || start.Value.Date <= rule.Until.DateTime.Date); start = Next(start, appointment.RecurrenceRules), count++)
+			{
+				Appointment occurrence = Model.Copy<Appointment>(appointment);
+				byte[] bytes = appointment.Guid.Value.ToByteArray();
+				BitConverter.GetBytes(BitConverter.ToInt32(bytes, 0) ^ (start.Value.Date - appointment.Start.Value.Date).Days).CopyTo(bytes, 0);
+				occurrence.Guid = new Guid(bytes);
+				occurrence.End = appointment.End + (start - appointment.Start);
+				occurrence.Start = start;
+				occurrence.IsVirtual = true;
+				yield return occurrence;
+			}
+		}
+
+		/// <summary>
+		/// The stored appointment with the Guid, or the occurrence of a recurring one it names; series is the stored one.
+		/// </summary>
+		private static Appointment Occurrence(Store store, Guid? guid, out Appointment series)
+		{
+			series = store.Find<Appointment>(guid);
+			if (series != null || guid == null)
+			{
+				return series;
+			}
+			byte[] bytes = guid.Value.ToByteArray();
+			foreach (Appointment recurring in store.Appointments.Where(a => a.Start != null && Rule(a.RecurrenceRules) != null))
+			{
+				byte[] own = recurring.Guid.Value.ToByteArray();
+				int days = BitConverter.ToInt32(own, 0) ^ BitConverter.ToInt32(bytes, 0);
+				Appointment occurrence = own.Skip(4).SequenceEqual(bytes.Skip(4)) && days > 0 && days < 100000
+					? Occurrences(recurring, recurring.Start.Value.Date.AddDays(days + 1)).FirstOrDefault(o => o.Guid == guid) : null;
+				if (occurrence != null)
+				{
+					series = recurring;
+					return occurrence;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A change to an occurrence of a recurring appointment, to the whole series (a new start or end moves every
+		/// occurrence by as much as this one), or split: the series ends the day before the occurrence, and a new series
+		/// with the change starts at it. Returns the appointment changed.
+		/// </summary>
+		private static Appointment ChangeRecurrence(Store store, Appointment series, Appointment occurrence, Appointment changes, bool split)
+		{
+			if (!split || occurrence.Start == series.Start)
+			{
+				TimeSpan shift = series.Start.Value - occurrence.Start.Value;
+				changes.Start += shift;
+				changes.End += shift;
+				store.Patch(series, changes);
+				return series;
+			}
+			Appointment later = Model.Copy<Appointment>(occurrence);
+			later.Guid = Guid.NewGuid();
+			later.IsVirtual = null;
+			later.Participants = occurrence.Participants?.Select(p => Model.Copy<AppointmentParticipant>(p)).ToList();
+			later.Links = occurrence.Links?.Select(l => Model.Copy<AppointmentLink>(l)).ToList();
+			later.Alarms = occurrence.Alarms?.Select(a => Model.Copy<Alarm>(a)).ToList();
+			store.Add(store.Appointments, later);
+			store.Patch(later, changes);
+			RecurrenceRule rule = Rule(series.RecurrenceRules);
+			rule.Until = new DateTimeWithTimeZone(occurrence.Start.Value.Date.AddDays(-1), false);
+			rule.Count = null;
+			series.RecurrenceRules = "RRULE:" + rule.ToRecurrenceRuleString();
+			return later;
 		}
 
 		/// <summary>
@@ -387,16 +477,11 @@ namespace ZENREREX.Server.Stub
 		/// </summary>
 		public static DateTime? Next(DateTime? date, string rules)
 		{
-			if (date == null || string.IsNullOrWhiteSpace(rules))
+			RecurrenceRule rule = Rule(rules);
+			if (date == null || rule == null)
 			{
 				return null;
 			}
-			string line = rules.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith("RRULE:", StringComparison.OrdinalIgnoreCase) || l.StartsWith("FREQ=", StringComparison.OrdinalIgnoreCase));
-			if (line == null)
-			{
-				return null;
-			}
-			var rule = new RecurrenceRule(line.StartsWith("RRULE:", StringComparison.OrdinalIgnoreCase) ? line.Substring(6) : line);
 			int interval = Math.Max(1, rule.Interval);
 			switch (rule.Frequency)
 			{
@@ -407,6 +492,15 @@ namespace ZENREREX.Server.Stub
 				case RecurrenceRule.Frequencies.Hourly: return date.Value.AddHours(interval);
 				default: return date.Value.AddMinutes(interval);
 			}
+		}
+
+		/// <summary>
+		/// The first rule of a recurring item's rules (an RRULE line); null when it does not recur.
+		/// </summary>
+		private static RecurrenceRule Rule(string rules)
+		{
+			string line = string.IsNullOrWhiteSpace(rules) ? null : rules.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith("RRULE:", StringComparison.OrdinalIgnoreCase) || l.StartsWith("FREQ=", StringComparison.OrdinalIgnoreCase));
+			return line == null ? null : new RecurrenceRule(line.StartsWith("RRULE:", StringComparison.OrdinalIgnoreCase) ? line.Substring(6) : line);
 		}
 
 		#endregion

@@ -33,11 +33,11 @@ namespace ZENREREX.Server.Stub
 					response.Searches = store.ContactsSearches.Where(s => request.Guid == null || s.Guid == request.Guid).ToList();
 					break;
 				case ContactsRequestKinds.Category:
-					response.Contacts = Model.Page(InCategory(store, request.Parent).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
+					response.Contacts = Model.Page(store, request.PagingGuid, InCategory(store, request.Parent).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
 					break;
 				case ContactsRequestKinds.Contacts:
 					// The data file lists what a saved search finds under its Guid in ContactsCategoryLinks.
-					response.Contacts = Model.Page((store.ContactsCategoryLinks.TryGetValue(request.Parent ?? Guid.Empty, out List<Guid> searchResult) ? searchResult : new List<Guid>())
+					response.Contacts = Model.Page(store, request.PagingGuid, (store.ContactsCategoryLinks.TryGetValue(request.Parent ?? Guid.Empty, out List<Guid> searchResult) ? searchResult : new List<Guid>())
 						.Select(g => store.Find<Contact>(g)).Where(c => c != null).Select(c => Views.ContactForList(store, c)).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
 					break;
 				case ContactsRequestKinds.Campaign:
@@ -46,7 +46,7 @@ namespace ZENREREX.Server.Stub
 					break;
 				case ContactsRequestKinds.Search:
 					string pattern = request.SearchPattern ?? "";
-					response.Contacts = Model.Page(store.Contacts.Cast<ContactOrContactPerson>().Concat(store.ContactPersons).Where(c => Matches(c, pattern))
+					response.Contacts = Model.Page(store, request.PagingGuid, store.Contacts.Cast<ContactOrContactPerson>().Concat(store.ContactPersons).Where(c => Matches(c, pattern))
 						.Select(c => Views.ContactForList(store, c)).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
 					if ((request.PagingOffset ?? 0) == 0)
 					{
@@ -54,6 +54,10 @@ namespace ZENREREX.Server.Stub
 						response.Searches = store.ContactsSearches.Where(s => Model.Contains(s.Name, pattern)).ToList();
 						response.Campaigns = new List<CampaignForList>();
 					}
+					break;
+				case ContactsRequestKinds.RemoveContactsPaging:
+				case ContactsRequestKinds.RemovePaging:
+					store.Pagings.Remove(request.PagingGuid ?? Guid.Empty);
 					break;
 				case ContactsRequestKinds.ContactPerson:
 					if (request.Parent != null)

@@ -38,6 +38,9 @@ namespace ZENREREX.Server.Stub
 					var who = new HashSet<Guid?>(Contacts.PersonsOf(store, request.Parent).Select(p => p.Guid)) { request.Parent };
 					response.Messages = List(store, store.Messages.Where(m => who.Contains(m.ContactOrContactPerson?.Guid) || who.Contains(m.LinkedContactOrContactPerson?.Guid)), request);
 					break;
+				case MessagesRequestKinds.RemovePaging:
+					store.Pagings.Remove(request.PagingGuid ?? Guid.Empty);
+					break;
 				case MessagesRequestKinds.GetMessageForList:
 					response.MessageForList = message != null ? Views.MessageForList(store, message, request.IncludePreview == true) : null;
 					break;
@@ -52,7 +55,7 @@ namespace ZENREREX.Server.Stub
 				case MessagesRequestKinds.Edit_ReplyWithAttachments:
 				case MessagesRequestKinds.Edit_Forward:
 				case MessagesRequestKinds.Edit_ReSend:
-					response.Message = Draft(store, session, request.Kind, message);
+					response.Message = Draft(store, session, request.Kind, message, request.UseDefaultTemplate == true);
 					response.EmailAccounts = store.EmailAccounts;
 					break;
 				case MessagesRequestKinds.GetMessageHeaders:
@@ -298,7 +301,11 @@ namespace ZENREREX.Server.Stub
 					draft.Bcc = request.Bcc;
 					draft.Subject = request.Subject;
 					draft.PlainText = request.Text;
-					draft.HtmlText = "<p>" + WebUtility.HtmlEncode(request.Text ?? "").Replace("\n", "<br/>") + "</p>" + Quoted(store.Find<Message>(draft.LinkedMessage?.Guid));
+					if (request.Signature != null)
+					{
+						store.EmailChoices[draft.Guid.Value] = (store.EmailChoices.GetValueOrDefault(draft.Guid.Value).Template, request.Signature.Guid ?? Guid.Empty);
+					}
+					draft.HtmlText = "<p>" + WebUtility.HtmlEncode(request.Text ?? "").Replace("\n", "<br/>") + "</p>" + Body(store, draft);
 					draft.DateTime = DateTime.Now;
 					if (store.Drafts.Remove(request.Guid))
 					{
@@ -314,6 +321,13 @@ namespace ZENREREX.Server.Stub
 					break;
 				case EditEmailActions.ListTemplates:
 					response.Templates = store.EmailTemplates;
+					break;
+				case EditEmailActions.SetSignature:
+				case EditEmailActions.SetTemplate:
+					if (draft == null) break;
+					var chosen = store.EmailChoices.GetValueOrDefault(draft.Guid.Value);
+					store.EmailChoices[draft.Guid.Value] = request.Kind == EditEmailActions.SetSignature ? (chosen.Template, request.Signature?.Guid ?? Guid.Empty) : (request.Template?.Guid ?? Guid.Empty, chosen.Signature);
+					response.HtmlText = Body(store, draft);
 					break;
 			}
 			return response;
@@ -354,7 +368,7 @@ namespace ZENREREX.Server.Stub
 
 		private static List<MessageForList> List(Store store, IEnumerable<Message> messages, MessagesRequest request)
 		{
-			return Model.Page(messages.OrderByDescending(m => m.DateTime).Select(m => Views.MessageForList(store, m, request.IncludePreview == true)), request.PagingOffset, request.PagingLimit);
+			return Model.Page(store, request.PagingGuid, messages.OrderByDescending(m => m.DateTime).Select(m => Views.MessageForList(store, m, request.IncludePreview == true)), request.PagingOffset, request.PagingLimit);
 		}
 
 		private static Message Find(Store store, Guid guid)
@@ -434,11 +448,18 @@ namespace ZENREREX.Server.Stub
 			return result;
 		}
 
-		private static Message Draft(Store store, Session session, MessagesRequestKinds kind, Message source)
+		private static Message Draft(Store store, Session session, MessagesRequestKinds kind, Message source, bool useDefaultTemplate)
 		{
 			if (kind == MessagesRequestKinds.Edit_Edit && source != null)
 			{
-				return source;
+				if (!store.EmailChoices.ContainsKey(source.Guid.Value))
+				{
+					return source;
+				}
+				// A message written in the editor shows below its text what was chosen for it, not the text again.
+				Message edited = Model.Copy<Message>(source);
+				edited.HtmlText = Body(store, source);
+				return edited;
 			}
 			EmailAccount account = store.EmailAccounts.FirstOrDefault(a => a.CanSend != false);
 			var draft = new Message
@@ -481,7 +502,11 @@ namespace ZENREREX.Server.Stub
 						break;
 				}
 				draft.To.RemoveAll(r => r == null);
-				draft.HtmlText = kind == MessagesRequestKinds.Edit_ReSend ? null : Quoted(source);
+				if (kind == MessagesRequestKinds.Edit_ReSend)
+				{
+					// The message sent again keeps its text as the draft's own, below what is typed.
+					store.EmailTexts[draft.Guid.Value] = source.HtmlText ?? WebUtility.HtmlEncode(source.PlainText ?? "");
+				}
 				draft.PlainText = kind == MessagesRequestKinds.Edit_ReSend ? source.PlainText ?? Views.Preview(null, source.HtmlText) : null;
 				draft.LinkedMessage = kind == MessagesRequestKinds.Edit_ReSend ? null : Views.Ref<MessageForList>(store, source.Guid);
 				draft.ContactOrContactPerson = source.ContactOrContactPerson;
@@ -499,8 +524,23 @@ namespace ZENREREX.Server.Stub
 					}
 				}
 			}
+			bool fresh = kind != MessagesRequestKinds.Edit_ReSend;
+			Guid template = useDefaultTemplate && fresh ? store.EmailTemplates.FirstOrDefault(t => t.IsDefault == true)?.Guid ?? Guid.Empty : Guid.Empty;
+			store.EmailChoices[draft.Guid.Value] = (template, fresh ? store.EmailSignatures.FirstOrDefault(s => s.IsDefault == true)?.Guid ?? Guid.Empty : Guid.Empty);
+			draft.HtmlText = Body(store, draft);
 			store.Drafts[draft.Guid.Value] = draft;
 			return draft;
+		}
+
+		/// <summary>
+		/// The e-mail's HTML below the text typed in the editor: the chosen template (else the draft's own text), the
+		/// chosen signature and the quoted message.
+		/// </summary>
+		private static string Body(Store store, Message draft)
+		{
+			var chosen = store.EmailChoices.GetValueOrDefault(draft.Guid.Value);
+			string Html(Guid guid) => store.EmailTexts.TryGetValue(guid, out string html) ? html : "";
+			return (chosen.Template != Guid.Empty ? Html(chosen.Template) : Html(draft.Guid.Value)) + Html(chosen.Signature) + Quoted(store.Find<Message>(draft.LinkedMessage?.Guid));
 		}
 
 		/// <summary>

@@ -300,8 +300,19 @@ namespace ZENREREX.Server.Stub
 
 		#region Device and images
 
+		/// <summary>
+		/// A device registers its push token; an empty token unregisters it.
+		/// </summary>
 		public static DeviceResponse Handle(DeviceRequest request, Session session)
 		{
+			if (string.IsNullOrEmpty(request.PushNotificationsToken))
+			{
+				session.Store.Devices.Remove(request.Id ?? "");
+			}
+			else
+			{
+				session.Store.Devices[request.Id ?? ""] = request.PushNotificationsToken;
+			}
 			return new DeviceResponse();
 		}
 

@@ -57,6 +57,8 @@ namespace ZENREREX.Server.Stub
 		public List<EmailAccount> EmailAccounts { get; set; }
 		public List<EmailSignature> EmailSignatures { get; set; }
 		public List<EmailTemplate> EmailTemplates { get; set; }
+		/// <summary>The HTML of the e-mail signatures and templates, under their Guid.</summary>
+		public Dictionary<Guid, string> EmailTexts { get; set; }
 
 		public List<DocumentsCategory> DocumentsCategories { get; set; }
 		public List<Document> Documents { get; set; }
@@ -75,9 +77,21 @@ namespace ZENREREX.Server.Stub
 		[IgnoreDataMember]
 		public Dictionary<Guid, Message> Drafts { get; } = new Dictionary<Guid, Message>();
 
+		/// <summary>The template and the signature chosen for an e-mail in the editor (Guid.Empty for none), under its Guid.</summary>
+		[IgnoreDataMember]
+		public Dictionary<Guid, (Guid Template, Guid Signature)> EmailChoices { get; } = new Dictionary<Guid, (Guid Template, Guid Signature)>();
+
+		/// <summary>Push notification tokens of the registered devices, by device id.</summary>
+		[IgnoreDataMember]
+		public Dictionary<string, string> Devices { get; } = new Dictionary<string, string>();
+
 		/// <summary>Birthday reminders hidden with HideBirthdays (by contact).</summary>
 		[IgnoreDataMember]
 		public HashSet<Guid> HiddenBirthdays { get; } = new HashSet<Guid>();
+
+		/// <summary>The lists the clients page through, under their paging Guid (see Model.Page).</summary>
+		[IgnoreDataMember]
+		public Dictionary<Guid, IList> Pagings { get; } = new Dictionary<Guid, IList>();
 
 		private Dictionary<Guid, object> index;
 
@@ -421,6 +435,23 @@ namespace ZENREREX.Server.Stub
 				items = items.Take(limit.Value);
 			}
 			return items.ToList();
+		}
+
+		/// <summary>
+		/// A page of a list the client pages through under a paging Guid: the first page keeps the whole list under the Guid and
+		/// later pages come from it, so rows added or removed meanwhile do not shift them; the Remove...Paging kinds drop it.
+		/// </summary>
+		public static List<T> Page<T>(Store store, Guid? paging, IEnumerable<T> items, int? offset, int? limit)
+		{
+			if (paging != null)
+			{
+				if ((offset ?? 0) == 0 || !store.Pagings.TryGetValue(paging.Value, out IList kept))
+				{
+					store.Pagings[paging.Value] = kept = items.ToList();
+				}
+				items = (List<T>)kept;
+			}
+			return Page(items, offset, limit);
 		}
 
 		/// <summary>
