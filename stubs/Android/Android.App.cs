@@ -15,14 +15,12 @@ namespace Android.App
 	public sealed class ActivityAttribute : Attribute
 	{
 		public string Label { get; set; }
-		public int Icon { get; set; }
 		public string Theme { get; set; }
 		public string Name { get; set; }
 		public bool MainLauncher { get; set; }
 		public bool NoHistory { get; set; }
 		public LaunchMode LaunchMode { get; set; }
 		public ConfigChanges ConfigurationChanges { get; set; }
-		public ScreenOrientation ScreenOrientation { get; set; }
 		public SoftInput WindowSoftInputMode { get; set; }
 	}
 
@@ -109,13 +107,11 @@ namespace Android.App
 		bool optionsMenuPosted;
 
 		public Activity() : base(null, 0) { Window = new Window(this); }
-		protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Window = new Window(this); }
 
 		public Intent Intent { get; set; }
 		public Window Window { get; private set; }
 		public bool IsFinishing { get; internal set; }
 		public bool IsDestroyed { get { return destroyed; } }
-		public LayoutInflater LayoutInflater { get { return LayoutInflater.From(this); } }
 		public virtual MenuInflater MenuInflater { get { return new MenuInflater(this); } }
 		public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
@@ -141,7 +137,6 @@ namespace Android.App
 
 		public void Finish() { AndroidHost.FinishActivity(this); }
 
-		public void SetResult(Result resultCode) { SetResult(resultCode, null); }
 
 		public void SetResult(Result resultCode, Intent data)
 		{
@@ -160,12 +155,6 @@ namespace Android.App
 			return true;
 		}
 
-		/// <summary>The stand-in grants every permission: the answer is posted as the system's dialog would give it.</summary>
-		public void RequestPermissions(string[] permissions, int requestCode)
-		{
-			var results = new Permission[permissions.Length];
-			new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
-		}
 
 		public bool RequestWindowFeature(WindowFeatures featureId) { return true; }
 		public void SetFinishOnTouchOutside(bool finish) { }
@@ -180,9 +169,7 @@ namespace Android.App
 
 		public void SetContentView(View view) { Window.SetContentView(view); }
 		public void SetContentView(View view, ViewGroup.LayoutParams @params) { view.LayoutParameters = @params; Window.SetContentView(view); }
-		public void SetContentView(int layoutResID) { Window.SetContentView(LayoutInflater.Inflate(layoutResID, null)); }
 
-		public T FindViewById<T>(int id) where T : View { return Window.DecorView.FindViewById<T>(id); }
 		public View FindViewById(int id) { return Window.DecorView.FindViewById(id); }
 
 		// the options menu: rebuilt when invalidated, kept so the host can pick from it
@@ -282,10 +269,8 @@ namespace Android.App
 	public abstract class Service : ContextWrapper
 	{
 		protected Service() : base((Context)null) { }
-		protected Service(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public virtual void OnCreate() { }
-		public virtual void OnDestroy() { }
 	}
 
 	/// <summary>
@@ -590,9 +575,6 @@ namespace Android.App
 			AndroidHost.StartActivity(intent);
 		}
 
-		// host side (not Android API)
-		public Intent Intent { get { return intent; } }
-
 		public class CanceledException : Android.Util.AndroidException
 		{
 			public CanceledException() { }
@@ -627,12 +609,6 @@ namespace Android.App
 				active.Remove(id);
 		}
 
-		public NotificationChannel GetNotificationChannel(string channelId)
-		{
-			NotificationChannel channel;
-			lock (active)
-				return channels.TryGetValue(channelId, out channel) ? channel : null;
-		}
 
 		// host side (not Android API)
 		/// <summary>The notifications shown, by id.</summary>
@@ -641,17 +617,5 @@ namespace Android.App
 			get { lock (active) return new Dictionary<int, Notification>(active); }
 		}
 
-		/// <summary>A tap on the notification: a cancelling one goes away and its intent is sent.</summary>
-		public void Tap(int id)
-		{
-			Notification notification;
-			lock (active)
-				if (!active.TryGetValue(id, out notification))
-					throw new InvalidOperationException("No notification " + id + ".");
-			if (notification.AutoCancel)
-				Cancel(id);
-			if (notification.ContentIntent != null)
-				notification.ContentIntent.Send();
-		}
 	}
 }

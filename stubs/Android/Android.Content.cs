@@ -50,7 +50,6 @@ namespace Android.Content
 		}
 
 		public virtual void StartActivity(Intent intent) { AndroidHost.StartActivity(intent); }
-		public void StartActivity(Type type) { StartActivity(new Intent(this, type)); }
 
 		/// <summary>The colour from the app's values/colors.xml.</summary>
 		public int GetColor(int id) { return ResourceFiles.Color(id); }
@@ -85,7 +84,6 @@ namespace Android.Content
 
 	public enum TrimMemory
 	{
-		UiHidden = 20,
 	}
 
 	[Flags]
@@ -176,9 +174,7 @@ namespace Android.Content
 		public Intent SetComponent(ComponentName component) { Component = component; return this; }
 		public Intent SetClassName(string packageName, string className) { Component = new ComponentName(packageName, className); return this; }
 
-		public Intent PutExtra(string name, bool value) { return Put(name, value); }
 		public Intent PutExtra(string name, int value) { return Put(name, value); }
-		public Intent PutExtra(string name, long value) { return Put(name, value); }
 		public Intent PutExtra(string name, float value) { return Put(name, value); }
 		public Intent PutExtra(string name, string value) { return Put(name, value); }
 		public Intent PutExtra(string name, Android.OS.IParcelable value) { return Put(name, value); }
@@ -300,14 +296,12 @@ namespace Android.Content
 		public bool Enabled { get; set; }
 		public bool Exported { get; set; }
 		public bool GrantUriPermissions { get; set; }
-		public string Name { get; set; }
 	}
 
 	/// <summary>Hands the app's data to other apps by URI; the content resolver calls it.</summary>
 	public abstract class ContentProvider : Java.Lang.Object
 	{
 		protected ContentProvider() { }
-		protected ContentProvider(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Context Context { get; internal set; }
 
@@ -347,22 +341,6 @@ namespace Android.Content
 			patterns.Add(new KeyValuePair<string[], int>(segments.ToArray(), code));
 		}
 
-		public int Match(Android.Net.Uri uri)
-		{
-			var segments = new List<string> { uri.Authority };
-			segments.AddRange((uri.Path ?? "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
-			foreach (var pattern in patterns)
-			{
-				if (pattern.Key.Length != segments.Count)
-					continue;
-				bool match = true;
-				for (int i = 0; i < segments.Count && match; i++)
-					match = pattern.Key[i] == "*" || pattern.Key[i] == segments[i] || (pattern.Key[i] == "#" && segments[i].All(char.IsDigit));
-				if (match)
-					return pattern.Value;
-			}
-			return code;
-		}
 	}
 }
 
@@ -510,7 +488,6 @@ namespace Android.Content.Res
 {
 	public enum Orientation
 	{
-		Undefined = 0,
 		Portrait = 1,
 		Landscape = 2,
 	}
@@ -689,8 +666,6 @@ namespace Android.Content.Res
 
 		internal TypedArray(Resources resources, Android.Util.TypedValue[] values) { this.resources = resources; this.values = values; }
 
-		public int Length() { return values.Length; }
-		public bool HasValue(int index) { return values[index] != null; }
 
 		public int GetDimensionPixelSize(int index, int defValue)
 		{

@@ -239,7 +239,6 @@ namespace Android.Graphics
 		public int Right { get; set; }
 		public int Bottom { get; set; }
 		public int Width() { return Right - Left; }
-		public int Height() { return Bottom - Top; }
 	}
 
 	public enum TypefaceStyle

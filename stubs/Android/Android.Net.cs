@@ -28,7 +28,6 @@ namespace Android.Net
 		}
 
 		public static Uri Parse(string uriString) { return new Uri(uriString); }
-		public static Uri FromFile(Java.IO.File file) { return new Uri("file://" + file.AbsolutePath); }
 
 		public string Scheme { get; private set; }
 		public string Authority { get; private set; }

@@ -211,7 +211,6 @@ namespace Android.OS
 	public sealed class CancellationSignal : Java.Lang.Object
 	{
 		public bool IsCanceled { get; private set; }
-		public void Cancel() { IsCanceled = true; }
 	}
 
 	[Flags]

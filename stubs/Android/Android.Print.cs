@@ -58,22 +58,17 @@ namespace Android.Print
 		{
 			internal PrintDocumentInfo Info;
 			internal bool Finished, Cancelled;
-			internal string Error;
 
 			public virtual void OnLayoutFinished(PrintDocumentInfo info, bool changed) { Info = info; Finished = true; }
 			public virtual void OnLayoutCancelled() { Cancelled = true; }
-			public virtual void OnLayoutFailed(string error) { Error = error ?? ""; }
 		}
 
 		public class WriteResultCallback : Java.Lang.Object
 		{
 			internal PageRange[] Pages;
 			internal bool Cancelled;
-			internal string Error;
 
 			public virtual void OnWriteFinished(PageRange[] pages) { Pages = pages; }
-			public virtual void OnWriteCancelled() { Cancelled = true; }
-			public virtual void OnWriteFailed(string error) { Error = error ?? ""; }
 		}
 	}
 
@@ -81,7 +76,6 @@ namespace Android.Print
 	{
 		Created = 1,
 		Queued = 2,
-		Completed = 5,
 		Failed = 6,
 		Canceled = 7,
 	}

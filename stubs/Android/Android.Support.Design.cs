@@ -128,7 +128,6 @@ namespace Android.Support.Design.Widget
 	/// </summary>
 	public class TabLayout : HorizontalScrollView
 	{
-		public const int ModeScrollable = 0;
 		public const int ModeFixed = 1;
 		public const int GravityFill = 0;
 
@@ -218,7 +217,6 @@ namespace Android.Support.Design.Widget
 				view.Click += (sender, e) => Select();
 			}
 
-			public string Text { get { return view.Text; } }
 			public Java.Lang.Object Tag { get; private set; }
 			public int Position { get; internal set; }
 			public bool IsSelected { get { return Position >= 0 && parent.selectedTab == this; } }

@@ -20,7 +20,6 @@ namespace Android.Support.V4.App
 		readonly FragmentManager fragments;
 
 		public FragmentActivity() { fragments = new FragmentManager(this); }
-		protected FragmentActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { fragments = new FragmentManager(this); }
 
 		public FragmentManager SupportFragmentManager { get { return fragments; } }
 
@@ -147,7 +146,6 @@ namespace Android.Support.V4.App
 		long animatingAway;
 
 		public Fragment() { }
-		protected Fragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public FragmentActivity Activity { get { return host; } }
 		public Context Context { get { return Activity; } }
@@ -301,8 +299,6 @@ namespace Android.Support.V4.App
 		internal int State { get; private set; }
 		internal IList<Fragment> Added { get { return added.ToArray(); } }
 
-		/// <summary>The fragments now added, in the order added.</summary>
-		public IList<Fragment> Fragments { get { return Added; } }
 
 		public FragmentTransaction BeginTransaction() { return new FragmentTransaction(this); }
 

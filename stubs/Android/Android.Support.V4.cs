@@ -28,7 +28,6 @@ namespace Android.Support.V4.Widget
 		public void SetDrawerShadow(int resId, int gravity) { }
 
 		public void AddDrawerListener(IDrawerListener listener) { listeners.Add(listener); }
-		public void RemoveDrawerListener(IDrawerListener listener) { listeners.Remove(listener); }
 
 		public override void AddView(View child, int index, ViewGroup.LayoutParams lp)
 		{

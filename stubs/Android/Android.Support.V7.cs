@@ -19,7 +19,6 @@ namespace Android.Support.V7.App
 	public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
 	{
 		public AppCompatActivity() { }
-		protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public ActionBar SupportActionBar { get; private set; }
 
@@ -53,13 +52,6 @@ namespace Android.Support.V7.App
 				if (!DispatchCreateOptionsMenu(menu) || !DispatchPrepareOptionsMenu(menu))
 					menu.Clear();
 			});
-		}
-
-		/// <summary>The toolbar's navigation button, as the home item.</summary>
-		internal void NavigationSelected(Android.Support.V7.Widget.Toolbar toolbar)
-		{
-			var menu = new MenuImpl();
-			DispatchOptionsItemSelected(menu.Add(0, Android.Resource.Id.Home, 0, toolbar.Title));
 		}
 	}
 
@@ -156,8 +148,8 @@ namespace Android.Support.V7.Widget
 {
 	/// <summary>
 	/// A title bar: its title (shown in a text view), navigation button and menu. A pick in the
-	/// menu or a tap on the navigation button goes to MenuItemClick / NavigationClick, or to the
-	/// activity's options item callback once the toolbar has been its action bar.
+	/// menu goes to MenuItemClick, or to the activity's options item callback once the toolbar
+	/// has been its action bar.
 	/// </summary>
 	public class Toolbar : ViewGroup
 	{
@@ -165,9 +157,8 @@ namespace Android.Support.V7.Widget
 		TextView titleView;
 		string title;
 		Android.Support.V7.App.AppCompatActivity windowCallback;
-		bool menuToWindow, navigationToWindow;
+		bool menuToWindow;
 		EventHandler<MenuItemClickEventArgs> menuItemClick;
-		EventHandler<NavigationClickEventArgs> navigationClick;
 
 		public Toolbar(Context context) : base(context) { }
 		public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -209,17 +200,13 @@ namespace Android.Support.V7.Widget
 			remove { menuItemClick -= value; }
 		}
 
-		public event EventHandler<NavigationClickEventArgs> NavigationClick
-		{
-			add { navigationClick += value; navigationToWindow = false; }
-			remove { navigationClick -= value; }
-		}
+		public event EventHandler<NavigationClickEventArgs> NavigationClick;
 
-		/// <summary>As the activity's action bar: the activity takes the picks and the navigation button.</summary>
+		/// <summary>As the activity's action bar: the activity takes the picks.</summary>
 		internal void SetWindowCallback(Android.Support.V7.App.AppCompatActivity activity)
 		{
 			windowCallback = activity;
-			menuToWindow = navigationToWindow = true;
+			menuToWindow = true;
 		}
 
 		// host side (not Android API)
@@ -236,16 +223,6 @@ namespace Android.Support.V7.Widget
 				menuItemClick(this, new MenuItemClickEventArgs(false, item));
 		}
 
-		/// <summary>A tap on the navigation button (when it shows).</summary>
-		public void ClickNavigation()
-		{
-			if (NavigationIcon == null)
-				return;
-			if (navigationToWindow)
-				windowCallback.NavigationSelected(this);
-			else if (navigationClick != null)
-				navigationClick(this, new NavigationClickEventArgs(this));
-		}
 
 		public class MenuItemClickEventArgs : EventArgs
 		{
@@ -256,8 +233,6 @@ namespace Android.Support.V7.Widget
 
 		public class NavigationClickEventArgs : EventArgs
 		{
-			public NavigationClickEventArgs(View v) { View = v; }
-			public View View { get; private set; }
 		}
 	}
 }

@@ -371,8 +371,6 @@ namespace Android.Support.V7.Widget
 
 			public View ItemView { get; set; }
 			public int ItemViewType { get; internal set; }
-			public int AdapterPosition { get { return position; } }
-			public int LayoutPosition { get { return position; } }
 		}
 
 		public abstract class LayoutManager : Java.Lang.Object

@@ -76,6 +76,5 @@ namespace Android.Util
 	public class AndroidException : Java.Lang.Exception
 	{
 		public AndroidException() { }
-		public AndroidException(string message) : base(message) { }
 	}
 }

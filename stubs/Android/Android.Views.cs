@@ -20,7 +20,6 @@ namespace Android.Views
 	[Flags]
 	public enum GravityFlags
 	{
-		NoGravity = 0,
 		CenterHorizontal = 1,
 		Left = 3,
 		Right = 5,
@@ -43,7 +42,6 @@ namespace Android.Views
 	public enum OverScrollMode
 	{
 		Always = 0,
-		IfContentScrolls = 1,
 		Never = 2,
 	}
 
@@ -63,11 +61,6 @@ namespace Android.Views
 
 	public enum FocusSearchDirection
 	{
-		Backward = 1,
-		Forward = 2,
-		Left = 17,
-		Up = 33,
-		Right = 66,
 		Down = 130,
 	}
 
@@ -154,7 +147,6 @@ namespace Android.Views
 	public class ContextThemeWrapper : ContextWrapper
 	{
 		public ContextThemeWrapper(Context context, int themeResId) : base(context) { }
-		protected ContextThemeWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 
 	/// <summary>
@@ -212,7 +204,6 @@ namespace Android.Views
 		public int PaddingBottom { get; private set; }
 		public int MeasuredWidth { get; private set; }
 		public int MeasuredHeight { get; private set; }
-		public int Left { get { return left; } }
 		public int Top { get { return top; } }
 		public int Width { get { return right - left; } }
 		public int Height { get { return bottom - top; } }
@@ -336,7 +327,6 @@ namespace Android.Views
 		public virtual bool HasFocus { get { return focused; } }
 
 		public bool RequestFocus() { return RequestFocus(FocusSearchDirection.Down, null); }
-		public bool RequestFocus(FocusSearchDirection direction) { return RequestFocus(direction, null); }
 
 		public virtual bool RequestFocus(FocusSearchDirection direction, Rect previouslyFocusedRect)
 		{
@@ -383,7 +373,6 @@ namespace Android.Views
 		// posting to the main thread
 
 		public bool Post(Action action) { return new Handler(Looper.MainLooper).Post(action); }
-		public bool PostDelayed(Action action, long delayMillis) { return new Handler(Looper.MainLooper).PostDelayed(action, delayMillis); }
 
 		// measure and layout: only what the code asks for itself
 
@@ -904,9 +893,7 @@ namespace Android.Views.InputMethods
 	[Flags]
 	public enum ImeAction
 	{
-		Go = 2,
 		Search = 3,
-		Send = 4,
 		Next = 5,
 		Done = 6,
 		ImeMaskAction = 255,

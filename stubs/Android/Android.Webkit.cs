@@ -65,13 +65,11 @@ namespace Android.Webkit
 
 		public enum PluginState
 		{
-			On = 0,
 			Off = 2,
 		}
 
 		public enum ZoomDensity
 		{
-			Far = 0,
 			Medium = 1,
 			Close = 2,
 		}

@@ -56,7 +56,6 @@ namespace Android.Widget
 
 	public class HorizontalScrollView : FrameLayout
 	{
-		public HorizontalScrollView(Context context) : base(context) { }
 		public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
@@ -64,7 +63,6 @@ namespace Android.Widget
 	{
 		public LinearLayout(Context context) : base(context) { }
 		public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Orientation Orientation { get; set; }
 		public float WeightSum { get; set; } = -1;
@@ -92,7 +90,6 @@ namespace Android.Widget
 	{
 		public RelativeLayout(Context context) : base(context) { }
 		public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		protected RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public GravityFlags Gravity { get; private set; }
 		public void SetGravity(GravityFlags gravity) { Gravity = gravity; }
@@ -123,7 +120,6 @@ namespace Android.Widget
 		public TextView(Context context) : base(context) { }
 		public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-		protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public string Text
 		{
@@ -223,7 +219,6 @@ namespace Android.Widget
 		public EditText(Context context) : base(context) { Init(); }
 		public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Init(); }
 		public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Init(); }
-		protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Init(); }
 
 		void Init()
 		{
@@ -272,7 +267,6 @@ namespace Android.Widget
 	public class Button : TextView
 	{
 		public Button(Context context) : base(context) { Focusable = true; Clickable = true; }
-		protected Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 
 	public abstract class CompoundButton : Button
@@ -280,7 +274,6 @@ namespace Android.Widget
 		bool isChecked;
 
 		protected CompoundButton(Context context) : base(context) { }
-		protected CompoundButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public bool Checked
 		{
@@ -321,14 +314,12 @@ namespace Android.Widget
 	public class Switch : CompoundButton
 	{
 		public Switch(Context context) : base(context) { }
-		protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 
 	public class ImageView : View
 	{
 		public ImageView(Context context) : base(context) { }
 		public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		protected ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		// host side (not Android API): the picture shown
 		public Bitmap Bitmap { get; private set; }
@@ -493,7 +484,6 @@ namespace Android.Widget
 			}
 		}
 
-		public Context Context { get { return context; } }
 		public override int Count { get { return objects.Count; } }
 		public override Java.Lang.Object GetItem(int position) { return objects[position] as Java.Lang.Object; }
 		public override long GetItemId(int position) { return position; }
@@ -565,10 +555,8 @@ namespace Android.Widget
 
 		public ChoiceMode ChoiceMode { get; set; }
 		public Drawable Selector { get; private set; }
-		public int CheckedItemPosition { get { return ChoiceMode == ChoiceMode.Single ? checkedPosition : -1; } }
 
 		public void SetSelector(int resID) { Selector = new Drawable(); }
-		public void SetSelector(Drawable sel) { Selector = sel; }
 
 		/// <summary>In single choice mode the item becomes the checked one (or none when unchecked).</summary>
 		public void SetItemChecked(int position, bool value)

@@ -133,11 +133,6 @@ namespace Android.App
 			get { lock (sync) return activities.Count > 0 ? activities[activities.Count - 1] : null; }
 		}
 
-		/// <summary>The activity stack, bottom first.</summary>
-		public static IList<Activity> Activities
-		{
-			get { lock (sync) return activities.ToArray(); }
-		}
 
 		/// <summary>Dialogs (Android.App.Dialog) and popup menus (Android.Widget.PopupMenu) now open, the last on top.</summary>
 		public static IList<Java.Lang.Object> OpenWindows
@@ -154,11 +149,6 @@ namespace Android.App
 		/// <summary>The phone's last position fix, which the "gps" provider reports; none unless the host sets one.</summary>
 		public static Android.Locations.Location Position { get; set; }
 
-		/// <summary>Exceptions that escaped a callback on the main thread (on a device the app would crash).</summary>
-		public static IList<Exception> Errors
-		{
-			get { lock (sync) return errors.ToArray(); }
-		}
 
 		/// <summary>The back key: cancels the top dialog or closes the top menu, else goes to the top activity.</summary>
 		public static void PressBack()

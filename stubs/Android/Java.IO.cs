@@ -21,7 +21,6 @@ namespace Java.IO
 	public abstract class OutputStream : Java.Lang.Object
 	{
 		public abstract void Write(int oneByte);
-		public virtual void Write(byte[] buffer) { Write(buffer, 0, buffer.Length); }
 		public virtual void Write(byte[] buffer, int offset, int count)
 		{
 			for (int i = 0; i < count; i++)

@@ -110,7 +110,6 @@ namespace Javax.Crypto
 	public enum CipherMode
 	{
 		EncryptMode = 1,
-		DecryptMode = 2,
 	}
 
 	/// <summary>An AES key whose bytes stay inside the key store.</summary>

@@ -37,7 +37,6 @@ namespace Java.Util
 	{
 		internal GregorianCalendar(DateTime time) { this.time = time; }
 		public GregorianCalendar() : this(DateTime.Now) { }
-		public GregorianCalendar(int year, int month, int dayOfMonth) : this(year, month, dayOfMonth, 0, 0, 0) { }
 
 		/// <summary>Months count from 0; values out of range roll over into the next field, as Java's lenient calendar does.</summary>
 		public GregorianCalendar(int year, int month, int dayOfMonth, int hourOfDay, int minute, int second)
@@ -52,7 +51,6 @@ namespace Java.Util
 	public sealed class Locale : Java.Lang.Object
 	{
 		public Locale(string language) { Language = (language ?? "").ToLowerInvariant(); }
-		public Locale(string language, string country) : this(language) { Country = (country ?? "").ToUpperInvariant(); }
 
 		public string Language { get; private set; }
 		public string Country { get; private set; } = "";

@@ -89,7 +89,6 @@ namespace Java.Lang
 	public class SecurityException : RuntimeException
 	{
 		public SecurityException() { }
-		public SecurityException(string message) : base(message) { }
 	}
 
 	public class NoSuchFieldException : Exception

@@ -1,4 +1,4 @@
-// Stand-in for Google Play services maps (Android.Gms.Maps, Android.Gms.Maps.Model, Android.Gms.Common): a map view that keeps its options, markers and camera and draws no map.
+// Stand-in for Google Play services maps (Android.Gms.Maps, Android.Gms.Maps.Model, Android.Gms.Common): a map view that keeps its options and camera and draws no map.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -43,12 +43,10 @@ namespace Android.Gms.Maps
 		public GoogleMapOptions InvokeTiltGesturesEnabled(bool enabled) { TiltGesturesEnabled = enabled; return this; }
 	}
 
-	/// <summary>The map: keeps its markers and where the camera looks.</summary>
+	/// <summary>The map: keeps where the camera looks.</summary>
 	public sealed class GoogleMap : Java.Lang.Object
 	{
 		public const int MapTypeNormal = 1;
-
-		readonly List<Marker> markers = new List<Marker>();
 
 		internal GoogleMap(GoogleMapOptions options) { Options = options ?? new GoogleMapOptions(); }
 
@@ -56,9 +54,7 @@ namespace Android.Gms.Maps
 
 		public Marker AddMarker(MarkerOptions options)
 		{
-			var marker = new Marker(options.Position, options.Title, options.IsDraggable);
-			markers.Add(marker);
-			return marker;
+			return new Marker(options.Position, options.Title, options.IsDraggable);
 		}
 
 		public void MoveCamera(CameraUpdate update)
@@ -69,7 +65,6 @@ namespace Android.Gms.Maps
 
 		// host side (not Maps API)
 		public GoogleMapOptions Options { get; private set; }
-		public IList<Marker> Markers { get { return markers.ToArray(); } }
 		public LatLng CameraTarget { get; private set; }
 		public float CameraZoom { get; private set; }
 	}
@@ -107,7 +102,6 @@ namespace Android.Gms.Maps
 		}
 
 		// host side (not Maps API)
-		public GoogleMap Map { get { return map; } }
 		public bool Resumed { get; private set; }
 	}
 }

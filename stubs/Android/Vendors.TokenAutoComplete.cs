@@ -69,26 +69,8 @@ namespace ZENREREX.Mobile.Controls
 
 		// HOST HOOK (not library API): the tokens' views and the user's taps. Call on the main thread.
 
-		public IList<View> TokenViews { get { return views.ToArray(); } }
 
-		/// <summary>A tap on the token at the index: it is selected, the others are not.</summary>
-		public void TapToken(int index)
-		{
-			for (int i = 0; i < views.Count; i++)
-				if (i == index || views[i].Selected)
-					views[i].Selected = i == index;
-		}
 
-		/// <summary>A pick from the suggestions: the adapter's item at the position becomes a token in place of the typed text.</summary>
-		public void PickSuggestion(int position)
-		{
-			if (ReadOnly)
-				return;
-			var item = Adapter.GetItem(position);
-			completion = "";
-			AddToken(item, item.ToString());
-			ShowText();
-		}
 
 		// the view's own work
 

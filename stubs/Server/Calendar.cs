@@ -112,11 +112,12 @@ namespace ZENREREX.Server.Stub
 		{
 			Store store = session.Store;
 			var response = new AppointmentsActionsResponse { Ok = true };
-			List<Appointment> appointments = (request.Guids ?? new List<Guid>()).Select(g => store.Find<Appointment>(g)).Where(a => a != null).ToList();
+			// An occurrence of a recurring appointment is marked, answered or deleted with its series.
+			List<Appointment> appointments = (request.Guids ?? new List<Guid>()).Select(g => Occurrence(store, g, out Appointment series) == null ? null : series).Where(a => a != null).Distinct().ToList();
 			switch (request.Kind)
 			{
 				case AppointmentsActionsRequestKinds.Refresh:
-					Show(store, session, response, appointments.FirstOrDefault());
+					Show(store, session, response, Occurrence(store, request.Guids?.FirstOrDefault(), out _));
 					break;
 				case AppointmentsActionsRequestKinds.AddAppointment:
 				case AppointmentsActionsRequestKinds.ModifyAppointment:
