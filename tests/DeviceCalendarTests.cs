@@ -127,11 +127,16 @@ namespace ZENREREX.Tests
 		[Fact]
 		public void DoubleTapOnADayOrAnEntryShowsThatDay()
 		{
-			string[] screens = RunInCalendar("tap Week", "double \"" + Day(2, "MM/dd/yyyy") + " 10:00\"", "tap Month", "double \"Call with Nordwind\"");
+			string[] screens = RunInCalendar("tap Week", "double \"" + Day(2, "MM/dd/yyyy") + " 10:00\"", "tap Month", "double \"Call with Nordwind\"", "tap Month", "scroll", "scroll", "scroll", "scroll");
 			Assert.Contains("[DayView " + Day(2, "M/d/yyyy") + " - " + Day(2, "M/d/yyyy") + "]", screens[2]);
 			Assert.Contains("Status call", screens[2]);
 			Assert.Contains("[MonthView", screens[3]);
 			Assert.Contains("[DayView " + Day(1, "M/d/yyyy") + " - " + Day(1, "M/d/yyyy") + "]\n@ " + Day(1, "ddd M/d") + " 10:00-10:30 Call with Nordwind", screens[4]);
+			// Four months on, past what the calendar loaded at first, the weekly status call is loaded for the month swiped to.
+			int week = 2;
+			while (DateTime.Today.AddDays(week).Month != DateTime.Today.AddMonths(4).Month)
+				week += 7;
+			Assert.Contains("@ " + Day(week, "ddd M/d") + " 16:00-16:30 Status call", screens[9]);
 		}
 
 		[Fact]

@@ -362,6 +362,25 @@ namespace Com.Syncfusion.Schedule
 		/// <summary>The appointments in the inline view of the month cell tapped last.</summary>
 		public IList<ScheduleAppointment> InlineAppointments { get { return inlineAppointments.ToArray(); } }
 
+		/// <summary>A swipe: periods forward (negative: back) by a day, a week or a month, as the view shows.</summary>
+		public void Swipe(int periods)
+		{
+			lock (sync)
+			{
+				DateTime first = visibleDates[0];
+				if (scheduleView == ScheduleView.DayView)
+					current = first.AddDays(periods);
+				else if (scheduleView == ScheduleView.MonthView)
+					current = new DateTime(visibleDates[14].Year, visibleDates[14].Month, 1).AddMonths(periods);
+				else
+					current = first.AddDays(7 * periods);
+				visibleDates = DatesAround(current);
+			}
+			if (VisibleDatesChanged != null)
+				VisibleDatesChanged(this, new VisibleDatesChangedEventArgs());
+			PostLoad();
+		}
+
 
 		/// <summary>
 		/// A tap on the cell at the time (null appointment: an empty cell). The cell is selected; in

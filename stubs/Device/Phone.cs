@@ -77,7 +77,7 @@ namespace DeviceHost
 					case "link": AndroidHost.RunOnMainThread(() => TapLink(text)); break;
 					case "notification": AndroidHost.RunOnMainThread(() => TapNotification(text)); inBackground = false; break;
 					case "picture": Plugin.Media.MediaImplementation.ChosenFile = text; break;
-					case "scroll": AndroidHost.RunOnMainThread(() => ListOnScreen<RecyclerView>().SwipeToEnd()); break;
+					case "scroll": AndroidHost.RunOnMainThread(() => { if (Find<SfSchedule>(Root()).Any()) Find<SfSchedule>(Root()).First().Swipe(1); else ListOnScreen<RecyclerView>().SwipeToEnd(); }); break;
 					case "pull": AndroidHost.RunOnMainThread(() => ListOnScreen<SwipeRefreshLayout>().PullToRefresh()); break;
 					default: return "unknown command: " + command + " (tap, long, double, type, enter, menu, back, home, open, drawer, picture, scroll, pull, view, share, shortcut, push, notification, link, screen)";
 				}
