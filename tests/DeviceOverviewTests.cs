@@ -50,6 +50,7 @@ namespace ZENREREX.Tests
 			Assert.Contains("* New appointment...", screens[1]);
 			Assert.Contains("# Select category", screens[2]);
 			Assert.Contains("# New reminder", screens[5]);
+			Assert.Contains("- [()]\n- Today (", screens[7]);
 			Assert.Contains("[(Description)]", screens[5]);
 			Assert.Contains("[x]  | Visit Müller GmbH", screens[9]);
 			Assert.Contains("menu: Mark as done | Delete... | Done", screens[9]);

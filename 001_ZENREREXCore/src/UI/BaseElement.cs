@@ -56,11 +56,12 @@ namespace ZENREREX.Core.UI
 		}
 
 		/// <summary>
-		/// Whether the element gets a checkbox while its list is selecting.
+		/// Whether the element gets a checkbox while its list is selecting: only one that can be
+		/// clicked, so a list's search bar and headers are not selected.
 		/// </summary>
 		public virtual bool Selectable
 		{
-			get { return selectable; }
+			get { return selectable && Clickable; }
 			set { selectable = value; }
 		}
 
