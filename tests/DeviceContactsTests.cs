@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Text;
 using Xunit;
 
 namespace ZENREREX.Tests
@@ -23,31 +20,6 @@ namespace ZENREREX.Tests
 			return DeviceTests.Run(DeviceTests.NewFilesDirectory(), DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer" }).Concat(commands).ToArray());
 		}
 
-		/// <summary>As Run, but once the commands before are done (the device echoes the "screen" after them), the change is made on the server, as by a colleague; then the commands after run.</summary>
-		private string[] Run(string[] before, Action change, params string[] after)
-		{
-			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\" \"" + DeviceTests.NewFilesDirectory() + "\"")
-			{
-				RedirectStandardInput = true,
-				RedirectStandardOutput = true,
-			};
-			using (var device = Process.Start(start))
-			{
-				device.StandardInput.Write(string.Join("\n", DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer" }).Concat(before)) + "\nscreen\n");
-				device.StandardInput.Flush();
-				var output = new StringBuilder();
-				for (string line; (line = device.StandardOutput.ReadLine()) != null && line != "> screen"; )
-					output.Append(line + "\n");
-				lock (fixture.Server.Store)
-					change();
-				device.StandardInput.Write(string.Join("\n", after) + "\nquit\n");
-				device.StandardInput.Close();
-				output.Append("> screen\n" + device.StandardOutput.ReadToEnd());
-				Assert.True(device.WaitForExit(60000));
-				return output.ToString().Split("\n> ");
-			}
-		}
-
 		[Fact]
 		public void BrowsesACategoryAndASavedSearchAndSearchesContacts()
 		{
@@ -66,8 +38,13 @@ namespace ZENREREX.Tests
 		[Fact]
 		public void ScrollingLoadsTheNextPageAndPullingShowsTheServersChange()
 		{
-			string[] screens = Run(new[] { "tap Contacts", "tap Private", "scroll" },
-				() => fixture.Server.Store.Find<ZENREREX.Mobile.Contact>(new Guid("21000000-0000-0000-0000-000000000101")).Name = "Albers", "pull");
+			string[] before = DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer", "tap Contacts", "tap Private", "scroll" }).ToArray();
+			// A colleague renames a contact on the server meanwhile.
+			string[] screens = DeviceTests.Run(DeviceTests.NewFilesDirectory(), before, () =>
+			{
+				lock (fixture.Server.Store)
+					fixture.Server.Store.Find<ZENREREX.Mobile.Contact>(new Guid("21000000-0000-0000-0000-000000000101")).Name = "Albers";
+			}, "pull");
 			Assert.Contains("Partner 25", screens[8]);
 			Assert.DoesNotContain("Weber", screens[8]);
 			Assert.Contains("Weber | Lindenweg 3, 14467 Potsdam", screens[9]);

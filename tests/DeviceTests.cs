@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace ZENREREX.Tests
@@ -23,6 +24,15 @@ namespace ZENREREX.Tests
 		/// <summary>Starts the app with the files folder, runs the commands and returns the screen after each (the start screen first).</summary>
 		internal static string[] Run(string filesDirectory, params string[] commands)
 		{
+			return Run(filesDirectory, commands, null);
+		}
+
+		/// <summary>
+		/// As Run; with a change, once the device has shown the screen after the commands before (it echoes a "screen"),
+		/// the change is made, as a colleague's on the server, and then the commands after run.
+		/// </summary>
+		internal static string[] Run(string filesDirectory, string[] before, Action change, params string[] after)
+		{
 			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\" \"" + filesDirectory + "\"")
 			{
 				RedirectStandardInput = true,
@@ -30,11 +40,22 @@ namespace ZENREREX.Tests
 			};
 			using (var device = Process.Start(start))
 			{
-				device.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
+				var output = new StringBuilder();
+				if (change != null)
+				{
+					device.StandardInput.Write(string.Join("\n", before) + "\nscreen\n");
+					device.StandardInput.Flush();
+					for (string line; (line = device.StandardOutput.ReadLine()) != null && line != "> screen"; )
+						output.Append(line + "\n");
+					change();
+					output.Append("> screen\n");
+					before = new string[0];
+				}
+				device.StandardInput.Write(string.Join("\n", before.Concat(after)) + "\nquit\n");
 				device.StandardInput.Close();
-				string output = device.StandardOutput.ReadToEnd();
+				output.Append(device.StandardOutput.ReadToEnd());
 				Assert.True(device.WaitForExit(60000));
-				return output.Split("\n> ");
+				return output.ToString().Split("\n> ");
 			}
 		}
 

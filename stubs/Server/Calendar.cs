@@ -388,14 +388,9 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No reminder to save.";
 						break;
 					}
-					Reminder reminder = store.Find<Reminder>(request.Reminder.Guid);
-					if (reminder != null)
+					Reminder reminder = store.Save(store.Reminders, request.Reminder, out bool newReminder);
+					if (newReminder)
 					{
-						store.Patch(reminder, request.Reminder);
-					}
-					else
-					{
-						reminder = store.Create(store.Reminders, request.Reminder);
 						reminder.AssignedTo = reminder.AssignedTo ?? Views.Ref<UserBase>(store, session.User.Guid);
 						reminder.CreatedBy = Views.Ref<UserBase>(store, session.User.Guid);
 					}
@@ -599,14 +594,9 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No task to save.";
 						break;
 					}
-					Task task = store.Find<Task>(request.Task.Guid);
-					if (task != null)
+					Task task = store.Save(store.Tasks, request.Task, out bool newTask);
+					if (newTask)
 					{
-						store.Patch(task, request.Task);
-					}
-					else
-					{
-						task = store.Create(store.Tasks, request.Task);
 						task.CategoryGuid = store.Find(request.Parent) is TasksCategory ? request.Parent : task.Category?.Guid ?? store.TasksCategories.FirstOrDefault(c => c.SpecialCategory == null)?.Guid;
 						task.AssignedTo = task.AssignedTo ?? Views.Ref<UserBase>(store, session.User.Guid);
 						task.CreatedBy = Views.Ref<UserBase>(store, session.User.Guid);

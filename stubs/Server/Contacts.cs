@@ -192,14 +192,9 @@ namespace ZENREREX.Server.Stub
 					object parent = store.Find(request.Parent);
 					if (request.ContactPerson != null)
 					{
-						ContactPerson person = store.Find<ContactPerson>(request.ContactPerson.Guid);
-						if (person != null)
+						ContactPerson person = store.Save(store.ContactPersons, request.ContactPerson, out bool newContactPerson);
+						if (newContactPerson)
 						{
-							store.Patch(person, request.ContactPerson);
-						}
-						else
-						{
-							person = store.Create(store.ContactPersons, request.ContactPerson);
 							person.Contact = person.Contact ?? Views.Ref<Contact>(store, (parent as Contact)?.Guid);
 							person.Active = person.Active ?? true;
 						}
@@ -207,14 +202,9 @@ namespace ZENREREX.Server.Stub
 					}
 					else if (request.Contact != null)
 					{
-						Contact contact = store.Find<Contact>(request.Contact.Guid);
-						if (contact != null)
+						Contact contact = store.Save(store.Contacts, request.Contact, out bool newContact);
+						if (newContact)
 						{
-							store.Patch(contact, request.Contact);
-						}
-						else
-						{
-							contact = store.Create(store.Contacts, request.Contact);
 							contact.Kind = contact.Kind ?? ContactKinds.Contact;
 							if (parent is Contact over)
 							{
@@ -319,14 +309,9 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No history entry to save.";
 						break;
 					}
-					HistoryEntry entry = store.Find<HistoryEntry>(request.HistoryEntry.Guid);
-					if (entry != null)
+					HistoryEntry entry = store.Save(store.HistoryEntries, request.HistoryEntry, out bool newHistoryEntry);
+					if (newHistoryEntry)
 					{
-						store.Patch(entry, request.HistoryEntry);
-					}
-					else
-					{
-						entry = store.Create(store.HistoryEntries, request.HistoryEntry);
 						object owner = store.Find(request.Parent);
 						if (entry.Contact == null)
 						{

@@ -105,14 +105,9 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No document to save.";
 						break;
 					}
-					Document document = store.Find<Document>(request.Document.Guid);
-					if (document != null)
+					Document document = store.Save(store.Documents, request.Document, out bool newDocument);
+					if (newDocument)
 					{
-						store.Patch(document, request.Document);
-					}
-					else
-					{
-						document = store.Create(store.Documents, request.Document);
 						object parent = store.Find(request.Parent);
 						if (parent is ContactOrContactPerson)
 						{

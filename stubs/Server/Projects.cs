@@ -95,14 +95,9 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No project to save.";
 						break;
 					}
-					Project project = store.Find<Project>(request.Project.Guid);
-					if (project != null)
+					Project project = store.Save(store.Projects, request.Project, out bool newProject);
+					if (newProject)
 					{
-						store.Patch(project, request.Project);
-					}
-					else
-					{
-						project = store.Create(store.Projects, request.Project);
 						project.AssignedTo = project.AssignedTo ?? Views.Ref<UserBase>(store, session.User.Guid);
 						project.Date = project.Date ?? DateTime.Today;
 						if (string.IsNullOrWhiteSpace(project.ProjectNo))

@@ -341,6 +341,21 @@ namespace ZENREREX.Server.Stub
 		}
 
 		/// <summary>
+		/// Patches the stored object that has the difference object's Guid, or else creates it (created is then true).
+		/// </summary>
+		public T Save<T>(List<T> list, T difference, out bool created) where T : ObjectBase, new()
+		{
+			T entity = Find<T>(difference.Guid);
+			created = entity == null;
+			if (created)
+			{
+				return Create(list, difference);
+			}
+			Patch(entity, difference);
+			return entity;
+		}
+
+		/// <summary>
 		/// Creates the stored object from the difference object of a new one, with a fresh Guid when it came without.
 		/// </summary>
 		public T Create<T>(List<T> list, T difference) where T : ObjectBase, new()
