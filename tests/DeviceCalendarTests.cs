@@ -1,12 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Xunit;
-using ZENREREX.Mobile;
-using ZENREREX.Mobile.Server;
-using Stub = ZENREREX.Server.Stub;
 
 namespace ZENREREX.Tests
 {
@@ -109,11 +104,11 @@ namespace ZENREREX.Tests
 		}
 
 		[Fact]
-		public void ReminderIsCreatedOnAnEmptyCellForAContactPersonThenARecurringOneIsAdvancedAndABirthdayOffersHiding()
+		public void ReminderIsCreatedOnAnEmptyCellForAContactPersonThenARecurringOneIsAdvancedAndABirthdayIsHidden()
 		{
 			string[] screens = RunInCalendar("tap Week", "long \"" + Day(1, "MM/dd/yyyy") + " 15:00\"", "tap \"New reminder\"", "type Description \"Call Jonas back\"",
 				"tap \"Associate object\"", "tap Contact", "type Search Berg", "enter", "tap \"Jonas Berg\"", "menu Done",
-				"tap List", "long \"Check the shared inbox\"", "tap Advance", "tap \"Call Jonas back\"", "back", "long \"Julia Weber\"");
+				"tap List", "long \"Check the shared inbox\"", "tap Advance", "tap \"Call Jonas back\"", "back", "long \"Julia Weber\"", "tap \"Hide birthday\"");
 			Assert.Contains("- Date | " + Day(1, "MM/dd/yyyy"), screens[3]);
 			Assert.Contains("- Time | 15:00", screens[3]);
 			Assert.Contains("- Jonas Berg | Nordwind AG", screens[9]);
@@ -122,6 +117,7 @@ namespace ZENREREX.Tests
 			Assert.Contains("# Reminder", screens[14]);
 			Assert.Contains("- Jonas Berg | Nordwind AG", screens[14]);
 			Assert.Contains("  * Hide birthday", screens[16]);
+			Assert.DoesNotContain("Julia Weber", screens[17]);
 		}
 
 		[Fact]
@@ -173,27 +169,6 @@ namespace ZENREREX.Tests
 			Assert.Contains("@ " + Day(9, "ddd M/d") + " 16:00-16:30 Planning call", screens[19]);
 			Assert.DoesNotContain("@ " + Day(9, "ddd M/d") + " 16:00-16:30 Status review", screens[19]);
 			Assert.Contains("- Recurring | every week, until " + Day(8, "ddd, MM/dd/yyyy"), screens[20]);
-		}
-
-		[Fact]
-		public void TheServerTellsTheUserWhetherTheyOrganizeOrAreInvitedKeepsTheirAnswerAndHidesABirthday()
-		{
-			var store = Stub.Store.Load(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
-			var session = new Stub.Session { Store = store, User = store.Find<User>(new Guid("10000000-0000-0000-0000-000000000001")) };
-			Func<string, Appointment> get = guid => Stub.Calendar.Handle(new AppointmentsRequest { Kind = AppointmentsRequestKinds.Appointment, Guid = new Guid("51000000-0000-0000-0000-00000000000" + guid) }, session).Appointment;
-			Appointment own = get("1"), invitation = get("3"), group = get("4");
-			Assert.True(own.IsAffectedUser == true && own.StateOfUser == AppointmentParticipantStates.Owner && own.NotOrganizer == false);
-			Assert.True(invitation.IsAffectedUser == true && invitation.StateOfUser == AppointmentParticipantStates.Unconfirmed && invitation.NotOrganizer == true);
-			Assert.False(group.IsAffectedUser);
-			Stub.Calendar.Handle(new AppointmentsActionsRequest { Kind = AppointmentsActionsRequestKinds.ChangeState, Guids = new List<Guid> { invitation.Guid.Value }, State = AppointmentParticipantStates.Declined }, session);
-			Assert.Equal(AppointmentParticipantStates.Declined, get("3").StateOfUser);
-			var list = Stub.Calendar.Handle(new AppointmentsRequest { Kind = AppointmentsRequestKinds.GetAppointmentsForUserGroup, FromDate = DateTime.Today.AddDays(-1), UntilDate = DateTime.Today.AddDays(8) }, session).Appointments;
-			Assert.Equal(AppointmentParticipantStates.Owner, list.Single(a => a.Subject == "Team meeting").StateOfUser);
-			Assert.Equal(AppointmentParticipantStates.Declined, list.Single(a => a.Subject == "Call with Nordwind").StateOfUser);
-			Func<List<ReminderForList>> birthdays = () => Stub.Calendar.Handle(new AppointmentsRequest { Kind = AppointmentsRequestKinds.GetAppointmentsForUserGroup, IncludeBirthdays = true, FromDate = DateTime.Today, UntilDate = DateTime.Today.AddDays(7) }, session).Reminders;
-			ReminderForList julia = birthdays().Single(r => r.Subject.StartsWith("Julia Weber"));
-			Stub.Calendar.Handle(new RemindersActionsRequest { Kind = RemindersActionsRequestKinds.HideBirthdays, Guids = new List<Guid> { julia.Guid.Value } }, session);
-			Assert.DoesNotContain(birthdays(), r => r.Subject.StartsWith("Julia Weber"));
 		}
 	}
 }

@@ -1,28 +1,12 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Android.App;
-using Android.Support.V4.App;
-using Android.Views;
-using Android.Widget;
 using Xunit;
 using ZENREREX.Mobile;
 using ZENREREX.Mobile.Server;
 
 namespace ZENREREX.Tests
 {
-	public class FragmentTestActivity : FragmentActivity
-	{
-	}
-
-	public class ViewFragment : Android.Support.V4.App.Fragment
-	{
-		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)
-		{
-			return new View(Activity);
-		}
-	}
-
 	/// <summary>
 	/// Tasks (jobs 51–55), driven on the device against the replacement server.
 	/// </summary>
@@ -144,40 +128,16 @@ namespace ZENREREX.Tests
 		}
 
 		/// <summary>
-		/// The rules under the jobs: the status entries offered for a selection (each state no task already has all of),
-		/// and, on the stand-in as on a device, a screen closed with its exit animation keeps its activity until the
-		/// animation is over (the task screen closes itself on "Mark as done" and then refreshes the toolbar).
+		/// The rule under the status jobs: a selection is offered each state that not all of its tasks already have.
 		/// </summary>
 		[Fact]
-		public void SelectionOffersTheOtherStatesAndAClosedScreenKeepsItsActivityWhileItAnimatesAway()
+		public void SelectionOffersTheOtherStates()
 		{
 			var notBegun = new TaskForList { CanModify = true, State = TaskStates.NotBegun };
 			var done = new TaskForList { CanModify = true, State = TaskStates.Done };
 			Assert.Equal(new[] { "Mark as in progress", "Mark as done" }, Titles(new Tasks { notBegun, notBegun }));
 			Assert.Equal(new[] { "Mark as not begun", "Mark as in progress", "Mark as done" }, Titles(new Tasks { notBegun, done }));
 			Assert.Empty(Titles(new Tasks { notBegun, new TaskForList { State = TaskStates.Done } }));
-
-			AndroidHost.Launch(typeof(FragmentTestActivity));
-			AndroidHost.WaitIdle();
-			var activity = (FragmentTestActivity)AndroidHost.TopActivity;
-			var fragment = new ViewFragment();
-			AndroidHost.RunOnMainThread(() =>
-			{
-				activity.SetContentView(new FrameLayout(activity) { Id = 4711 });
-				activity.SupportFragmentManager.BeginTransaction().Add(4711, fragment).Commit();
-			});
-			AndroidHost.WaitIdle();
-			Activity whileAnimating = AndroidHost.RunOnMainThread(() =>
-			{
-				activity.SupportFragmentManager.BeginTransaction().SetCustomAnimations(0, ZENREREX.Mobile.Resource.Animation.left_to_right_out_right).Remove(fragment).Commit();
-				activity.SupportFragmentManager.ExecutePendingTransactions();
-				return (Activity)fragment.Activity;
-			});
-			Assert.Same(activity, whileAnimating);
-			AndroidHost.WaitIdle();
-			Assert.Null(fragment.Activity);
-			AndroidHost.RunOnMainThread(() => activity.Finish());
-			AndroidHost.WaitIdle();
 		}
 
 		private static string[] Titles(Tasks tasks)

@@ -98,9 +98,6 @@ namespace ZENREREX.Server.Stub
 					response.UserGroups = store.UserGroups;
 					response.Resources = store.Resources;
 					break;
-				case AppointmentsRequestKinds.GetResource:
-					response.Resource = store.Find<AppointmentsResource>(request.Guid ?? request.Parent);
-					break;
 				case AppointmentsRequestKinds.CategoriesForUser:
 					response.CategoryValues = store.AppointmentsCategories;
 					break;
@@ -326,7 +323,6 @@ namespace ZENREREX.Server.Stub
 			Reminder reminder = store.Find<Reminder>(request.Guid);
 			switch (request.Kind)
 			{
-				case RemindersRequestKinds.GetRemindersForUserGroup:
 				case RemindersRequestKinds.Paging:
 					IEnumerable<Reminder> reminders;
 					if (request.Parent == null || store.Find(request.Parent) is UserBase)
@@ -518,7 +514,6 @@ namespace ZENREREX.Server.Stub
 					Model.Tree(store.TasksCategories);
 					response.Category = store.Find<TasksCategory>(request.Guid);
 					break;
-				case TasksRequestKinds.GetTasksForUserGroup:
 				case TasksRequestKinds.ByCategory:
 				case TasksRequestKinds.ByContactOrContactPerson:
 					IEnumerable<Task> tasks;

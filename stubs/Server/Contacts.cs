@@ -28,10 +28,6 @@ namespace ZENREREX.Server.Stub
 					Model.Tree(store.ContactsCategories);
 					response.Category = item as ContactsCategory;
 					break;
-				case ContactsRequestKinds.GetSearches:
-				case ContactsRequestKinds.GetSearch:
-					response.Searches = store.ContactsSearches.Where(s => request.Guid == null || s.Guid == request.Guid).ToList();
-					break;
 				case ContactsRequestKinds.Category:
 					response.Contacts = Model.Page(store, request.PagingGuid, InCategory(store, request.Parent).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
 					break;
@@ -39,10 +35,6 @@ namespace ZENREREX.Server.Stub
 					// The data file lists what a saved search finds under its Guid in ContactsCategoryLinks.
 					response.Contacts = Model.Page(store, request.PagingGuid, (store.ContactsCategoryLinks.TryGetValue(request.Parent ?? Guid.Empty, out List<Guid> searchResult) ? searchResult : new List<Guid>())
 						.Select(g => store.Find<Contact>(g)).Where(c => c != null).Select(c => Views.ContactForList(store, c)).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
-					break;
-				case ContactsRequestKinds.Campaign:
-					// No campaign holds contacts in the data file.
-					response.Contacts = new List<ContactForList>();
 					break;
 				case ContactsRequestKinds.Search:
 					string pattern = request.SearchPattern ?? "";
@@ -126,7 +118,6 @@ namespace ZENREREX.Server.Stub
 				case ContactsRequestKinds.GetHistoryEntryForList:
 					response.HistoryEntryForList = item is HistoryEntry listed ? Views.HistoryEntryForList(listed) : null;
 					break;
-				case ContactsRequestKinds.GetHistoryEntry:
 				case ContactsRequestKinds.HistoryEntry:
 					HistoryEntry historyEntry = item as HistoryEntry;
 					if (historyEntry != null)
@@ -150,7 +141,6 @@ namespace ZENREREX.Server.Stub
 					response.UserValues = Views.UserValues(store);
 					response.ContactPersons = historyEntry != null ? PersonsOf(store, historyEntry.Contact?.Guid).Select(p => Views.Ref<ContactPerson>(store, p.Guid)).ToList() : null;
 					break;
-				case ContactsRequestKinds.GetAddress:
 				case ContactsRequestKinds.NewAddress:
 					response.AddressTypes = store.AddressTypes;
 					response.Countries = store.Countries;
@@ -159,7 +149,6 @@ namespace ZENREREX.Server.Stub
 						response.Address = new Address { Guid = Guid.NewGuid(), Country = store.Countries.FirstOrDefault() };
 					}
 					break;
-				case ContactsRequestKinds.GetPhoneNumber:
 				case ContactsRequestKinds.GetOptionsForPhoneNumber:
 					response.PhoneNumberTypes = store.PhoneNumberTypes;
 					break;
@@ -283,20 +272,6 @@ namespace ZENREREX.Server.Stub
 				case ContactsActionsRequestKinds.NewEmailAddress:
 				case ContactsActionsRequestKinds.UpdateEmailAddress:
 					SaveSubItem(store, request.EmailAddress, request.Parent, c => c.EmailAddresses ?? (c.EmailAddresses = new List<EmailAddress>()), null, null);
-					break;
-				case ContactsActionsRequestKinds.DeleteAddresses:
-				case ContactsActionsRequestKinds.DeletePhoneNumbers:
-				case ContactsActionsRequestKinds.DeleteEmailAddresses:
-					foreach (ContactOrContactPerson contact in store.Contacts.Cast<ContactOrContactPerson>().Concat(store.ContactPersons))
-					{
-						(contact as Contact)?.Addresses?.RemoveAll(a => guids.Contains(a.Guid ?? Guid.Empty));
-						if (contact is ContactPerson person && guids.Contains(person.Address?.Guid ?? Guid.Empty))
-						{
-							person.Address = null;
-						}
-						contact.PhoneNumbers?.RemoveAll(p => guids.Contains(p.Guid ?? Guid.Empty));
-						contact.EmailAddresses?.RemoveAll(e => guids.Contains(e.Guid ?? Guid.Empty));
-					}
 					break;
 				case ContactsActionsRequestKinds.RefreshHistoryEntry:
 					ShowHistoryEntry(store, response, store.Find<HistoryEntry>(guids.FirstOrDefault()));

@@ -278,7 +278,6 @@ namespace ZENREREX.Server.Stub
 					break;
 				case UsersRequestKinds.User:
 				case UsersRequestKinds.UserGroup:
-				case UsersRequestKinds.GetUserOrGroup:
 					response.User = store.Find<User>(request.Guid);
 					response.UserGroup = store.Find<UserGroup>(request.Guid);
 					if (response.UserGroup != null)
