@@ -141,14 +141,22 @@ namespace ZENREREX.Tests
 			// The device's second argument makes it a tablet.
 			string tablet = DeviceTests.NewFilesDirectory() + "\" \"tablet";
 			string[] screens = DeviceTests.Run(tablet, DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer", "tap Appointments",
+				"tap Month", "tap \"Visit Müller GmbH\"", "menu \"Mark as done\"", "menu \"Show done appointments\"", "tap \"Visit Müller GmbH\"", "menu Delete", "tap Yes",
 				"tap \"David Demo\"", "tap Month", "drawer", "tap Settings", "tap \"Use tablet mode\"", "menu Done" }).ToArray()).Skip(7).ToArray();
 			string[] again = DeviceTests.Run(tablet, "type Password admin", "menu Done", "drawer", "tap Appointments");
 			Assert.Contains("- Meeting room\n# Appointments   menu: Show done appointments", screens[0]);
 			Assert.Contains("[DayView", screens[0]);
-			Assert.Contains(" Trade fair", screens[2]);
-			Assert.DoesNotContain(" Visit Müller GmbH", screens[2]);
-			Assert.Contains("- Use tablet mode | [x]", screens[4]);
-			Assert.Contains("- Use tablet mode | [ ]", screens[5]);
+			// An appointment beside the calendar is marked as done and deleted: its detail closes with no exception.
+			Assert.Contains("# Appointment   menu: Mark as done", screens[2]);
+			Assert.DoesNotContain("Visit Müller GmbH", screens[3]);
+			Assert.Contains(" Visit Müller GmbH", screens[4]);
+			Assert.Contains("Do you really want to delete", screens[6]);
+			Assert.DoesNotContain("Visit Müller GmbH", screens[7]);
+			Assert.DoesNotContain("Uncaught exception", screens.Last());
+			Assert.Contains(" Trade fair", screens[9]);
+			Assert.DoesNotContain(" Visit Müller GmbH", screens[9]);
+			Assert.Contains("- Use tablet mode | [x]", screens[11]);
+			Assert.Contains("- Use tablet mode | [ ]", screens[12]);
 			Assert.Contains("# Appointments   menu: User group or resource...", again[4]);
 			Assert.DoesNotContain("Meeting room", again[4]);
 		}

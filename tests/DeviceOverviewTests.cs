@@ -94,7 +94,8 @@ namespace ZENREREX.Tests
 		{
 			string files = DeviceTests.NewFilesDirectory();
 			string[] screens = RunAfterLogin(files, true, "push R:52000000-0000-0000-0000-000000000001 Reminder due",
-				"push T:54000000-0000-0000-0000-000000000001 Task assigned", "notification \"Reminder due\"", "notification \"Task assigned\"");
+				"push T:54000000-0000-0000-0000-000000000001 Task assigned", "notification \"Reminder due\"", "notification \"Task assigned\"", "back", "back",
+				"home", "push T:54000000-0000-0000-0000-000000000001 Task assigned", "notification \"Task assigned\"", "back", "drawer");
 			Assert.Contains("notification: ZENREREX: Reminder due", screens[1]);
 			Assert.Contains("notification: ZENREREX: Task assigned", screens[2]);
 			Assert.Contains("PushNotificationsToken=" + fixture.Server.Store.Devices["5a3f0c9e2b7d4e11"], File.ReadAllText(Path.Combine(files, "Settings.DAT")));
@@ -103,30 +104,46 @@ namespace ZENREREX.Tests
 			Assert.DoesNotContain("notification: ZENREREX: Reminder due", screens[3]);
 			Assert.Contains("# Task", screens[4]);
 			Assert.Contains("Prepare the offer for Nordwind", screens[4]);
+			// The running main screen takes each entry: back returns to the screen before, the drawer lists each module once.
+			Assert.Contains("# Reminder", screens[5]);
+			Assert.Contains("# Overview", screens[6]);
+			Assert.Contains("# Task", screens[9]);
+			Assert.Contains("# Overview", screens[10]);
+			Assert.Single(screens[11].Split("\n- Overview\n").Skip(1));
+			Assert.Single(screens[11].Split("\n- Users\n").Skip(1));
 		}
 
 		[Fact]
 		public void LauncherShortcutsOpenTheirScreens()
 		{
-			string[] screens = RunAfterLogin(DeviceTests.NewFilesDirectory(), true, "shortcut \"New email\"", "back", "shortcut search_contacts", "back",
-				"shortcut new_appointment", "back", "shortcut new_shortmessage");
+			string[] screens = RunAfterLogin(DeviceTests.NewFilesDirectory(), false, "shortcut \"New email\"", "back", "shortcut search_contacts", "back",
+				"shortcut new_appointment", "back", "shortcut new_shortmessage", "back", "home", "shortcut search_contacts", "back", "drawer");
 			Assert.Contains("# New email", screens[1]);
 			Assert.Contains("# Search contacts", screens[3]);
 			Assert.Contains("# New appointment", screens[5]);
 			Assert.Contains("# Select user or group", screens[7]);
+			Assert.Contains("# Overview", screens[4]);
+			Assert.Contains("# Search contacts", screens[10]);
+			Assert.Contains("# Overview", screens[11]);
+			Assert.Single(screens[12].Split("\n- Overview\n").Skip(1));
 		}
 
 		[Fact]
 		public void DeepLinksOpenTheirRecords()
 		{
-			string[] screens = RunAfterLogin(DeviceTests.NewFilesDirectory(), true, "view zenrerex://C:21000000-0000-0000-0000-000000000001", "back",
-				"view http://zenrerex//A:51000000-0000-0000-0000-000000000002", "view zenrerex://T:54000000-0000-0000-0000-000000000001");
+			string[] screens = RunAfterLogin(DeviceTests.NewFilesDirectory(), false, "view zenrerex://C:21000000-0000-0000-0000-000000000001", "back",
+				"view http://zenrerex//A:51000000-0000-0000-0000-000000000002", "view zenrerex://T:54000000-0000-0000-0000-000000000001", "back",
+				"home", "view http://zenrerex//A:51000000-0000-0000-0000-000000000002", "back", "drawer");
 			Assert.Contains("# Müller GmbH", screens[1]);
 			Assert.Contains("www.mueller.example", screens[1]);
 			Assert.Contains("  * Simulate call...", screens[1]);
 			Assert.Contains("# Appointment", screens[3]);
 			Assert.Contains("Hauptstraße 1, Berlin", screens[3]);
 			Assert.Contains("No app takes android.intent.action.VIEW zenrerex://T:", screens[4]);
+			Assert.Contains("# Müller GmbH", screens[5]);
+			Assert.Contains("# Appointment", screens[7]);
+			Assert.Contains("# Müller GmbH", screens[8]);
+			Assert.Single(screens[9].Split("\n- Overview\n").Skip(1));
 		}
 
 		[Fact]
@@ -134,12 +151,16 @@ namespace ZENREREX.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
 			File.WriteAllText(file, "Price list");
-			string[] screens = RunAfterLogin(DeviceTests.NewFilesDirectory(), true, "share " + file, "tap \"Add document...\"", "tap Contracts",
-				"type unknown \"Shared price list\"", "tap OK", "drawer", "tap Documents", "tap Contracts");
+			string[] screens = RunAfterLogin(DeviceTests.NewFilesDirectory(), false, "share " + file, "tap \"Add document...\"", "tap Contracts",
+				"type unknown \"Shared price list\"", "tap OK", "drawer", "tap Documents", "tap Contracts", "home", "share " + file, "back", "drawer");
 			Assert.Contains("  * Add document...", screens[1]);
 			Assert.Contains("# Select category", screens[2]);
 			Assert.Contains("-- dialog: Modify description --", screens[3]);
 			Assert.Contains("Shared price list.TXT", screens[8]);
+			Assert.Contains("# Overview", screens[1]);
+			Assert.Contains("  * Add document...", screens[10]);
+			Assert.Contains("Shared price list.TXT", screens[11]);
+			Assert.Single(screens[12].Split("\n- Overview\n").Skip(1));
 		}
 
 		[Fact]

@@ -30,6 +30,7 @@ namespace ZENREREX.Tests
 		/// <summary>
 		/// As Run; with a change, once the device has shown the screen after the commands before (it echoes a "screen"),
 		/// the change is made, as a colleague's on the server, and then the commands after run.
+		/// An uncaught exception on the main thread (where a phone stops the app) is added to the last screen.
 		/// </summary>
 		internal static string[] Run(string filesDirectory, string[] before, Action change, params string[] after)
 		{
@@ -37,10 +38,14 @@ namespace ZENREREX.Tests
 			{
 				RedirectStandardInput = true,
 				RedirectStandardOutput = true,
+				RedirectStandardError = true,
 			};
 			using (var device = Process.Start(start))
 			{
 				var output = new StringBuilder();
+				var crashes = new StringBuilder();
+				device.ErrorDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("Uncaught exception")) lock (crashes) crashes.Append(e.Data + "\n"); };
+				device.BeginErrorReadLine();
 				if (change != null)
 				{
 					device.StandardInput.Write(string.Join("\n", before) + "\nscreen\n");
@@ -55,6 +60,8 @@ namespace ZENREREX.Tests
 				device.StandardInput.Close();
 				output.Append(device.StandardOutput.ReadToEnd());
 				Assert.True(device.WaitForExit(60000));
+				device.WaitForExit();
+				output.Append(crashes);
 				return output.ToString().Split("\n> ");
 			}
 		}

@@ -2081,6 +2081,11 @@ namespace ZENREREX.Mobile
 			base.OnNewIntent(intent);
 
 			CheckIntentForPushNotification(intent);
+			// Files, links and shortcuts the splash queued; in the background they wait for the return.
+			if (loaded && !isInBackground)
+			{
+				PerformPendingOperations();
+			}
 		}
 
 		/// <summary>

@@ -160,6 +160,8 @@ namespace ZENREREX.Mobile
             }
 
             Intent I = new Intent(ApplicationContext, typeof(MainActivity));
+            // A running MainActivity (singleTop) takes this intent through OnNewIntent instead of a second one being started.
+            I.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop | ActivityFlags.SingleTop);
             if (notifyId != -1)
                 I.PutExtra("NotificationId", notifyId);
 

@@ -1222,13 +1222,14 @@ namespace ZENREREX.Mobile.Containers
 				{
 					closesMenu = true;
 					// An option's action is not awaited. The menu is rebuilt once it finishes,
-					// because it may change which options are enabled.
+					// because it may change which options are enabled; a screen the action removed
+					// (a tablet's detail, removed without animation) has no activity by then.
 					this.optionsItems[item.ItemId].InvokeAction().ContinueWith(new Action<Task>(a =>
 					{
 						App.RunOnUIThread(() => {
 							if (this.disposed || this.closed) return;
 
-							this.Activity.InvalidateOptionsMenu();
+							this.Activity?.InvalidateOptionsMenu();
 						});
 					}));
 					return true;
