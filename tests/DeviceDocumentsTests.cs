@@ -90,7 +90,8 @@ namespace ZENREREX.Tests
 				"long \"Service agreement draft\"", "tap \"Associate project...\"", "back",
 				"back", "tap Offers", "picture " + picture, "tap (add)", "tap \"Picture from photos...\"", "type \"" + Path.GetFileNameWithoutExtension(picture) + "\" \"Crate photo\"", "tap OK",
 				"long \"Crate photo\"", "tap \"Move...\"", "tap Contracts", "back", "tap Contracts", "long \"Crate photo\"", "tap \"Delete...\"", "tap Yes",
-				"back", "tap Contracts");
+				"back", "tap Contracts", "back", "tap Offers", "long \"Product images Nordwind\"", "tap \"Send by email...\"", "tap (add)", "tap \"User or group\"",
+				"tap \"David Demo\"", "type Subject \"Product images\"", "menu Send", "drawer", "tap Messages", "tap Sent", "tap \"Product images\"", "tap \"Product images Nordwind.zip\"");
 			Assert.Contains("# New email", screens[3]);
 			Assert.Contains("- Attachments\n- Framework contract Müller GmbH.pdf", screens[3]);
 			// Linking itself is left to the projects' tests, which count the links of the only active project.
@@ -99,6 +100,8 @@ namespace ZENREREX.Tests
 			Assert.DoesNotContain("Crate photo", screens[18]);
 			Assert.Contains("- Crate photo.JPG", screens[20]);
 			Assert.DoesNotContain("Crate photo", screens[25]);
+			// The e-mailed ZIP is the document's file: its entries are listed.
+			Assert.Contains("- readme.txt\n- images/list.txt", screens[39]);
 		}
 	}
 }

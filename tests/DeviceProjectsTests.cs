@@ -86,7 +86,7 @@ namespace ZENREREX.Tests
 		{
 			string[] screens = Run("drawer", "tap Users", "long \"David Demo\"", "tap \"New short message...\"", "type \"To:\" \"Call Nordwind back\"", "tap OK",
 				"long Sales", "tap \"New email...\"", "back", "tap Yes", "tap Sales", "tap \"David Demo\"", "back", "back",
-				"tap \"Anna Admin\"", "tap \"+49 170 5550100\"", "tap Call", "tap \"www.zenrerex.example/anna\"", "back", "drawer", "tap Messages", "tap Inbox");
+				"tap \"Anna Admin\"", "tap \"+49 170 5550100\"", "tap Call", "tap \"www.zenrerex.example/anna\"", "back", "drawer", "tap Messages", "tap \"Inbox of David Demo\"");
 			Assert.Contains("- User groups", After(screens, 2));
 			Assert.Contains("- Sales", After(screens, 2));
 			Assert.Contains("- Anna Admin", After(screens, 2));

@@ -46,7 +46,7 @@ namespace ZENREREX.Server.Stub
 					break;
 				case MessagesRequestKinds.Message:
 				case MessagesRequestKinds.GetMessageAndAnnotatedMessagesFromTask:
-					response.Message = message != null ? Flags(store, message, Model.Copy<Message>(message)) : null;
+					response.Message = message != null ? Full(store, session, message) : null;
 					break;
 				case MessagesRequestKinds.Edit_Edit:
 				case MessagesRequestKinds.Edit_New:
@@ -84,7 +84,7 @@ namespace ZENREREX.Server.Stub
 						response.Ok = false;
 						return response;
 					}
-					response.Message = Flags(store, refreshed, Model.Copy<Message>(refreshed));
+					response.Message = Full(store, session, refreshed);
 					response.ShowForCategories = CategoriesOf(store, refreshed).ToList();
 					response.ShowForContactsAndContactPersons = new[] { refreshed.ContactOrContactPerson?.Guid, refreshed.LinkedContactOrContactPerson?.Guid }.Where(g => g != null).Select(g => g.Value).ToList();
 					return response;
@@ -137,8 +137,9 @@ namespace ZENREREX.Server.Stub
 				case MessagesActionsRequestKinds.MarkAsNotProcessing:
 					foreach (Message m in messages)
 					{
-						m.ProcessingState = request.Kind == MessagesActionsRequestKinds.MarkAsInProgress ? MessageProcessingStates.InProgress : request.Kind == MessagesActionsRequestKinds.MarkAsDone ? MessageProcessingStates.Done : MessageProcessingStates.None;
-						m.ProcessedBy = m.ProcessingState == MessageProcessingStates.None ? null : Views.Ref<UserBase>(store, session.User.Guid);
+						// Not processing is no state at all.
+						m.ProcessingState = request.Kind == MessagesActionsRequestKinds.MarkAsInProgress ? MessageProcessingStates.InProgress : request.Kind == MessagesActionsRequestKinds.MarkAsDone ? MessageProcessingStates.Done : (MessageProcessingStates?)null;
+						m.ProcessedBy = m.ProcessingState == null ? null : Views.Ref<UserBase>(store, session.User.Guid);
 						m.ProcessingNotes = request.Kind == MessagesActionsRequestKinds.MarkAsInProgress ? request.Text : m.ProcessingNotes;
 						m.IconHash = Views.MessageIcon(m);
 					}
@@ -167,7 +168,7 @@ namespace ZENREREX.Server.Stub
 						store.Patch(annotation, request.Annotation);
 						(annotated.Annotations ?? (annotated.Annotations = new List<MessageAnnotation>())).Add(annotation);
 					}
-					response.Annotation = annotation;
+					response.Annotation = Annotation(annotation, session);
 					return response;
 				case MessagesActionsRequestKinds.DeleteAnnotations:
 					store.Messages.ForEach(m => m.Annotations?.RemoveAll(a => guids.Contains(a.Guid ?? Guid.Empty)));
@@ -192,9 +193,18 @@ namespace ZENREREX.Server.Stub
 						To = guids.Select(g => store.Find<UserBase>(g)).Where(u => u != null).Select(Recipient).ToList(),
 						LinkedMessage = Views.Ref<MessageForList>(store, request.Parent)
 					};
-					store.Add(store.Messages, shortMessage);
-					store.MessageFolders[shortMessage.Guid.Value] = Special(store, MessagesSpecialCategories.Inbound);
-					messages.Add(shortMessage);
+					// Each recipient (a group's members) gets the message in the inbox of his own.
+					var inboxes = guids.SelectMany(g => store.GroupMembers.TryGetValue(g, out List<Guid> members) ? members : new List<Guid> { g })
+						.Select(g => store.Find<User>(g)).Where(u => u != null)
+						.Select(u => u.SpecialMessageCategoryInbound != Guid.Empty ? u.SpecialMessageCategoryInbound : Special(store, MessagesSpecialCategories.Inbound)).Distinct();
+					foreach (Guid inbox in inboxes.ToList())
+					{
+						var received = Model.Copy<Message>(shortMessage);
+						received.Guid = Guid.NewGuid();
+						store.Add(store.Messages, received);
+						store.MessageFolders[received.Guid.Value] = inbox;
+						messages.Add(received);
+					}
 					break;
 				case MessagesActionsRequestKinds.AssignToContact:
 				case MessagesActionsRequestKinds.AssignToAdditionalContact:
@@ -273,10 +283,13 @@ namespace ZENREREX.Server.Stub
 					return response;
 				}
 				string fileName = WebUtility.UrlDecode(parts[2]);
+				// An attachment or a document sent by e-mail comes as "A:{guid}" or "D:{guid}": it takes that one's file.
+				string reference = upload.Data.Length == 38 ? System.Text.Encoding.ASCII.GetString(upload.Data) : "";
+				string data = (reference.StartsWith("A:") || reference.StartsWith("D:")) && Guid.TryParse(reference.Substring(2), out Guid source) && store.Files.TryGetValue(source, out string file) ? file : Convert.ToBase64String(upload.Data);
 				var attachments = owner.Attachments ?? (owner.Attachments = new List<MessageAttachment>());
 				attachments.RemoveAll(a => a.Guid == attachmentGuid);
 				attachments.Add(new MessageAttachment { Guid = attachmentGuid, FileName = fileName, IconHash = "Attachment" });
-				store.Files[attachmentGuid] = Convert.ToBase64String(upload.Data);
+				store.Files[attachmentGuid] = data;
 				return response;
 			}
 			Message draft = Find(store, request.Guid);
@@ -428,6 +441,26 @@ namespace ZENREREX.Server.Stub
 				full.HtmlText = full.HtmlText ?? "<p>" + WebUtility.HtmlEncode(full.PlainText).Replace("\n", "<br/>") + "</p>";
 			}
 			return Views.Rights(result);
+		}
+
+		/// <summary>
+		/// The message with its flags and its annotations as the user sees them.
+		/// </summary>
+		private static Message Full(Store store, Session session, Message message)
+		{
+			Message result = Flags(store, message, Model.Copy<Message>(message));
+			result.Annotations = message.Annotations?.Select(a => Annotation(a, session)).ToList();
+			return result;
+		}
+
+		/// <summary>
+		/// The annotation with the rights the user has on it: its author may modify and delete it.
+		/// </summary>
+		private static MessageAnnotation Annotation(MessageAnnotation annotation, Session session)
+		{
+			var result = Model.Copy<MessageAnnotation>(annotation);
+			result.CanModify = result.CanDelete = annotation.UserName == session.User.Name;
+			return result;
 		}
 
 		private static IEnumerable<Guid> CategoriesOf(Store store, Message message)
