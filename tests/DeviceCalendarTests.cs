@@ -33,8 +33,14 @@ namespace ZENREREX.Tests
 		[Fact]
 		public void CalendarShowsDayWeekMonthAndListWithDoneAppointmentsAndTasksForAnotherUser()
 		{
-			string[] screens = RunInCalendar("tap Week", "tap Month", "menu \"Show done appointments\"", "menu \"Show tasks\"",
-				"menu \"User group or resource\"", "tap \"David Demo\"", "tap List");
+			// The List view loads a month at a time, each ending on a day given at 00:00; scrolled to the first period
+			// that ends on the day of the weekly status call (two days on), that day's call is listed.
+			DateTime last = DateTime.Today.AddMonths(1).AddDays(-1);
+			int periods = 0;
+			for (; (last - DateTime.Today.AddDays(2)).Days % 7 != 0; periods++)
+				last = last.AddMonths(1);
+			string[] screens = RunInCalendar(new[] { "tap Week", "tap Month", "menu \"Show done appointments\"", "menu \"Show tasks\"",
+				"menu \"User group or resource\"", "tap \"David Demo\"", "tap List", "menu \"User group or resource\"", "tap \"Anna Admin\"" }.Concat(Enumerable.Repeat("scroll", periods)).ToArray());
 			Assert.Contains("[DayView", screens[0]);
 			Assert.Contains(" Team meeting", screens[0]);
 			Assert.Contains("[WeekView", screens[1]);
@@ -47,13 +53,15 @@ namespace ZENREREX.Tests
 			Assert.Contains(" Trade fair", screens[6]);
 			Assert.DoesNotContain(" Visit Müller GmbH", screens[6]);
 			Assert.Contains("- Call with Nordwind", screens[7]);
+			Assert.Contains("- " + last.ToString("ddd, MM/dd/yyyy", CultureInfo.InvariantCulture) + "\n- Status call", screens.Last());
 		}
 
 		[Fact]
 		public void AppointmentOpensFromTheMonthAndTakesAnAnswerAndDone()
 		{
 			string[] screens = RunInCalendar("tap Month", "tap \"Call with Nordwind\"", "menu \"Accept conditionally\"", "back",
-				"long \"Quarterly planning\"", "tap \"Mark as done\"", "menu \"Show done appointments\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"", "menu \"Hide done appointments\"");
+				"long \"Quarterly planning\"", "tap \"Mark as done\"", "menu \"Show done appointments\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"", "menu \"Hide done appointments\"",
+				"tap \"Product demo\"", "menu Decline", "back", "menu \"Refresh view\"");
 			Assert.Contains("# Appointment", screens[2]);
 			Assert.Contains("- Assigned to | David Demo", screens[2]);
 			Assert.Contains("- Anna Admin | accepted conditionally", screens[3]);
@@ -62,6 +70,10 @@ namespace ZENREREX.Tests
 			Assert.Contains(" Quarterly planning", screens[7]);
 			Assert.Contains("  * Mark as not done", screens[8]);
 			Assert.Contains(" Quarterly planning", screens[10]);
+			Assert.Contains(" Product demo", screens[10]);
+			Assert.Contains("- Anna Admin | declined", screens[12]);
+			Assert.DoesNotContain("Product demo", screens[13]);
+			Assert.DoesNotContain("Product demo", screens[14]);
 		}
 
 		[Fact]

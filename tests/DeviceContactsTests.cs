@@ -24,15 +24,18 @@ namespace ZENREREX.Tests
 		public void BrowsesACategoryAndASavedSearchAndSearchesContacts()
 		{
 			string[] screens = Run("tap Contacts", "tap Customers", "back", "tap \"Contacts in Hamburg\"", "tap \"Nordwind AG\"",
-				"back", "back", "expand Customers", "tap \"Key accounts\"", "drawer", "tap \"Search contacts\"", "type Search ham", "enter", "tap \"Müller GmbH Niederlassung Hamburg\"");
+				"back", "back", "expand Customers", "tap \"Key accounts\"", "drawer", "tap \"Search contacts\"", "type Search christmas", "enter", "type Search ham", "enter", "tap \"Müller GmbH Niederlassung Hamburg\"");
 			Assert.Contains("Saved searches", screens[7]);
+			Assert.Contains("- Campaigns\n- New Year reception\n- Spring mailing", screens[7]);
+			Assert.DoesNotContain("Christmas cards", screens[7]);
 			Assert.Contains("Müller GmbH | Hauptstraße 1, 10115 Berlin", screens[8]);
 			Assert.Contains("Nordwind AG | Am Hafen 12", screens[10]);
 			Assert.Contains("Customer number | 10002", screens[11]);
 			Assert.Contains("- Customers\n- Key accounts\n- Suppliers", screens[14].Replace("\r", ""));
 			Assert.Contains("# Key accounts", screens[15]);
-			Assert.Contains("Contacts in Hamburg", screens[19]);
-			Assert.Contains("# Müller GmbH Niederlassung Hamburg", screens[20]);
+			Assert.Contains("- Christmas cards 2025", screens[19]);
+			Assert.Contains("Contacts in Hamburg", screens[21]);
+			Assert.Contains("# Müller GmbH Niederlassung Hamburg", screens[22]);
 		}
 
 		[Fact]
@@ -57,7 +60,13 @@ namespace ZENREREX.Tests
 		public void OpensTheRowsOfAContactsDetails()
 		{
 			string[] screens = Run("tap Contacts", "tap Customers", "tap \"Müller GmbH\"", "tap \"All contact persons\"", "back", "tap Subcontacts", "back",
-				"tap ERP", "tap \"Open items\"", "back", "back", "tap Projects", "back", "tap \"Thomas Müller\"", "tap Relationships");
+				"tap ERP", "tap \"Open items\"", "back", "back", "tap Projects", "back", "tap \"Thomas Müller\"", "tap Relationships",
+				"back", "back", "tap Campaigns", "tap Closed", "tap \"Christmas cards 2025\"");
+			// The first contact is the oldest history entry of the company (for a contact person, also those naming no contact person).
+			string first = "- First contact | " + DateTime.Today.AddDays(-24).ToString("MM/dd/yyyy 15:00", System.Globalization.CultureInfo.InvariantCulture);
+			Assert.Contains(first, screens[9]);
+			Assert.Contains("- Last contact | ", screens[9]);
+			Assert.Contains(first, screens[20]);
 			Assert.Contains("Sabine Klein | Sales Manager", screens[10]);
 			Assert.Contains("Müller GmbH Niederlassung Hamburg", screens[12]);
 			Assert.Contains("Credit limit | 50,000.00 €", screens[14]);
@@ -65,6 +74,13 @@ namespace ZENREREX.Tests
 			Assert.Contains("Website relaunch Müller GmbH", screens[18]);
 			Assert.Contains("# Dr. Thomas Müller", screens[20]);
 			Assert.Contains("Jonas Berg | Business partner", screens[21]);
+			Assert.Contains("- Spring mailing", screens[24]);
+			Assert.DoesNotContain("Christmas cards", screens[24]);
+			Assert.Contains("- Christmas cards 2025", screens[25]);
+			Assert.DoesNotContain("Spring mailing", screens[25]);
+			Assert.Contains("# Christmas cards 2025", screens[26]);
+			Assert.Contains("Schmidt Bürobedarf KG | Industriestraße 7", screens[26]);
+			Assert.DoesNotContain("Nordwind", screens[26]);
 		}
 
 		[Fact]

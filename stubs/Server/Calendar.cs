@@ -32,6 +32,11 @@ namespace ZENREREX.Server.Stub
 					var appointments = store.Appointments.Where(a => Concerns(a, users, request.IncludeUnconfirmedAppointments == true) && (a.Done == true ? request.InActive ?? true : request.Active ?? true));
 					bool range = request.FromDate != null || request.UntilDate != null;
 					DateTime from = request.FromDate ?? DateTime.MinValue, until = request.UntilDate ?? DateTime.MaxValue;
+					if (until != DateTime.MaxValue && until.TimeOfDay == TimeSpan.Zero)
+					{
+						// A last day given without a time (as the List view asks by whole days) counts whole.
+						until = until.AddDays(1).AddTicks(-1);
+					}
 					if (range)
 					{
 						appointments = appointments.SelectMany(a => Occurrences(a, until)).Where(a => a.Start <= until && (a.End ?? a.Start) >= from);
@@ -139,6 +144,10 @@ namespace ZENREREX.Server.Stub
 					else if (appointment != null)
 					{
 						store.Patch(appointment, request.Appointment);
+					}
+					else if (request.Kind == AppointmentsActionsRequestKinds.ModifyAppointment)
+					{
+						throw Store.Gone(typeof(Appointment));
 					}
 					else
 					{
@@ -260,7 +269,8 @@ namespace ZENREREX.Server.Stub
 		}
 
 		/// <summary>
-		/// What the appointment is to the user asking: the owner's if assigned to them, else their participant state.
+		/// What the appointment is to the user asking: the owner's if assigned to them, else their participant state,
+		/// which is also the appointment's State for them (the calendar drops a declined one) unless it is cancelled.
 		/// </summary>
 		private static T ForUser<T>(T result, Appointment appointment, Guid user) where T : AppointmentBase
 		{
@@ -268,6 +278,10 @@ namespace ZENREREX.Server.Stub
 			bool owner = appointment?.AssignedTo?.Guid == user;
 			result.IsAffectedUser = owner || participant != null;
 			result.StateOfUser = owner ? AppointmentParticipantStates.Owner : participant?.State ?? appointment?.StateOfUser;
+			if (!owner && result.StateOfUser != null && result.State != AppointmentParticipantStates.Cancelled)
+			{
+				result.State = result.StateOfUser;
+			}
 			return result;
 		}
 
@@ -278,7 +292,7 @@ namespace ZENREREX.Server.Stub
 
 		/// <summary>
 		/// The appointment is the user's (or group's, resource's, contact's): assigned to it, or with it among the
-		/// participants (an unconfirmed invitation only if asked for).
+		/// participants (an unconfirmed invitation only if asked for, a declined one not).
 		/// </summary>
 		private static bool Concerns(Appointment appointment, HashSet<Guid> owners, bool includeUnconfirmed)
 		{
@@ -288,7 +302,7 @@ namespace ZENREREX.Server.Stub
 			}
 			return appointment.Participants != null && appointment.Participants.Any(p =>
 				(owners.Contains(p.UserOrGroup?.Guid ?? Guid.Empty) || owners.Contains(p.ContactOrContactPerson?.Guid ?? Guid.Empty) || owners.Contains(p.Resource?.Guid ?? Guid.Empty) || owners.Contains(p.ParticipantGuid ?? Guid.Empty))
-				&& (includeUnconfirmed || p.State != AppointmentParticipantStates.Unconfirmed || p.UserOrGroup == null));
+				&& (includeUnconfirmed || p.State != AppointmentParticipantStates.Unconfirmed || p.UserOrGroup == null) && p.State != AppointmentParticipantStates.Declined);
 		}
 
 		private static void Show(Store store, Session session, AppointmentsActionsResponse response, Appointment appointment)
@@ -384,7 +398,7 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No reminder to save.";
 						break;
 					}
-					Reminder reminder = store.Save(store.Reminders, request.Reminder, out bool newReminder);
+					Reminder reminder = store.Save(store.Reminders, request.Reminder, request.Kind == RemindersActionsRequestKinds.Edit, out bool newReminder);
 					if (newReminder)
 					{
 						reminder.AssignedTo = reminder.AssignedTo ?? Views.Ref<UserBase>(store, session.User.Guid);
@@ -589,7 +603,7 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No task to save.";
 						break;
 					}
-					Task task = store.Save(store.Tasks, request.Task, out bool newTask);
+					Task task = store.Save(store.Tasks, request.Task, request.Kind == TasksActionsRequestKinds.ChangeTask, out bool newTask);
 					if (newTask)
 					{
 						task.CategoryGuid = store.Find(request.Parent) is TasksCategory ? request.Parent : task.Category?.Guid ?? store.TasksCategories.FirstOrDefault(c => c.SpecialCategory == null)?.Guid;

@@ -1,4 +1,4 @@
-// Replacement for the CRM server: the contacts module (categories, contacts, contact persons, sub-contacts, addresses, phone numbers, e-mail addresses, history, relationships, search, links).
+// Replacement for the CRM server: the contacts module (categories, contacts, contact persons, sub-contacts, addresses, phone numbers, e-mail addresses, history, relationships, campaigns, search, links).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace ZENREREX.Server.Stub
 				case ContactsRequestKinds.ContactsSpecial:
 					response.Categories = Model.Tree(store.ContactsCategories);
 					response.Searches = store.ContactsSearches;
-					response.Campaigns = new List<CampaignForList>();
+					response.Campaigns = Campaigns(store, null, true);
 					response.DefaultCategory = response.Categories.FirstOrDefault(c => c.SpecialCategory == null);
 					break;
 				case ContactsRequestKinds.GetCategory:
@@ -32,9 +32,11 @@ namespace ZENREREX.Server.Stub
 					response.Contacts = Model.Page(store, request.PagingGuid, InCategory(store, request.Parent).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
 					break;
 				case ContactsRequestKinds.Contacts:
-					// The data file lists what a saved search finds under its Guid in ContactsCategoryLinks.
-					response.Contacts = Model.Page(store, request.PagingGuid, (store.ContactsCategoryLinks.TryGetValue(request.Parent ?? Guid.Empty, out List<Guid> searchResult) ? searchResult : new List<Guid>())
-						.Select(g => store.Find<Contact>(g)).Where(c => c != null).Select(c => Views.ContactForList(store, c)).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
+				case ContactsRequestKinds.Campaign:
+					// The data file lists what a saved search finds under its Guid in ContactsCategoryLinks, a campaign's members in CampaignMembers.
+					var lists = request.Kind == ContactsRequestKinds.Campaign ? store.CampaignMembers : store.ContactsCategoryLinks;
+					response.Contacts = Model.Page(store, request.PagingGuid, (lists.TryGetValue(request.Parent ?? Guid.Empty, out List<Guid> members) ? members : new List<Guid>())
+						.Select(g => store.Find<ContactOrContactPerson>(g)).Where(c => c != null).Select(c => Views.ContactForList(store, c)).OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase), request.PagingOffset, request.PagingLimit);
 					break;
 				case ContactsRequestKinds.Search:
 					string pattern = request.SearchPattern ?? "";
@@ -44,7 +46,7 @@ namespace ZENREREX.Server.Stub
 					{
 						response.Categories = Model.Tree(store.ContactsCategories).Where(c => Model.Contains(c.Name, pattern)).ToList();
 						response.Searches = store.ContactsSearches.Where(s => Model.Contains(s.Name, pattern)).ToList();
-						response.Campaigns = new List<CampaignForList>();
+						response.Campaigns = Campaigns(store, null, null).Where(c => Model.Contains(c.Name, pattern)).ToList();
 					}
 					break;
 				case ContactsRequestKinds.RemoveContactsPaging:
@@ -159,6 +161,38 @@ namespace ZENREREX.Server.Stub
 			return response;
 		}
 
+		/// <summary>
+		/// A contact's campaigns (Features.ContactsCampaigns) with their Active/Closed tabs. The Campaigns module is switched
+		/// off, so its own list is not served.
+		/// </summary>
+		public static CampaignsResponse Handle(CampaignsRequest request, Session session)
+		{
+			Store store = session.Store;
+			var response = new CampaignsResponse();
+			switch (request.Kind)
+			{
+				case CampaignsRequestKinds.Contact:
+					response.Campaigns = Model.Page(store, request.PagingGuid, Campaigns(store, request.Parent, request.Active), request.PagingOffset, request.PagingLimit);
+					break;
+				case CampaignsRequestKinds.RemovePaging:
+					store.Pagings.Remove(request.PagingGuid ?? Guid.Empty);
+					break;
+			}
+			return response;
+		}
+
+		/// <summary>
+		/// The open (active) or closed campaigns, or both, by name; with a contact, those it or one of its contact persons takes part in.
+		/// </summary>
+		private static List<CampaignForList> Campaigns(Store store, Guid? contact, bool? active)
+		{
+			var who = new HashSet<Guid?>(PersonsOf(store, contact).Select(p => p.Guid)) { contact };
+			return store.Campaigns.Where(c => (active == null || (c.Closed != true) == active)
+					&& (contact == null || store.CampaignMembers.TryGetValue(c.Guid.Value, out List<Guid> members) && members.Any(m => who.Contains(m))))
+				.OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase)
+				.Select(c => new CampaignForList { Guid = c.Guid, Name = c.Name, IconHash = c.IconHash ?? "Campaign" }).ToList();
+		}
+
 		// A relationship's ends as the list shows them (the data file names them by Guid only).
 		static ContactForList Listed(Store store, ContactForList end)
 		{
@@ -181,7 +215,7 @@ namespace ZENREREX.Server.Stub
 					object parent = store.Find(request.Parent);
 					if (request.ContactPerson != null)
 					{
-						ContactPerson person = store.Save(store.ContactPersons, request.ContactPerson, out bool newContactPerson);
+						ContactPerson person = store.Save(store.ContactPersons, request.ContactPerson, request.Kind == ContactsActionsRequestKinds.Update, out bool newContactPerson);
 						if (newContactPerson)
 						{
 							person.Contact = person.Contact ?? Views.Ref<Contact>(store, (parent as Contact)?.Guid);
@@ -191,7 +225,7 @@ namespace ZENREREX.Server.Stub
 					}
 					else if (request.Contact != null)
 					{
-						Contact contact = store.Save(store.Contacts, request.Contact, out bool newContact);
+						Contact contact = store.Save(store.Contacts, request.Contact, request.Kind == ContactsActionsRequestKinds.Update, out bool newContact);
 						if (newContact)
 						{
 							contact.Kind = contact.Kind ?? ContactKinds.Contact;
@@ -284,7 +318,7 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No history entry to save.";
 						break;
 					}
-					HistoryEntry entry = store.Save(store.HistoryEntries, request.HistoryEntry, out bool newHistoryEntry);
+					HistoryEntry entry = store.Save(store.HistoryEntries, request.HistoryEntry, request.Kind == ContactsActionsRequestKinds.SetHistoryEntry, out bool newHistoryEntry);
 					if (newHistoryEntry)
 					{
 						object owner = store.Find(request.Parent);
@@ -359,7 +393,7 @@ namespace ZENREREX.Server.Stub
 			result.HasInactiveContactPersons = persons.Any(p => p.Active == false);
 			result.HasSubContacts = store.Contacts.Any(c => c.Parent != null && c.Parent.Guid == contact.Guid);
 			result.HasRelationships = store.Relationships.Any(r => r.Source?.Guid == contact.Guid || r.Destination?.Guid == contact.Guid);
-			return result;
+			return FirstAndLastContact(result, store.HistoryEntries.Where(h => h.Contact?.Guid == contact.Guid));
 		}
 
 		public static ContactPerson Full(Store store, ContactPerson person)
@@ -367,6 +401,20 @@ namespace ZENREREX.Server.Stub
 			var result = Views.Rights(Model.Copy<ContactPerson>(person));
 			result.Contact = Views.Ref<Contact>(store, person.Contact?.Guid);
 			result.HasRelationships = store.Relationships.Any(r => r.Source?.Guid == person.Guid || r.Destination?.Guid == person.Guid);
+			return FirstAndLastContact(result, store.HistoryEntries.Where(h => h.ContactPerson != null ? h.ContactPerson.Guid == person.Guid : h.Contact != null && h.Contact.Guid == person.Contact?.Guid));
+		}
+
+		/// <summary>
+		/// The first and the last of the history entries with the contact (for a contact person, its own and its contact's
+		/// that name no contact person).
+		/// </summary>
+		private static T FirstAndLastContact<T>(T result, IEnumerable<HistoryEntry> history) where T : ContactOrContactPerson
+		{
+			List<HistoryEntry> entries = history.Where(h => h.DateTime != null).OrderBy(h => h.DateTime).ToList();
+			result.FirstContact = entries.FirstOrDefault()?.DateTime;
+			result.FirstContactGuid = entries.FirstOrDefault()?.Guid;
+			result.LastContact = entries.LastOrDefault()?.DateTime;
+			result.LastContactGuid = entries.LastOrDefault()?.Guid;
 			return result;
 		}
 

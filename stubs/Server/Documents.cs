@@ -105,7 +105,7 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No document to save.";
 						break;
 					}
-					Document document = store.Save(store.Documents, request.Document, out bool newDocument);
+					Document document = store.Save(store.Documents, request.Document, request.Kind == DocumentsActionsRequestKinds.EditDocument, out bool newDocument);
 					if (newDocument)
 					{
 						object parent = store.Find(request.Parent);

@@ -192,7 +192,7 @@ namespace ZENREREX.Server.Stub
 		{
 			if (!handlers.TryGetValue(dto.GetType(), out MethodInfo method))
 			{
-				// The modules Features.cs switches off (campaigns, tickets, opportunities, offers, orders): an empty answer.
+				// The modules Features.cs switches off (campaigns but for a contact's, tickets, opportunities, offers, orders): an empty answer.
 				return Activator.CreateInstance(responseType);
 			}
 			var arguments = new List<object> { dto, session };
@@ -206,8 +206,8 @@ namespace ZENREREX.Server.Stub
 			}
 			catch (TargetInvocationException e)
 			{
-				// The client retries forever on any HTTP error, so a failure the handler did not expect is
-				// reported in the answer (Ok = false, Error) and on the console.
+				// The client retries forever on any HTTP error, so a failure (a save refused, or one the handler did
+				// not expect) is reported in the answer (Ok = false, Error) and on the console.
 				Console.Error.WriteLine(dto.GetType().Name + ": " + e.InnerException);
 				object result = Activator.CreateInstance(responseType);
 				responseType.GetProperty("Error")?.SetValue(result, e.InnerException.Message);

@@ -95,7 +95,7 @@ namespace ZENREREX.Server.Stub
 						response.Error = "No project to save.";
 						break;
 					}
-					Project project = store.Save(store.Projects, request.Project, out bool newProject);
+					Project project = store.Save(store.Projects, request.Project, request.Kind == ProjectsActionsRequestKinds.Modify, out bool newProject);
 					if (newProject)
 					{
 						project.AssignedTo = project.AssignedTo ?? Views.Ref<UserBase>(store, session.User.Guid);

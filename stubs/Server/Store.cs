@@ -44,6 +44,9 @@ namespace ZENREREX.Server.Stub
 		public List<ContactPerson> ContactPersons { get; set; }
 		public List<HistoryEntry> HistoryEntries { get; set; }
 		public List<Relationship> Relationships { get; set; }
+		public List<Campaign> Campaigns { get; set; }
+		/// <summary>The contacts and contact persons taking part in a campaign, under the campaign's Guid.</summary>
+		public Dictionary<Guid, List<Guid>> CampaignMembers { get; set; }
 		public List<Salutation> Salutations { get; set; }
 		public List<Title> Titles { get; set; }
 		public List<ContactPersonPosition> Positions { get; set; }
@@ -121,13 +124,13 @@ namespace ZENREREX.Server.Stub
 
 		/// <summary>
 		/// Every object the others refer to by Guid: users, groups, resources, categories, contacts, contact persons,
-		/// history entries, messages, documents, appointments, reminders, tasks, projects and the option lists.
+		/// history entries, campaigns, messages, documents, appointments, reminders, tasks, projects and the option lists.
 		/// </summary>
 		public IEnumerable<ObjectBase> Entities()
 		{
 			return new IEnumerable<ObjectBase>[]
 			{
-				Users, UserGroups, Resources, ContactsCategories, ContactsSearches, Contacts, ContactPersons, HistoryEntries,
+				Users, UserGroups, Resources, ContactsCategories, ContactsSearches, Contacts, ContactPersons, HistoryEntries, Campaigns,
 				Salutations, Titles, Positions, AddressTypes, Countries, PhoneNumberTypes, MessagesCategories, Messages,
 				EmailAccounts, EmailSignatures, EmailTemplates, DocumentsCategories, Documents, AppointmentsCategories,
 				Appointments, Reminders, TasksCategories, Tasks, ProjectPhases, Projects
@@ -342,17 +345,31 @@ namespace ZENREREX.Server.Stub
 
 		/// <summary>
 		/// Patches the stored object that has the difference object's Guid, or else creates it (created is then true).
+		/// A change to an object that no longer exists is refused (Gone).
 		/// </summary>
-		public T Save<T>(List<T> list, T difference, out bool created) where T : ObjectBase, new()
+		public T Save<T>(List<T> list, T difference, bool change, out bool created) where T : ObjectBase, new()
 		{
 			T entity = Find<T>(difference.Guid);
 			created = entity == null;
+			if (created && change)
+			{
+				throw Gone(typeof(T));
+			}
 			if (created)
 			{
 				return Create(list, difference);
 			}
 			Patch(entity, difference);
 			return entity;
+		}
+
+		/// <summary>
+		/// The refusal of a change to an object that no longer exists (deleted meanwhile, e.g. from another device); the
+		/// client gets its message as the answer's Error.
+		/// </summary>
+		public static InvalidOperationException Gone(Type type)
+		{
+			return new InvalidOperationException("The " + System.Text.RegularExpressions.Regex.Replace(type.Name, "(?<=[a-z])(?=[A-Z])", " ").ToLowerInvariant() + " no longer exists. It may have been deleted meanwhile.");
 		}
 
 		/// <summary>
