@@ -24,7 +24,7 @@ namespace ZENREREX.Tests
 		public void BrowsesACategoryAndASavedSearchAndSearchesContacts()
 		{
 			string[] screens = Run("tap Contacts", "tap Customers", "back", "tap \"Contacts in Hamburg\"", "tap \"Nordwind AG\"",
-				"back", "back", "expand Customers", "tap \"Key accounts\"", "drawer", "tap \"Search contacts\"", "type Search ham", "enter", "tap \"Müller GmbH Niederlassung Hamburg\"");
+				"back", "back", "expand Customers", "tap \"Key accounts\"", "drawer", "tap \"Search contacts\"", "type Search ham", "enter", "tap \"Müller GmbH Niederlassung Hamburg\"", "back");
 			Assert.Contains("Saved searches", screens[7]);
 			Assert.Contains("Müller GmbH | Hauptstraße 1, 10115 Berlin", screens[8]);
 			Assert.Contains("Nordwind AG | Am Hafen 12", screens[10]);
@@ -33,6 +33,8 @@ namespace ZENREREX.Tests
 			Assert.Contains("# Key accounts", screens[15]);
 			Assert.Contains("Contacts in Hamburg", screens[19]);
 			Assert.Contains("# Müller GmbH Niederlassung Hamburg", screens[20]);
+			Assert.Contains("# Search contacts", screens[21]);
+			Assert.Contains("- Müller GmbH Niederlassung Hamburg", screens[21]);
 		}
 
 		[Fact]
@@ -104,12 +106,15 @@ namespace ZENREREX.Tests
 		public void EditsAContactAndSelectsSeveralToDelete()
 		{
 			string[] screens = Run("tap Contacts", "tap Suppliers", "tap (add)", "type Company \"Alpha Bau\"", "menu Done", "tap (add)", "type Company \"Beta Bau\"", "menu Done",
-				"long \"Alpha Bau\"", "tap Edit...", "type \"Match code\" ALPHA", "menu Done", "tap \"Alpha Bau\"", "back",
+				"long \"Alpha Bau\"", "tap Edit...", "tap \"Contact persons\"", "back", "type \"Match code\" ALPHA", "menu Done", "tap \"Alpha Bau\"", "back",
 				"menu Select", "tap \"Alpha Bau\"", "tap \"Beta Bau\"", "menu Delete...", "type \"Delete contacts\" OK", "tap OK", "back", "tap Suppliers");
-			Assert.Contains("Match code | ALPHA", screens[19]);
-			Assert.Contains("Beta Bau", screens[21]);
-			Assert.DoesNotContain("Bau", screens[28]);
-			Assert.Contains("Schmidt Bürobedarf KG", screens[28]);
+			Assert.Contains("# Contact persons", screens[17]);
+			Assert.Contains("# Edit contact", screens[18]);
+			Assert.Contains("[Alpha Bau]", screens[18]);
+			Assert.Contains("Match code | ALPHA", screens[21]);
+			Assert.Contains("Beta Bau", screens[23]);
+			Assert.DoesNotContain("Bau", screens[30]);
+			Assert.Contains("Schmidt Bürobedarf KG", screens[30]);
 		}
 
 		[Fact]
@@ -117,12 +122,14 @@ namespace ZENREREX.Tests
 		{
 			string[] screens = Run("tap Contacts", "tap Customers", "tap \"Müller GmbH\"", "tap \"030 1234560\"", "tap Call", "tap \"030 1234569\"", "tap \"Send SMS\"",
 				"tap \"Hauptstraße 1\"", "tap \"Show map in Google Maps...\"", "tap www.mueller.example",
-				"position 52.52 13.405", "tap \"Hauptstraße 1\"", "tap \"Show route in Google Maps...\"");
+				"position 52.52 13.405", "tap \"Hauptstraße 1\"", "tap \"Show route in Google Maps...\"", "tap \"Hauptstraße 1\"", "tap \"Show map...\"");
 			Assert.Contains("sent to another app: android.intent.action.DIAL, tel:0301234560", screens[11]);
 			Assert.Contains("sent to another app: android.intent.action.VIEW, sms:0301234569", screens[13]);
 			Assert.Contains("sent to another app: android.intent.action.VIEW, http://maps.google.com/?q=Hauptstrasse+1", screens[15]);
 			Assert.Contains("sent to another app: android.intent.action.VIEW, http://www.mueller.example", screens[16]);
 			Assert.Contains("sent to another app: android.intent.action.VIEW, http://maps.google.com/?saddr=52.52000,13.40500&daddr=Hauptstrasse+1", screens[19]);
+			Assert.Contains("# Map", screens[21]);
+			Assert.Contains("(map) camera 52.53230, 13.38460, zoom 15\n(marker) Müller GmbH at 52.53230, 13.38460", screens[21].Replace("\r", ""));
 		}
 	}
 }

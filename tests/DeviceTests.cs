@@ -108,13 +108,22 @@ namespace ZENREREX.Tests
 		}
 
 		[Fact]
-		public void LoginOnReactivationShowsTheLoginWhenTheAppComesBack()
+		public void LoginOnReactivationShowsTheLoginWhenTheAppComesBackAndTakesTheFingerprint()
 		{
-			string[] screens = Run(NewFilesDirectory(), LoginCommands("admin").Concat(new[] { "menu Done", "drawer", "tap Settings",
-				"tap \"Log in again on return\"", "menu Done", "home", "open" }).ToArray());
-			Assert.Contains("# Overview", screens[9]);
-			Assert.Contains("home screen", screens[10]);
-			Assert.Contains("# Login", screens[11]);
+			string[] screens = Run(NewFilesDirectory(), LoginCommands("admin").Concat(new[] { "tap Save", "menu Done", "drawer", "tap Settings",
+				"tap \"Log in again on return\"", "tap \"Use fingerprint\"", "menu Done", "home", "open", "fingerprint other", "type Password admin", "menu Done",
+				"home", "open", "fingerprint", "back" }).ToArray());
+			Assert.Contains("Use fingerprint | [x]", screens[10]);
+			Assert.Contains("# Overview", screens[11]);
+			Assert.Contains("home screen", screens[12]);
+			Assert.Contains("# Login", screens[13]);
+			Assert.Contains("-- dialog: Fingerprint --", screens[13]);
+			Assert.Contains("Password | [()]", screens[14]);
+			Assert.DoesNotContain("-- dialog", screens[14]);
+			Assert.Contains("# Overview", screens[16]);
+			Assert.Contains("-- dialog: Fingerprint --", screens[18]);
+			Assert.Contains("# Overview", screens[19]);
+			Assert.Contains("home screen", screens[20]);
 		}
 	}
 }

@@ -147,9 +147,10 @@ namespace Android.App
 		/// <summary>Starts the activity; when it finishes, its result comes back to OnActivityResult (for a code of 0 or more).</summary>
 		public virtual void StartActivityForResult(Intent intent, int requestCode) { AndroidHost.StartActivity(intent, requestCode >= 0 ? this : null, requestCode); }
 
-		/// <summary>The task goes behind other apps: the activity in front is paused and stopped.</summary>
+		/// <summary>The task goes behind other apps (the launcher shows): the activity in front is paused and stopped.</summary>
 		public bool MoveTaskToBack(bool nonRoot)
 		{
+			AndroidHost.InBackground = true;
 			PerformPause();
 			PerformStop();
 			return true;

@@ -1,5 +1,9 @@
-// Stand-in for the device services the project asks about: Android.Telephony (a phone radio), Android.Locations (no position, no geocoder), Android.Provider (the device id, the openable columns) and the namespaces the code imports without using (Android.Accounts, Android.Media, Android.Preferences).
+// Stand-in for the device services the project asks about: Android.Telephony (a phone radio), Android.Locations (the position the host sets, a geocoder with a table of places), Android.Provider (the device id, the openable columns) and the namespaces the code imports without using (Android.Accounts, Android.Media, Android.Preferences).
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace Android.Telephony
@@ -34,16 +38,52 @@ namespace Android.Locations
 		public long Time { get; set; }
 	}
 
-	/// <summary>No geocoding service on this device.</summary>
+	/// <summary>
+	/// The device's geocoding service: it looks the address up in its table of places (places.txt) and answers, on a
+	/// worker thread, the places named in it, the most precise first; none when it knows no place there.
+	/// </summary>
 	public sealed class Geocoder : Java.Lang.Object
 	{
+		static List<KeyValuePair<string, Address>> places;
+
 		public Geocoder(Android.Content.Context context) { }
 
-		public static bool IsPresent { get { return false; } }
+		public static bool IsPresent { get { return true; } }
 
 		public Task<IList<Address>> GetFromLocationNameAsync(string locationName, int maxResults)
 		{
-			throw new Java.IO.IOException("Service not Available");
+			return Task.Run(() =>
+			{
+				string address = " " + Words(locationName) + " ";
+				return (IList<Address>)Places().Where(p => address.Contains(" " + p.Key + " ")).OrderByDescending(p => p.Key.Length)
+					.Take(maxResults).Select(p => new Address { Latitude = p.Value.Latitude, Longitude = p.Value.Longitude }).ToList();
+			});
+		}
+
+		static List<KeyValuePair<string, Address>> Places()
+		{
+			if (places != null)
+				return places;
+			var table = new List<KeyValuePair<string, Address>>();
+			using (var reader = new StreamReader(typeof(Geocoder).Assembly.GetManifestResourceStream("places.txt")))
+			{
+				for (string line; (line = reader.ReadLine()) != null; )
+				{
+					string[] parts = line.Split(';');
+					if (line.StartsWith("#") || parts.Length != 3)
+						continue;
+					var place = new Address { Latitude = double.Parse(parts[1], CultureInfo.InvariantCulture), Longitude = double.Parse(parts[2], CultureInfo.InvariantCulture) };
+					table.Add(new KeyValuePair<string, Address>(Words(parts[0]), place));
+				}
+			}
+			return places = table;
+		}
+
+		// The words of a name in lower case, umlauts spelled out, without punctuation.
+		static string Words(string name)
+		{
+			name = name.ToLowerInvariant().Replace("ä", "ae").Replace("ö", "oe").Replace("ü", "ue").Replace("ß", "ss");
+			return string.Join(" ", Regex.Split(name, "[^a-z0-9]+").Where(w => w.Length > 0));
 		}
 	}
 

@@ -248,7 +248,7 @@ namespace Android.Support.V4.App
 								StartAnimation(false);
 								// As on a device, a fragment removed with the transaction's exit animation stays attached (its Activity set) until the animation is over.
 								if (removing && nextAnim != 0)
-									animatingAway = Android.Views.Animations.AnimationUtils.LoadAnimation(host, nextAnim).Duration;
+									animatingAway = Android.Views.Animations.AnimationUtils.LoadTransitionDuration(host, nextAnim);
 							}
 							container.RemoveView(View);
 						}

@@ -1,4 +1,4 @@
-// Stand-in for the support-v4 pieces besides fragments: DrawerLayout, nested scrolling (Android.Support.V4.View), FingerprintManagerCompat on a device without a fingerprint reader, CancellationSignal and the DrawableCompat namespace.
+// Stand-in for the support-v4 pieces besides fragments: DrawerLayout, nested scrolling (Android.Support.V4.View), FingerprintManagerCompat on a device with a fingerprint sensor (one finger enrolled), CancellationSignal and the DrawableCompat namespace.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -192,24 +192,78 @@ namespace Android.Support.V4.OS
 {
 	public class CancellationSignal : Java.Lang.Object
 	{
+		internal Action Canceled;
+
 		public bool IsCanceled { get; private set; }
-		public void Cancel() { IsCanceled = true; }
+
+		public void Cancel()
+		{
+			if (IsCanceled)
+				return;
+			IsCanceled = true;
+			if (Canceled != null)
+				Canceled();
+		}
 	}
 }
 
 namespace Android.Support.V4.Hardware.Fingerprint
 {
-	/// <summary>The device has no fingerprint reader: nothing is detected or enrolled, and Authenticate does nothing.</summary>
+	/// <summary>
+	/// The device's fingerprint sensor, with one finger enrolled. Authenticate listens until a finger is recognised or
+	/// the signal cancels it (then the callback gets the error "canceled"); a touch of the sensor (the host's Touch) is
+	/// answered on the main thread, and an enrolled finger authorises the crypto object's cipher.
+	/// </summary>
 	public sealed class FingerprintManagerCompat : Java.Lang.Object
 	{
+		const int FingerprintErrorCanceled = 5;
+		static Action<bool> listening;
+
 		FingerprintManagerCompat() { }
 
 		public static FingerprintManagerCompat From(Context context) { return new FingerprintManagerCompat(); }
 
-		public bool IsHardwareDetected { get { return false; } }
-		public bool HasEnrolledFingerprints { get { return false; } }
+		public bool IsHardwareDetected { get { return true; } }
+		public bool HasEnrolledFingerprints { get { return true; } }
 
-		public void Authenticate(CryptoObject crypto, int flags, Android.Support.V4.OS.CancellationSignal cancel, AuthenticationCallback callback, Handler handler) { }
+		public void Authenticate(CryptoObject crypto, int flags, Android.Support.V4.OS.CancellationSignal cancel, AuthenticationCallback callback, Handler handler)
+		{
+			if (cancel != null && cancel.IsCanceled)
+				return;
+			var looper = Looper.MainLooper;
+			Action<bool> touched = null;
+			touched = enrolled =>
+			{
+				if (!enrolled)
+				{
+					looper.Enqueue(() => callback.OnAuthenticationFailed(), 0);
+					return;
+				}
+				listening = null;
+				if (crypto != null && crypto.Cipher != null)
+					crypto.Cipher.UserAuthenticated = true;
+				looper.Enqueue(() => callback.OnAuthenticationSucceeded(new AuthenticationResult { CryptoObject = crypto }), 0);
+			};
+			listening = touched;
+			if (cancel != null)
+				cancel.Canceled = () =>
+				{
+					if (listening != touched)
+						return;
+					listening = null;
+					looper.Enqueue(() => callback.OnAuthenticationError(FingerprintErrorCanceled, new Java.Lang.String("Fingerprint operation canceled.")), 0);
+				};
+		}
+
+		/// <summary>HOST HOOK: a finger touches the sensor, the enrolled one or another; false when no app listens.</summary>
+		public static bool Touch(bool enrolledFinger)
+		{
+			Action<bool> touched = listening;
+			if (touched == null)
+				return false;
+			touched(enrolledFinger);
+			return true;
+		}
 
 		public class CryptoObject : Java.Lang.Object
 		{
@@ -219,8 +273,8 @@ namespace Android.Support.V4.Hardware.Fingerprint
 
 		public sealed class AuthenticationResult : Java.Lang.Object
 		{
-			AuthenticationResult() { }
-			public CryptoObject CryptoObject { get; private set; }
+			internal AuthenticationResult() { }
+			public CryptoObject CryptoObject { get; internal set; }
 		}
 
 		public abstract class AuthenticationCallback : Java.Lang.Object

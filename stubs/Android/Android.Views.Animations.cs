@@ -1,4 +1,4 @@
-// Stand-in for Android.Views.Animations: animations loaded from the app's anim/*.xml keep their duration; started on a view, they report start at once and end when the duration has passed on the main thread's clock. Nothing moves.
+// Stand-in for Android.Views.Animations: animations loaded from the app's anim/*.xml (and a fragment transaction's animators from animator/*.xml) keep their duration; started on a view, they report start at once and end when the duration has passed on the main thread's clock. Nothing moves.
 using System;
 using System.Globalization;
 using System.Xml.Linq;
@@ -50,16 +50,38 @@ namespace Android.Views.Animations
 			Type resourceClass;
 			string name;
 			XElement root = Android.Content.Res.ResourceFiles.Load(id, "Animation", n => "anim/" + n + ".xml", out resourceClass, out name);
-			var animation = new Animation();
-			var duration = root.Attribute(XName.Get("duration", "http://schemas.android.com/apk/res/android"));
-			if (duration != null)
+			return new Animation { Duration = Duration(context, root) };
+		}
+
+		/// <summary>
+		/// The duration of a fragment transaction's animation: as the support library's fragment manager does, an anim
+		/// resource is loaded as a view animation, any other as an animator (animator/&lt;name&gt;.xml).
+		/// </summary>
+		internal static long LoadTransitionDuration(Context context, int id)
+		{
+			Type resourceClass;
+			string name;
+			XElement root;
+			try
 			{
-				if (duration.Value == "@android:integer/config_mediumAnimTime")
-					animation.Duration = context.Resources.GetInteger(Android.Resource.Integer.ConfigMediumAnimTime);
-				else
-					animation.Duration = long.Parse(duration.Value, CultureInfo.InvariantCulture);
+				root = Android.Content.Res.ResourceFiles.Load(id, "Animation", n => "anim/" + n + ".xml", out resourceClass, out name);
 			}
-			return animation;
+			catch (Android.Content.Res.Resources.NotFoundException)
+			{
+				root = Android.Content.Res.ResourceFiles.Load(id, "Animator", n => "animator/" + n + ".xml", out resourceClass, out name);
+			}
+			return Duration(context, root);
+		}
+
+		// Its android:duration, a number or @android:integer/config_mediumAnimTime; none is 0.
+		static long Duration(Context context, XElement root)
+		{
+			var duration = root.Attribute(XName.Get("duration", "http://schemas.android.com/apk/res/android"));
+			if (duration == null)
+				return 0;
+			if (duration.Value == "@android:integer/config_mediumAnimTime")
+				return context.Resources.GetInteger(Android.Resource.Integer.ConfigMediumAnimTime);
+			return long.Parse(duration.Value, CultureInfo.InvariantCulture);
 		}
 	}
 }

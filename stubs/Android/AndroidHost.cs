@@ -146,6 +146,9 @@ namespace Android.App
 			get { lock (sync) return sentIntents.ToArray(); }
 		}
 
+		/// <summary>True while the app's task is behind the launcher (moved back), until it comes to the front again.</summary>
+		public static bool InBackground { get; internal set; }
+
 		/// <summary>The phone's last position fix, which the "gps" provider reports; none unless the host sets one.</summary>
 		public static Android.Locations.Location Position { get; set; }
 
@@ -189,6 +192,7 @@ namespace Android.App
 		{
 			RunOnMainThread(() =>
 			{
+				InBackground = false;
 				var activity = TopActivity;
 				if (activity != null && !activity.started)
 				{
@@ -262,6 +266,8 @@ namespace Android.App
 		/// </summary>
 		static void LaunchActivity(Type type, Intent intent, Activity caller, int requestCode)
 		{
+			// Starting one of its activities brings the app's task to the front.
+			InBackground = false;
 			var flags = intent.Flags;
 			var manifest = (ActivityAttribute)Attribute.GetCustomAttribute(type, typeof(ActivityAttribute));
 			bool singleTop = (flags & ActivityFlags.SingleTop) != 0 || (manifest != null && manifest.LaunchMode == Android.Content.PM.LaunchMode.SingleTop);

@@ -1,9 +1,11 @@
-// Stand-in for Firebase Cloud Messaging (Firebase.Iid, Firebase.Messaging): the instance id hands out a token of its own making and nothing is ever sent; a push arrives only when the host builds a RemoteMessage and gives it to the app's service.
+// Stand-in for Firebase Cloud Messaging (Firebase.Iid, Firebase.Messaging): the instance id hands out a token of its own making, kept in the app's files, and nothing is ever sent; a push arrives only when the host builds a RemoteMessage and gives it to the app's service.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Firebase.Iid
 {
+	/// <summary>This install's instance id: its token kept in the app's files (made at the first start on them), as Firebase keeps it in the app's data.</summary>
 	public class FirebaseInstanceId : Java.Lang.Object
 	{
 		static readonly FirebaseInstanceId instance = new FirebaseInstanceId();
@@ -14,15 +16,22 @@ namespace Firebase.Iid
 
 		public static FirebaseInstanceId Instance { get { return instance; } }
 
-		/// <summary>This app install's token, made on first use; a new one after DeleteInstanceId.</summary>
+		static string TokenFile { get { return Path.Combine(Android.App.AndroidHost.FilesDirectory, "firebase-instance-id"); } }
+
+		/// <summary>This install's token; a new one, made on first use, after DeleteInstanceId.</summary>
 		public string Token
 		{
 			get
 			{
 				lock (sync)
 				{
-					if (token == null)
+					if (token == null && File.Exists(TokenFile))
+						token = File.ReadAllText(TokenFile);
+					if (string.IsNullOrEmpty(token))
+					{
 						token = Guid.NewGuid().ToString("N") + ":" + Guid.NewGuid().ToString("N");
+						File.WriteAllText(TokenFile, token);
+					}
 					return token;
 				}
 			}
@@ -31,11 +40,25 @@ namespace Firebase.Iid
 		public void DeleteInstanceId()
 		{
 			lock (sync)
+			{
 				token = null;
+				File.WriteAllText(TokenFile, "");
+			}
+		}
+
+		/// <summary>HOST HOOK (not Firebase API): at the app's start, makes the install's token when it has none yet (its first start); true when it did.</summary>
+		public bool MakeTokenAtFirstStart()
+		{
+			lock (sync)
+			{
+				if (File.Exists(TokenFile))
+					return false;
+			}
+			return Token != null;
 		}
 	}
 
-	/// <summary>Told when the token changes; the host calls OnTokenRefresh on the app's service.</summary>
+	/// <summary>Told when the token is new; the host calls OnTokenRefresh on the app's service.</summary>
 	public class FirebaseInstanceIdService : Android.App.Service
 	{
 		public virtual void OnTokenRefresh() { }

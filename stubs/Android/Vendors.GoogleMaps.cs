@@ -1,4 +1,4 @@
-// Stand-in for Google Play services maps (Android.Gms.Maps, Android.Gms.Maps.Model, Android.Gms.Common): a map view that keeps its options and camera and draws no map.
+// Stand-in for Google Play services maps (Android.Gms.Maps, Android.Gms.Maps.Model, Android.Gms.Common): a map view that keeps its options, camera and markers and draws no map.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -43,7 +43,7 @@ namespace Android.Gms.Maps
 		public GoogleMapOptions InvokeTiltGesturesEnabled(bool enabled) { TiltGesturesEnabled = enabled; return this; }
 	}
 
-	/// <summary>The map: keeps where the camera looks.</summary>
+	/// <summary>The map: keeps where the camera looks and the markers placed on it.</summary>
 	public sealed class GoogleMap : Java.Lang.Object
 	{
 		public const int MapTypeNormal = 1;
@@ -54,7 +54,9 @@ namespace Android.Gms.Maps
 
 		public Marker AddMarker(MarkerOptions options)
 		{
-			return new Marker(options.Position, options.Title, options.IsDraggable);
+			var marker = new Marker(options.Position, options.Title, options.IsDraggable);
+			markers.Add(marker);
+			return marker;
 		}
 
 		public void MoveCamera(CameraUpdate update)
@@ -64,6 +66,8 @@ namespace Android.Gms.Maps
 		}
 
 		// host side (not Maps API)
+		readonly List<Marker> markers = new List<Marker>();
+		public IList<Marker> Markers { get { return markers.AsReadOnly(); } }
 		public GoogleMapOptions Options { get; private set; }
 		public LatLng CameraTarget { get; private set; }
 		public float CameraZoom { get; private set; }
@@ -103,6 +107,7 @@ namespace Android.Gms.Maps
 
 		// host side (not Maps API)
 		public bool Resumed { get; private set; }
+		public GoogleMap Map { get { return map; } }
 	}
 }
 

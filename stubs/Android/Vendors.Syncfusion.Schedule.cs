@@ -280,6 +280,8 @@ namespace Com.Syncfusion.Schedule
 					scheduleView = value;
 					visibleDates = DatesAround(current);
 				}
+				// The month's inline view closes with the month.
+				inlineAppointments.Clear();
 				if (ScheduleViewChanged != null)
 					ScheduleViewChanged(this, new ScheduleViewChangedEventArgs());
 				PostLoad();
@@ -376,6 +378,7 @@ namespace Com.Syncfusion.Schedule
 					current = first.AddDays(7 * periods);
 				visibleDates = DatesAround(current);
 			}
+			inlineAppointments.Clear();
 			if (VisibleDatesChanged != null)
 				VisibleDatesChanged(this, new VisibleDatesChangedEventArgs());
 			PostLoad();

@@ -2,11 +2,13 @@
 // carries out a user's taps and typing, and reads the screen back as text.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.Metrics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Support.V4.Widget;
@@ -21,7 +23,6 @@ namespace DeviceHost
 	{
 		const int GravityStart = 8388611;
 		int intentsShown, printJobsShown;
-		bool inBackground;
 
 		/// <summary>Starts the app as the launcher does (on a phone, or on a tablet) and returns the first screen.</summary>
 		public string Start(string filesDirectory, bool tablet = false)
@@ -55,6 +56,9 @@ namespace DeviceHost
 			string text = words.Count > 1 ? words[1] : "";
 			try
 			{
+				// In the background the launcher is on the screen: the app's views are out of reach.
+				if (AndroidHost.InBackground && new[] { "tap", "long", "expand", "double", "type", "enter", "menu", "back", "drawer", "scroll", "pull", "link" }.Contains(command))
+					throw new InvalidOperationException("The app is in the background (open brings it back).");
 				switch (command)
 				{
 					case "tap": AndroidHost.RunOnMainThread(() => Tap(text, false)); break;
@@ -64,8 +68,8 @@ namespace DeviceHost
 					case "type": AndroidHost.RunOnMainThread(() => Type(text, string.Join(" ", words.Skip(2)))); break;
 					case "menu": PaceMenuTap(); AndroidHost.RunOnMainThread(() => Menu(text)); break;
 					case "back": AndroidHost.PressBack(); break;
-					case "home": AndroidHost.PressHome(); inBackground = true; break;
-					case "open": AndroidHost.ReturnToApp(); inBackground = false; break;
+					case "home": AndroidHost.PressHome(); break;
+					case "open": AndroidHost.ReturnToApp(); break;
 					case "drawer": AndroidHost.RunOnMainThread(() => Find<DrawerLayout>(Root()).First().OpenDrawer(GravityStart)); break;
 					case "enter": AndroidHost.RunOnMainThread(() => Enter()); break;
 					case "position": AndroidHost.Position = new Android.Locations.Location { Latitude = double.Parse(text, CultureInfo.InvariantCulture), Longitude = double.Parse(words[2], CultureInfo.InvariantCulture), Time = DateTimeOffset.Now.ToUnixTimeMilliseconds() }; break;
@@ -75,11 +79,12 @@ namespace DeviceHost
 					case "shortcut": Shortcut(text); break;
 					case "push": Push(text, string.Join(" ", words.Skip(2))); break;
 					case "link": AndroidHost.RunOnMainThread(() => TapLink(text)); break;
-					case "notification": AndroidHost.RunOnMainThread(() => TapNotification(text)); inBackground = false; break;
+					case "notification": AndroidHost.RunOnMainThread(() => TapNotification(text)); break;
 					case "picture": Plugin.Media.MediaImplementation.ChosenFile = text; break;
+					case "fingerprint": AndroidHost.RunOnMainThread(() => Fingerprint(text)); break;
 					case "scroll": AndroidHost.RunOnMainThread(() => { if (Find<SfSchedule>(Root()).Any()) Find<SfSchedule>(Root()).First().Swipe(1); else ListOnScreen<RecyclerView>().SwipeToEnd(); }); break;
 					case "pull": AndroidHost.RunOnMainThread(() => ListOnScreen<SwipeRefreshLayout>().PullToRefresh()); break;
-					default: return "unknown command: " + command + " (tap, long, double, type, enter, menu, back, home, open, drawer, picture, scroll, pull, view, share, shortcut, push, notification, link, screen)";
+					default: return "unknown command: " + command + " (tap, long, double, type, enter, menu, back, home, open, drawer, picture, fingerprint, scroll, pull, view, share, shortcut, push, notification, link, screen)";
 				}
 			}
 			catch (InvalidOperationException e)
@@ -89,16 +94,43 @@ namespace DeviceHost
 			return Wait();
 		}
 
-		// Waits until the app is idle and no progress dialog is open (a server call in flight), at most 30 seconds.
+		// The app's requests in flight, and those answered so far, as .NET's HTTP client counts them.
+		static long requestsInFlight, requestsAnswered;
+		readonly MeterListener network = ListenToNetwork();
+
+		static MeterListener ListenToNetwork()
+		{
+			var listener = new MeterListener();
+			listener.InstrumentPublished = (instrument, l) =>
+			{
+				if (instrument.Meter.Name == "System.Net.Http" && instrument.Name == "http.client.active_requests")
+					l.EnableMeasurementEvents(instrument);
+			};
+			listener.SetMeasurementEventCallback<long>((instrument, change, tags, state) =>
+			{
+				Interlocked.Add(ref requestsInFlight, change);
+				if (change < 0)
+					Interlocked.Increment(ref requestsAnswered);
+			});
+			listener.Start();
+			return listener;
+		}
+
+		// Waits until the app is idle: no request in flight, the main loop quiet after the last answer, no progress dialog open, at most 30 seconds.
 		string Wait()
 		{
 			var watch = System.Diagnostics.Stopwatch.StartNew();
-			AndroidHost.WaitIdle(30000, 200);
+			long answered;
+			do
+			{
+				answered = Interlocked.Read(ref requestsAnswered);
+				AndroidHost.WaitIdle(30000, 200);
+			}
 			// A list shows a spinner (a ProgressBar outside its rows) while it loads its rows from the server.
 			// A pulled list shows its refresh spinner until the reload is done.
-			while ((TopWindow() is ProgressDialog || AndroidHost.RunOnMainThread(() => Find<ProgressBar>(Root()).Any(p => !InRow(p) && !(p.Parent is RecyclerView)) || Find<SwipeRefreshLayout>(Root()).Any(s => s.Refreshing)))
-				&& watch.ElapsedMilliseconds < 30000)
-				AndroidHost.WaitIdle(30000, 200);
+			while ((Interlocked.Read(ref requestsInFlight) > 0 || Interlocked.Read(ref requestsAnswered) != answered || TopWindow() is ProgressDialog
+				|| AndroidHost.RunOnMainThread(() => Find<ProgressBar>(Root()).Any(p => !InRow(p) && !(p.Parent is RecyclerView)) || Find<SwipeRefreshLayout>(Root()).Any(s => s.Refreshing)))
+				&& watch.ElapsedMilliseconds < 30000);
 			return AndroidHost.RunOnMainThread(() => Screen());
 		}
 
@@ -122,6 +154,17 @@ namespace DeviceHost
 		{
 			Activity activity = AndroidHost.TopActivity;
 			return activity == null ? null : activity.Window.DecorView;
+		}
+
+		// What a touch reaches: an open drawer covers the screen behind it.
+		static View Touchable()
+		{
+			View root = Root();
+			DrawerLayout drawer = Find<DrawerLayout>(root).FirstOrDefault(d => d.IsDrawerOpen(GravityStart));
+			for (int i = 0; drawer != null && i < drawer.ChildCount; i++)
+				if ((drawer.GetChildAt(i).LayoutParameters as DrawerLayout.LayoutParams)?.Gravity == GravityStart)
+					return drawer.GetChildAt(i);
+			return root;
 		}
 
 		static Java.Lang.Object TopWindow()
@@ -183,10 +226,17 @@ namespace DeviceHost
 				: shown.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 
+		// The view showing the text, the whole text before a part of it, and a view's own text before what a field holds.
 		static View FindByText(View root, string text)
 		{
-			return Visible(root).FirstOrDefault(v => Matches(TextOf(v), text, true))
-				?? Visible(root).FirstOrDefault(v => Matches(TextOf(v), text, false));
+			List<View> views = Visible(root).ToList();
+			foreach (bool exact in new[] { true, false })
+			{
+				View found = views.FirstOrDefault(v => !(v is EditText) && Matches(TextOf(v), text, exact)) ?? views.FirstOrDefault(v => v is EditText && Matches(TextOf(v), text, exact));
+				if (found != null)
+					return found;
+			}
+			return null;
 		}
 
 		static void Tap(string text, bool longPress)
@@ -222,9 +272,11 @@ namespace DeviceHost
 				popup.PickItem(item);
 				return;
 			}
-			View target = FindByText(Root(), text);
+			View target = FindByText(Touchable(), text);
 			if (target == null && TapSchedule(text, longPress))
 				return;
+			if (target == null)
+				throw new InvalidOperationException("Nothing on the screen shows '" + text + "'.");
 			// A row with a switch: the tap goes to the switch (one a touch reaches; a selection check box is not).
 			View row = target;
 			while (row != null && !(row.Parent is RecyclerView))
@@ -241,7 +293,7 @@ namespace DeviceHost
 		// A tap on the picture at the start of a row that opens or closes the rows under it (a category's subcategories).
 		static void Expand(string text)
 		{
-			View row = FindByText(Root(), text);
+			View row = FindByText(Touchable(), text);
 			while (row != null && !(row.Parent is RecyclerView))
 				row = row.Parent as View;
 			if (row == null || !Click(Find<ImageView>(row).FirstOrDefault(i => i.Clickable), false))
@@ -251,7 +303,7 @@ namespace DeviceHost
 		// A double tap: the schedule takes it as one gesture (on an entry or an empty cell); other views have no double-tap gesture and take two taps.
 		static void DoubleTap(string text)
 		{
-			if (TopWindow() == null && FindByText(Root(), text) == null && TapSchedule(text, false, true))
+			if (TopWindow() == null && FindByText(Touchable(), text) == null && TapSchedule(text, false, true))
 				return;
 			Tap(text, false);
 			Tap(text, false);
@@ -260,7 +312,7 @@ namespace DeviceHost
 		// The schedule draws its entries itself: a tap goes to an entry by its subject, or to the empty cell at a date and time.
 		static bool TapSchedule(string text, bool longPress, bool doubleTap = false)
 		{
-			SfSchedule schedule = Find<SfSchedule>(Root()).FirstOrDefault();
+			SfSchedule schedule = Find<SfSchedule>(Touchable()).FirstOrDefault();
 			if (schedule == null)
 				return false;
 			ScheduleAppointment item = schedule.InlineAppointments.FirstOrDefault(a => Matches(a.Subject, text, false));
@@ -361,23 +413,40 @@ namespace DeviceHost
 					((TimePickerDialog)TopWindow()).UpdateTime(picked.Hour, picked.Minute);
 				return;
 			}
-			View root = TopWindow() is AlertDialog ? ((AlertDialog)TopWindow()).View : Root();
+			View root = TopWindow() is AlertDialog ? ((AlertDialog)TopWindow()).View : Touchable();
 			List<View> views = Visible(root).ToList();
-			EditText field = views.OfType<EditText>().FirstOrDefault(e => Matches(TextOf(e), text, true) || Matches(e.Hint, text, true));
-			if (field == null)
-			{
-				int label = views.FindIndex(v => !(v is EditText) && Matches(TextOf(v), text, true));
-				if (label < 0)
-					label = views.FindIndex(v => !(v is EditText) && Matches(TextOf(v), text, false));
-				field = label < 0 ? null : views.Skip(label).OfType<EditText>().FirstOrDefault();
-				// A dialog's text field is labelled by the dialog's message or title.
-				if (field == null && TopWindow() is AlertDialog && (Matches(((AlertDialog)TopWindow()).Message, text, false) || Matches(((AlertDialog)TopWindow()).Title, text, false)))
-					field = views.OfType<EditText>().FirstOrDefault();
-			}
+			EditText field = FieldFor(views, text, true) ?? FieldFor(views, text, false);
+			// A dialog's text field is labelled by the dialog's message or title.
+			if (field == null && TopWindow() is AlertDialog && (Matches(((AlertDialog)TopWindow()).Message, text, false) || Matches(((AlertDialog)TopWindow()).Title, text, false)))
+				field = views.OfType<EditText>().FirstOrDefault();
+			if (field == null && views.Any(v => Matches(TextOf(v), text, false)))
+				throw new InvalidOperationException("'" + text + "' on the screen is no text field.");
 			if (field == null)
 				throw new InvalidOperationException("No field called '" + text + "' on the screen.");
 			field.RequestFocus();
 			field.Text = value;
+		}
+
+		// The field in the row (else the group) of a label with the text, or in the row under a heading row (one that shows only the label);
+		// else a field showing the text or hint itself.
+		static EditText FieldFor(List<View> views, string text, bool exact)
+		{
+			foreach (View label in views.Where(v => !(v is EditText) && Matches(TextOf(v), text, exact)))
+			{
+				View row = label;
+				while (row != null && !(row.Parent is RecyclerView || row.Parent is AdapterView))
+					row = row.Parent as View;
+				EditText field = Find<EditText>(row ?? label.Parent as View).FirstOrDefault();
+				if (field == null && row != null && !Visible(row).Any(v => v != label && (!string.IsNullOrWhiteSpace(TextOf(v)) || v is CompoundButton || v is Spinner)))
+				{
+					var list = (ViewGroup)row.Parent;
+					int next = IndexOfChild(list, row) + 1;
+					field = next < list.ChildCount ? Find<EditText>(list.GetChildAt(next)).FirstOrDefault() : null;
+				}
+				if (field != null)
+					return field;
+			}
+			return views.OfType<EditText>().FirstOrDefault(e => Matches(e.Text, text, exact) || Matches(e.Hint, text, exact));
 		}
 
 		// The keyboard's action key on the field last typed into.
@@ -426,7 +495,7 @@ namespace DeviceHost
 			var screen = new StringBuilder();
 			foreach (Notification shown in NotificationManager.FromContext(AndroidHost.Application).ActiveNotifications.Values)
 				screen.AppendLine("notification: " + shown.ContentTitle + ": " + shown.ContentText);
-			if (inBackground)
+			if (AndroidHost.InBackground)
 				return screen + "== home screen (the app runs in the background; open brings it back) ==";
 			Activity activity = AndroidHost.TopActivity;
 			screen.AppendLine("== " + (activity == null ? "(no app on the screen)" : activity.GetType().Name) + " ==");
@@ -520,6 +589,11 @@ namespace DeviceHost
 			if (web != null)
 				return web.LoadedData == null ? (web.Url == null ? null : "(web) " + web.Url) : "(web) " + System.Text.RegularExpressions.Regex.Replace((web.Url ?? "").EndsWith(".txt") ? web.LoadedData
 					: System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(web.LoadedData, "<(script|style|head)[^>]*>.*?</\\1>|<[^>]*>", " ", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase)), "\\s+", " ").Trim();
+			// A map shows where its camera looks and its markers with their titles.
+			var map = (view as Android.Gms.Maps.MapView)?.Map;
+			if (map != null)
+				return "(map)" + (map.CameraTarget == null ? "" : " camera " + LatLon(map.CameraTarget) + ", zoom " + map.CameraZoom.ToString(CultureInfo.InvariantCulture))
+					+ string.Concat(map.Markers.Select(m => "\n(marker) " + m.Title + " at " + LatLon(m.Position)));
 			var toolbar = view as Toolbar;
 			if (toolbar != null)
 				return string.IsNullOrEmpty(toolbar.Title) && MenuOf(toolbar).Length == 0 ? null : "# " + toolbar.Title + MenuOf(toolbar);
@@ -535,6 +609,11 @@ namespace DeviceHost
 			if (string.IsNullOrWhiteSpace(text))
 				return null;
 			return view is Button ? "<" + text + ">" : text;
+		}
+
+		static string LatLon(Android.Gms.Maps.Model.LatLng position)
+		{
+			return position.Latitude.ToString("0.00000", CultureInfo.InvariantCulture) + ", " + position.Longitude.ToString("0.00000", CultureInfo.InvariantCulture);
 		}
 
 		static string MenuOf(Toolbar toolbar)
@@ -554,7 +633,6 @@ namespace DeviceHost
 			intent.SetComponent(new ComponentName(AndroidHost.Application, target));
 			intent.AddFlags(ActivityFlags.NewTask);
 			AndroidHost.RunOnMainThread(() => AndroidHost.Application.StartActivity(intent));
-			inBackground = false;
 		}
 
 		// Another app shares an existing file as a content stream (as apps share files), anything else as text.
@@ -577,12 +655,13 @@ namespace DeviceHost
 				throw new InvalidOperationException("The app's icon has no shortcut '" + label + "'.");
 			shortcut.Intent.AddFlags(ActivityFlags.NewTask);
 			AndroidHost.RunOnMainThread(() => AndroidHost.Application.StartActivity(shortcut.Intent));
-			inBackground = false;
 		}
 
-		// Firebase makes this install's token at the start and tells the app's instance id service on a worker thread.
+		// Firebase makes this install's token at its first start and tells the app's instance id service on a worker thread.
 		static void TokenRefresh()
 		{
+			if (!Firebase.Iid.FirebaseInstanceId.Instance.MakeTokenAtFirstStart())
+				return;
 			Type serviceType = typeof(ZENREREX.Mobile.MainActivity).Assembly.GetTypes().First(t => typeof(Firebase.Iid.FirebaseInstanceIdService).IsAssignableFrom(t));
 			var service = (Firebase.Iid.FirebaseInstanceIdService)AndroidHost.CreateService(serviceType);
 			System.Threading.Tasks.Task.Run(() => service.OnTokenRefresh()).Wait();
@@ -595,6 +674,15 @@ namespace DeviceHost
 			var service = (Firebase.Messaging.FirebaseMessagingService)AndroidHost.CreateService(serviceType);
 			var payload = new Dictionary<string, string> { { "data", data }, { "alert", text } };
 			System.Threading.Tasks.Task.Run(() => service.OnMessageReceived(new Firebase.Messaging.RemoteMessage("server", payload, null))).Wait();
+		}
+
+		// A finger on the fingerprint sensor: the enrolled one, or with "other" a finger the phone does not know.
+		static void Fingerprint(string finger)
+		{
+			if (finger != "" && finger != "other")
+				throw new InvalidOperationException("fingerprint takes the enrolled finger (no word) or 'other'.");
+			if (!Android.Support.V4.Hardware.Fingerprint.FingerprintManagerCompat.Touch(finger == ""))
+				throw new InvalidOperationException("Nothing listens to the fingerprint sensor.");
 		}
 
 		// A tap on a notification in the tray sends its intent; an auto-cancel one goes away.
