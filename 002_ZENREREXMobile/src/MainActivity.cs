@@ -1883,9 +1883,9 @@ namespace ZENREREX.Mobile
 			if (modalContainers.Count > 0)
 			{
 				Container currentContainer = modalContainers.Peek();
-				if (currentContainer.Activity is ModalContainerActivity)
+				// A modal with a single container has nothing of its own to close; the main stack's top closes.
+				if (currentContainer.Activity is ModalContainerActivity modal && await modal.CloseContainer(modal.CurrentContainer))
 				{
-					await ((ModalContainerActivity)currentContainer.Activity).CloseCurrentContainer();
 					return true;
 				}
 			}

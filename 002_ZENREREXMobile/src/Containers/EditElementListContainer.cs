@@ -13,10 +13,6 @@ namespace ZENREREX.Mobile.Containers
 		/// Set only once closing is allowed, after confirmation or a successful save.
 		/// </summary>
 		bool closing;
-		/// <summary>
-		/// Subclasses or the list may set this during Save; it is reset before every save.
-		/// </summary>
-		protected string saveErrorMessage;
 
 		public EditElementListContainer()
 		{
@@ -99,7 +95,7 @@ namespace ZENREREX.Mobile.Containers
 				progress.Indeterminate = true;
 				progress.Show();
 
-				saveErrorMessage = null;
+				List.saveErrorMessage = null;
 
 				// On failure the progress is hidden, the error shown and both buttons enabled
 				// again so the user can fix the input and retry.
@@ -110,7 +106,7 @@ namespace ZENREREX.Mobile.Containers
 					App.RunOnUIThread(() => progress.Hide());
 
 					// Fehlerdialog einblenden
-					await MessageDialog.Show(Localization.GetString("ErrorWhileSaving") + ": " + (saveErrorMessage ?? Localization.GetString("Unknown")));
+					await MessageDialog.Show(Localization.GetString("ErrorWhileSaving") + ": " + (List.saveErrorMessage ?? Localization.GetString("Unknown")));
 
 					SetCancelAction(new Func<Task>(HandleCancelAction), true);
 					SetDoneAction(new Func<Task>(HandleDoneAction), true);

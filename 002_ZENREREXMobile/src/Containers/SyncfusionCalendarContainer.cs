@@ -2179,6 +2179,11 @@ namespace ZENREREX.Mobile.Containers
       });
     }
     
+    protected override OptionsMenu.Options GetOptionsForSelectedElements()
+    {
+      return GetOptions();
+    }
+
     protected override OptionsMenu.Options GetOptions()
     {
       var options = new OptionsMenu.Options();
