@@ -528,7 +528,8 @@ namespace ZENREREX.Core.UI
 
 			/// <summary>
 			/// The getter covers all data, including hidden and filtered entries. The setter
-			/// replaces data and view types. An empty list is rebuilt directly; otherwise
+			/// replaces the data; a type keeps its view type, whose row views the RecyclerView
+			/// hands on. An empty list is rebuilt directly; otherwise
 			/// AddElements posts the rebuild to the UI thread.
 			/// </summary>
 			public List<IElement> Elements
@@ -551,7 +552,7 @@ namespace ZENREREX.Core.UI
 				set
 				{
 					elements = new Dictionary<Section, List<IElement>>();
-					viewTypes = new Dictionary<string, int>();
+					viewTypes = viewTypes ?? new Dictionary<string, int>();
 					if (value != null && value.Count > 0)
 					{
 						AddElements(value);
