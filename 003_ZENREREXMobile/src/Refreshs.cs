@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using ZENREREX.Mobile.Server;
 using Models = ZENREREX.Mobile;
@@ -16,10 +17,19 @@ namespace ZENREREX.Mobile
 	public static class Refreshs
 	{
 		/// <summary>
+		/// Runs the handlers in subscription order, as calling the event does, and awaits them all,
+		/// so a list's removals land in the batch its caller has opened.
+		/// </summary>
+		static Task All<T>(T handlers, Func<T, Task> invoke) where T : Delegate
+		{
+			return Task.WhenAll(handlers.GetInvocationList().Cast<T>().Select(invoke));
+		}
+
+		/// <summary>
 		/// Handlers return Task so they can await their own work. When several handlers are
 		/// subscribed, calling the event runs them in subscription order. Each handler runs
 		/// synchronously up to its first await. The Task returned to the caller belongs to the last
-		/// subscriber.
+		/// subscriber, so the Invoke methods of the Remove events await every handler through All.
 		/// </summary>
 		public delegate Task RefreshReminderEventHandler(Models.Reminder reminder, bool showInOverview, List<Guid> showForUsersAndGroups, List<Guid> showForContactsAndContactPersons);
 		public static event RefreshReminderEventHandler RefreshReminder;
@@ -59,7 +69,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveReminder != null)
 			{
-				await RemoveReminder(reminder);
+				await All(RemoveReminder, h => h(reminder));
 			}
 		}
 
@@ -89,7 +99,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveAppointment != null)
 			{
-				await RemoveAppointment(appointment);
+				await All(RemoveAppointment, h => h(appointment));
 			}
 		}
 
@@ -171,7 +181,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveContactFromCategory != null)
 			{
-				await RemoveContactFromCategory(contactOrContactPerson, category);
+				await All(RemoveContactFromCategory, h => h(contactOrContactPerson, category));
 			}
 		}
 
@@ -181,7 +191,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveContact != null)
 			{
-				await RemoveContact(contactOrContactPerson);
+				await All(RemoveContact, h => h(contactOrContactPerson));
 			}
 		}
 
@@ -210,7 +220,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveHistoryEntry != null)
 			{
-				await RemoveHistoryEntry(historyEntry);
+				await All(RemoveHistoryEntry, h => h(historyEntry));
 			}
 		}
 
@@ -331,7 +341,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveMessageFromCategory != null)
 			{
-				await RemoveMessageFromCategory(message, category);
+				await All(RemoveMessageFromCategory, h => h(message, category));
 			}
 		}
 
@@ -341,7 +351,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveMessage != null)
 			{
-				await RemoveMessage(message);
+				await All(RemoveMessage, h => h(message));
 			}
 		}
 
@@ -355,7 +365,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveMessageAttachment != null)
 			{
-				await RemoveMessageAttachment(attachment);
+				await All(RemoveMessageAttachment, h => h(attachment));
 			}
 		}
 
@@ -365,7 +375,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveMessageAnnotation != null)
 			{
-				await RemoveMessageAnnotation(annotation);
+				await All(RemoveMessageAnnotation, h => h(annotation));
 			}
 		}
 
@@ -419,7 +429,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveDocumentFromCategory != null)
 			{
-				await RemoveDocumentFromCategory(document, category);
+				await All(RemoveDocumentFromCategory, h => h(document, category));
 			}
 		}
 
@@ -429,7 +439,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveDocument != null)
 			{
-				await RemoveDocument(document);
+				await All(RemoveDocument, h => h(document));
 			}
 		}
 
@@ -483,7 +493,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveTaskFromCategory != null)
 			{
-				await RemoveTaskFromCategory(task, category);
+				await All(RemoveTaskFromCategory, h => h(task, category));
 			}
 		}
 
@@ -493,7 +503,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveTask != null)
 			{
-				await RemoveTask(task);
+				await All(RemoveTask, h => h(task));
 			}
 		}
 
@@ -523,7 +533,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveOpportunity != null)
 			{
-				await RemoveOpportunity(opportunity);
+				await All(RemoveOpportunity, h => h(opportunity));
 			}
 		}
 
@@ -548,7 +558,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveOffer != null)
 			{
-				await RemoveOffer(offer);
+				await All(RemoveOffer, h => h(offer));
 			}
 		}
 
@@ -573,7 +583,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveOrder != null)
 			{
-				await RemoveOrder(order);
+				await All(RemoveOrder, h => h(order));
 			}
 		}
 
@@ -598,7 +608,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveProject != null)
 			{
-				await RemoveProject(project);
+				await All(RemoveProject, h => h(project));
 			}
 		}
 
@@ -628,7 +638,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveTicket != null)
 			{
-				await RemoveTicket(ticket);
+				await All(RemoveTicket, h => h(ticket));
 			}
 		}
 
@@ -653,7 +663,7 @@ namespace ZENREREX.Mobile
 		{
 			if (RemoveCampaign != null)
 			{
-				await RemoveCampaign(campaign);
+				await All(RemoveCampaign, h => h(campaign));
 			}
 		}
 	}
