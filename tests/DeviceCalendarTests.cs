@@ -53,7 +53,8 @@ namespace ZENREREX.Tests
 		public void AppointmentOpensFromTheMonthAndTakesAnAnswerAndDone()
 		{
 			string[] screens = RunInCalendar("tap Month", "tap \"Call with Nordwind\"", "menu \"Accept conditionally\"", "back",
-				"long \"Quarterly planning\"", "tap \"Mark as done\"", "menu \"Show done appointments\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"", "menu \"Hide done appointments\"");
+				"long \"Quarterly planning\"", "tap \"Mark as done\"", "menu \"Show done appointments\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"", "menu \"Hide done appointments\"",
+				"tap List", "menu Select", "tap \"Visit Müller GmbH\"", "tap \"Quarterly planning\"", "menu \"Mark as done\"");
 			Assert.Contains("# Appointment", screens[2]);
 			Assert.Contains("- Assigned to | David Demo", screens[2]);
 			Assert.Contains("- Anna Admin | accepted conditionally", screens[3]);
@@ -62,6 +63,9 @@ namespace ZENREREX.Tests
 			Assert.Contains(" Quarterly planning", screens[7]);
 			Assert.Contains("  * Mark as not done", screens[8]);
 			Assert.Contains(" Quarterly planning", screens[10]);
+			Assert.Contains("# Appointments   menu: Mark as done | Delete... | Done", screens[14]);
+			Assert.DoesNotContain("Visit Müller GmbH", screens[15]);
+			Assert.DoesNotContain("Quarterly planning", screens[15]);
 		}
 
 		[Fact]

@@ -101,10 +101,12 @@ namespace ZENREREX.Tests
 		[Fact]
 		public void AnswersAnInvitationAndPrintsAMessage()
 		{
-			string[] screens = Run("tap Messages", "tap Inbox", "tap \"Invitation: Quarterly planning\"", "menu Decline", "back", "tap \"Invitation: Quarterly planning\"", "menu Print...");
+			string[] screens = Run("tap Messages", "tap Inbox", "tap \"Invitation: Quarterly planning\"", "menu Decline", "back", "tap \"Invitation: Quarterly planning\"", "menu Print...",
+				"menu \"Mark as in progress...\"", "tap OK");
 			Assert.Contains("menu: Accept | Accept conditionally | Decline |", screens[2]);
 			Assert.Contains("menu: Accept | Accept conditionally | Mark", screens[5]);
 			Assert.Contains("sent to the print service: ZENREREX 31000000-0000-0000-0000-000000000007, Queued", screens[6]);
+			Assert.Contains("- Status\n- In progress", screens[8]);
 		}
 	}
 }

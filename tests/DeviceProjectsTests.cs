@@ -53,7 +53,8 @@ namespace ZENREREX.Tests
 		{
 			string name = "Trade fair " + Guid.NewGuid().ToString("N").Substring(0, 6);
 			string[] screens = Run("drawer", "tap Projects", "tap (add)", "type Description \"" + name + "\"", "back", "tap No", "menu Done",
-				"tap \"" + name + "\"", "tap (create)", "type \"" + name + "\" \"" + name + " 2027\"", "tap (add)", "tap \"User or group...\"", "tap \"David Demo\"", "menu Done");
+				"tap \"" + name + "\"", "tap (create)", "type \"" + name + "\" \"" + name + " 2027\"", "tap (add)", "tap \"User or group...\"", "tap \"David Demo\"", "menu Done",
+				"back", "tap (add)", "type Description \"" + name + " B\"", "menu Done", "tap (add)", "type Description \"" + name + " C\"", "menu Done");
 			Assert.Contains("# New project", After(screens, 3));
 			Assert.Contains("Discard changes", After(screens, 5));
 			Assert.Contains(": " + name + " | Today", After(screens, 7));
@@ -62,11 +63,20 @@ namespace ZENREREX.Tests
 			Assert.Contains(": " + name + " 2027", After(screens, 14));
 			Assert.Contains("- David Demo\n", After(screens, 14));
 
-			string[] next = Run("drawer", "tap Projects", "long \"" + name + " 2027\"", "tap Delete...", "tap Yes");
+			string[] next = Run("drawer", "tap Projects", "tap \"" + name + " 2027\"", "tap (create)", "tap Closed", "menu Done", "tap Closed",
+				"long \"" + name + " 2027\"", "tap Delete...", "tap Yes", "tap Active", "menu Select", "tap \"" + name + " B\"", "tap \"" + name + " C\"", "menu Delete...", "tap Yes");
 			Assert.Contains(": " + name + " 2027", After(next, 2));
-			Assert.Contains("Do you really want to delete this project?", After(next, 4));
-			Assert.DoesNotContain(name, After(next, 5));
-			Assert.Contains("Website relaunch", After(next, 5));
+			// Closed in its editor, the project leaves its screen and the active ones, and is listed as closed.
+			Assert.Contains("# Projects", After(next, 6));
+			Assert.DoesNotContain(name + " 2027", After(next, 6));
+			Assert.Contains(": " + name + " 2027", After(next, 7));
+			Assert.Contains("Do you really want to delete this project?", After(next, 9));
+			Assert.DoesNotContain(name, After(next, 10));
+			Assert.Contains("Office move", After(next, 10));
+			// After a project's screen was opened, two deleted at once both leave the list.
+			Assert.Contains("Do you really want to delete the selected projects?", After(next, 15));
+			Assert.DoesNotContain(name, After(next, 16));
+			Assert.Contains("Website relaunch", After(next, 16));
 		}
 
 		[Fact]

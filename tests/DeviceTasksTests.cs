@@ -113,18 +113,25 @@ namespace ZENREREX.Tests
 			string[] screens = Run("drawer", "tap Tasks", "tap Sales", "tap (add)", "type Description \"Sort the mail\"", "menu Done",
 				"tap (add)", "type Description \"Order new folders\"", "menu Done", "tap (add)", "type Description \"Label the shelves\"", "menu Done",
 				"long \"Sort the mail\"", "tap Move...", "tap General", "back", "tap General", "long \"Sort the mail\"", "tap Delete...", "tap OK",
-				"back", "tap Sales", "menu Select", "tap \"Order new folders\"", "tap \"Label the shelves\"", "menu Delete...", "tap OK", "back", "tap Sales");
+				"back", "tap Sales", "tap \"Order new folders\"", "back", "menu Select", "tap \"Order new folders\"", "tap \"Label the shelves\"", "menu Move...", "tap General",
+				"back", "tap General", "menu Select", "tap \"Order new folders\"", "tap \"Label the shelves\"", "menu Delete...", "tap OK", "back", "tap General");
 			Assert.Contains("# Select category", screens[14]);
 			Assert.DoesNotContain("Sort the mail", screens[15]);
 			Assert.Contains("- Sort the mail", screens[17]);
 			Assert.Contains("-- dialog: Delete task --", screens[19]);
 			Assert.DoesNotContain("Sort the mail", screens[20]);
-			Assert.Contains("- [x]  | Label the shelves", screens[25]);
-			Assert.Contains("# Sales   menu: Mark as in progress | Mark as done | New appointment... | Move... | Delete... | Done", screens[25]);
-			Assert.Contains("-- dialog: Delete tasks --", screens[26]);
-			Assert.DoesNotContain("Order new folders", screens[27]);
+			Assert.Contains("- [x]  | Label the shelves", screens[27]);
+			Assert.Contains("# Sales   menu: Mark as in progress | Mark as done | New appointment... | Move... | Delete... | Done", screens[27]);
+			// After a task's screen was opened, both tasks moved at once leave the list and show in the other category.
+			Assert.DoesNotContain("Order new folders", screens[29]);
 			Assert.DoesNotContain("Label the shelves", screens[29]);
-			Assert.Contains("- Sales", screens[28]);
+			Assert.Contains("- Order new folders", screens[31]);
+			Assert.Contains("- Label the shelves", screens[31]);
+			Assert.Contains("-- dialog: Delete tasks --", screens[35]);
+			Assert.DoesNotContain("Order new folders", screens[36]);
+			Assert.DoesNotContain("Label the shelves", screens[36]);
+			Assert.DoesNotContain("Label the shelves", screens[38]);
+			Assert.Contains("- Sales", screens[37]);
 		}
 
 		/// <summary>
