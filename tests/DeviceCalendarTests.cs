@@ -61,7 +61,10 @@ namespace ZENREREX.Tests
 		{
 			string[] screens = RunInCalendar("tap Month", "tap \"Call with Nordwind\"", "menu \"Accept conditionally\"", "back",
 				"long \"Quarterly planning\"", "tap \"Mark as done\"", "menu \"Show done appointments\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"", "menu \"Hide done appointments\"",
-				"tap \"Product demo\"", "menu Decline", "back", "menu \"Refresh view\"");
+				"tap \"Product demo\"", "menu Decline", "back", "menu \"Refresh view\"",
+				"tap List", "menu Select", "tap \"Call with Nordwind\"", "tap \"Quarterly planning\"", "menu \"Mark as done\"",
+				"menu \"Show done appointments\"", "menu Select", "tap \"Call with Nordwind\"", "tap \"Quarterly planning\"", "menu \"Mark as not done\"",
+				"menu \"Hide done appointments\"");
 			Assert.Contains("# Appointment", screens[2]);
 			Assert.Contains("- Assigned to | David Demo", screens[2]);
 			Assert.Contains("- Anna Admin | accepted conditionally", screens[3]);
@@ -74,6 +77,11 @@ namespace ZENREREX.Tests
 			Assert.Contains("- Anna Admin | declined", screens[12]);
 			Assert.DoesNotContain("Product demo", screens[13]);
 			Assert.DoesNotContain("Product demo", screens[14]);
+			Assert.Contains("# Appointments   menu: Mark as done | Delete... | Done", screens[18]);
+			Assert.DoesNotContain("Call with Nordwind", screens[19]);
+			Assert.DoesNotContain("Quarterly planning", screens[19]);
+			Assert.Contains("# Appointments   menu: Mark as not done | Delete... | Done", screens[23]);
+			Assert.Contains(" Call with Nordwind", screens[25]);
 		}
 
 		[Fact]
