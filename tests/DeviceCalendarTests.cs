@@ -63,7 +63,7 @@ namespace ZENREREX.Tests
 				"long \"Quarterly planning\"", "tap \"Mark as done\"", "menu \"Show done appointments\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"", "menu \"Hide done appointments\"",
 				"tap \"Product demo\"", "menu Decline", "back", "menu \"Refresh view\"",
 				"tap List", "menu Select", "tap \"Call with Nordwind\"", "tap \"Quarterly planning\"", "menu \"Mark as done\"",
-				"menu \"Show done appointments\"", "menu Select", "tap \"Call with Nordwind\"", "tap \"Quarterly planning\"", "menu \"Mark as not done\"",
+				"tap Month", "menu \"Show done appointments\"", "long \"Call with Nordwind\"", "tap \"Mark as not done\"", "long \"Quarterly planning\"", "tap \"Mark as not done\"",
 				"menu \"Hide done appointments\"");
 			Assert.Contains("# Appointment", screens[2]);
 			Assert.Contains("- Assigned to | David Demo", screens[2]);
@@ -80,8 +80,8 @@ namespace ZENREREX.Tests
 			Assert.Contains("# Appointments   menu: Mark as done | Delete... | Done", screens[18]);
 			Assert.DoesNotContain("Call with Nordwind", screens[19]);
 			Assert.DoesNotContain("Quarterly planning", screens[19]);
-			Assert.Contains("# Appointments   menu: Mark as not done | Delete... | Done", screens[23]);
-			Assert.Contains(" Call with Nordwind", screens[25]);
+			Assert.Contains(" Call with Nordwind", screens[26]);
+			Assert.Contains(" Quarterly planning", screens[26]);
 		}
 
 		[Fact]
