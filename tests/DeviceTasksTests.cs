@@ -134,6 +134,20 @@ namespace ZENREREX.Tests
 			Assert.Contains("- Sales", screens[37]);
 		}
 
+		[Fact]
+		public void SaveOfATaskDeletedMeanwhileShowsTheServersReason()
+		{
+			string[] before = DeviceTests.LoginCommands(fixture, "admin").Concat(new[] { "menu Done", "drawer", "tap Tasks", "tap Sales",
+				"tap (add)", "type Description \"Call the printer service\"", "menu Done", "tap \"Call the printer service\"", "tap (create)", "type Notes \"Toner too\"" }).ToArray();
+			// A colleague deletes the task on the server while it is being edited.
+			string[] screens = DeviceTests.Run(DeviceTests.NewFilesDirectory(), before, () =>
+			{
+				lock (fixture.Server.Store)
+					fixture.Server.Store.Remove(fixture.Server.Store.Tasks, task => task.Text == "Call the printer service");
+			}, "menu Done");
+			Assert.Contains("An error occurred while saving: The task no longer exists.", screens.Last());
+		}
+
 		/// <summary>
 		/// The rule under the status jobs: a selection is offered each state that not all of its tasks already have.
 		/// </summary>
