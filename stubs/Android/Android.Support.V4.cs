@@ -212,7 +212,7 @@ namespace Android.Support.V4.Hardware.Fingerprint
 	/// <summary>
 	/// The device's fingerprint sensor, with one finger enrolled. Authenticate listens until a finger is recognised or
 	/// the signal cancels it (then the callback gets the error "canceled"); a touch of the sensor (the host's Touch) is
-	/// answered on the main thread, and an enrolled finger authorises the crypto object's cipher.
+	/// answered on the main thread.
 	/// </summary>
 	public sealed class FingerprintManagerCompat : Java.Lang.Object
 	{
@@ -240,8 +240,6 @@ namespace Android.Support.V4.Hardware.Fingerprint
 					return;
 				}
 				listening = null;
-				if (crypto != null && crypto.Cipher != null)
-					crypto.Cipher.UserAuthenticated = true;
 				looper.Enqueue(() => callback.OnAuthenticationSucceeded(new AuthenticationResult { CryptoObject = crypto }), 0);
 			};
 			listening = touched;

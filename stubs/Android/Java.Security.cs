@@ -116,8 +116,7 @@ namespace Javax.Crypto
 	sealed class AesKey : Java.Lang.Object, ISecretKey
 	{
 		internal readonly byte[] Bytes;
-		internal readonly bool UserAuthenticationRequired;
-		internal AesKey(byte[] bytes, bool userAuthenticationRequired) { Bytes = bytes; UserAuthenticationRequired = userAuthenticationRequired; }
+		internal AesKey(byte[] bytes) { Bytes = bytes; }
 		public string Algorithm { get { return "AES"; } }
 	}
 
@@ -144,25 +143,20 @@ namespace Javax.Crypto
 		{
 			if (spec == null)
 				throw new Java.Lang.IllegalStateException("Not initialized");
-			var key = new AesKey(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32), spec.IsUserAuthenticationRequired);
+			var key = new AesKey(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
 			lock (Java.Security.KeyStore.AndroidKeys)
 				Java.Security.KeyStore.AndroidKeys[spec.KeystoreAlias] = key;
 			return key;
 		}
 	}
 
-	/// <summary>
-	/// AES/CBC with PKCS#7 padding, for encrypting only: each Init picks a fresh random IV, as the Android key store insists.
-	/// A key that requires the user's authentication works only once the fingerprint sensor has authorised the cipher.
-	/// </summary>
+	/// <summary>AES/CBC with PKCS#7 padding, for encrypting only: each Init picks a fresh random IV, as the Android key store insists.</summary>
 	public sealed class Cipher : Java.Lang.Object
 	{
 		AesKey key;
 		byte[] iv;
 
 		Cipher() { }
-
-		internal bool UserAuthenticated { get; set; }
 
 		public static Cipher GetInstance(string transformation)
 		{
@@ -179,15 +173,12 @@ namespace Javax.Crypto
 			if (this.key == null)
 				throw new Java.Security.InvalidKeyException("Unsupported key");
 			iv = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
-			UserAuthenticated = false;
 		}
 
 		public byte[] DoFinal(byte[] input)
 		{
 			if (key == null)
 				throw new Java.Lang.IllegalStateException("Cipher not initialized");
-			if (key.UserAuthenticationRequired && !UserAuthenticated)
-				throw new IllegalBlockSizeException("User not authenticated");
 			using (var aes = System.Security.Cryptography.Aes.Create())
 			{
 				aes.Key = key.Bytes;
