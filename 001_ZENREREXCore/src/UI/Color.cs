@@ -111,7 +111,7 @@ namespace ZENREREX.Core.UI
 
 		public override int GetHashCode ()
 		{
-			return base.GetHashCode ();
+			return (A << 24) | (R << 16) | (G << 8) | B;
 		}
 
 		/// <summary>
