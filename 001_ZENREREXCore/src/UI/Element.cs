@@ -219,12 +219,9 @@ namespace ZENREREX.Core.UI
 
 					if (currentView.LayoutParameters != null && currentView.LayoutParameters.Height >= 0)
 					{
-						ViewGroup.LayoutParams lp = currentView.LayoutParameters;
-						// This sizes the view without applying MaximumHeight, unlike the Height
-						// getter; the divider is added because the view holds both the element and
-						// its divider.
-						lp.Height = Math.Max(height, minimumHeight) + DividerHeight;
-						currentView.LayoutParameters = lp;
+						// This sizes the view with the clamped Height, like the Height setter; the
+						// view adds the divider because it holds both the element and its divider.
+						currentView.Height = Height;
 					}
 					else
 					{
@@ -424,8 +421,10 @@ namespace ZENREREX.Core.UI
 					if (currentView != null)
 					{
 						// Setting Checked raises CheckedChange, which writes Selected back; this
-						// does nothing because selected already holds the new value.
-						currentView.CheckBox.Checked = selected;
+						// does nothing in selection mode because selected already holds the new value.
+						// Outside selection mode the checkbox is hidden and left untouched.
+						if (elementList != null && elementList.Selecting)
+							currentView.CheckBox.Checked = selected;
 						if (selected)
 						{
 							currentView.SetBackgroundColor(selectedBackgroundColor);
