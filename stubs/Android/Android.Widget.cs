@@ -25,6 +25,7 @@ namespace Android.Widget
 		LeftOf = 0,
 		RightOf = 1,
 		AlignParentRight = 11,
+		AlignParentBottom = 12,
 		CenterInParent = 13,
 		CenterVertical = 15,
 	}

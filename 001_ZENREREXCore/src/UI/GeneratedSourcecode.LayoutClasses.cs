@@ -56,7 +56,7 @@ namespace ZENREREX.Core.UI
                         imageView_rlp.AddRule(LayoutRules.CenterVertical);
                         break;
                     case VerticalAlignments.Bottom:
-                        imageView_rlp.AddRule(LayoutRules.CenterInParent);
+                        imageView_rlp.AddRule(LayoutRules.AlignParentBottom);
                         break;
                 }
                 imageView.LayoutParameters = imageView_rlp;
