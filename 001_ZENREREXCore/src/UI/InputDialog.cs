@@ -135,6 +135,7 @@ namespace ZENREREX.Core.UI
             internal static Dictionary<string, TaskCompletionSource<Result>> taskCompletionSources = new Dictionary<string, TaskCompletionSource<Result>>();
 
             DialogButtons buttons;
+            string guid;
             TaskCompletionSource<Result> taskCompletionSource;
             bool resultSet = false;
             AlertDialog dialog;
@@ -150,7 +151,7 @@ namespace ZENREREX.Core.UI
 
                 using (var builder = new AlertDialog.Builder(this))
                 {
-                    string guid = bundle.GetString("id");
+                    guid = bundle.GetString("id");
 
                     builder.SetTitle(bundle.GetString("title"));
                     // A null or blank message is left out, so no empty message area is shown. This
@@ -161,12 +162,12 @@ namespace ZENREREX.Core.UI
                     buttons = (DialogButtons)Enum.ToObject(typeof(DialogButtons), bundle.GetShort("buttons"));
 
                     // If no entry matches the guid, for example when the activity is created again
-                    // from the same intent after the first instance has already taken it,
+                    // from the same intent after a result has already been delivered,
                     // taskCompletionSource stays null and no result is ever delivered.
+                    // The entry is kept until a result is set, so a recreated instance finds it.
                     if (taskCompletionSources.ContainsKey(guid))
                     {
                         taskCompletionSource = taskCompletionSources[guid];
-                        taskCompletionSources.Remove(guid);
                     }
 
                     text = bundle.GetString("text");
@@ -300,6 +301,11 @@ namespace ZENREREX.Core.UI
                             }
                         }
                         break;
+                }
+
+                if (guid != null)
+                {
+                    taskCompletionSources.Remove(guid);
                 }
 
                 resultSet = true;
