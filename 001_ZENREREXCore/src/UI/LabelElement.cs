@@ -80,6 +80,10 @@ namespace ZENREREX.Core.UI
 					{
 						ComputeHeight();
 					}
+					else
+					{
+						elementList.RefreshElement(this);
+					}
 				}
 			}
 		}
