@@ -191,12 +191,12 @@ namespace ZENREREX.Core.UI
 						{
 							// IndexOf returns -1 when Value is not in Values, so this selects
 							// position 0, the empty entry.
-							v.Spinner.SetSelection (values.IndexOf (this.value) + 1);
+							v.Spinner.SetSelection ((values != null ? values.IndexOf (this.value) : -1) + 1);
 						}
 					}
 					else
 					{
-						v.Spinner.SetSelection (values.IndexOf (this.value));
+						v.Spinner.SetSelection (values != null ? values.IndexOf (this.value) : -1);
 					}
 				}
 				finally
