@@ -41,7 +41,7 @@ namespace ZENREREX.Core.UI
 			// The drawable is static: created by the first instance and shared by all later ones.
 			if (clearButtonDrawable == null)
 				GenerateClearButtonDrawable (context);
-			SetOnTouchListener (this);
+			base.SetOnTouchListener (this);
 			// Set explicitly because the FontSize setter skips values equal to the field, and the
 			// field already holds the initial size.
 			SetTextSize (global::Android.Util.ComplexUnitType.Sp, fontSize / Graphics.ScaleFactor);
@@ -332,7 +332,7 @@ namespace ZENREREX.Core.UI
 
 		protected override void OnFocusChanged (bool gainFocus, FocusSearchDirection direction, Rect previouslyFocusedRect)
 		{
-			var text = Text; if (text == null) text = "null";
+			var text = kind == Kinds.Password ? "(hidden)" : Text; if (text == null) text = "null";
 			Logging.Log ("TextEdit.OnFocusChanged: 1: " + text + ": " + gainFocus + ", " + direction + ": " + System.Environment.StackTrace);
 			Element.ElementView ev = null;
 			// Walks up the parents to the nearest ElementView, if any.
