@@ -8,6 +8,12 @@ using Android.Util;
 
 namespace Android.Webkit
 {
+	/// <summary>Marks a method that a page's script may call through a bridge; nothing calls it here.</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class JavascriptInterfaceAttribute : Attribute
+	{
+	}
+
 	public enum CacheModes
 	{
 		NoCache = 2,

@@ -484,6 +484,7 @@ namespace ZENREREX.Core.UI
 			}
 
 			[Export("setValue")]
+			[global::Android.Webkit.JavascriptInterface]
 			public void SetValue(Java.Lang.String value)
 			{
 				string result = null;
