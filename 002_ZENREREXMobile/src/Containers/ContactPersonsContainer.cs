@@ -226,8 +226,8 @@ namespace ZENREREX.Mobile.Containers
 			}
 
 			// Visibility is decided by this screen's contact, not by the person's own Guid; a null
-			// contact or contact Guid would throw here.
-			bool show = (showForContactsAndContactPersons != null && showForContactsAndContactPersons.Contains(contact.Guid.Value));
+			// contact or contact Guid means the person is not shown.
+			bool show = (showForContactsAndContactPersons != null && contact != null && contact.Guid != null && showForContactsAndContactPersons.Contains(contact.Guid.Value));
 			if (show)
 			{
 				// Add when newly visible, refresh when already listed, remove when the contact is
