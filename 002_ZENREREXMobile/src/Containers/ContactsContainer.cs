@@ -308,13 +308,13 @@ namespace ZENREREX.Mobile.Containers
 				return;
 
 			// Whether this list should contain the contact. A parent contact takes precedence over
-			// a category, and lists of neither kind (search, campaign, general) never show it.
+			// a category, and lists of neither kind (search, campaign, general) only refresh it in place.
 			bool show;					
 			if (contact != null && contact.Guid != null)
 			{
 				show = showForContacts != null && showForContacts.Contains(contact.Guid.Value);
 			}
-			else if (category != null)
+			else if (category != null && category.Guid != System.Guid.Empty)
 			{
 				if (category.Guid != null)
 				{
@@ -341,7 +341,11 @@ namespace ZENREREX.Mobile.Containers
 			}
 			else
 			{
-				show = false;
+				if (List.ContainsContact(contactOrContactPerson))
+				{
+					await List.RefreshContact(contactOrContactPerson);
+				}
+				return;
 			}
 			if (show)
 			{
