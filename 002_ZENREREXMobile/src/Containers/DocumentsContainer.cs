@@ -237,6 +237,7 @@ namespace ZENREREX.Mobile.Containers
 					// URL-decoding is applied only to file and web URIs so escaped characters
 					// become a real path or URL before the checks that follow.
 					fileName = System.Web.HttpUtility.UrlDecode(fileName);
+					if (fileName.StartsWith("file://")) fileName = fileName.Substring("file://".Length);
 				}
 
 				if (fileName.Contains("dropbox.com/") && fileName.Contains("?dl=0"))
