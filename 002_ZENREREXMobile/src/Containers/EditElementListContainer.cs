@@ -117,6 +117,7 @@ namespace ZENREREX.Mobile.Containers
 
 			// Closing happens only after a successful save, once the progress dialog has been
 			// disposed.
+			closing = true;
 			await Close();
 		}
 	}
