@@ -322,7 +322,7 @@ namespace ZENREREX.Mobile.Containers
 			{
 				Thread.Sleep(100);
 			}
-			if (!disposed)
+			if ((!disposed) && File.Exists(tempFileName))
 			{
 				// Give the browser the new document. Do it on the GUI thread.
 				App.RunOnUIThread(delegate()
@@ -338,11 +338,19 @@ namespace ZENREREX.Mobile.Containers
 						webView.Settings.DefaultZoom = WebSettings.ZoomDensity.Close;
 					}
 
-					// Read the text from the file.
-					string data = File.ReadAllText(tempFileName);
+					if ((mimeType == null) || mimeType.StartsWith("text/"))
+					{
+						// Read the text from the file.
+						string data = File.ReadAllText(tempFileName);
 
-					// Give the data to the browser.
-					webView.LoadDataWithBaseURL(new Uri(tempFileName).AbsoluteUri, data, mimeType, null, null);
+						// Give the data to the browser.
+						webView.LoadDataWithBaseURL(new Uri(tempFileName).AbsoluteUri, data, mimeType, null, null);
+					}
+					else
+					{
+						// Give the raw bytes to the browser.
+						webView.LoadData(Convert.ToBase64String(File.ReadAllBytes(tempFileName)), mimeType, "base64");
+					}
 				});
 			}
 		}
