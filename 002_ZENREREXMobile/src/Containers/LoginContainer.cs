@@ -39,6 +39,7 @@ namespace ZENREREX.Mobile.Containers
 
         bool useSavedPassword;
         AlertDialog fingerprintAlertDialog;
+        CancellationSignal fingerprintCancellation;
         bool autoLoginStarted;
 
         public LoginContainer(bool useSavedPassword)
@@ -206,6 +207,7 @@ namespace ZENREREX.Mobile.Containers
                             if (fingerprintAuthenticationAvailable == true)
                             {
                                 var fingerprintCancellationSignal = new CancellationSignal();
+                                fingerprintCancellation = fingerprintCancellationSignal;
 
                                 var alert = new AlertDialog.Builder(Context);
                                 alert.SetTitle(Localization.GetString("Fingerprint"));
@@ -270,6 +272,13 @@ namespace ZENREREX.Mobile.Containers
             }
             else
             {
+                if (fingerprintCancellation != null)
+                {
+                    var signal = fingerprintCancellation;
+                    fingerprintCancellation = null;
+                    signal.Cancel();
+                }
+
                 if (fingerprintAlertDialog != null)
                 {
                     fingerprintAlertDialog.Dismiss();
