@@ -143,8 +143,13 @@ namespace ZENREREX.Mobile.Containers
                     var latLng = new LatLng(t.Result.Latitude, t.Result.Longitude);
 
                     // Runs on the continuation's thread-pool thread, so it can wait for OnMapReady
-                    // to set the map without blocking the UI; if the map never becomes ready, this
-                    // loop never ends.
+                    // to set the map without blocking the UI; when the opened screen has no map
+                    // view, there is no map to wait for.
+                    while (!opened)
+                        System.Threading.Thread.Sleep(100);
+                    if (mapView == null)
+                        return;
+
                     while (map == null)
                         System.Threading.Thread.Sleep(100);
 
