@@ -97,7 +97,8 @@ namespace ZENREREX.Mobile.Containers
             // A fresh random name per opening keeps concurrent viewers from sharing a temp file.
             tempFileName = IO.TempDirectory + Guid.NewGuid() + ".pdf";
 
-            await Network.DownloadFileAsync(obj.Url, tempFileName, true);
+            if (!await Network.DownloadFileAsync(obj.Url, tempFileName, true))
+                return;
 
             // https://help.syncfusion.com/xamarin/pdfviewer/getting-started#getting-started-with-the-pdf-viewer-control
 
@@ -109,6 +110,11 @@ namespace ZENREREX.Mobile.Containers
             {
                 try
                 {
+                    if (pdfViewer == null)
+                    {
+                        fs?.Dispose();
+                        return;
+                    }
 
                     pdfViewer.LoadDocument(fs);
                 }
