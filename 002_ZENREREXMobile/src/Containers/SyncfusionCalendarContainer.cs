@@ -1292,6 +1292,12 @@ namespace ZENREREX.Mobile.Containers
     /// </summary>
     private async System.Threading.Tasks.Task RefreshSchedule()
     {
+      var schedule = this.schedule;
+      if (schedule == null)
+      {
+        return;
+      }
+
       // Right after a view switch or navigation, VisibleDates can hold a count that does not match
       // the view: 1 for day, 7 for week, 5 for work week, at least 28 for month. The method polls
       // again every 100 ms on a pool thread until it matches, with no limit on the number of
@@ -1337,7 +1343,10 @@ namespace ZENREREX.Mobile.Containers
       // threads.
       App.RunOnUIThread(()=>
       {
-        schedule.ItemsSource = appointments;
+        if (this.schedule != null)
+        {
+          this.schedule.ItemsSource = appointments;
+        }
       });
     }
     
