@@ -45,7 +45,7 @@ namespace ZENREREX.Mobile.Containers
             // Captured once at opening and never updated by refreshes, so only removal from the
             // category the screen was opened from closes it. A missing category becomes
             // Guid.Empty.
-            originalCategoryGuid = task.CategoryGuid ?? Guid.Empty;
+            originalCategoryGuid = task?.CategoryGuid ?? Guid.Empty;
             this.includeCategory = includeCategory;
             Title = Localization.GetString("Task");
             DisableSelection = true;
