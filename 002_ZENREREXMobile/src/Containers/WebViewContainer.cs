@@ -114,17 +114,7 @@ namespace ZENREREX.Mobile.Containers
             {
                 if (url.StartsWith(Client.Server) && url.Contains("/MessageAttachmentData") && Client.Ssl && Client.SslAcceptAllCertificates)
                 {
-                    using (WebClient client = new WebClient())
-                    {
-                        byte[] data = client.DownloadData(url);
-
-                        FileTypeChecker fileTypeChecker = new FileTypeChecker();
-                        FileType fileType = fileTypeChecker.GetFileType(data);
-                        webView.LoadDataWithBaseURL(Client.Server + "/MessageAttachmentData", "<img src=\"data:" + (fileType != null && fileType.MimeType != null && fileType.MimeType.Length > 0 ? fileType.MimeType : "image/jpeg") + ";base64," + Convert.ToBase64String(data) + "\" />", "text/html", "utf-8", null);
-
-                        ignoreTitleFromWebPage = true;
-                        this.Title = Localization.GetString("WebView.Picture");
-                    }
+                    LoadAttachment();
                 }
                 else
                 {
@@ -133,6 +123,35 @@ namespace ZENREREX.Mobile.Containers
             }
 
             return view;
+        }
+
+        private async void LoadAttachment()
+        {
+            byte[] data;
+
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    data = await client.DownloadDataTaskAsync(url);
+                }
+            }
+            catch (WebException)
+            {
+                return;
+            }
+
+            if (disposed || webView == null)
+            {
+                return;
+            }
+
+            FileTypeChecker fileTypeChecker = new FileTypeChecker();
+            FileType fileType = fileTypeChecker.GetFileType(data);
+            webView.LoadDataWithBaseURL(Client.Server + "/MessageAttachmentData", "<img src=\"data:" + (fileType != null && fileType.MimeType != null && fileType.MimeType.Length > 0 ? fileType.MimeType : "image/jpeg") + ";base64," + Convert.ToBase64String(data) + "\" />", "text/html", "utf-8", null);
+
+            ignoreTitleFromWebPage = true;
+            this.Title = Localization.GetString("WebView.Picture");
         }
 
         #endregion
