@@ -160,10 +160,9 @@ namespace ZENREREX.Mobile.Elements
 				
 				if(historyEntryPriority == MessagePriorities.High) v.PriorityImageView.Image = Client.ImageFromName("PriorityHigh").ToSize(Graphics.DipToPixels(18), Graphics.DipToPixels(18));
 				if(historyEntryPriority == MessagePriorities.Low) v.PriorityImageView.Image = Client.ImageFromName("PriorityLow").ToSize(Graphics.DipToPixels(18), Graphics.DipToPixels(18));
-				// Visibility depends only on whether a priority exists. An image is assigned only
-				// for High and Low, so any other non-null priority keeps the view visible with
-				// whatever image it already holds.
-				if(historyEntryPriority == null) v.PriorityImageView.Visibility = Android.Views.ViewStates.Gone;
+				// An image is assigned only for High and Low, so the view is visible only for those
+				// two priorities and hidden otherwise.
+				if(historyEntryPriority != MessagePriorities.High && historyEntryPriority != MessagePriorities.Low) v.PriorityImageView.Visibility = Android.Views.ViewStates.Gone;
 				else v.PriorityImageView.Visibility = Android.Views.ViewStates.Visible;
 				
 				if(showPreview) v.PreviewTextView.Visibility = Android.Views.ViewStates.Visible;
@@ -318,7 +317,7 @@ namespace ZENREREX.Mobile.Elements
 				layout5.AddView(relativeLayout1);
 				
 				this.priorityImageView = new ImageView(this.Context);
-				// This id is used by the LeftOf rule below. It must be non-zero and unique within
+				// This id is used by the RightOf rule below. It must be non-zero and unique within
 				// relativeLayout1 for the rule to find the view.
 				this.priorityImageView.Id = 1;
 				Android.Widget.RelativeLayout.LayoutParams layoutParams8 = new Android.Widget.RelativeLayout.LayoutParams(Graphics.DipToPixels(18), Graphics.DipToPixels(18));
@@ -336,7 +335,7 @@ namespace ZENREREX.Mobile.Elements
 				Android.Widget.RelativeLayout.LayoutParams relativeLayout = new Android.Widget.RelativeLayout.LayoutParams(Android.Widget.LinearLayout.LayoutParams.WrapContent, Android.Widget.LinearLayout.LayoutParams.MatchParent);
 				// The subject is laid out relative to the priority icon, so the icon must be added
 				// to relativeLayout1 first.
-				relativeLayout.AddRule(Android.Widget.LayoutRules.LeftOf, this.priorityImageView.Id);
+				relativeLayout.AddRule(Android.Widget.LayoutRules.RightOf, this.priorityImageView.Id);
 				relativeLayout.SetMargins(0, 0, Graphics.DipToPixels(8), 0);
 				subjectTextView.LayoutParameters = relativeLayout;
 				relativeLayout1.AddView(subjectTextView);
