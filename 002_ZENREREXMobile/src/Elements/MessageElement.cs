@@ -264,9 +264,10 @@ namespace ZENREREX.Mobile.Elements
 
         if (message.Priority == MessagePriorities.High)
           tag.PriorityImageView.Image = Client.ImageFromName("PriorityHigh").ToSize(Graphics.DipToPixels(18), Graphics.DipToPixels(18));
-
-        if (message.Priority == MessagePriorities.Low)
+        else if (message.Priority == MessagePriorities.Low)
           tag.PriorityImageView.Image = Client.ImageFromName("PriorityLow").ToSize(Graphics.DipToPixels(18), Graphics.DipToPixels(18));
+        else
+          tag.PriorityImageView.Image = null;
 
         if (message.Priority == null)
           tag.PriorityImageView.Visibility = ViewStates.Gone;
