@@ -155,12 +155,24 @@ namespace ZENREREX.Mobile.Elements
               {
                 string url = Client.Server + attachmentId;
 
-                byte[] bytes = httpRequest.DownloadData(url);
+                byte[] bytes = null;
+                try
+                {
+                  bytes = httpRequest.DownloadData(url);
+                }
+                catch (System.Net.WebException)
+                {
+                }
 
-                string base64 = Convert.ToBase64String(bytes);
+                if (bytes != null)
+                {
+                  string base64 = Convert.ToBase64String(bytes);
 
-                ts.Append("data:image/*;base64,");
-                ts.Append(base64);
+                  ts.Append("data:image/*;base64,");
+                  ts.Append(base64);
+                }
+                else
+                  ts.Append(s, imgPos + 5, imageEnd - imgPos - 5);
                 ts.Append("\"");
               }
 
