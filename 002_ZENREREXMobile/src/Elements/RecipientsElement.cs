@@ -68,10 +68,10 @@ namespace ZENREREX.Mobile.Elements
 
 						set
 						{
-								// The reference comparison skips re-setting the same list
-								// instance. The view setter clears and re-adds every token, so
-								// repeating it would be wasted work.
-								if (recipients != value)
+								// Without a view, the reference comparison skips re-setting the
+								// same list instance. With a view, the list is always pushed,
+								// since a list read from Recipients may have been edited.
+								if (recipients != value || recipientsElementView != null)
 								{
 										recipients = value;
 										if (recipientsElementView != null)
