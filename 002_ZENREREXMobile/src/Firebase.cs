@@ -132,8 +132,8 @@ namespace ZENREREX.Mobile
                 intent.PutExtra("NotificationData", data);
             }
             intent.PutExtra("NotificationId", notificationId);
-            // OneShot makes the intent usable once; request code 0 is shared by all notifications.
-            builder.SetContentIntent(PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot));
+            // OneShot makes the intent usable once; the notification id serves as the request code.
+            builder.SetContentIntent(PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot));
 
             var notificationManager = Android.Support.V4.App.NotificationManagerCompat.From(ApplicationContext);            
             notificationManager.Notify(notificationId, builder.Build());		
