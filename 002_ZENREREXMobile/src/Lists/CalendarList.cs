@@ -182,14 +182,13 @@ namespace ZENREREX.Mobile.Lists
                     DateTime key;
                     if (item.DueDate.HasValue)
                     {
-                        // The due date takes priority over the task date. The full value is used
-                        // without .Date, so a due date with a time of day gets its own header key,
-                        // separate from midnight of that day.
-                        key = item.DueDate.Value;
+                        // The due date takes priority over the task date. Only the calendar day is
+                        // used, so a due date with a time of day falls under that day's header.
+                        key = item.DueDate.Value.Date;
                     }
                     else if (item.Date.HasValue)
                     {
-                        key = item.Date.Value;
+                        key = item.Date.Value.Date;
                     }
                     else
                     {
