@@ -203,7 +203,7 @@ namespace ZENREREX.Mobile.Lists
 				}
 				if (!canModify)
 				{
-					elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Category"), Localization.GetString("Category"), appointment.Category.ToString())
+					elements.Add(new ImageLabelWithRightLabelElement(Client.ImageFromName("Category"), Localization.GetString("Category"), appointment.Category != null ? appointment.Category.ToString() : "")
 					{Clickable = false, RightTextShowCompletely = false, TextColor = Color.ForegroundGray, RightTextColor = Color.ForegroundGray});
 				} else {
 					categoriesElement = new PickerEditElement(Localization.GetString("Category"), appointment.Category, categoryValues) {AllowNullValue = true};
@@ -786,7 +786,7 @@ namespace ZENREREX.Mobile.Lists
 				}
 				// lastStart must be set to the starting value before the DateTimeChanged handler
 				// is attached, or the first shift would be measured from MinValue.
-				if (Client.ZENREREXVersionGreaterOrEqual("5.5"))
+				if (Client.ZENREREXVersionGreaterOrEqual("5.5") || startElement == null)
 				{
 					if (startElement != null) {
 						lastStart = startElement.DateTime;
@@ -1703,10 +1703,13 @@ namespace ZENREREX.Mobile.Lists
 			if (!isNew) {
 				// The server can refuse a change to a recurring appointment and set
 				// AskIfSplitRecurrence. The same changes are then sent again, and
-				// SplitRecurrenceOnSave is true only when the user answers Yes. No and Cancel both
-				// resend with false.
+				// SplitRecurrenceOnSave is true only when the user answers Yes. No resends with
+				// false, and Cancel ends the save without sending anything.
 				if (response.AskIfSplitRecurrence == true) {
 					var result = await MessageDialog.Show(MessageDialog.TitleQuestion, Localization.GetString("AskModifyEntireRecurrence"), MessageDialog.DialogButtons.YesNoCancel);
+					if (result == MessageDialog.DialogResult.Cancel) {
+						return false;
+					}
 					var responseYes = await Client.PostOrGetAsync<AppointmentsActionsResponse>(new AppointmentsActionsRequest() {Kind = AppointmentsActionsRequestKinds.ModifyAppointment, Appointment = changes, SplitRecurrenceOnSave = result == MessageDialog.DialogResult.Yes});
 					if (responseYes.Ok == true) {
 						if (responseYes.Appointment != null) {
