@@ -93,9 +93,7 @@ namespace ZENREREX.Mobile.Lists
 						editContactGroupedList.addressTypes = response.AddressTypes;
 						editContactGroupedList.countries    = response.Countries;
 
-						// The cache is filled only when the response carries an address, but line
-						// 254 reads response.Address.Country without that check and so needs the
-						// server to always send an address here.
+						// The cache is filled only when the response carries an address.
 						if (response.Address != null)
 						{
 							editContactGroupedList.countryForNewAddresses = response.Address.Country;
@@ -104,7 +102,7 @@ namespace ZENREREX.Mobile.Lists
 
 					addressTypes         = response.AddressTypes;
 					countries            = response.Countries;
-					countryForNewAddress = response.Address.Country;
+					countryForNewAddress = response.Address?.Country;
 				}
 				else
 				{
