@@ -426,7 +426,7 @@ namespace ZENREREX.Mobile.Lists
 			{
 				Kind = EditEmailActions.Save,
 				Guid = this.message.Guid.HasValue ? this.message.Guid.GetValueOrDefault() : Guid.Empty,
-                EmailAccount = this.emailAccountElement.SelectedAccount,
+                EmailAccount = this.emailAccountElement != null ? this.emailAccountElement.SelectedAccount : null,
 				Signature = this.currentSignature,
 				To = this.toRecipientsElement.Recipients,
 				Cc = this.CcBccVisible ? this.ccRecipientsElement.Recipients : null,
@@ -547,7 +547,7 @@ namespace ZENREREX.Mobile.Lists
 			{
 				Kind = EditEmailActions.Send,
 				Guid = this.message.Guid.HasValue ? this.message.Guid.GetValueOrDefault() : Guid.Empty,
-				EmailAccount = this.emailAccountElement.SelectedAccount,
+				EmailAccount = this.emailAccountElement != null ? this.emailAccountElement.SelectedAccount : null,
 				Signature = this.currentSignature,
 				To = this.toRecipientsElement.Recipients,
 				Cc = this.CcBccVisible ? this.ccRecipientsElement.Recipients : null,
