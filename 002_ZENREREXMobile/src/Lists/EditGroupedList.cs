@@ -732,7 +732,7 @@ namespace ZENREREX.Mobile.Lists
                                                 // Only enums that define a member with value zero
                                                 // get the empty handling; other enums keep the plain
                                                 // equality result.
-                                                if (Enum.IsDefined(type2, (short)0))
+                                                if (Enum.IsDefined(type2, Enum.ToObject(type2, (short)0)))
                                                 {
                                                     Object firstEnumValue = Enum.ToObject(type2, (short)0);
                                                     if ((oldPropertyValue == null) || Object.Equals(oldPropertyValue, firstEnumValue))
