@@ -118,10 +118,10 @@ namespace ZENREREX.Mobile.Lists
 
 				historyEntry = response.HistoryEntry;
 
-				if (DescriptionForNewHistoryEntry != null)
+				if (historyEntry != null && DescriptionForNewHistoryEntry != null)
 					historyEntry.Subject = DescriptionForNewHistoryEntry;
 
-				if (KindForNewHistoryEntry != null)
+				if (historyEntry != null && KindForNewHistoryEntry != null)
 					historyEntry.Kind = KindForNewHistoryEntry;
 
 				assignedToValues = response.UserValues;
