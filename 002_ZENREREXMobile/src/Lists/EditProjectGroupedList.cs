@@ -44,7 +44,7 @@ namespace ZENREREX.Mobile.Lists
                 phases = response.Phases;
 
                 participants.Clear();
-                if (project.Participants != null && project.Participants.Count > 0)
+                if (project != null && project.Participants != null && project.Participants.Count > 0)
                 {
                     foreach (var participant in project.Participants)
                     {
