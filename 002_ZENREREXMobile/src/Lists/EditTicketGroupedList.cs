@@ -118,13 +118,15 @@ namespace ZENREREX.Mobile.Lists
 
 		public override bool Modified
 		{
-			get { return IsDifferent(ticket, GetTicket()); }
+			get { return ticket != null && IsDifferent(ticket, GetTicket()); }
 		}
 
 		public override async Task<bool> Save()
 		{
 			bool changes;
-			// No differences means no request is sent, and true is returned.
+			// No loaded ticket or no differences means no request is sent, and true is returned.
+			if (ticket == null)
+				return true;
 			var ticketForSave = (Ticket)GetDifferences(ticket, GetTicket(), isNew, out changes);
 			if (!changes)
 				return true;
