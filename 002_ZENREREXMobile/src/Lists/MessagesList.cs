@@ -654,6 +654,8 @@ namespace ZENREREX.Mobile.Lists
             // Paging is released on the server before the local data is cleared.
             RemovePaging();
 
+            Settings.Messages.ShowUnreadCategoryChanged -= Messages_ShowUnreadCategoryChanged;
+
             messages = null;
             categories = null;
             elementsCache = null;
