@@ -24,6 +24,9 @@ namespace ZENREREX.Mobile.Lists
         /// </summary>
         private string searchPattern = "";
 
+        private int searchVersion;
+        private readonly object searchLock = new object();
+
         // Paging
 
         Guid pagingGuid = Guid.Empty;
@@ -79,13 +82,16 @@ namespace ZENREREX.Mobile.Lists
             this.searchPattern = ZENREREX.Core.Text.Trim(searchPattern);
             this.pagingOffset = 0;
             this.count = 0;
+            int version = ++this.searchVersion;
 
             // The request runs on a pool thread with the blocking Client.Get. Elements are changed
             // only through RunOnUIThread.
             ThreadPool.QueueUserWorkItem((a) =>
             {
+                bool lockTaken = false;
                 try
                 {
+                    Monitor.Enter(this.searchLock, ref lockTaken);
                     List<IElement> result = new List<IElement>();
                     // Each new search first releases the previous server paging session, then
                     // opens a new one under a fresh Guid.
@@ -183,14 +189,24 @@ namespace ZENREREX.Mobile.Lists
 
                     ZENREREX.Core.App.RunOnUIThread(() =>
                     {
-                        // The search may finish after the list has been disposed; in that case the
-                        // results are discarded.
-                        if (!this.disposed)
+                        // The search may finish after the list has been disposed or after a newer
+                        // search started; in that case the results are discarded.
+                        if (!this.disposed && version == this.searchVersion)
                             this.Elements = result;
+                    });
+                }
+                catch (Exception)
+                {
+                    ZENREREX.Core.App.RunOnUIThread(() =>
+                    {
+                        if (version == this.searchVersion)
+                            this.searchPattern = "";
                     });
                 }
                 finally
                 {
+                    if (lockTaken)
+                        Monitor.Exit(this.searchLock);
                     // The activity indicator is hidden even if the request throws.
                     ZENREREX.Core.App.RunOnUIThread(() =>
                     {
@@ -243,8 +259,20 @@ namespace ZENREREX.Mobile.Lists
                         result.Add(new HeaderElement(index, index));
                     }
 
-                    // Rows appended by paging get no picker click handler, unlike the first page.
-                    result.Add(new Mobile.Elements.ContactOrContactPersonElement((ContactBase)contactElement));
+                    // Rows appended by paging get the same picker click handler as the first page.
+                    Mobile.Elements.ContactOrContactPersonElement row = new Mobile.Elements.ContactOrContactPersonElement((ContactBase)contactElement);
+                    if (this is SelectContactOrContactPersonList)
+                    {
+                        row.Clicked += async (object sender, ClickedEventArgs e) =>
+                        {
+                            e.Handled = true;
+
+                            Mobile.Containers.IElementListContainer container = this.GetContainer();
+                            if (container is Mobile.Containers.SelectContactOrContactPersonContainer)
+                                await ((Mobile.Containers.SelectContactOrContactPersonContainer)container).RaiseContactOrContactPersonSelected(row.ContactOrContactPerson);
+                        };
+                    }
+                    result.Add(row);
 
                     this.count++;
                 }
