@@ -156,11 +156,12 @@ namespace ZENREREX.Mobile
 					if (items[position].IsCounterVisible)
 					{
 						txtCount.SetText(items[position].Count, TextView.BufferType.Normal);
+						txtCount.Visibility = ViewStates.Visible;
 					}
 					else
 					{
-						// Once hidden, the counter is never made visible again on this view, so a
-						// recycled view keeps it hidden.
+						// The counter is hidden here and shown again when a recycled view is bound
+						// to a row that needs it.
 						txtCount.Visibility = ViewStates.Gone;
 					}
 				}
