@@ -495,6 +495,7 @@ namespace ZENREREX.Mobile
 				{
 					await ((ModalContainerActivity)currentContainer.Activity).CloseContainer(loginContainer);
 					loginContainerVisibleForActivity = null;
+					await PerformPendingOperations();
 
 					return;
 				}
@@ -523,6 +524,8 @@ namespace ZENREREX.Mobile
 
 			if (!loaded)
 			{
+				modules.Clear();
+
 				App.RunOnUIThreadDelayed(() =>
 				{
 					RegisterForPushNotifications();
@@ -1863,6 +1866,10 @@ namespace ZENREREX.Mobile
 			if (Global.UseTabletMode)
 			{
 				closed = await CloseCurrentDetailContainer();
+				if (!closed)
+				{
+					closed = await CloseCurrentContainer();
+				}
 			}
 			else
 			{
