@@ -459,6 +459,8 @@ namespace ZENREREX.Mobile
                 }
 
                 this.stack.Push(container);
+                if (!push)
+                    this.container = container;
                 fragmentTransaction.Show(container);
 
                 if (push && useAnimation)
