@@ -191,14 +191,13 @@ namespace ZENREREX.Mobile
 						DateTime key;
 						if (task.DueDate != null)
 						{
-							// Unlike reminders and appointments, the task date keeps its time of
-							// day, so a task with a time gets its own group key and header apart
-							// from midnight-keyed entries of the same day.
-							key = task.DueDate.Value;
+							// Like reminders and appointments, the task is grouped by its date
+							// only, so it joins the single group and header of that day.
+							key = task.DueDate.Value.Date;
 						}
 						else if (task.Date != null)
 						{
-							key = task.Date.Value;
+							key = task.Date.Value.Date;
 						}
 						else
 						{
