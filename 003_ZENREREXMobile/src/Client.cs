@@ -274,6 +274,7 @@ namespace ZENREREX.Mobile
             using (new NetworkOperation())
             {
                 bool needsReconnect = false;
+                bool reconnected = false;
 
                 while (true)
                 {
@@ -330,6 +331,11 @@ namespace ZENREREX.Mobile
                                 throw e;
                             }
                         }
+                        if (!needsReconnect || reconnected)
+                        {
+                            throw;
+                        }
+                        reconnected = true;
                     }
                 }
             }
@@ -349,6 +355,7 @@ namespace ZENREREX.Mobile
             using (new NetworkOperation())
             {
                 bool needsReconnect = false;
+                bool reconnected = false;
 
                 while (true)
                 {
@@ -400,6 +407,11 @@ namespace ZENREREX.Mobile
                                 throw e;
                             }
                         }
+                        if (!needsReconnect || reconnected)
+                        {
+                            throw;
+                        }
+                        reconnected = true;
                     }
                 }
             }
@@ -409,6 +421,8 @@ namespace ZENREREX.Mobile
         {
             using (new NetworkOperation())
             {
+                bool reconnected = false;
+
                 while (true)
                 {
                     try
@@ -448,6 +462,11 @@ namespace ZENREREX.Mobile
                                 throw e;
                             }
                         }
+                        if (reconnected || !(e is WebServiceException) || ((WebServiceException)e).StatusCode != 401 || ((WebServiceException)e).ErrorCode != "Unauthorized")
+                        {
+                            throw;
+                        }
+                        reconnected = true;
                     }
                 }
             }
@@ -466,6 +485,8 @@ namespace ZENREREX.Mobile
         {
             using (new NetworkOperation())
             {
+                bool reconnected = false;
+
                 while (true)
                 {
                     try
@@ -505,6 +526,11 @@ namespace ZENREREX.Mobile
                                 throw e;
                             }
                         }
+                        if (reconnected || !(e is WebServiceException) || ((WebServiceException)e).StatusCode != 401 || ((WebServiceException)e).ErrorCode != "Unauthorized")
+                        {
+                            throw;
+                        }
+                        reconnected = true;
                     }
                 }
             }
@@ -533,6 +559,8 @@ namespace ZENREREX.Mobile
             using (new NetworkOperation())
             {
                 bool needsReconnect = false;
+                bool reconnected = false;
+                long startPosition = stream.CanSeek ? stream.Position : 0;
 
                 while (true)
                 {
@@ -555,6 +583,10 @@ namespace ZENREREX.Mobile
 
                             return await Task.Run<TResponse>(() =>
                             {
+                                if (stream.CanSeek)
+                                {
+                                    stream.Position = startPosition;
+                                }
                                 return Client.instance.PostFileWithRequest<TResponse>(url, stream, fileName, request);
                             });
                         }
@@ -590,6 +622,11 @@ namespace ZENREREX.Mobile
                         {
                             throw e;
                         }
+                        if (!needsReconnect || reconnected)
+                        {
+                            throw;
+                        }
+                        reconnected = true;
                     }
                 }
             }
@@ -599,6 +636,9 @@ namespace ZENREREX.Mobile
         {
             using (new NetworkOperation())
             {
+                bool reconnected = false;
+                long startPosition = stream.CanSeek ? stream.Position : 0;
+
                 while (true)
                 {
                     try
@@ -613,6 +653,10 @@ namespace ZENREREX.Mobile
                         }
                         if (url != null)
                         {
+                            if (stream.CanSeek)
+                            {
+                                stream.Position = startPosition;
+                            }
                             return Client.instance.PostFileWithRequest<TResponse>(url, stream, fileName, request);
                         }
                         else
@@ -645,6 +689,11 @@ namespace ZENREREX.Mobile
                         {
                             throw e;
                         }
+                        if (reconnected || !(e is WebServiceException) || ((WebServiceException)e).StatusCode != 401 || ((WebServiceException)e).ErrorCode != "Unauthorized")
+                        {
+                            throw;
+                        }
+                        reconnected = true;
                     }
                 }
             }
@@ -936,29 +985,30 @@ namespace ZENREREX.Mobile
             using (StringReader reader = new StringReader(text))
             {
                 var s = reader.ReadLine();
-                if (s != null)
+                while (s != null)
                 {
                     s = Text.Trim(s).ToUpper();
-                }
-                if (s.Length > 0)
-                {
-                    if (s.StartsWith("RRULE:") && s.Length > 6)
+                    if (s.Length > 0)
                     {
-                        RecurrenceRule rrule = new RecurrenceRule(s.Substring(6));
-                        rrules.Add(rrule.ToString());
+                        if (s.StartsWith("RRULE:") && s.Length > 6)
+                        {
+                            RecurrenceRule rrule = new RecurrenceRule(s.Substring(6));
+                            rrules.Add(rrule.ToString());
+                        }
+                        if (s.StartsWith("RDATE:") && s.Length > 6)
+                        {
+                            RecurrenceDate rdate = new RecurrenceDate(s.Substring(6));
+                        }
+                        if (s.StartsWith("EXRULE:") && s.Length > 7)
+                        {
+                            RecurrenceRule exrule = new RecurrenceRule(s.Substring(7));
+                        }
+                        if (s.StartsWith("EXDATE:") && s.Length > 7)
+                        {
+                            RecurrenceDate exdate = new RecurrenceDate(s.Substring(7));
+                        }
                     }
-                    if (s.StartsWith("RDATE:") && s.Length > 6)
-                    {
-                        RecurrenceDate rdate = new RecurrenceDate(s.Substring(6));
-                    }
-                    if (s.StartsWith("EXRULE:") && s.Length > 7)
-                    {
-                        RecurrenceRule exrule = new RecurrenceRule(s.Substring(7));
-                    }
-                    if (s.StartsWith("EXDATE:") && s.Length > 7)
-                    {
-                        RecurrenceDate exdate = new RecurrenceDate(s.Substring(7));
-                    }
+                    s = reader.ReadLine();
                 }
             }
             if (rrules.Count > 0)
