@@ -17,8 +17,8 @@ namespace ZENREREX.Mobile
 
 		public override string ToString()
 		{
-			// Reads DateTime.Value, so a null DateTime throws here.
-			return Core.Text.Trim(Core.Text.DateTimeToString(DateTime.Value) + ": " + Amount.ToString());
+			// Omits the date part when DateTime is not set.
+			return Core.Text.Trim((DateTime.HasValue ? Core.Text.DateTimeToString(DateTime.Value) + ": " : "") + Amount.ToString());
 		}
 	}
 }
