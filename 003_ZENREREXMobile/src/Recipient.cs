@@ -368,10 +368,9 @@ namespace ZENREREX.Mobile
         /// <returns>A hash code for the current object.</returns>
         public override int GetHashCode()
         {
-            // The hash uses the display string, which includes the name and the untouched case of
-            // the address, so two equal recipients can get different hash codes; hash-based
-            // collections may keep both.
-            return (ToString()).GetHashCode();
+            // The hash uses the trimmed, lower-cased address, the same value that equality
+            // compares.
+            return Text.Trim(EmailAddress).ToLower().GetHashCode();
         }
 
         /// <summary>
