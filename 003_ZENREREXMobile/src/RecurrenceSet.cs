@@ -134,9 +134,8 @@ namespace ZENREREX.Mobile {
 		}
 
 		public override int GetHashCode () {
-			// Hashes the full DateTime, so two date-only values that compare equal can differ in
-			// hash if their stored times differ.
-			return dateTime.GetHashCode();
+			// Hashes the full DateTime when the time counts, otherwise the date alone, matching Equals.
+			return hasTime ? dateTime.GetHashCode() : dateTime.Date.GetHashCode();
 		}
 
 		public static bool operator ==(DateOrDateTime a, DateOrDateTime b) {
