@@ -133,6 +133,7 @@ namespace ZENREREX.Core.UI
         {
             internal static Dictionary<string, TaskCompletionSource<int>> taskCompletionSources = new Dictionary<string, TaskCompletionSource<int>>();
 
+            string guid;
             TaskCompletionSource<int> taskCompletionSource;
             int cancelButton;
             bool resultSet = false;
@@ -144,13 +145,13 @@ namespace ZENREREX.Core.UI
                 base.OnCreate(savedInstanceState);
 
                 Bundle bundle = Intent.Extras;
-                string guid = bundle.GetString("id");
+                guid = bundle.GetString("id");
+                // The entry is kept until a result is set, so an instance created again finds it.
                 lock (taskCompletionSources)
                 {
                     if (taskCompletionSources.ContainsKey(guid))
                     {
                         taskCompletionSource = taskCompletionSources[guid];
-                        taskCompletionSources.Remove(guid);
                     }
                 }
 
@@ -206,6 +207,8 @@ namespace ZENREREX.Core.UI
                 if (resultSet)
                     return;
                 resultSet = true;
+                lock (taskCompletionSources)
+                    taskCompletionSources.Remove(guid);
                 if (taskCompletionSource != null)
                     taskCompletionSource.SetResult(button);
                 Finish();
