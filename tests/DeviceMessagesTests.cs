@@ -36,7 +36,7 @@ namespace ZENREREX.Tests
 			Assert.Contains("- Deleted items", screens[0]);
 			Assert.Contains("Thomas Müller | Yesterday | Offer for the framework contract", screens[1]);
 			Assert.Contains("Schmidt Bürobedarf KG | Yesterday | Price list 2027", screens[3]);
-			Assert.Contains("Jonas Berg | 12/10/2026 | Meeting next week", screens[5]);
+			Assert.Contains("Jonas Berg | " + System.DateTime.Today.AddDays(-3).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " | Meeting next week", screens[5]);
 			Assert.Contains("Sabine Klein | Day before yesterday | Delivery dates", screens[10]);
 		}
 
