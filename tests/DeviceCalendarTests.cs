@@ -187,7 +187,7 @@ namespace ZENREREX.Tests
 			string week = Day(9, "MM/dd/yyyy") + " 16:00";
 			string[] screens = RunInCalendar("tap Month", "double \"" + week + "\"", "tap \"Status call\"", "tap (create)", "type \"Status call\" \"Status review\"", "menu Done", "tap No",
 				"back", "tap Month", "menu \"Refresh view\"", "double \"" + week + "\"", "tap \"Status review\"", "tap (create)", "type \"Status review\" \"Planning call\"", "menu Done", "tap Yes",
-				"back", "tap Month", "menu \"Refresh view\"", "tap \"Status review\"");
+				"back", "tap Month", "menu \"Refresh view\"", "tap \"Status review\"", "tap (create)", "type \"Status review\" \"Status talk\"", "menu Done", "tap Cancel", "tap OK");
 			Assert.Contains("- Start | " + Day(9, "MM/dd/yyyy") + " 16:00", screens[3]);
 			Assert.Contains("- Recurring | every week", screens[3]);
 			Assert.Contains("part of a recurring series", screens[6]);
@@ -197,6 +197,9 @@ namespace ZENREREX.Tests
 			Assert.Contains("@ " + Day(9, "ddd M/d") + " 16:00-16:30 Planning call", screens[19]);
 			Assert.DoesNotContain("@ " + Day(9, "ddd M/d") + " 16:00-16:30 Status review", screens[19]);
 			Assert.Contains("- Recurring | every week, until " + Day(8, "ddd, MM/dd/yyyy"), screens[20]);
+			// Cancel saves nothing and leaves the editor open.
+			Assert.Contains("An error occurred while saving", screens[24]);
+			Assert.Contains("# Edit appointment", screens[25]);
 		}
 	}
 }

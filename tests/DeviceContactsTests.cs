@@ -63,7 +63,8 @@ namespace ZENREREX.Tests
 		{
 			string[] screens = Run("tap Contacts", "tap Customers", "tap \"Müller GmbH\"", "tap \"All contact persons\"", "back", "tap Subcontacts", "back",
 				"tap ERP", "tap \"Open items\"", "back", "back", "tap Projects", "back", "tap \"Thomas Müller\"", "tap Relationships",
-				"back", "back", "tap Campaigns", "tap Closed", "tap \"Christmas cards 2025\"");
+				"back", "back", "tap Campaigns", "tap Closed", "tap \"Christmas cards 2025\"",
+				"tap \"Schmidt Bürobedarf KG\"", "tap (create)", "type \"Match code\" SCHMIDT2", "menu Done", "back");
 			// The first contact is the oldest history entry of the company (for a contact person, also those naming no contact person).
 			string first = "- First contact | " + DateTime.Today.AddDays(-24).ToString("MM/dd/yyyy 15:00", System.Globalization.CultureInfo.InvariantCulture);
 			Assert.Contains(first, screens[9]);
@@ -83,6 +84,8 @@ namespace ZENREREX.Tests
 			Assert.Contains("# Christmas cards 2025", screens[26]);
 			Assert.Contains("Schmidt Bürobedarf KG | Industriestraße 7", screens[26]);
 			Assert.DoesNotContain("Nordwind", screens[26]);
+			// A member edited from the campaign's list stays in it.
+			Assert.Contains("Schmidt Bürobedarf KG", screens[31]);
 		}
 
 		[Fact]

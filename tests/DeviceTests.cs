@@ -118,7 +118,7 @@ namespace ZENREREX.Tests
 		public void LoginOnReactivationShowsTheLoginWhenTheAppComesBackAndTakesTheFingerprint()
 		{
 			string[] screens = Run(NewFilesDirectory(), LoginCommands("admin").Concat(new[] { "tap Save", "menu Done", "drawer", "tap Settings",
-				"tap \"Log in again on return\"", "tap \"Use fingerprint\"", "menu Done", "home", "open", "fingerprint other", "type Password admin", "menu Done",
+				"tap \"Log in again on return\"", "tap \"Use fingerprint\"", "menu Done", "home", "open", "fingerprint other", "fingerprint", "type Password admin", "menu Done",
 				"home", "open", "fingerprint", "back" }).ToArray());
 			Assert.Contains("Use fingerprint | [x]", screens[10]);
 			Assert.Contains("# Overview", screens[11]);
@@ -127,10 +127,12 @@ namespace ZENREREX.Tests
 			Assert.Contains("-- dialog: Fingerprint --", screens[13]);
 			Assert.Contains("Password | [()]", screens[14]);
 			Assert.DoesNotContain("-- dialog", screens[14]);
-			Assert.Contains("# Overview", screens[16]);
-			Assert.Contains("-- dialog: Fingerprint --", screens[18]);
-			Assert.Contains("# Overview", screens[19]);
-			Assert.Contains("home screen", screens[20]);
+			// After a finger it does not know, the sensor no longer listens.
+			Assert.Contains("Nothing listens to the fingerprint sensor.", screens[15]);
+			Assert.Contains("# Overview", screens[17]);
+			Assert.Contains("-- dialog: Fingerprint --", screens[19]);
+			Assert.Contains("# Overview", screens[20]);
+			Assert.Contains("home screen", screens[21]);
 		}
 	}
 }

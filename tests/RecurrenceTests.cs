@@ -18,6 +18,8 @@ namespace ZENREREX.Tests
 			Assert.Equal(new DateTime(2025, 12, 31, 23, 0, 0, DateTimeKind.Utc), rule.Until.DateTime);
 			Assert.Equal("FREQ=WEEKLY;UNTIL=20251231T230000Z;INTERVAL=2;BYDAY=MO,-1FR;WKST=SU", rule.ToRecurrenceRuleString());
 			Assert.Equal("FREQ=MONTHLY;COUNT=3;BYMONTHDAY=1,-1", new RecurrenceRule("BYMONTHDAY=1,-1;COUNT=3;FREQ=MONTHLY").ToRecurrenceRuleString());
+			// Every rule line of a recurrence counts, not only the first.
+			Assert.Equal(2, Client.GenerateRecurrenceRulesString("RRULE:FREQ=DAILY;COUNT=2\nRRULE:FREQ=MONTHLY;COUNT=3").Split("\r\n").Length);
 		}
 
 		[Fact]

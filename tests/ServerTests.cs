@@ -60,7 +60,7 @@ namespace ZENREREX.Tests
 
 	/// <summary>
 	/// The client's own code (Client and the model's calls) against the replacement server, one test for each
-	/// group of request kinds. The client retries forever on errors, so every test runs under a time limit.
+	/// group of request kinds. Every test runs under a time limit.
 	/// </summary>
 	[Collection("Server")]
 	public class ServerTests
@@ -115,6 +115,19 @@ namespace ZENREREX.Tests
 				Assert.Equal(Admin, Client.User.Guid);
 				Assert.Equal(Inbox, Client.MessagesSpecialCategoryInbound);
 				Assert.Equal(ContactFavorites, Client.ContactsSpecialCategoryFavorites);
+			});
+		}
+
+		[Fact]
+		public void ARequestToAServerThatHasGoneFailsAfterOneReconnect()
+		{
+			Run(async () =>
+			{
+				var gone = new ServerFixture();
+				Assert.Equal(Client.ConnectResults.Ok, await Client.ConnectAsync(gone.Host, false, false, "admin", ServerFixture.Hash("admin")));
+				gone.Dispose();
+				await Assert.ThrowsAsync<WebException>(() => Client.GetAsync(new ContactsRequest { Kind = ContactsRequestKinds.ContactsSpecial }));
+				await Assert.ThrowsAsync<WebException>(() => Client.PostAsync(new ContactsRequest { Kind = ContactsRequestKinds.ContactsSpecial }));
 			});
 		}
 
