@@ -557,15 +557,35 @@ namespace Android.App
 	/// <summary>An intent handed to the system to send later; Send starts it as the app would.</summary>
 	public sealed class PendingIntent : Java.Lang.Object
 	{
+		static readonly List<PendingIntent> active = new List<PendingIntent>();
+		readonly int requestCode;
 		readonly Intent intent;
 		readonly PendingIntentFlags flags;
 		bool sent;
 
-		PendingIntent(Intent intent, PendingIntentFlags flags) { this.intent = intent; this.flags = flags; }
+		PendingIntent(int requestCode, Intent intent, PendingIntentFlags flags) { this.requestCode = requestCode; this.intent = intent; this.flags = flags; }
 
+		/// <summary>
+		/// As on a phone, the same request code with an equal intent (its extras aside) gives the pending intent already
+		/// there, with the extras it was made with, until a one-shot one is sent.
+		/// </summary>
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
 		{
-			return new PendingIntent(intent, flags);
+			lock (active)
+			{
+				active.RemoveAll(p => p.sent && (p.flags & PendingIntentFlags.OneShot) != 0);
+				PendingIntent existing = active.Find(p => p.requestCode == requestCode && Filter(p.intent) == Filter(intent));
+				if (existing != null)
+					return existing;
+				var created = new PendingIntent(requestCode, intent, flags);
+				active.Add(created);
+				return created;
+			}
+		}
+
+		static string Filter(Intent intent)
+		{
+			return intent.Action + "|" + intent.DataString + "|" + intent.Type + "|" + (intent.Component == null ? null : intent.Component.ClassName);
 		}
 
 		public void Send()
