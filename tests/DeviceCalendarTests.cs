@@ -6,7 +6,7 @@ using Xunit;
 namespace ZENREREX.Tests
 {
 	/// <summary>
-	/// The calendar, appointments and reminders (jobs 42–50), driven on the device against the replacement server.
+	/// The calendar, appointments and reminders, driven on the device against the replacement server.
 	/// </summary>
 	[Collection("Server")]
 	public class DeviceCalendarTests : IClassFixture<DeviceServerFixture>

@@ -6,7 +6,7 @@ using Xunit;
 namespace ZENREREX.Tests
 {
 	/// <summary>
-	/// The documents (jobs 37–41 and the ZIP viewer, 69), driven on the device against the replacement server.
+	/// The documents and the ZIP viewer, driven on the device against the replacement server.
 	/// </summary>
 	[Collection("Server")]
 	public class DeviceDocumentsTests : IClassFixture<DeviceServerFixture>

@@ -6,8 +6,8 @@ using Xunit;
 namespace ZENREREX.Tests
 {
 	/// <summary>
-	/// The overview, settings, log, push notifications, launcher shortcuts, deep links, shared files and web links
-	/// (jobs 5–12 and 70), driven on the device against the replacement server.
+	/// The overview, settings, log, push notifications, launcher shortcuts, deep links, shared files and web links,
+	/// driven on the device against the replacement server.
 	/// </summary>
 	[Collection("Server")]
 	public class DeviceOverviewTests : IClassFixture<DeviceServerFixture>

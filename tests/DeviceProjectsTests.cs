@@ -5,7 +5,7 @@ using Xunit;
 namespace ZENREREX.Tests
 {
 	/// <summary>
-	/// Projects and users (jobs 56–59, 67, 68) on the device against the replacement server.
+	/// Projects and users on the device against the replacement server.
 	/// </summary>
 	[Collection("Server")]
 	public class DeviceProjectsTests : IClassFixture<DeviceServerFixture>

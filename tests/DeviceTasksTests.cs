@@ -8,7 +8,7 @@ using ZENREREX.Mobile.Server;
 namespace ZENREREX.Tests
 {
 	/// <summary>
-	/// Tasks (jobs 51–55), driven on the device against the replacement server.
+	/// Tasks, driven on the device against the replacement server.
 	/// </summary>
 	[Collection("Server")]
 	public class DeviceTasksTests : IClassFixture<DeviceServerFixture>
