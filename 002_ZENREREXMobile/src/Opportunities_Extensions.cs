@@ -3,7 +3,7 @@ using ZENREREX.Core;
 
 namespace ZENREREX.Mobile
 {
-    public static class Opportunitiess_Extensions
+    public static class Opportunities_Extensions
     {
         /// <summary>
         /// Builds actions for the whole opportunity collection: one appointment or task linked to
