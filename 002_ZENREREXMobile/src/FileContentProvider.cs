@@ -218,7 +218,6 @@ namespace ZENREREX.Mobile
             catch (Exception ex)
             {
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
-                string msg = ex.Message;
             }
         }
     }

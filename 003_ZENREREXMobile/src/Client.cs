@@ -297,7 +297,6 @@ namespace ZENREREX.Mobile
                     }
                     catch (Exception e)
                     {
-                        var errorMessage = e.Message;
                         if (e is WebServiceException)
                         {
                             WebServiceException webServiceException = (WebServiceException)e;
@@ -313,7 +312,6 @@ namespace ZENREREX.Mobile
                             else if (webServiceException.StatusCode == 500 && webServiceException.StatusDescription == "Exception")
                             {
                                 Microsoft.AppCenter.Crashes.Crashes.TrackError(e, new Dictionary<string, string>() { { "ResponseBody", webServiceException.ResponseBody != null ? webServiceException.ResponseBody : "null" } });
-                                var responseBody = webServiceException.ResponseBody;
                             }
                         }
                         else if (e is WebException)
@@ -373,7 +371,6 @@ namespace ZENREREX.Mobile
                     }
                     catch (Exception e)
                     {
-                        var errorMessage = e.Message;
                         if (e is WebServiceException)
                         {
                             WebServiceException webServiceException = (WebServiceException)e;
@@ -389,7 +386,6 @@ namespace ZENREREX.Mobile
                             else if (webServiceException.StatusCode == 500 && webServiceException.StatusDescription == "Exception")
                             {
                                 Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
-                                var responseBody = webServiceException.ResponseBody;
                             }
                         }
                         else if (e is WebException)
@@ -431,7 +427,6 @@ namespace ZENREREX.Mobile
                     }
                     catch (Exception e)
                     {
-                        var errorMessage = e.Message;
                         if (e is WebServiceException)
                         {
                             WebServiceException webServiceException = (WebServiceException)e;
@@ -447,13 +442,7 @@ namespace ZENREREX.Mobile
                             else if (webServiceException.StatusCode == 500 && webServiceException.StatusDescription == "Exception")
                             {
                                 Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
-                                var responseBody = webServiceException.ResponseBody;
                             }
-                        }
-                        else if (e is WebException)
-                        {
-                            WebException webException = (WebException)e;
-                            var webExceptionStatus = webException.Status;
                         }
                         if (e is WebServiceException || e is WebException)
                         {
@@ -495,7 +484,6 @@ namespace ZENREREX.Mobile
                     }
                     catch (Exception e)
                     {
-                        var errorMessage = e.Message;
                         if (e is WebServiceException)
                         {
                             WebServiceException webServiceException = (WebServiceException)e;
@@ -511,13 +499,7 @@ namespace ZENREREX.Mobile
                             else if (webServiceException.StatusCode == 500 && webServiceException.StatusDescription == "Exception")
                             {
                                 Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
-                                var responseBody = webServiceException.ResponseBody;
                             }
-                        }
-                        else if (e is WebException)
-                        {
-                            WebException webException = (WebException)e;
-                            var webExceptionStatus = webException.Status;
                         }
                         if (e is WebServiceException || e is WebException)
                         {
@@ -666,7 +648,6 @@ namespace ZENREREX.Mobile
                     }
                     catch (Exception e)
                     {
-                        var errorMessage = e.Message;
                         if (e is WebServiceException)
                         {
                             WebServiceException webServiceException = (WebServiceException)e;
@@ -679,11 +660,6 @@ namespace ZENREREX.Mobile
                             {
                                 Client.Connect(Client.server, Client.ssl, Client.sslAcceptAllCertificates, Client.userId, Client.passwordHash);
                             }
-                        }
-                        else if (e is WebException)
-                        {
-                            WebException webException = (WebException)e;
-                            var webExceptionStatus = webException.Status;
                         }
                         if (e is WebServiceException && request is AuthRequest)
                         {

@@ -1486,9 +1486,8 @@ namespace ZENREREX.Core.UI
 								if (selectedItemIds.Contains(i) && elementsInList[i].Selectable && elementsInList[i] is Element)
 									((Element)elementsInList[i]).selected = true;
 							}
-							catch (System.Exception ex)
+							catch (System.Exception)
 							{
-								string message = ex.Message;
 							}
 						}
 					}

@@ -220,15 +220,7 @@ namespace ZENREREX.Mobile.Containers
                                 fingerprintAlertDialog = alert.Create();
                                 fingerprintAlertDialog.SetCanceledOnTouchOutside(false);
 
-                                try
-                                {
-                                    fingerprintAlertDialog.Show();
-                                }
-                                catch (System.Exception ex)
-                                {
-                                    var exMessage = ex.Message;
-                                    throw;
-                                }
+                                fingerprintAlertDialog.Show();
 
                                 var cryptoObjectHelper = new CryptoObjectHelper();
                                 var fingerprintAuthenticationCallback = new FingerprintAuthenticationCallback(this);
@@ -413,7 +405,6 @@ namespace ZENREREX.Mobile.Containers
 
             public override void OnAuthenticationHelp(int helpMsgId, ICharSequence helpString)
             {
-                var help = helpString.ToString();
             }
         }
     }

@@ -70,7 +70,6 @@ namespace ZENREREX.Mobile.Containers
             catch (Android.Gms.Common.GooglePlayServicesNotAvailableException ex)
             {
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
-                string s = ex.Message;
             }
 
             // The layout is added even when Play Services is unavailable, so the screen opens
@@ -169,7 +168,6 @@ namespace ZENREREX.Mobile.Containers
                 catch (Exception ex)
                 {
                     Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
-                    string s = ex.Message;
 
                     // Each retry starts a new geocode task, so retries happen one after another,
                     // never in parallel.
