@@ -166,22 +166,7 @@ namespace ZENREREX.Mobile.Lists
                                     result.Add(new HeaderElement(index, index));
                                 }
 
-                                Mobile.Elements.ContactOrContactPersonElement element = new Mobile.Elements.ContactOrContactPersonElement((ContactBase)contact);
-                                if (this is SelectContactOrContactPersonList)
-                                {
-                                    // Marking the event handled stops the default click action, so
-                                    // the container's selection event is raised instead.
-                                    element.Clicked += async (object sender, ClickedEventArgs e) =>
-                                    {
-                                        e.Handled = true;
-
-                                        Mobile.Containers.IElementListContainer container = this.GetContainer();
-                                        if (container is Mobile.Containers.SelectContactOrContactPersonContainer)
-                                            await ((Mobile.Containers.SelectContactOrContactPersonContainer)container).RaiseContactOrContactPersonSelected(element.ContactOrContactPerson);
-                                    };
-                                }
-
-                                result.Add(element);
+                                result.Add(this.NewContactElement(contact));
                                 this.count++;
                             }
                         }
@@ -214,6 +199,28 @@ namespace ZENREREX.Mobile.Lists
                     });
                 }
             });            
+        }
+
+        /// <summary>
+        /// A contact's row; in the picker a click on it reports the contact to the container.
+        /// </summary>
+        private Mobile.Elements.ContactOrContactPersonElement NewContactElement(ContactForList contact)
+        {
+            Mobile.Elements.ContactOrContactPersonElement element = new Mobile.Elements.ContactOrContactPersonElement((ContactBase)contact);
+            if (this is SelectContactOrContactPersonList)
+            {
+                // Marking the event handled stops the default click action, so
+                // the container's selection event is raised instead.
+                element.Clicked += async (object sender, ClickedEventArgs e) =>
+                {
+                    e.Handled = true;
+
+                    Mobile.Containers.IElementListContainer container = this.GetContainer();
+                    if (container is Mobile.Containers.SelectContactOrContactPersonContainer)
+                        await ((Mobile.Containers.SelectContactOrContactPersonContainer)container).RaiseContactOrContactPersonSelected(element.ContactOrContactPerson);
+                };
+            }
+            return element;
         }
 
         protected override bool HasMoreElements
@@ -260,19 +267,7 @@ namespace ZENREREX.Mobile.Lists
                     }
 
                     // Rows appended by paging get the same picker click handler as the first page.
-                    Mobile.Elements.ContactOrContactPersonElement row = new Mobile.Elements.ContactOrContactPersonElement((ContactBase)contactElement);
-                    if (this is SelectContactOrContactPersonList)
-                    {
-                        row.Clicked += async (object sender, ClickedEventArgs e) =>
-                        {
-                            e.Handled = true;
-
-                            Mobile.Containers.IElementListContainer container = this.GetContainer();
-                            if (container is Mobile.Containers.SelectContactOrContactPersonContainer)
-                                await ((Mobile.Containers.SelectContactOrContactPersonContainer)container).RaiseContactOrContactPersonSelected(row.ContactOrContactPerson);
-                        };
-                    }
-                    result.Add(row);
+                    result.Add(this.NewContactElement(contactElement));
 
                     this.count++;
                 }
