@@ -79,6 +79,20 @@ namespace ZENREREX.Tests
 		}
 
 		[Fact]
+		public void ElementListKeepsEveryAddQueuedFromWorkerThreads()
+		{
+			var activity = StartActivity();
+			var list = ShowList(activity, new LabelElement("Anna Berg"));
+			var bert = new LabelElement("Bert Olsen");
+			var carl = new LabelElement("Carl Hansen");
+			// Both adds are queued while the UI thread is busy.
+			AndroidHost.RunOnMainThread(() => Task.WhenAll(Task.Run(() => list.AddElement(bert)), Task.Run(() => list.AddElement(carl))).Wait());
+			AndroidHost.WaitIdle();
+			Assert.True(AndroidHost.RunOnMainThread(() => list.IsElementVisible(bert)));
+			Assert.True(AndroidHost.RunOnMainThread(() => list.IsElementVisible(carl)));
+		}
+
+		[Fact]
 		public void OptionsMenuRunsThePickedOptionAndLeavesOutDisabledOnes()
 		{
 			StartActivity();

@@ -125,15 +125,18 @@ namespace ZENREREX.Tests
 		public void EditsAContactAndSelectsSeveralToDelete()
 		{
 			string[] screens = Run("tap Contacts", "tap Suppliers", "tap (add)", "type Company \"Alpha Bau\"", "menu Done", "tap (add)", "type Company \"Beta Bau\"", "menu Done",
-				"long \"Alpha Bau\"", "tap Edit...", "tap \"Contact persons\"", "back", "type \"Match code\" ALPHA", "menu Done", "tap \"Alpha Bau\"", "back",
-				"menu Select", "tap \"Alpha Bau\"", "tap \"Beta Bau\"", "menu Delete...", "type \"Delete contacts\" OK", "tap OK", "back", "tap Suppliers");
+				"long \"Alpha Bau\"", "tap Edit...", "tap \"Contact persons\"", "back", "type \"Match code\" ALPHA", "tap \"Assigned to\"", "tap \"David Demo\"", "menu Done", "tap \"Alpha Bau\"", "back",
+				"menu Select", "tap \"Alpha Bau\"", "tap \"Beta Bau\"", "pull", "menu Delete...", "type \"Delete contacts\" OK", "tap OK", "back", "tap Suppliers");
 			Assert.Contains("# Contact persons", screens[17]);
 			Assert.Contains("# Edit contact", screens[18]);
 			Assert.Contains("[Alpha Bau]", screens[18]);
-			Assert.Contains("Match code | ALPHA", screens[21]);
-			Assert.Contains("Beta Bau", screens[23]);
-			Assert.DoesNotContain("Bau", screens[30]);
-			Assert.Contains("Schmidt Bürobedarf KG", screens[30]);
+			Assert.Contains("Match code | ALPHA", screens[23]);
+			Assert.Contains("Assigned to | David Demo", screens[23]);
+			Assert.Contains("Beta Bau", screens[25]);
+			// While rows are selected, pulling the list does not reload it and keeps the selection.
+			Assert.Contains("[x]  | Beta Bau", screens[28]);
+			Assert.DoesNotContain("Bau", screens[33]);
+			Assert.Contains("Schmidt Bürobedarf KG", screens[33]);
 		}
 
 		[Fact]

@@ -472,7 +472,7 @@ namespace ZENREREX.Core.UI
 				{
 					App.RunOnUIThreadDelayed(() =>
 					{
-						if (disposed || element == null)
+						if (!disposed && element != null)
 						{
 							FocusElement(element);
 						}
@@ -593,7 +593,7 @@ namespace ZENREREX.Core.UI
 				selecting = true;
 				recyclerViewAdapter.NotifyDataSetChanged();
 				if (PullToRefresh && DisablePullToRefreshWhileSelecting)
-					Enabled = false;
+					swipeRefreshLayout.Enabled = false;
 			});
 		}
 
@@ -614,7 +614,7 @@ namespace ZENREREX.Core.UI
 				selecting = false;
 				recyclerViewAdapter.NotifyDataSetChanged();
 				if (PullToRefresh && DisablePullToRefreshWhileSelecting)
-					Enabled = true;
+					swipeRefreshLayout.Enabled = true;
 			});
 			InvokeSelectedElementsChanged();
 		}
@@ -991,6 +991,14 @@ namespace ZENREREX.Core.UI
 				isUpdating--;
 				if (isUpdating == 0)
 				{
+					// The posted action works on this batch's own lists, so the next batch starts
+					// new ones instead of clearing these before they are applied.
+					var elementsToAddInCurrentUpdate = this.elementsToAddInCurrentUpdate;
+					var elementsToRefreshInCurrentUpdate = this.elementsToRefreshInCurrentUpdate;
+					var elementsToRemoveInCurrentUpdate = this.elementsToRemoveInCurrentUpdate;
+					this.elementsToAddInCurrentUpdate = new List<ElementUpdate>();
+					this.elementsToRefreshInCurrentUpdate = new List<ElementUpdate>();
+					this.elementsToRemoveInCurrentUpdate = new List<ElementUpdate>();
 					App.RunOnUIThread(() =>
 					{
 						if (elementsToAddInCurrentUpdate.Count > 0 || elementsToRefreshInCurrentUpdate.Count > 0 || elementsToRemoveInCurrentUpdate.Count > 0)
@@ -1672,7 +1680,7 @@ namespace ZENREREX.Core.UI
 
 		void FastScrollRecyclerView.IOnFastScrollStateChangeListener.OnFastScrollStop()
 		{
-			swipeRefreshLayout.Enabled = true;
+			swipeRefreshLayout.Enabled = PullToRefresh;
 		}
 	}
 }

@@ -1036,13 +1036,12 @@ namespace ZENREREX.Mobile.Lists
 				person.EmailAddresses.Add(emailAddress);
 			}
 			
-			// Copied unchanged from the loaded record. The AssignedTo value chosen in the picker
-			// above is overwritten here by the loaded value.
+			// Copied unchanged from the loaded record; AssignedTo keeps the value chosen in the
+			// picker above.
 			person.Attributes = contactOrContactPerson.Attributes;
 			if (person is Contact)
 			{
 				((Contact)person).Abc = ((Contact)contactOrContactPerson).Abc;
-				((Contact)person).AssignedTo = ((Contact)contactOrContactPerson).AssignedTo;
 				((Contact)person).BankAccount = ((Contact)contactOrContactPerson).BankAccount;
 				((Contact)person).BankBIC = ((Contact)contactOrContactPerson).BankBIC;
 				((Contact)person).BankIBAN = ((Contact)contactOrContactPerson).BankIBAN;
