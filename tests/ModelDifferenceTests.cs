@@ -52,6 +52,14 @@ namespace ZENREREX.Tests
 		}
 
 		[Fact]
+		public void ACampaignFromTheServerKeepsItsStatesAndLinksThemToIt()
+		{
+			var campaign = TypeSerializer.DeserializeFromString<Campaign>("{Name:Spring mailing,States:[{Guid:" + Guid.NewGuid() + "}]}");
+			campaign.LinkSubEntries();
+			Assert.Same(campaign, campaign.States[0].Campaign);
+		}
+
+		[Fact]
 		public void AnHttpErrorBecomesAWebServiceExceptionWithTheServersMessage()
 		{
 			string query = null;

@@ -15,7 +15,7 @@ namespace ZENREREX.Mobile
 
         public bool? Closed { get; set; }
 
-        List<CampaignState> States { get; set; }
+        public List<CampaignState> States { get; set; }
 
         /// <summary>
         /// Gives each state a back reference to this campaign, which is not serialized and must be
