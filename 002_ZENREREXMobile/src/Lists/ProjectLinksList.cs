@@ -97,7 +97,7 @@ namespace ZENREREX.Mobile.Lists
 		protected async override Task<List<IElement>> GetElements()
 		{
 			// A full reload starts again at the first page. Count then holds the total number of
-			// elements shown so far across all pages.
+			// links received so far across all pages.
 			pagingOffset = 0;
 			count = 0;
 			
@@ -128,16 +128,16 @@ namespace ZENREREX.Mobile.Lists
 			ProjectsResponse response = await Client.GetAsync(request);
 			
 			List<IElement> result = new List<IElement>();
-			// Links for which no element can be built are skipped, so they don't add to count.
+			// Links for which no element can be built are skipped, but still count as received.
 			if (response.Links!=null && response.Links.Count>0)
 			{
 				foreach (var itemLink in response.Links)
 				{
 					IElement element = itemLink.GetLinkedObjectElement();
+					count++;
 					if (element != null)
 					{
 						result.Add(element);
-						count++;
 					}
 				}
 			}
@@ -151,7 +151,7 @@ namespace ZENREREX.Mobile.Lists
 		protected override bool HasMoreElements
 		{
 			// Another page is assumed only when the pages so far came back completely full. With a
-			// limit of 25, 50 elements after the second page (offset 25) means more may follow,
+			// limit of 25, 50 links after the second page (offset 25) means more may follow,
 			// while 43 means the list is complete. A full last page costs one extra request, which
 			// returns nothing.
 			get { return count>0 && pagingLimit>0 && count==pagingOffset+pagingLimit; }
@@ -200,10 +200,10 @@ namespace ZENREREX.Mobile.Lists
 				foreach (var itemLink in response.Links)
 				{
 					IElement element = itemLink.GetLinkedObjectElement();
+					count++;
 					if (element != null)
 					{
 						result.Add(element);
-						count++;
 					}
 				}
 			}
