@@ -846,9 +846,8 @@ namespace ZENREREX.Mobile.Containers
 			if (this.toolbar != null)
 			{
 				this.UpdateToolbar();
+				this.UpdateHideTitleBar();
 			}
-
-			this.UpdateHideTitleBar();
 		}
 
 		private void UpdateToolbar()
