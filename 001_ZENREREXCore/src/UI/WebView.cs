@@ -90,8 +90,9 @@ namespace ZENREREX.Core.UI
 			SetWebViewClient(webViewClient);
 
 			// Before API 19 there is no EvaluateJavascript, so results come back through a bridge
-			// object that the page calls.
-			if ((int)Build.VERSION.SdkInt < 19)
+			// object that the page calls. Below API 17 the page could reach every public method
+			// of a bridge through reflection, so there it gets none and scripts give no result.
+			if ((int)Build.VERSION.SdkInt >= 17 && (int)Build.VERSION.SdkInt < 19)
 			{
 				javascriptInterface = new JavascriptInterface(context);
 				AddJavascriptInterface(javascriptInterface, javascriptInterface.InterfaceName);
@@ -207,7 +208,7 @@ namespace ZENREREX.Core.UI
 			{
 				base.EvaluateJavascript(script, new JavaScriptCallback(resultAction));
 			}
-			else
+			else if (this.javascriptInterface != null)
 			{
 				this.javascriptInterface.EvaluateJavascript(this, script, resultAction);
 			}
