@@ -132,6 +132,9 @@ namespace ZENREREX.Mobile {
             // aapt resource value: 0x7f070011
             public const int treeview_collapse_vector = 2131165201;
             
+            // aapt resource value: 0x7f070012
+            public const int treeview_expand_vector = 2131165202;
+            
             static Drawable() {
                 global::Android.Runtime.ResourceIdManager.UpdateIdValues();
             }

@@ -108,7 +108,7 @@ namespace ZENREREX.Mobile.Elements
 					}
 					else
 					{
-						overlayImage = Image.FromResource(MainActivity.Instance.Resources, Resource.Drawable.settings_vector).ToSize(image.Width, image.Height);
+						overlayImage = Image.FromResource(MainActivity.Instance.Resources, Resource.Drawable.treeview_expand_vector).ToSize(image.Width, image.Height);
 					}
 					image.AddOverlay(overlayImage);
 					this.Image = image;
